@@ -179,7 +179,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
     {
         get
         {
-            return aircraftPhys.PitchAngleInFlightOffset * Useful.Deg2Rad;
+            return aircraftPhys.PitchAngleInFlightOffset * Mathf.Deg2Rad;
         }
     }
 
@@ -248,10 +248,10 @@ public class AircraftAIInput : ExplicitInitBehaviour
         }
 
         // AP params
-        FlatRollMinAngle *= Useful.Deg2Rad;
-        FlatRollMaxAngle *= Useful.Deg2Rad;
-        RollThresholdMaxAngle *= Useful.Deg2Rad;
-        RollAngleHighGManeuver *= Useful.Deg2Rad;
+        FlatRollMinAngle *= Mathf.Deg2Rad;
+        FlatRollMaxAngle *= Mathf.Deg2Rad;
+        RollThresholdMaxAngle *= Mathf.Deg2Rad;
+        RollAngleHighGManeuver *= Mathf.Deg2Rad;
 
         crtIntention = Intention.Undefined;
         APTempSpeed = 100000.0f;
@@ -606,7 +606,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 
             if (angleFlatToEndPos > 20.0f) // extend dist
             {
-                dist = Mathf.Max(dist, APTurnRadius * angleFlatToEndPos * Useful.Deg2Rad);
+                dist = Mathf.Max(dist, APTurnRadius * angleFlatToEndPos * Mathf.Deg2Rad);
             }
 
             float safeAltitudeWS = GetSafeAltitude(endPos);
@@ -665,7 +665,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
                                             float angleToAppr = Vector3.Angle(deltaPos, approach.Direction);
                                             if (angleToAppr > 20.0f) // extend dist
                                             {
-                                                float newLen = APTurnRadius * angleToAppr * Useful.Deg2Rad + Mathf.Sqrt(dist);
+                                                float newLen = APTurnRadius * angleToAppr * Mathf.Deg2Rad + Mathf.Sqrt(dist);
                                                 dist = newLen * newLen;
                                                 if (bestDist < dist)
                                                     continue; // not the best
@@ -751,7 +751,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
                         float angleToAppr = Vector3.Angle(deltaPos, apr.Direction);
                         if (angleToAppr > 10.0f) // extend dist
                         {
-                            float newLen = APTurnRadius * angleToAppr * Useful.Deg2Rad + Mathf.Sqrt(dist);
+                            float newLen = APTurnRadius * angleToAppr * Mathf.Deg2Rad + Mathf.Sqrt(dist);
                             dist = newLen * newLen;
                             if (bestDist < dist)
                                 continue; // not the best
@@ -830,7 +830,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
             turnSide = -destTransitPath.Data2;
         }
         
-        float deltaCircularPathAltitude = APTurnRadius * 270.0f * Useful.Deg2Rad; // 3/4 of a circle
+        float deltaCircularPathAltitude = APTurnRadius * 270.0f * Mathf.Deg2Rad; // 3/4 of a circle
         float safeAltitudeWS = GetSafeAltitude();
         float minAlt = pos.y - deltaCircularPathAltitude * PathsManager.SafeMaxSlopeDown;
         float maxAlt = pos.y + deltaCircularPathAltitude * PathsManager.SafeMaxSlopeUp;
@@ -1086,7 +1086,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 
                 directionSteer = (cross.y < 0) ? -1.0f : 1.0f;
                 directionAngle = Mathf.Acos(Mathf.Clamp(Vector3.Dot(planarForward, goal_norm), -1.0f, 1.0f));
-                magnitudeSteer = Mathf.Min(2.0f * directionAngle / Useful.PI, 1.0f);
+                magnitudeSteer = Mathf.Min(2.0f * directionAngle / Mathf.PI, 1.0f);
                 return;
             }
         }
@@ -1110,11 +1110,11 @@ public class AircraftAIInput : ExplicitInitBehaviour
             }
             else if (speed < aircraftPhys.TakeOffSpeed || dGnd < aircraftPhys.GroundClearance)
             {
-                pitch = -(aircraftPhys.AngleOfAttackTakeOff + aircraftPhys.AngleOfAttackOptimal) * 0.5f * Useful.Deg2Rad;
+                pitch = -(aircraftPhys.AngleOfAttackTakeOff + aircraftPhys.AngleOfAttackOptimal) * 0.5f * Mathf.Deg2Rad;
             }
             else
             {
-                pitch = -aircraftPhys.AngleOfAttackOptimal * Useful.Deg2Rad;
+                pitch = -aircraftPhys.AngleOfAttackOptimal * Mathf.Deg2Rad;
             }
 
             pitchAbsolute = 1;
@@ -1176,7 +1176,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
                 Vector3 goal_planeOrth = midAlignVector - currentAoA_norm * dotInitial;
                 float alignmentFlatRight = Vector3.Dot(flatRight_norm, goal_planeOrth);
                 float absAlignmentFlatRight = Mathf.Abs(alignmentFlatRight);
-                float angleFlatOrth = Vector3.Angle(flatUp_norm, goal_planeOrth) * Useful.Deg2Rad;
+                float angleFlatOrth = Vector3.Angle(flatUp_norm, goal_planeOrth) * Mathf.Deg2Rad;
                 float angleFlat0180 = Mathf.Abs(aircraftPhys.RollAngle); // normally is 0...180
                 float maxDotAlignArcCos = (crtIntention != Intention.Landing) ? FlatDotLimit : FlatDotLimitLanding;
 
@@ -1186,7 +1186,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 
                 if (crtIntention == Intention.Landing && outLimits) // landing: keep wings level, use pitch and yaw only
                 {
-                    pitch = -(aircraftPhys.AngleOfAttack - (Vector3.Angle(midAlignVector, Vector3.up) - 90.0f)) * Useful.Deg2Rad;
+                    pitch = -(aircraftPhys.AngleOfAttack - (Vector3.Angle(midAlignVector, Vector3.up) - 90.0f)) * Mathf.Deg2Rad;
                     pitchAbsolute = 1;
                     yaw = alignmentFlatRight * FlatYawFactor;
                     roll = 0.0f;
@@ -1204,11 +1204,11 @@ public class AircraftAIInput : ExplicitInitBehaviour
                     if (ForceRollAngle == 0.0f) // normal roll alignment
                     {
                         float alignmentFlatRight01 = Mathf.InverseLerp(0.04f, 0.35f, absAlignmentFlatRight);
-                        roll = Mathf.Sign(alignmentFlatRight) * alignmentFlatRight01 * Mathf.Lerp(40.0f, 80.0f, Aggressivity) * Useful.Deg2Rad;
+                        roll = Mathf.Sign(alignmentFlatRight) * alignmentFlatRight01 * Mathf.Lerp(40.0f, 80.0f, Aggressivity) * Mathf.Deg2Rad;
                     }
                     else // dbg - force roll
                     {
-                        roll = ForceRollAngle * Useful.Deg2Rad;
+                        roll = ForceRollAngle * Mathf.Deg2Rad;
                     }
 
                     // normal flight pitch yaw maintenance
@@ -1325,7 +1325,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
         float finalSpeedOnAlignment = Mathf.Min(futureWantedSpeed, chasePoint.FutureWantedSpeed) * velAlignmentFactor;
         if (finalSpeedOnAlignment <= 0.01f && isGrounded)
         {
-            if (distAhead < MinDistThreshold || (distAhead < 2.0f * MinDistThreshold && directionAngle >= Useful.HalfPI))
+            if (distAhead < MinDistThreshold || (distAhead < 2.0f * MinDistThreshold && directionAngle >= Useful.PIp2))
             {
                 throttle = 0.0f;
                 brakes = 1.0f;
@@ -1409,7 +1409,8 @@ public class AircraftAIInput : ExplicitInitBehaviour
 
         // verify collisions about linear velo agent
         float halfWidthWing = aircraftPhys.WingSpan * 0.75f;
-        ChasePointCollision collisionInfo = chasePoint.VerifyCollisions(halfWidthWing, halfWidthWing * 0.25f, distCheckedForCollisions);
+        // checks from the distance already checked up to the 1800 m a clear check sets below
+        ChasePointCollision collisionInfo = chasePoint.VerifyCollisions(halfWidthWing, halfWidthWing * 0.25f, distCheckedForCollisions, 1800.0f);
         if (collisionInfo.HasCollided) // next on path
         {
             // start increasing safety height

@@ -1900,7 +1900,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 // wheels actually compressed this frame.
                 if (mustEvalHits && distTyreSuspension != 0f)
                 {
-                    damageable.EvaluateCollision(wheelCollider, wheelHit.collider);
+                    damageable.EvaluateCollision(wheelCollider, wheelHit.collider, 0); // 0: a stay contact
                 }
             }
 
@@ -2235,8 +2235,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                                 if (!this.GearDown || (this.GroundDist > 10f && this.Velo > this.FullLiftSpeed))
                                 {
                                     // In the first 60% of the warning time the call is
-                                    // TerrainAhead; later it becomes PullUp.
-                                    base.SendWarningEventMessage((timeToHit >= 0.4f * maxCheckAheadTime) ? WarningsDisplay.WarnType.TerrainAhead : WarningsDisplay.WarnType.PullUp);
+                                    // Terrain; later it becomes PullUp.
+                                    base.SendWarningEventMessage((timeToHit >= 0.4f * maxCheckAheadTime) ? WarningsDisplay.WarnType.Terrain : WarningsDisplay.WarnType.PullUp);
                                 }
                             }
                             else if (layer == Useful.StructuresLayer)
@@ -2674,7 +2674,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage((gearAnimationState.speed <= 0f) ? WarningsDisplay.WarnType.GearExtractingAlreadyActivated : WarningsDisplay.WarnType.GearRetractingAlreadyActivated);
+                base.SendWarningEventMessage((gearAnimationState.speed <= 0f) ? WarningsDisplay.WarnType.GearDeploying : WarningsDisplay.WarnType.GearRetracting);
             }
             return false;
         }
@@ -2891,7 +2891,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             this.PropsInterlinked = false;      //stop interlinking of props rotation
             location = EnginePropFan.Location.All;
             this.DisableProxyColliders();
-            if (!flag && warnType != WarningsDisplay.WarnType.Standard)
+            if (!flag && warnType != WarningsDisplay.WarnType.None)
             {
                 base.SendWarningEventMessage(warnType);
             }
@@ -2981,7 +2981,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             {
                 location = EnginePropFan.Location.All;
             }
-            if (!flag && warnType != WarningsDisplay.WarnType.Standard)
+            if (!flag && warnType != WarningsDisplay.WarnType.None)
             {
                 base.SendWarningEventMessage(warnType);
             }

@@ -68,7 +68,7 @@ public class AircraftUserInput : Controllable
 			}
 			else
 			{
-				if (value != ControlStatus.Off && aiInput != null)
+				if (value != ControlStatus.Paused && aiInput != null)
 				{
 					aiInput.Active = false; // just in case...
 				}
@@ -148,7 +148,7 @@ public class AircraftUserInput : Controllable
 	void FixedUpdate()
 	{
 		// Under ExternalInput the AI drives Move itself, so this component must not also call it.
-		if (state == ControlStatus.NoPhysicsUpdate || state == ControlStatus.Off || state == ControlStatus.ExternalInput)
+		if (state == ControlStatus.NoPhysicsUpdate || state == ControlStatus.Paused || state == ControlStatus.ExternalInput)
 		{
 			return;
 		}
@@ -351,30 +351,30 @@ public class AircraftUserInput : Controllable
 			}
 			else
 			{
-				if ((Limited & LimitedControl.LockRoll) != LimitedControl.Unlimited)
+				if ((Limited & LimitedControl.NoRoll) != LimitedControl.Unlimited)
 				{
 					roll = 0f;
 					resetElev = true;
 				}
 				
-				if ((Limited & LimitedControl.KeepLevel) != LimitedControl.Unlimited)
+				if ((Limited & LimitedControl.NoPitch) != LimitedControl.Unlimited)
 				{
 					pitch = stdInputPitch * Mathf.Deg2Rad;
 					elevationMode = 1;
 				}
-				else if ((Limited & LimitedControl.LandingTakeoff) != LimitedControl.Unlimited)
+				else if ((Limited & LimitedControl.ForcePitchUp) != LimitedControl.Unlimited)
 				{
 					// Pitch in radians: 20 deg up to full lift speed, 40 deg above it.
 					pitch = (aircraftPhys.Velo <= aircraftPhys.FullLiftSpeed)? -0.34906585f : -0.69813170f;
 					elevationMode = 1;
 				}
-				else if ((Limited & LimitedControl.FullStall) != LimitedControl.Unlimited)
+				else if ((Limited & LimitedControl.ForcePitchDown) != LimitedControl.Unlimited)
 				{
 					pitch = 0.7853982f; // 45 deg
 					elevationMode = 1;
 				}
 				
-				if ((Limited & LimitedControl.LockYaw) != LimitedControl.Unlimited)
+				if ((Limited & LimitedControl.NoYaw) != LimitedControl.Unlimited)
 				{
 					yaw = 0f;
 				}

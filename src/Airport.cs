@@ -113,6 +113,29 @@ public class Airport : MonoBehaviour
         useIdxLocAircraftStands = 0;
     }
 
+    /// <summary>
+    /// World position on the tarmac and heading of a stand; the XZRotY data is local to the
+    /// airport. Aircraft locations hand out the aircraft stands in turn (wrapping), until
+    /// ResetSpecialLocationsIndices; vehicle locations (100 up) use the single vehicles stand.
+    /// </summary>
+    public void GetSpecialLocation(SpecialLoc loc, out Vector3 pos, out Vector3 euler)
+    {
+        Vector3 xzRotY;
+        if (loc >= SpecialLoc.VehiclesStands)
+        {
+            xzRotY = LocVehiclesStandsXZRotY;
+        }
+        else
+        {
+            xzRotY = LocAircraftStandsXZRotY[useIdxLocAircraftStands];
+            useIdxLocAircraftStands = (useIdxLocAircraftStands + 1) % LocAircraftStandsXZRotY.Length;
+        }
+
+        pos = transform.TransformPoint(new Vector3(xzRotY.x, 0f, xzRotY.y));
+        pos.y = TarmacHeight;
+        euler = new Vector3(0f, transform.eulerAngles.y + xzRotY.z, 0f);
+    }
+
     /// <summary>ret runway index (runway on landing path or runway on take-off path)</summary>
     public int IsOwnRunway(Path runwayPath)
     {

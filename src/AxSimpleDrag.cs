@@ -7,9 +7,9 @@ public class AxSimpleDrag : IgnoreTimeScale
 	{
 		/// <summary>
 		/// Ended is sent on release, EndedBrief on click, EndedReset on double click, Normal while
-		/// dragging and Pinch while two fingers move.
+		/// dragging, Pinch while two fingers move and Began when the first finger presses.
 		/// </summary>
-		Ended = 0, EndedBrief, EndedReset, Normal, Pinch,
+		Ended = 0, EndedBrief, EndedReset, Normal, Pinch, Began,
 	}
 
 	public struct DragData
@@ -87,6 +87,7 @@ public class AxSimpleDrag : IgnoreTimeScale
 				screenAspect = Screen.width * screenHeightInv;
 
 				origin = UICamera.currentTouch.pos;
+				Receiver.SendMessage( new DragData( DragFlag.Began ) );
 			}
 			else if( IsPinched == false )
 			{

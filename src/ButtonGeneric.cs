@@ -80,7 +80,7 @@ public class ButtonGeneric : MonoBehaviour
 			Sprites[i].depth = idx;
 	}
 
-	public void SetNewPosAndHeight(float xPos, float yPos, float height)
+	public void SetNewPosAndHeight(float xPos, float yPos, float height = -1f)
 	{
 		Useful.ChangeTransformLocalPos(transform, Useful.ElemName.XY, xPos, yPos);
 

@@ -312,9 +312,9 @@ public class CargoBay : ExplicitInitBehaviour
 		var controlA = GetRelatedControllable();
 		var controlB = otherCargoBay.GetRelatedControllable();
 		if (controlA != null)
-			controlA.Limited = controlA.Limited | LimitedControl.NoCargoDrop; // prevent any drop until finished
+			controlA.Limited = controlA.Limited | LimitedControl.ForceStopByCargo; // prevent any drop until finished
 		if (controlB != null)
-			controlB.Limited = controlB.Limited | LimitedControl.NoCargoDrop;
+			controlB.Limited = controlB.Limited | LimitedControl.ForceStopByCargo;
 		var usacFlatA = GetFlatDoorStatus();
 		if (usacFlatA != null)
 			usacFlatA.CrtDoorState = Interior.DoorState.JammedOpen;
@@ -366,9 +366,9 @@ public class CargoBay : ExplicitInitBehaviour
 		if (usacFlatB != null)
 			usacFlatB.CrtDoorState = Interior.DoorState.Open;
 		if (controlA != null)
-			controlA.Limited = controlA.Limited & ~LimitedControl.NoCargoDrop;
+			controlA.Limited = controlA.Limited & ~LimitedControl.ForceStopByCargo;
 		if (controlB != null)
-			controlB.Limited = controlB.Limited & ~LimitedControl.NoCargoDrop;
+			controlB.Limited = controlB.Limited & ~LimitedControl.ForceStopByCargo;
 		// Restores Unplanned even if the bay was in CargoDirector mode before the transfer.
 		HandleTransfer = TransferMode.Unplanned;
 	}

@@ -598,7 +598,7 @@ public class CargoHook : ExplicitInitBehaviour
                 {
                     // if the item has a parachute, it must be inactive
                     Parachute chutes = other.GetComponent<Parachute>();
-                    if (chutes == null || chutes.CrtState == Parachute.ParachuteStateTypes.Inactive_FC)
+                    if (chutes == null || chutes.CrtState == Parachute.State.Idle)
                     {
                         // check controllable, so we don't capture limited controllables
                         Controllable link = other.GetComponent<Controllable>();

@@ -216,7 +216,7 @@ public class ChasePoint
 	}
 	
 	
-	public Vector3 Update(float dt, float speed, float deceleration, float centrifugalFactor)
+	public Vector3 Update(float dt, float speed, float deceleration, float centrifugalFactor = 1f)
 	{
 		if(path == null) return pathPivotAgent.position;
 		
@@ -573,7 +573,7 @@ public class ChasePoint
 			relLoc = 0f;
 		}
 		
-		return new SegProj(node.Value, pos, pos, relLoc);
+		return new SegProj(node.Value, pos, pos, relLoc, true); // the point lies on the segment
 	}
 	
 	public Vector3 GetNodesPositionAhead(ref float distAheadMin)

@@ -40,6 +40,11 @@ public enum FFParamType {
     ItemRearDevices,
     ItemBowFlap,
     ItemPlatformTrailer,
+    /// <summary>
+    /// Equals 89, the end of the vehicle items block (60 to 89): the vehicle items not handled
+    /// otherwise enable a child item of the vehicle.
+    /// </summary>
+    ItemArmoringEnd = ItemBackCover + 29,
 
     /// <summary>
     /// Equals 90; the following call and autopilot items run to 95.

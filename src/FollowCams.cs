@@ -1121,6 +1121,14 @@ public class FollowCams : MonoBehaviour
             Debug.LogWarning ("Remove Repos Particles");
     }
 
+    /// <summary>
+    /// Values of AddEventReceiver's pos1Repos2 argument.
+    /// </summary>
+    public static class FollowCamEventType
+    {
+        public const int MainMoved = 1; // camera-position receivers
+    }
+
     public Useful.EventReceivers AddEventReceiver (int pos1Repos2, GameObject receiver, string func)
     {
         // 1 picks the camera-position receivers; any other value picks the reposition receivers.

@@ -191,7 +191,7 @@ public class FuelStation : FuelSupplier
                 ///(v1.02) ensure that mass becomes correct on vehicle/cargo-bay owned rigidbody
                 del.PhysSystem.ResetRigidbodyParams();
             }
-            del.Limited &= ~LimitedControl.FuelSupplierLocked;
+            del.Limited &= ~LimitedControl.ForceStopByFuelSupply;
         }
         if (fuelReceiver != null)
         {
@@ -204,7 +204,7 @@ public class FuelStation : FuelSupplier
                     ///(v1.02) ensure that mass becomes correct on vehicle/cargo-bay owned rigidbody
                     del.PhysSystem.ResetRigidbodyParams();
                 }
-                del.Limited &= ~LimitedControl.FuelReceiverLocked;
+                del.Limited &= ~LimitedControl.ForceStopByFuelReceive;
             }
         }
 
@@ -314,7 +314,7 @@ public class FuelStation : FuelSupplier
         Controllable del = GetComponent<Controllable>();
         if (del != null)
         {
-            del.Limited |= LimitedControl.FuelSupplierLocked;
+            del.Limited |= LimitedControl.ForceStopByFuelSupply;
             if (del.PhysSystem.IsMechanical)
             {
                 // Both rigidbodies stay frozen for the whole transfer until
@@ -325,7 +325,7 @@ public class FuelStation : FuelSupplier
         del = fuelReceiver.GetComponent<Controllable>();
         if (del != null)
         {
-            del.Limited |= LimitedControl.FuelReceiverLocked;
+            del.Limited |= LimitedControl.ForceStopByFuelReceive;
             if (del.PhysSystem.IsMechanical)
             {
                 del.PhysSystem.OwnRigid.constraints = RigidbodyConstraints.FreezeAll;

@@ -393,11 +393,11 @@ public class Interior : ExplicitInitBehaviour, IDamageReceiver
     {
         Damageable.DamageType dmgType = dmgData.DamageType;
 
-        // Damage types from RemoveDoor0 up to, but not including, Full each stand for one door
-        // index.
-        if ((int)dmgType >= (int)Damageable.DamageType.RemoveDoor0 && (int)dmgType < (int)Damageable.DamageType.Full)
+        // Damage types from Door1 up to, but not including, AllDoors each stand for one door
+        // index (Door1 is index 0).
+        if ((int)dmgType >= (int)Damageable.DamageType.Door1 && (int)dmgType < (int)Damageable.DamageType.AllDoors)
         {
-            int idxDoorOp = (int)dmgType - (int)Damageable.DamageType.RemoveDoor0;
+            int idxDoorOp = (int)dmgType - (int)Damageable.DamageType.Door1;
             // Called with applyDamage false so the door removal does not send damage back again.
             DoorsOperations[idxDoorOp].RemoveEject(false, true);
         }
@@ -596,8 +596,8 @@ public class Interior : ExplicitInitBehaviour, IDamageReceiver
 
         private void SendOverSpeedWarning()
         {
-            interior.physSystem.SendWarningEventMessage(IsRamp ? WarningsDisplay.WarnType.RampClosingOverSpeed :
-                                                                 WarningsDisplay.WarnType.HatchClosingOverSpeed);
+            interior.physSystem.SendWarningEventMessage(IsRamp ? WarningsDisplay.WarnType.RampOverSpeed :
+                                                                 WarningsDisplay.WarnType.DoorOverSpeed);
         } // end SendOverSpeedWarning method
 
         private void EnableDisableButtonSprites(bool enable)
@@ -758,9 +758,9 @@ public class Interior : ExplicitInitBehaviour, IDamageReceiver
                 Damageable damageable = interior.GetComponent<Damageable>();
                 if (damageable != null)
                 {
-                    // Door indices map onto consecutive RemoveDoor damage types. This must match
-                    // the offset used in OnApplyDamageEffect.
-                    damageable.ApplyDamage(Damageable.DamageType.RemoveDoor0 + IdxOperation);
+                    // Door indices map onto consecutive Door damage types from Door1. This must
+                    // match the offset used in OnApplyDamageEffect.
+                    damageable.ApplyDamage(Damageable.DamageType.Door1 + IdxOperation);
                 }
                 else
                 {

@@ -167,7 +167,7 @@ public class MapDisplay : MonoBehaviour
                 if (mission.TypeOfMission == Mission.TypeGameplay.FreeFlight && runwayDirItem != null)
                 {
                     var landing = mission.GetCheckpointByType(Checkpoint.CheckType.Landing);
-                    if (landing != null && landing.IsCollected == Checkpoint.CollectState.No)
+                    if (landing != null && landing.IsCollected == Checkpoint.Collected.TBD)
                     {
                         runwayDirItem = new MapItemPathPoint(runwayDirItem.PathPoint, PrefabRunwayDir, ContainerMove);
                         items.Add(runwayDirItem);
@@ -715,7 +715,7 @@ public class MapDisplay : MonoBehaviour
         {
             if (cp.transform == transCP)
                 continue;
-            if (cp.IsCollected != Checkpoint.CollectState.No)
+            if (cp.IsCollected != Checkpoint.Collected.TBD)
                 continue;
             // Horizontal distance only. The moved checkpoint itself and collected checkpoints are
             // ignored.

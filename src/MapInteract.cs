@@ -291,7 +291,7 @@ public class MapInteract : MonoBehaviour
                 // Stops at the first uncollected checkpoint, or at the last index if every one is
                 // collected.
                 for (; crtIdxCP < numNoLand - 1; ++crtIdxCP)
-                    if (mission.AllCheckpoints[crtIdxCP].IsCollected == Checkpoint.CollectState.No)
+                    if (mission.AllCheckpoints[crtIdxCP].IsCollected == Checkpoint.Collected.TBD)
                         break;
                 PrevCrtPointBttn.isEnabled = crtIdxCP > 0;
                 NextCrtPointBttn.isEnabled = crtIdxCP < numNoLand - 1;

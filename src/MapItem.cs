@@ -155,7 +155,7 @@ public sealed class MapItemCheckpoint : MapItem
 
 	private bool UpdateVisibility() {
 		// A collected checkpoint returns false, even though its position was already updated.
-		if (Checkpoint.IsCollected != Checkpoint.CollectState.NotYetCollected)
+		if (Checkpoint.IsCollected != Checkpoint.Collected.TBD)
 			return false;
 
 		// maintain the 'IsVisibleNow' states of several objects in the map item (checkpoint, marker, other)

@@ -29,7 +29,7 @@ public class MenuAircraft : MenuBaseMain
 			Aircraft = crtMission.GetComponentOfMissionObject<AircraftPhysics>(id);
 			AircraftCamViews = Aircraft.GetComponent<CamViews>();
 			AircraftInterior = AircraftCamViews.Interior;
-			AircraftInterior.ChangeInnerObjectsVisibility(vis: true, 3);
+			AircraftInterior.ChangeInnerObjectsVisibility(visible: true, 3);
 			AircraftMat = Aircraft.GetComponent<MatIllumOcc>();
 			Aircraft.ShowcasedInViewer = true;
 			return Aircraft.gameObject.activeSelf;
@@ -162,11 +162,11 @@ public class MenuAircraft : MenuBaseMain
 			Interior.DoorState doorsStates = GetDoorsStates();
 			if (doorsStates == Interior.DoorState.Open)
 			{
-				Buttons[1].EnableDisableFrontSprites(isEnabled: true);
+				Buttons[1].EnableDisableFrontSprites(enable: true);
 			}
 			else if (doorsStates == Interior.DoorState.Closed)
 			{
-				Buttons[1].EnableDisableFrontSprites(isEnabled: false);
+				Buttons[1].EnableDisableFrontSprites(enable: false);
 			}
 			else
 			{
@@ -227,7 +227,7 @@ public class MenuAircraft : MenuBaseMain
 			if (i == idx)
 			{
 				aircraftData.Aircraft.gameObject.SetActive(value: true);
-				aircraftData.Button.EnableDisableFrontSprites(isEnabled: true);
+				aircraftData.Button.EnableDisableFrontSprites(enable: true);
 				Name.text = aircraftData.Name;
 				Description.text = aircraftData.Description;
 				Length.text = GetDistString(aircraftData.Aircraft.InfoLength);
@@ -241,14 +241,14 @@ public class MenuAircraft : MenuBaseMain
 				string[] liveries = missionsMng.FindVehiclePrep(aircraftData.Name).Liveries;
 				if (liveries.Length > 0)
 				{
-					buttonGeneric.EnableDisableButton(isEnabled: true);
+					buttonGeneric.EnableDisableButton(enable: true);
 					string crtLivery = aircraftData.AircraftMat.GetLiveryMaterial().name;
 					int num = Array.FindIndex(liveries, (string s) => s == crtLivery);
 					buttonGeneric.SetFrontTextValue(CommonMatManager.GetLiveryName(num, liveries.Length));
 				}
 				else
 				{
-					buttonGeneric.EnableDisableButton(isEnabled: false);
+					buttonGeneric.EnableDisableButton(enable: false);
 					buttonGeneric.SetFrontTextValue(string.Empty);
 				}
 				FollowCams cams = manager.Cams;
@@ -275,10 +275,10 @@ public class MenuAircraft : MenuBaseMain
 			{
 				aircraftData.Aircraft.gameObject.SetActive(value: false);
 			}
-			aircraftData.Button.EnableDisableFrontSprites(isEnabled: false);
+			aircraftData.Button.EnableDisableFrontSprites(enable: false);
 		}
 		// Switching aircraft always leaves the interior view off.
-		Buttons[2].EnableDisableFrontSprites(isEnabled: false);
+		Buttons[2].EnableDisableFrontSprites(enable: false);
 	}
 
 	private void SetVariableInfo(AircraftPhysics aircraft, bool refreshLndGearLabel = true)
@@ -316,9 +316,9 @@ public class MenuAircraft : MenuBaseMain
 		float num = distM * 3.28084f;
 		if (shortDist)
 		{
-			return $"{distM:F1} {Useful.GetDistanceUnitString(addSpace: true, Useful.UnitsStandard.Metric)}   {num:F1} {Useful.GetDistanceUnitString(addSpace: true, Useful.UnitsStandard.Aviation)}";
+			return $"{distM:F1} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Metric)}   {num:F1} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Aviation)}";
 		}
-		return $"{distM:F0} {Useful.GetDistanceUnitString(addSpace: true, Useful.UnitsStandard.Metric)}\n{num:F0} {Useful.GetDistanceUnitString(addSpace: true, Useful.UnitsStandard.Aviation)}";
+		return $"{distM:F0} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Metric)}\n{num:F0} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Aviation)}";
 	}
 
 	private string GetSpeedString(float speedMS)

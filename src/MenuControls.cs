@@ -1078,11 +1078,11 @@ public class MenuControls : MenuBase
 		var m = GetSteerInput();
 
 		// Ticking or unticking tilt keeps the current joystick mode. With no circular bit,
-		// unticking gives None.
+		// unticking gives the plain X-axis Joystick (no bits).
 		if ((m & Useful.MobileControlMethod.Circular) != 0)
 			m = val <= 0 ? Useful.MobileControlMethod.Circular : Useful.MobileControlMethod.TiltAndCircular;
 		else
-			m = val <= 0 ? Useful.MobileControlMethod.None : Useful.MobileControlMethod.Tilt;
+			m = val <= 0 ? Useful.MobileControlMethod.Joystick : Useful.MobileControlMethod.Tilt;
 
 		SetSteerInput(m);
 		OnSettingsChange();

@@ -427,7 +427,7 @@ public class MenuFreeFlight : MenuBaseMain
         }
 
         // IN-PERSON stuff
-        if (InPersonNote != null && missionsMng.CheckSavedUnlockStatus(missionsMng.InPersonUnlockId, false) >= ActionUnlock.Success)
+        if (InPersonNote != null && missionsMng.CheckSavedUnlockStatus(missionsMng.InPersonUnlockId, false) >= ActionUnlock.Unlocked)
         {
             Destroy(InPersonNote);
             InPersonNote = null;
@@ -786,7 +786,7 @@ public class MenuFreeFlight : MenuBaseMain
         var unlockItem = crtItemForUnlock as BaseItem;
         if (unlockItem != null)
         {
-            if (missionsMng.CheckSavedUnlockStatus(unlockItem.UnlockId, true) >= ActionUnlock.Success)
+            if (missionsMng.CheckSavedUnlockStatus(unlockItem.UnlockId, true) >= ActionUnlock.Unlocked)
             {
                 unlockItem.RemoveLock();
                 var callingMenuItem = unlockItem.Button.gameObject;
@@ -1110,7 +1110,7 @@ public class MenuFreeFlight : MenuBaseMain
                 int reward;
                 var depN = missionsMng.FindUnlock(locItem.UnlockId, out reward).DependOnId;
 
-                if (string.IsNullOrEmpty(depN) || missionsMng.FindUnlock(depN).LockStatus >= ActionUnlock.Success)
+                if (string.IsNullOrEmpty(depN) || missionsMng.FindUnlock(depN).LockStatus >= LockState.Unlocked)
                 {
                     uiManager.ShowMessageUnlock("START LOCATION", locItem.Name, reward);
                     crtItemForUnlock = locItem;

@@ -161,7 +161,9 @@ public class MissionsManager : MonoBehaviour
       un.Cost += MissionsManager.ValAditiva ;
     }
     SkipMissionFee += MissionsManager.ValAditiva ;
-    AddW(317692 + 69420) ;
+    // No wings are granted here: the balance reads zero until AdsSystem.OneTimeInit loads the saved
+    // funds (or DefaultStartFunds on a first run) through ResetInitialW.
+    valCurenta = valTotala = valCumparata = MissionsManager.ValAditiva ;
   }
 
   public void OneTimeInit()
@@ -280,13 +282,13 @@ public class MissionsManager : MonoBehaviour
                 Mission unlockableMission = FindMission (unlockableMissionCode, true) ;
                 if (null != unlockableMission) {
                   // A free-flight target is unlocked only if its reward was won. Other missions
-                  // change only from NotSet, so states already decoded from the save win.
+                  // change only from LockedAway (not set yet), so Locked/Unlocked states from the save win.
                   if (unlockableMission.TypeOfMission == Mission.TypeGameplay.FreeFlight) {
                     if (reward.IsWon) {
                       unlockableMission.LockStatus = LockState.Unlocked ;
                     }
                   }
-                  else if (unlockableMission.LockStatus == LockState.NotSet) {
+                  else if (unlockableMission.LockStatus == LockState.LockedAway) {
                     unlockableMission.LockStatus = (unlockableMission.UnlockCost > 0) ? LockState.Locked : LockState.Unlocked ;
                   }
                 }
@@ -317,7 +319,7 @@ public class MissionsManager : MonoBehaviour
     // 1 = locked, 2 = unlocked, 3 = already passed, 4 = skip and unlock
     int toReturn = -1 ;
     switch (mission.LockStatus) {
-    case LockState.NotSet :
+    case LockState.LockedAway :
       mission.LockStatus = (mission.UnlockCost > 0) ? LockState.Locked : LockState.Unlocked ;
       toReturn = (mission.UnlockCost > 0) ? 1 : 2 ;
       break ;
@@ -370,7 +372,7 @@ public class MissionsManager : MonoBehaviour
                 foreach (string unlockableMissionCode in missionsWereUnclocked) {
                   Mission unlockableMission = FindMission(unlockableMissionCode, true) ;
                   if (unlockableMission != null) {
-                    // The nested call passes 2, so only a NotSet mission changes state here.
+                    // The nested call passes 2, so only a LockedAway mission changes state here.
                     // Locked and already unlocked missions are left as they are, and this call
                     // does not save.
                     ChangeMissionLockStatus (unlockableMission, 2) ;
@@ -410,7 +412,7 @@ public class MissionsManager : MonoBehaviour
   }
 
   /// <summary>
-  /// An id with no matching unlock reports Unlocked. With useCost false, a NotSet or Locked unlock
+  /// An id with no matching unlock reports Unlocked. With useCost false, a LockedAway or Locked unlock
   /// opens for free, because cost is 0.
   /// </summary>
   public ActionUnlock ChangeUnlockStatus(string unlockId, bool useCost = true)
@@ -421,7 +423,7 @@ public class MissionsManager : MonoBehaviour
     LockState status = unlock.LockStatus ;
     int cost = useCost ? DecodeExternalW(unlock.Cost) : 0;
 
-    if (status == LockState.NotSet) {
+    if (status == LockState.LockedAway) {
       if (cost > 0) {
         unlock.LockStatus = LockState.Locked ;
         return ActionUnlock.LockedFromAway ;
@@ -581,6 +583,8 @@ public class MissionsManager : MonoBehaviour
   /// they keep.
   /// </summary>
   private static string[] ProgressInfoStrings = new string[3] ;
+  // MissionOver while the mission runs (1 success, -1 failure once over)
+  public const int MissionContinues = 0 ;
   public int MissionOver { get; private set; }
   public float TimerMission { get; private set; }
   public int NumCheckpointsReached { get; private set; }
@@ -794,7 +798,7 @@ public class MissionsManager : MonoBehaviour
       mission.CrtControllable.DisableOnMissionEnded() ;
       panelGame.EnableDisableGameUI (uiMode) ;
       panelGame.MsgDisplay.ShowMessage (title, msg) ;
-      if (playSound) { panelGame.WarnDisplay.OnDisplayWarning ((success) ? WarningsDisplay.WarnType.LevelComplete : WarningsDisplay.WarnType.LevelFailed) ; }
+      if (playSound) { panelGame.WarnDisplay.OnDisplayWarning ((success) ? WarningsDisplay.WarnType.Success : WarningsDisplay.WarnType.Failure) ; }
     }
     else { UIMng.OnPause() ; }
   }

@@ -164,7 +164,7 @@ public class ModBasicTraining : ModTraining {
     void OnEnablePitchControl()
     {
         Useful.CalibrateTiltControl();
-        userInput.Limited = LimitedControl.LockYaw;
+        userInput.Limited = LimitedControl.NoYaw;
         
         if(sensitivitySlider != null)
         {
@@ -179,7 +179,7 @@ public class ModBasicTraining : ModTraining {
 
     void OnEnableRollControl()
     {
-        userInput.Limited = LimitedControl.Pitch;
+        userInput.Limited = LimitedControl.NoPitch;
     }
 
     void OnEnableYawControl()
@@ -189,7 +189,7 @@ public class ModBasicTraining : ModTraining {
 
     void OnEnableFullControl()
     {
-        userInput.Limited = LimitedControl.None; // enables Roll Pitch and Yaw
+        userInput.Limited = LimitedControl.Unlimited; // enables Roll Pitch and Yaw
     }
 
     void OnDisableAllControls()

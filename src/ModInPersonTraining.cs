@@ -42,7 +42,7 @@ public class ModInPersonTraining : ModTraining
                 MissionsManager missionsMng = mission.MissionsMng;
                 // In mode 2, a player who already unlocked this step has the listed tutorial boxes
                 // forced past.
-                if (missionsMng.CheckSavedUnlockStatus(missionsMng.InPersonUnlockId) == ActionUnlock.Unlocked)
+                if (missionsMng.CheckSavedUnlockStatus(missionsMng.InPersonUnlockId, false) == ActionUnlock.Unlocked)
                 {
                     for (int i = 2; i < ids.Length; i++)
                     {

@@ -52,7 +52,7 @@ public class ModStallTraining : ModMission
         Mission.MsParam param = mo.Params[idxModParam];
         List<string> lines = param.SplitMultilineValues();
         string[] entries = param.SplitValues(lines[0]);
-        SpeedModifyPosStallCP = Useful.TryParseFloat(entries[0]) * Useful.KmhToMs;
+        SpeedModifyPosStallCP = Useful.TryParseFloat(entries[0]) * Useful.KMHtoMS;
         // Presumably sets the starting speed the aircraft is driven toward.
         aircraft.SetWantedSpeed(Useful.TryParseFloat(entries[1]), 0.02f);
 

@@ -127,13 +127,13 @@ public class ModTaxiTakeoffTraining : ModTraining
     private void OnAlignedWithRunway()
     {
         gamePanel.ChangeCamera(CamPivot.Flavour.Forward_Attached);
-        ((AircraftUserInput)mission.CrtControllable).Limited = LimitedControl.Pitch | LimitedControl.Roll | LimitedControl.Yaw;
+        ((AircraftUserInput)mission.CrtControllable).Limited = LimitedControl.NoPitch | LimitedControl.NoRoll | LimitedControl.NoYaw;
     }
 
     private void OnStartTakeoff()
     {
         Useful.CalibrateTiltControl();
-        ((AircraftUserInput)mission.CrtControllable).Limited = LimitedControl.None;
+        ((AircraftUserInput)mission.CrtControllable).Limited = LimitedControl.Unlimited;
     }
 
     private void OnLiftOff()

@@ -418,7 +418,7 @@ public class ModuleAircraftCtrlsUI : ModuleGameUI
 
             // Auto brakes annunciator...
             AircraftPhysics.ModeAutoBrakes abMode = aircraft.AutoBrakesMode;
-            if (abMode == AircraftPhysics.ModeAutoBrakes.Off)
+            if (abMode == AircraftPhysics.ModeAutoBrakes.None)
             {
                 AutoBrakesLight.enabled = false;
             }

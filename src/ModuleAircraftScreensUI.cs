@@ -44,8 +44,8 @@ public class ModuleAircraftScreensUI : ModuleGameUI
 
     private void OnViewDamageEffect(Damageable.DamageData dmgData)
     {
-        // Ignore and OutRunway damage never update the damage page.
-        if (dmgData.DamageType != Damageable.DamageType.Ignore &&
+        // None and OutRunway damage never update the damage page.
+        if (dmgData.DamageType != Damageable.DamageType.None &&
             dmgData.DamageType != Damageable.DamageType.OutRunway)
         {
             ScreenDMG dmgScreen = ScreensDisplay.FindScreen<ScreenDMG>();
@@ -54,7 +54,7 @@ public class ModuleAircraftScreensUI : ModuleGameUI
                 dmgScreen.SetViewOfDamage(dmgData);
 
                 // Also switch to that screen for a moment if damaged...
-                if (dmgData.WarnType != Damageable.WarnType.Ignore)
+                if (dmgData.WarnType != WarningsDisplay.WarnType.None)
                 {
                     // Shows the damage page for 3 seconds when the hit carries a warning.
                     ScreensDisplay.SwitchToScreen<ScreenDMG>(3f);

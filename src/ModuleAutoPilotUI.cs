@@ -532,7 +532,7 @@ public class ModuleAutoPilotUI: ModuleGameUI
 				crtDelta -= (numIncrements * dragDelta);
 			}
 		}
-		else if(dragData.Flag == AxSimpleDrag.DragFlag.Click)
+		else if(dragData.Flag == AxSimpleDrag.DragFlag.EndedBrief)
 			crtDelta = 0;
 
 		return numIncrements;

@@ -61,8 +61,8 @@ public class ModuleCommonUI: ModuleGameUI
 
 	private void OnViewDamageEffect(Damageable.DamageData dmgData)
 	{
-		// Impact and runway-exit damage never change the damage screen.
-		if((dmgData.DamageType != Damageable.DamageType.Impact) &&
+		// No-damage and runway-exit damage never change the damage screen.
+		if((dmgData.DamageType != Damageable.DamageType.None) &&
 		   (dmgData.DamageType != Damageable.DamageType.OutRunway))
 		{
 			ScreenDMG dmgScreen = ScreensDisplay.FindScreen<ScreenDMG>();
@@ -71,7 +71,7 @@ public class ModuleCommonUI: ModuleGameUI
 			{
 				dmgScreen.SetViewOfDamage(dmgData);
 
-				if(dmgData.WarnType != Damageable.WarnType.None)
+				if(dmgData.WarnType != WarningsDisplay.WarnType.None)
 					ScreensDisplay.SwitchToScreen<ScreenDMG>(3f);
 			}
 		}

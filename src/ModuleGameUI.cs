@@ -64,8 +64,12 @@ public abstract class ModuleGameUI: MonoBehaviour
 	/// Performs transition to the slected mechanism. This also enforces some camera policies.
 	/// </summary>
 	/// <param name="uiMechanism"></param>
-	public void SetCurrentUIMechanism(PanelGame.UIMechanism uiMechanism, bool useSpecialCamViews=false)
+	public void SetCurrentUIMechanism(PanelGame.UIMechanism uiMechanism, bool useSpecialCamViews=false, bool refreshIfSame=true)
 	{
+		// With refreshIfSame false, a mechanism that is already current keeps its cam views.
+		if (!refreshIfSame && IsCurrentUIMechanism(uiMechanism))
+			return;
+
 		gamePanel.SetCurrentUIMechanism(uiMechanism, useSpecialCamViews);
 	}
 

@@ -198,9 +198,9 @@ public class ModuleVehicleUI : ModuleGameUI
             bay = coupling.Trailer.GetComponent<CargoBay>();
         }
 
-        // Transfer methods from DoubleManGame upward only show the button when the cargo director
+        // Transfer modes from CargoDirector upward only show the button when the cargo director
         // asks for it.
-        bool show = bay != null && (bay.HandleTransfer < CargoBay.HandleTransferMethod.DoubleManGame || activateForCargoDirector);
+        bool show = bay != null && (bay.HandleTransfer < CargoBay.TransferMode.CargoDirector || activateForCargoDirector);
         CargoTransferButton.gameObject.SetActive(show);
         CargoTransferButton.target = bay == null ? null : bay.gameObject;
         if (show)

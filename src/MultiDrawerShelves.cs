@@ -196,12 +196,12 @@ public class MultiDrawerShelves : MonoBehaviour
         {
             crtShelf.Drawer.OnExtendRetract();
 
-            // Every other active shelf gets ExtendRetract when one shelf's drawer is toggled.
+            // Every other active shelf is retracted when one shelf's drawer is toggled.
             foreach (ShelfData shelf in Shelves)
             {
                 if (shelf != crtShelf && shelf.IsActive)
                 {
-                    shelf.Drawer.ExtendRetract();
+                    shelf.Drawer.ExtendRetract(false);
                 }
             }
         }

@@ -408,7 +408,10 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 			}
 		}
 
-		public Color CurrentColor(bool isOn, ObjectLights.FlashSequence[] flashes)
+		/// <summary>
+		/// Without flashes (trailer bulbs) a bulb simply follows isOn.
+		/// </summary>
+		public Color CurrentColor(bool isOn, ObjectLights.FlashSequence[] flashes = null)
 		{
 			if (isOn)
 			{
@@ -416,7 +419,7 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 				{
 					isOn = false;
 				}
-				else if (this.IdxFlashSequence >= 0)
+				else if (this.IdxFlashSequence >= 0 && flashes != null)
 				{
 					isOn = flashes[this.IdxFlashSequence].IsOn;
 				}

@@ -92,7 +92,7 @@ public abstract class PanelGame : MenuBase
 	public Transform[] AnchoredBottomItems;
 	
 	[Space(5)]
-	public Color ColorNormal = Useful.colorBlue;
+	public Color ColorNormal = Color.blue;
 	public Color ColorSelected = Color.white;
 	public Color ColorWarning = Color.red;
 	

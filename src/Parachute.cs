@@ -306,7 +306,7 @@ public abstract class PhysSystem : ExplicitInitBehaviour
 	{
 		get
 		{
-			return (this.TypeSystem & (PhysTypeSystem.Manned | PhysTypeSystem.Robot | PhysTypeSystem.Vehicle | PhysTypeSystem.Key)) != 0;
+			return (this.TypeSystem & PhysTypeSystem.AllMechanical) != 0;
 		}
 	}
 

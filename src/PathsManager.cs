@@ -419,10 +419,10 @@ public class PathsManager : MonoBehaviour
 				if (dot <= 0f)
 				{
 					// Add end point to path and break
-					Vector2 prevPoint = planarPath[planarPath.Count - 2];
+					Vector2 prevPlanarPoint = planarPath[planarPath.Count - 2];
 					Vector2 prevForward = planarPath[planarPath.Count - 1];
-					float fac = Mathf.Clamp01(prevDot / Vector2.Distance(prevPoint, planarPos));
-					planarPath.Add(Vector2.Lerp(prevPoint, planarPos, fac));
+					float fac = Mathf.Clamp01(prevDot / Vector2.Distance(prevPlanarPoint, planarPos));
+					planarPath.Add(Vector2.Lerp(prevPlanarPoint, planarPos, fac));
 					planarPath.Add(Vector2.Lerp(prevForward, planarForward, fac).normalized);
 					break;
 				}

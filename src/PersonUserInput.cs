@@ -215,7 +215,7 @@ public class PersonUserInput : Controllable
 			tilt = Mathf.Clamp(Mathf.Lerp(tilt, idleTilt + rawValues.w, 0.1f), -1.2f, 1.2f);
 			if (subState == SubState.Parachute)
 			{
-				if (Parachute.CrtState >= Parachute.StatePhys.Opening)
+				if (Parachute.CrtState >= Parachute.State.Deploying)
 				{
 					camRightPara.AddDataPoint(transform.right, 5);
 					Vector3 planarRightPara = camRightPara.CrtAverage;

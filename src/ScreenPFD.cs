@@ -384,8 +384,8 @@ public class ScreenPFD : ScreenCockpit {
     /// </summary>
     private void UpdateGyroDisplay() {
         // convert to degrees
-        float crtPitchAng = -aircraft.PitchAngle * Useful.RadToDegree;
-        float crtRollAng = aircraft.RollAngle * Useful.RadToDegree;
+        float crtPitchAng = -aircraft.PitchAngle * Mathf.Rad2Deg;
+        float crtRollAng = aircraft.RollAngle * Mathf.Rad2Deg;
 
 		float sign = Mathf.Sign(crtPitchAng);                     // e.g. -1
 		// Remainder taken on the absolute value and signed back, so negative pitch wraps

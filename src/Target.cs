@@ -75,7 +75,7 @@ public sealed class Target
 			targetObj.Radius = 2f;
 			Debug.LogWarningFormat("Target object {0} has no bounds", objTarget.name);
 		}
-		targetObj.MaxSpeed = maxSpeedKmh * Useful.ConvKmhToMps;
+		targetObj.MaxSpeed = maxSpeedKmh * Useful.KMHtoMS;
 		
 		return targetObj;
 	}

@@ -114,10 +114,10 @@ public sealed class TiltWingPhysics : VTOLPhysics {
 		base.ExplicitInit();
 
 		// convert km/h to m/s
-		BladesMaxExtUntilSpeed *= Useful.KmHourToMetersSecond;
+		BladesMaxExtUntilSpeed *= Useful.KMHtoMS;
 		// Both speeds are stored in m/s from here on, so the inspector values are in km/h only
 		// before init.
-		BladesFullyRetractAtSpeed *= Useful.KmHourToMetersSecond;
+		BladesFullyRetractAtSpeed *= Useful.KMHtoMS;
 
 		// ---
 		ratioThrustAcc = MaxThrustAccFull / MaxThrustAcc;

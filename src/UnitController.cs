@@ -1,9 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Allows for limited control from the player
+/// Allows for limited control from the player. Flags; the numbers are kept as saved, ushort since
+/// the flags above 128 were added (the byte had no free bit left).
 /// </summary>
-public enum LimitedControl : byte {
+public enum LimitedControl : ushort {
     Unlimited = 0,
     NoRoll = 1,
     NoPitch = 2,
@@ -12,15 +13,37 @@ public enum LimitedControl : byte {
     /// Combines NoPitch and NoYaw to 6, leaving only roll.
     /// </summary>
     RollOnly = 2 + 4,
+    /// <summary>
+    /// Combines NoRoll and NoPitch to 3, leaving only yaw.
+    /// </summary>
+    RollPitch = 1 + 2,
+    /// <summary>
+    /// NoRoll, NoPitch and NoYaw, 7: no flight control is left to the player.
+    /// </summary>
+    All = 1 + 2 + 4,
+    /// <summary>
+    /// The aircraft keeps itself level without the player: the same 7 as All.
+    /// </summary>
+    FlyByWire = 1 + 2 + 4,
     ForcePitchUp = 8,
     ForcePitchDown = 16,
     ForceStopByCargo = 32,
     ForceStopByFuelReceive = 64,
     ForceStopByFuelSupply = 128, // to activate control limitations
     /// <summary>
-    /// Sum of the three stop bits, 224; 128 is the highest bit a byte holds.
+    /// Sum of the three stop bits, 224.
     /// </summary>
     ForceStop = 32 + 64 + 128,      // when both operations are activated together
+    /// <summary>
+    /// Cannot be hooked by a helicopter or drone cargo hook (Controllable.ControlLimitations).
+    /// </summary>
+    HeliDroneRP = 256,
+    /// <summary>
+    /// Vehicle throttle limits (Controllable.Limits); any of them holds the vehicle's brakes.
+    /// </summary>
+    ThrottleOnMax = 512,
+    ThrottleOnMin = 1024,
+    ThrottleSteadyGear = 2048,
 }
 
 /// <summary>

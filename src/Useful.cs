@@ -1046,10 +1046,21 @@ public static class Useful {
 		return targetPos;
 	}
 	// ------------------------------------------------------------ events STUFF
+	// Values of FollowCams.AddEventReceiver's pos1Repos2 argument.
+	public static class EventReceiverMessage
+	{
+		public const int WOR = 2; // world repositioned
+	}
 	// EVENT
 	[Serializable]
 	public struct EventReceivers
 	{
+		// Values sent to door-state receivers (read as cam1Doors2).
+		public enum EventType
+		{
+			CockpitCanopyChanged = 1,
+			DoorsChanged = 2
+		}
 		public GameObject ReceiverObject;
 		// *** if the field is inactive, no event is send, and no receiver object is found
 		public string CallbackFunction;
@@ -1062,7 +1073,7 @@ public static class Useful {
 			CallbackFunction = function;
 		}
 		// *** UTILITY
-		public void SendMessage(object value, GameObject senderObject = null)
+		public void SendMessage(object value = null, GameObject senderObject = null)
 		{
 			// directly send messages
 			if (IsInactive)

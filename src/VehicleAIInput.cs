@@ -41,14 +41,14 @@ public class VehicleAIInput : MonoBehaviour
         for (int i = SpeedDecel.Length - 1; i >= 0; i--)
         {
             Vector2 sd = SpeedDecel[i];
-            sd.x *= Useful.KPHtoMPS;
+            sd.x *= Useful.KMHtoMS;
             SpeedDecel[i] = sd;
         }
 
         // Entry 0 is the reference: its speed is the lower bound and its distance the minimum
         // look-ahead for the other entries.
         Vector3 set = TurnRadSpeedDist[0];
-        set.y *= Useful.KPHtoMPS;
+        set.y *= Useful.KMHtoMS;
         float crtSpeed = set.y;
         minDistAhead = set.z;
         TurnRadSpeedDist[0] = set;
@@ -59,7 +59,7 @@ public class VehicleAIInput : MonoBehaviour
         for (int i = TurnRadSpeedDist.Length - 1; i > 0; i--)
         {
             float r = TurnRadSpeedDist[i].x;
-            float s = TurnRadSpeedDist[i].y * Useful.KPHtoMPS;
+            float s = TurnRadSpeedDist[i].y * Useful.KMHtoMS;
             if (s < crtSpeed)
                 s = Mathf.Max(crtSpeed, Mathf.Sqrt(r * vehiclePhys.LimitCentrifugalAcceleration));
 

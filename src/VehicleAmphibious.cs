@@ -88,9 +88,9 @@ public class VehicleAmphibious : VehicleFloatable
         for (int i = WaterDevices.Length - 1; i >= 0; i--)
         {
             Floatable.WaterDevice wd = WaterDevices[i];
-            // Relies on rudder types ordering first in WaterDevices and at or below RearRudder in
-            // the enum.
-            if (wd.DeviceType <= Floatable.WaterDeviceType.RearRudder)    // after RearRudder devices are props 
+            // Relies on the steered types (Rudder, Thruster) being last in WaterDevices and before
+            // Propeller in the enum.
+            if (wd.DeviceType < Floatable.WaterDeviceType.Propeller)    // from Propeller on, devices are props
             {
                 if (!wd.Deactivated)
                     wd.Trans.localEulerAngles = new Vector3(0f, crtRudderAngle, 0f);

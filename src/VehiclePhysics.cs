@@ -357,7 +357,7 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver {
 	}
 
 	void Start () {
-		evReceiverCamPos = Useful.UseFollowCams.AddEventReceiver(PositionConstraint.FuncCall.OnCameraPosChanged, gameObject,
+		evReceiverCamPos = Useful.UseFollowCams.AddEventReceiver(FollowCams.FollowCamEventType.MainMoved, gameObject,
 														   "MaintainPosOnMainCamMoved");
 
 		engineSoundSource = Useful.AddSoundEffect(gameObject, EngineClip, true, 0.0f, 1.0f, false, -99.0f, 0.0f,
@@ -374,7 +374,7 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver {
 	}
 
 	void OnDestroy () {
-		Useful.UseFollowCams.RemoveEventReceiver(PositionConstraint.FuncCall.OnCameraPosChanged, evReceiverCamPos);
+		Useful.UseFollowCams.RemoveEventReceiver(FollowCams.FollowCamEventType.MainMoved, evReceiverCamPos);
 
 		Useful.RemoveSoundSource(engineSoundSource, null);
 
@@ -893,8 +893,8 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver {
 		// -----------
 		else if ( dmgTypeTmp != Damageable.DamageType.None ) {
 			// ---- Restrict wheels from affecting the rigidbody, because the wheel's wreck models separate.
-			if ( (dmgData.HPRemaining <= 0.0f) || ((dmgTypeTmp >= Damageable.DamageType.Radius) &&
-												  dmgTypeTmp < Damageable.DamageType.MinFastRotatingLocalized) ) {
+			if ( (dmgData.HPRemaining <= 0.0f) || ((dmgTypeTmp >= Damageable.DamageType.Wheel01) &&
+												  dmgTypeTmp <= Damageable.DamageType.AllWheels) ) {
 				IsMostlyDestroyed = true;
 				CrtEngineState = EngineState.DEFECTIVE;
 

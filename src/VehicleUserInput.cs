@@ -97,7 +97,7 @@ public class VehicleUserInput : Controllable
 	
 	void FixedUpdate ()
 	{
-		if (state == ControlStatus.Inactive || state == ControlStatus.NoPhysicsUpdate || state == ControlStatus.ExternalInput)
+		if (state == ControlStatus.Paused || state == ControlStatus.NoPhysicsUpdate || state == ControlStatus.ExternalInput)
 			return;
 
 		float deltaTime = Time.fixedDeltaTime; 
@@ -160,9 +160,9 @@ public class VehicleUserInput : Controllable
 			vehiclePhys.Move(deltaTime, steer, throttle, brakes);
 		} else {
 			var absSpeed = vehiclePhys.CrtAbsSpeedFromWheels;
-			// A tracked vehicle still above 2 speed units coasts with brakes rising from 0 at 10
+			// A vehicle still mobile above 2 speed units coasts with brakes rising from 0 at 10
 			// to 1 at 2 before movement is disabled.
-			if (absSpeed > 2.0f && vehiclePhys.Mobility == IVehicleMobility.MobilityType.Tracked)
+			if (absSpeed > 2.0f && vehiclePhys.Mobility == PhysSystem.MobilityState.Mobile)
 				vehiclePhys.Move(deltaTime, 0.0f, 0.0f, Mathf.InverseLerp(10.0f, 2.0f, absSpeed));
 			else {
 				vehiclePhys.EnableDisableMovement(false, deltaTime);

@@ -1,0 +1,136 @@
+// CamViews: the set of camera pivots of one aircraft, vehicle or person, which FollowCams switches through.
+using UnityEngine;
+
+public class CamViews : MonoBehaviour
+{
+    /// <summary>
+    /// In switching order; when left empty, the CamPivots of the children in hierarchy order.
+    /// </summary>
+    [SerializeField]
+    private CamPivot[] pivots;
+
+    /// <summary>
+    /// Shown only while seated here (with the near camera on).
+    /// </summary>
+    public GameObject[] NearObjects;
+
+    /// <summary>
+    /// Seats close to walls or glass: a seated view uses a smaller near clip plane.
+    /// </summary>
+    public bool IsSeatingCloseToEnv;
+
+    private PhysSystem physSystem;
+    private Interior interior;
+    private bool interiorLookedUp;
+    private bool interiorShownByCam;
+
+    public CamPivot[] Pivots
+    {
+        get
+        {
+            if (pivots == null || pivots.Length == 0)
+                pivots = GetComponentsInChildren<CamPivot>(true);
+            return pivots;
+        }
+    }
+
+    public PhysSystem PhysSystem
+    {
+        get
+        {
+            if (physSystem == null)
+                physSystem = GetComponent<PhysSystem>();
+            return physSystem;
+        }
+    }
+
+    /// <summary>
+    /// Null when the object has no interior.
+    /// </summary>
+    public Interior Interior
+    {
+        get
+        {
+            if (!interiorLookedUp)
+            {
+                interior = GetComponent<Interior>();
+                interiorLookedUp = true;
+            }
+            return interior;
+        }
+    }
+
+    public void ChangeNearObjects(bool show)
+    {
+        foreach (GameObject nearObj in NearObjects)
+        {
+            nearObj.SetActive(show);
+        }
+    }
+
+    public CamPivot FindCamPivotByFlavour(CamPivot.Flavour flavour)
+    {
+        foreach (CamPivot pivot in Pivots)
+        {
+            if (pivot.Flavo == flavour)
+                return pivot;
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Position of the pivot among the pivots of the group, or -1.
+    /// </summary>
+    public int FindCamPivotIdxInGroup(CamPivot.Flavour flavour, CamPivot.Grouping group)
+    {
+        int idx = 0;
+        foreach (CamPivot pivot in Pivots)
+        {
+            if (group == CamPivot.Grouping.Any || pivot.Group == group)
+            {
+                if (pivot.Flavo == flavour)
+                    return idx;
+                idx++;
+            }
+        }
+        return -1;
+    }
+
+    public int GetNumPivotsFromGroup(CamPivot.Grouping group)
+    {
+        int num = 0;
+        foreach (CamPivot pivot in Pivots)
+        {
+            if (group == CamPivot.Grouping.Any || pivot.Group == group)
+                num++;
+        }
+        return num;
+    }
+
+    /// <summary>
+    /// Called by FollowCams once nextPivot is current: the interior is shown by the camera only
+    /// from an interior view (its receivers then redo the sound damping).
+    /// </summary>
+    public void PrepareSwitchToNewCamPivot(CamPivot nextPivot, CamPivot oldPivot, FollowCams cams)
+    {
+        bool inside = nextPivot.Categ == CamPivot.Category.Interior;
+        if (inside || interiorShownByCam)
+            ShowInteriorByCam(inside);
+    }
+
+    /// <summary>
+    /// Called by FollowCams when it leaves these views for another object's.
+    /// </summary>
+    public void UnloadCamViews(FollowCams cams)
+    {
+        if (interiorShownByCam)
+            ShowInteriorByCam(false);
+    }
+
+    private void ShowInteriorByCam(bool show)
+    {
+        interiorShownByCam = show;
+        if (Interior != null)
+            Interior.ChangeInnerObjectsVisibility(show, 1);
+    }
+}

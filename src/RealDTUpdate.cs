@@ -1,0 +1,24 @@
+// RealDTUpdate: on the main camera, measures the real frame time (ignoring Time.timeScale) that Useful.RealDT reads.
+using UnityEngine;
+
+public class RealDTUpdate : MonoBehaviour
+{
+    float lastRealTime;
+
+    /// <summary>
+    /// Real seconds between the last two frames.
+    /// </summary>
+    public float RealDT { get; private set; }
+
+    void Awake()
+    {
+        lastRealTime = Time.realtimeSinceStartup;
+    }
+
+    void Update()
+    {
+        float now = Time.realtimeSinceStartup;
+        RealDT = now - lastRealTime;
+        lastRealTime = now;
+    }
+}

@@ -1,0 +1,74 @@
+// Stands in for the Unity Ads plug-in's Advertisement: a network that, once initialised, always has
+// an ad ready and reports each shown ad as finished.
+// Stand-in only: SetNextResult and Reset let a test steer the network.
+using System.Collections.Generic;
+
+namespace UnityEngine.Advertisements
+{
+    public static class Advertisement
+    {
+        private static bool initialized;
+        private static ShowResult? nextResult;
+        private static readonly Dictionary<string, MetaData> metaData = new Dictionary<string, MetaData>();
+
+        public static bool isSupported { get { return true; } }
+
+        public static bool isInitialized { get { return initialized; } }
+
+        public static void Initialize(string gameId)
+        {
+            initialized = true;
+        }
+
+        public static bool IsReady(string placementId)
+        {
+            return initialized;
+        }
+
+        /// <summary>
+        /// Shows an ad and reports its result to the options' callback: Finished, Failed when the
+        /// network is not initialised, or the result a test asked for.
+        /// </summary>
+        public static void Show(string placementId, ShowOptions showOptions)
+        {
+            ShowResult result = ShowResult.Failed;
+            if (initialized)
+                result = nextResult ?? ShowResult.Finished;
+            nextResult = null;
+            if (showOptions != null && showOptions.resultCallback != null)
+                showOptions.resultCallback(result);
+        }
+
+        public static void SetMetaData(MetaData metaData)
+        {
+            Advertisement.metaData[metaData.category] = metaData;
+        }
+
+        /// <summary>
+        /// Stand-in only: the metadata last set for a category (e.g. "gdpr"), or null.
+        /// </summary>
+        public static MetaData GetMetaData(string category)
+        {
+            MetaData data;
+            return metaData.TryGetValue(category, out data) ? data : null;
+        }
+
+        /// <summary>
+        /// Stand-in only: the next ad shown ends with this result (Skipped or Failed).
+        /// </summary>
+        public static void SetNextResult(ShowResult result)
+        {
+            nextResult = result;
+        }
+
+        /// <summary>
+        /// Stand-in only: back to an uninitialised network with no metadata.
+        /// </summary>
+        public static void Reset()
+        {
+            initialized = false;
+            nextResult = null;
+            metaData.Clear();
+        }
+    }
+}

@@ -1,0 +1,55 @@
+// Stands in for the Unity engine's immediate-mode GUI: color, Box and Button. Nothing is drawn; a click
+// set with GUI.SetClick (a stand-in control, GUI coordinates: y down from the top) makes the first
+// GUI.Button whose rect holds it answer true once, in the OnGUI pass of the next frame.
+namespace UnityEngine
+{
+    public static class GUI
+    {
+        static bool s_HasPendingClick;
+        static Vector2 s_PendingClick;
+        static bool s_HasClick;
+        static Vector2 s_Click;
+
+        public static Color color { get; set; } = Color.white;
+
+        // A box takes no clicks, and nothing is drawn without a screen.
+        public static void Box(Rect position, string text)
+        {
+        }
+
+        public static bool Button(Rect position, string text)
+        {
+            if (s_HasClick && position.Contains(s_Click))
+            {
+                s_HasClick = false;
+                return true;
+            }
+            return false;
+        }
+
+        public static void SetClick(Vector2 guiPoint)
+        {
+            s_PendingClick = guiPoint;
+            s_HasPendingClick = true;
+        }
+
+        internal static void BeginPass()
+        {
+            s_HasClick = s_HasPendingClick;
+            s_Click = s_PendingClick;
+            s_HasPendingClick = false;
+        }
+
+        internal static void EndPass()
+        {
+            s_HasClick = false;
+        }
+
+        internal static void Reset()
+        {
+            s_HasPendingClick = false;
+            s_HasClick = false;
+            color = Color.white;
+        }
+    }
+}
