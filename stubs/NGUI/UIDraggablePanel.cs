@@ -96,7 +96,7 @@ public class UIDraggablePanel : MonoBehaviour
     /// <summary>
     /// Moves the contents by an offset in the panel's space; the clip rectangle stays where it is.
     /// </summary>
-    public void MoveRelative(Vector3 relative)
+    internal void MoveRelative(Vector3 relative)
     {
         transform.localPosition += transform.localRotation * Vector3.Scale(relative, transform.localScale);
         UIPanel p = panel;
@@ -112,7 +112,7 @@ public class UIDraggablePanel : MonoBehaviour
     /// <summary>
     /// Drags the contents by a screen delta of the current touch, along the drag axes.
     /// </summary>
-    public void Drag(Vector2 delta)
+    internal void Drag(Vector2 delta)
     {
         Camera cam = UICamera.currentCamera;
         if (cam == null || UICamera.currentTouch == null)
@@ -133,7 +133,7 @@ public class UIDraggablePanel : MonoBehaviour
     /// <summary>
     /// A drag has ended: the contents go back inside the clip rectangle.
     /// </summary>
-    public void Release()
+    internal void Release()
     {
         if (restrictWithinPanel)
             RestrictWithinBounds(false);

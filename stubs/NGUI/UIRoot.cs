@@ -1,4 +1,4 @@
-// Stands in for NGUI's UIRoot: the top of a UI, scaled so that one unit is one pixel of the active height.
+// Stands in for NGUI's UIRoot: the top of a UI; it scales the pixel-sized widgets so the active height spans two units.
 using UnityEngine;
 
 public class UIRoot : MonoBehaviour

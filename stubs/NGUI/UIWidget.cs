@@ -35,7 +35,7 @@ public abstract class UIWidget : MonoBehaviour
     /// <summary>
     /// Where the pivot lies inside the widget: x 0 left, 1 right; y 0 bottom, 1 top.
     /// </summary>
-    public Vector2 pivotOffset
+    internal Vector2 pivotOffset
     {
         get
         {

@@ -13,6 +13,8 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         EngineLoop.Reset();
+        GoogleMobileAds.Api.MobileAds.Reset();
+        UnityEngine.Advertisements.Advertisement.Reset();
         PlayerPrefs.FilePath = prefsFile;
         PlayerPrefs.DeleteAll();
     }

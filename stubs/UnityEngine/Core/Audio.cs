@@ -159,7 +159,8 @@ namespace UnityEngine
             }
         }
 
-        internal override void ResetEngineState()
+        // A copy starts silent.
+        internal override void OnAfterClone(Object original)
         {
             m_Playing = false;
             m_PlayTime = 0f;

@@ -45,9 +45,6 @@ namespace UnityEngine
         // Per frame, for engine parts registered with EngineLoop.AddTicker (animation, audio, particles).
         internal virtual void Tick(float deltaTime, float unscaledDeltaTime) { }
 
-        // Clears per-instance engine state on a copy made by Instantiate.
-        internal virtual void ResetEngineState() { }
-
         internal bool m_EngineAwoken;
 
         public string tag
@@ -146,7 +143,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool m_Enabled = true;
+        internal bool m_Enabled = true;
 
         public bool enabled
         {
@@ -169,13 +166,6 @@ namespace UnityEngine
         internal bool m_Awoken;
         internal bool m_Started;
         internal bool m_EnableCalled;
-
-        internal override void ResetEngineState()
-        {
-            m_Awoken = false;
-            m_Started = false;
-            m_EnableCalled = false;
-        }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

@@ -1,7 +1,10 @@
-// Stands in for the Unity engine's Instantiate copying: a GameObject's whole hierarchy is cloned with
-// every component copied field by field, and references into the source hierarchy (also inside arrays,
-// List<>s and [Serializable] data objects, which are copied as the engine's serializer copies them)
-// pointed at the clone's counterparts. Other objects are copied memberwise.
+// Stands in for the Unity engine's Instantiate copying: a GameObject's whole hierarchy is cloned. Each
+// component is made new (field initializers run) and gets a copy of every field holding data - values,
+// strings, engine object references, arrays, List<>s and [Serializable] data objects, the last three
+// copied as the engine's serializer copies them - with references into the source hierarchy pointed at
+// the clone's counterparts. Other reference fields (dictionaries, linked lists, delegates, helper
+// objects) keep their initializer values, so a clone never shares them with its source. Other objects
+// (materials, meshes...) are copied memberwise.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +19,7 @@ namespace UnityEngine
 
         static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
         static readonly Dictionary<Type, bool> s_Plain = new Dictionary<Type, bool>();
+        static readonly Dictionary<Type, bool> s_Data = new Dictionary<Type, bool>();
         static readonly MethodInfo s_MemberwiseClone =
             typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
@@ -43,7 +47,7 @@ namespace UnityEngine
             root.name = source.name + "(Clone)";
             foreach (KeyValuePair<Component, Component> pair in pairs)
             {
-                CopyFields(pair.Value, map, visited);
+                CopyComponentFields(pair.Key, pair.Value, map, visited);
             }
             foreach (KeyValuePair<Component, Component> pair in pairs)
             {
@@ -89,10 +93,13 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                Component copy = (Component)c.CloneMemberwise();
+                Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.Attach(go);
-                copy.m_EngineAwoken = false;
-                copy.ResetEngineState();
+                Behaviour behaviour = c as Behaviour;
+                if (behaviour != null)
+                {
+                    ((Behaviour)copy).m_Enabled = behaviour.m_Enabled;
+                }
                 go.m_Components.Add(copy);
                 map[c] = copy;
                 pairs.Add(new KeyValuePair<Component, Component>(c, copy));
@@ -148,6 +155,37 @@ namespace UnityEngine
             }
         }
 
+        static void CopyComponentFields(Component source, Component copy, Dictionary<object, object> map,
+            Dictionary<object, object> visited)
+        {
+            foreach (FieldInfo f in GetFields(source.GetType()))
+            {
+                object value = f.GetValue(source);
+                if (IsData(f.FieldType) || (value != null && IsData(value.GetType())))
+                {
+                    f.SetValue(copy, CopyValue(value, map, visited));
+                }
+            }
+        }
+
+        // What the engine's serializer copies.
+        static bool IsData(Type t)
+        {
+            bool data;
+            if (!s_Data.TryGetValue(t, out data))
+            {
+                data = ComputeIsData(t);
+                s_Data[t] = data;
+            }
+            return data;
+        }
+
+        static bool ComputeIsData(Type t)
+        {
+            return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsArray ||
+                (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) || IsSerializableData(t);
+        }
+
         static object CopyValue(object value, Dictionary<object, object> map, Dictionary<object, object> visited)
         {
             if (value == null)
@@ -201,7 +239,7 @@ namespace UnityEngine
                 CopyFields(value, map, visited);
                 return value;
             }
-            if (IsSerializableData(t))
+            if (IsData(t))
             {
                 object copy = s_MemberwiseClone.Invoke(value, null);
                 visited[value] = copy;
@@ -211,11 +249,17 @@ namespace UnityEngine
             return value;
         }
 
-        // [Serializable] classes of the game: the engine copies them by value.
+        // [Serializable] classes of the game (not the framework's collections): the engine copies them by value.
         static bool IsSerializableData(Type t)
         {
-            return t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) &&
-                t.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(t);
+            if (t.IsValueType || !t.IsDefined(typeof(SerializableAttribute), false) ||
+                typeof(Delegate).IsAssignableFrom(t) || typeof(Object).IsAssignableFrom(t))
+            {
+                return false;
+            }
+            string assembly = t.Assembly.GetName().Name;
+            return assembly != "System.Private.CoreLib" && assembly != "mscorlib" && assembly != "netstandard" &&
+                !assembly.StartsWith("System.") && !assembly.StartsWith("Microsoft.");
         }
 
         // Holds no references: copying the value copies everything.

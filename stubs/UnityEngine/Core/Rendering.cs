@@ -306,7 +306,6 @@ namespace UnityEngine
         public Material(Shader shader)
         {
             this.shader = shader;
-            name = shader != null ? shader.name : "";
         }
 
         // A copy of the source's shader and properties.
