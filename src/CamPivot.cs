@@ -46,14 +46,17 @@ public class CamPivot : MonoBehaviour
     }
 
     /// <summary>
-    /// Set of pivots switched through together; Any is no filter.
+    /// Set of pivots switched through together; Any is no filter. The default groups of the
+    /// aircraft, vehicle and person equal Any: FollowCams.ResetCamViews picks them by craft type,
+    /// and FollowCams switches in the order set in MenuSettings (CamFlavours) only while its group
+    /// is Any. The special groups (aim, weapons) switch through their own pivots only.
     /// </summary>
     public enum Grouping
     {
         Any = 0,
-        AircraftDefault = 1,
-        VehicleBase = 2,
-        PersonBase = 3,
+        AircraftDefault = Any,
+        VehicleBase = Any,
+        PersonBase = Any,
         AircraftAim = 10,
         GunshipAim = 11,
         AirSearchCam = 12,
@@ -64,6 +67,10 @@ public class CamPivot : MonoBehaviour
     public Flavour Flavo = Flavour.Invalid;
     public Category Categ = Category.Undefined;
     public Grouping Group = Grouping.Any;
+    /// <summary>
+    /// Where the vehicle's cockpit shows its HUD and screens while this view is on (None: not shown).
+    /// </summary>
+    public Cockpit.HUDPivot HUDType = Cockpit.HUDPivot.None;
 
     /// <summary>
     /// Moves and turns rigidly with the vehicle (with optional elastic shaking).

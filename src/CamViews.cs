@@ -21,6 +21,7 @@ public class CamViews : MonoBehaviour
 
     private PhysSystem physSystem;
     private Interior interior;
+    private Cockpit cockpit;
     private bool interiorLookedUp;
     private bool interiorShownByCam;
 
@@ -51,11 +52,7 @@ public class CamViews : MonoBehaviour
     {
         get
         {
-            if (!interiorLookedUp)
-            {
-                interior = GetComponent<Interior>();
-                interiorLookedUp = true;
-            }
+            LookUpParts();
             return interior;
         }
     }
@@ -109,13 +106,15 @@ public class CamViews : MonoBehaviour
 
     /// <summary>
     /// Called by FollowCams once nextPivot is current: the interior is shown by the camera only
-    /// from an interior view (its receivers then redo the sound damping).
+    /// from an interior view (its receivers then redo the sound damping), and the cockpit shows
+    /// its model inside and its HUD and screens where the view's HUDType says.
     /// </summary>
     public void PrepareSwitchToNewCamPivot(CamPivot nextPivot, CamPivot oldPivot, FollowCams cams)
     {
         bool inside = nextPivot.Categ == CamPivot.Category.Interior;
         if (inside || interiorShownByCam)
             ShowInteriorByCam(inside);
+        ShowCockpit(inside, nextPivot.HUDType);
     }
 
     /// <summary>
@@ -125,6 +124,30 @@ public class CamViews : MonoBehaviour
     {
         if (interiorShownByCam)
             ShowInteriorByCam(false);
+        ShowCockpit(false, Cockpit.HUDPivot.None);
+    }
+
+    private void LookUpParts()
+    {
+        if (!interiorLookedUp)
+        {
+            interior = GetComponent<Interior>();
+            cockpit = GetComponent<Cockpit>();
+            interiorLookedUp = true;
+        }
+    }
+
+    /// <summary>
+    /// Only a cockpit its mission object has initialized is switched.
+    /// </summary>
+    private void ShowCockpit(bool inside, Cockpit.HUDPivot hudType)
+    {
+        LookUpParts();
+        if (cockpit == null || !cockpit.IsInitialized)
+            return;
+        if (cockpit.IsInside != inside)
+            cockpit.PrepareForInsideView(inside);
+        cockpit.SwitchHUDAndScreens(hudType);
     }
 
     private void ShowInteriorByCam(bool show)

@@ -54,6 +54,7 @@ public abstract class Cockpit : ExplicitInitBehaviour
     bool[] pivotTypeShown = new bool[4];
 
     public bool IsInside { get { return isInside; } }
+    public bool IsInitialized { get { return initialized; } }
     public virtual bool HasHUD { get { return false; } }
     /// <summary>
     /// State of the slot holding the HUD: 0 off, 1 on, any other value transient.
@@ -69,7 +70,9 @@ public abstract class Cockpit : ExplicitInitBehaviour
             prepPrms = Useful.UseMissionsMng.FindVehiclePrep(physSystem.InfoPrefabName);
 
         screens = new ScreenCockpit[ScreensPivots.Length];
+        // Starts as seen from outside: the cockpit model hidden until an inside view shows it.
         isInside = false;
+        CockpitTransform.gameObject.SetActive(false);
         initialized = true;
     }
 

@@ -25,6 +25,7 @@ namespace GoogleMobileAds.Api
         {
             if (destroyed)
                 return;
+            MobileAds.LastRequest = request;
             string failure = MobileAds.TakeLoadFailure();
             if (failure != null)
             {

@@ -8,6 +8,11 @@ namespace GoogleMobileAds.Api
         private static string nextLoadFailure;
         private static bool skipNextShow;
 
+        /// <summary>
+        /// Stand-in only: the request of the last ad load (interstitial or rewarded), or null.
+        /// </summary>
+        public static AdRequest LastRequest { get; internal set; }
+
         public static void Initialize(string appId)
         {
             initialized = true;
@@ -37,6 +42,7 @@ namespace GoogleMobileAds.Api
             initialized = false;
             nextLoadFailure = null;
             skipNextShow = false;
+            LastRequest = null;
             RewardBasedVideoAd.Instance.Unload();
         }
 

@@ -396,6 +396,8 @@ namespace UnityEngine
             foreach (KeyValuePair<Rigidbody, List<WheelCollider>> entry in byBody)
             {
                 float[] shares = WheelCollider.SprungMasses(entry.Key, entry.Value);
+                // Taken before any wheel pushes, so each wheel's brake sees the same coming push.
+                Vector3 pendingDv = entry.Key.PendingVelocityChange(dt);
                 int grounded = 0;
                 foreach (WheelCollider wheel in entry.Value)
                 {
@@ -406,12 +408,12 @@ namespace UnityEngine
                 }
                 for (int i = 0; i < entry.Value.Count; i++)
                 {
-                    entry.Value[i].ApplyForces(entry.Key, shares[i], grounded, dt);
+                    entry.Value[i].ApplyForces(entry.Key, shares[i], grounded, pendingDv, dt);
                 }
             }
             foreach (WheelCollider wheel in loose)
             {
-                wheel.ApplyForces(null, 0f, 0, dt);
+                wheel.ApplyForces(null, 0f, 0, Vector3.zero, dt);
             }
         }
 

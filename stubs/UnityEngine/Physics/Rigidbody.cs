@@ -224,6 +224,16 @@ namespace UnityEngine
             ApplyConstraints();
         }
 
+        // Velocity change this step's pending forces and gravity will bring (zero for kinematic bodies).
+        internal Vector3 PendingVelocityChange(float dt)
+        {
+            if (!IsDynamic)
+            {
+                return Vector3.zero;
+            }
+            return (linearAcceleration + (useGravity ? Physics.gravity : Vector3.zero)) * dt + linearVelocityChange;
+        }
+
         // Inverse of the effective mass at a world point along a unit direction.
         internal float InverseMassAt(Vector3 point, Vector3 direction)
         {

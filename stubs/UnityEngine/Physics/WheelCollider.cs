@@ -184,7 +184,8 @@ namespace UnityEngine
         }
 
         // Spring, damper, motor, brake and grip at the contact, applied to the body (and opposite to a ground body).
-        internal void ApplyForces(Rigidbody body, float sprung, int groundedWheels, float dt)
+        // pendingDv: the velocity change the body's other forces and gravity bring this step.
+        internal void ApplyForces(Rigidbody body, float sprung, int groundedWheels, Vector3 pendingDv, float dt)
         {
             float inertia = 0.5f * mass * radius * radius;
             if (!grounded || body == null || !body.IsDynamic)
@@ -231,13 +232,15 @@ namespace UnityEngine
             float vFwd = Vector3.Dot(v, fwd);
             float vSide = Vector3.Dot(v, side);
 
-            // Motor and brake: torque over radius; the brake opposes rolling and cannot reverse it.
+            // Motor and brake: torque over radius. Like static friction, the brake holds (up to its torque)
+            // against this wheel's share of the rolling and of the coming push along the wheel (the body's
+            // other forces, gravity on a slope), and against its own motor; it cannot reverse the roll.
             float longForce = radius > 0f ? motorTorque / radius : 0f;
             float invMassFwd = body.InverseMassAt(contact, fwd);
             if (brakeTorque > 0f && radius > 0f && invMassFwd > 0f)
             {
-                float stopForce = Mathf.Abs(vFwd) / invMassFwd * share / dt;
-                longForce -= Mathf.Sign(vFwd) * Mathf.Min(brakeTorque / radius, stopForce);
+                float toStop = (vFwd / invMassFwd + Vector3.Dot(pendingDv, fwd) * body.mass) * share / dt + longForce;
+                longForce -= Mathf.Sign(toStop) * Mathf.Min(brakeTorque / radius, Mathf.Abs(toStop));
             }
             float longLimit = forwardFriction.stiffness * springForce;
             longForce = Mathf.Clamp(longForce, -longLimit, longLimit);

@@ -1,0 +1,137 @@
+// The menu jobs as the start program joins them: boot to the main menu, unlocks against the balance, settings and ad rewards kept across restarts.
+using GoogleMobileAds.Api;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using Xunit;
+
+public class MenuJobsTests : EngineTest
+{
+    private UIManager Boot()
+    {
+        return Program.Start(prefsFile);
+    }
+
+    // Quits as the engine does (OnApplicationQuit, prefs saved) and starts again on the same prefs file.
+    private UIManager Restart()
+    {
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+        return Program.Start(prefsFile);
+    }
+
+    private static void Tap(UIManager ui, string name)
+    {
+        Assert.True(Program.Tap(ui, name), "no active widget " + name);
+    }
+
+    private static Mission FindMission(UIManager ui, string code)
+    {
+        return ui.MissionsMng.FindMission(code);
+    }
+
+    [Fact]
+    public void Boot_ShowsMainMenuWithMissionsAndStartFunds()
+    {
+        UIManager ui = Boot();
+
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("== MissionsMenu ==", screen);
+        Assert.Contains("[T-01] T-01 | FIRST TAKEOFF | +40", screen);
+        Assert.Contains("[T-02] (off) T-02", screen);
+        Assert.Contains("[M-01] M-01 | ISLAND HOPPER | -400", screen);
+        Assert.Contains("[CoinsTab] ( ) WINGS | 200", screen);
+        Assert.Equal(ui.MissionsMng.DefaultStartFunds, ui.MissionsMng.GetCrtNumW());
+        Assert.Equal(Mission.TypeGameplay.Menu, ui.MissionsMng.CrtMission.TypeOfMission);
+    }
+
+    [Fact]
+    public void Restart_KeepsTheSavedBalance()
+    {
+        UIManager ui = Boot();
+        Tap(ui, "T-03");
+        Assert.Equal(50, ui.MissionsMng.GetCrtNumW());
+
+        ui = Restart();
+
+        Assert.Equal(50, ui.MissionsMng.GetCrtNumW());
+        Assert.Contains("[CoinsTab] ( ) WINGS | 50", ScreenPrinter.Print(ui));
+        Assert.Equal(LockState.Unlocked, FindMission(ui, "T-03").LockStatus);
+    }
+
+    [Fact]
+    public void UnlockCostingMoreThanTheBalance_IsRefusedWithTheNotice()
+    {
+        UIManager ui = Boot();
+
+        Tap(ui, "M-01");
+
+        Assert.Equal(LockState.Locked, FindMission(ui, "M-01").LockStatus);
+        Assert.Equal(200, ui.MissionsMng.GetCrtNumW());
+        Assert.True(ui.CoinsMenu.gameObject.activeInHierarchy);
+        Assert.True(ui.CoinsMenu.NotEnoughFunds.activeInHierarchy);
+        Assert.False(ui.BriefingMenu.gameObject.activeInHierarchy);
+        Assert.Contains("NOT ENOUGH WINGS", ScreenPrinter.Print(ui));
+    }
+
+    [Fact]
+    public void UnlockCostingLessThanTheBalance_IsPaidAndOpensTheBriefing()
+    {
+        UIManager ui = Boot();
+
+        Tap(ui, "T-03");
+
+        Assert.Equal(LockState.Unlocked, FindMission(ui, "T-03").LockStatus);
+        Assert.Equal(200 - 150, ui.MissionsMng.GetCrtNumW());
+        Assert.True(ui.BriefingMenu.gameObject.activeInHierarchy);
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("TitleLabel: TUTORIAL T-03 - LANDING", screen);
+        Assert.Contains("ReqLabel: RUNWAY-SOUTH Unlocked", screen);
+        Assert.Contains("[CoinsTab] ( ) WINGS | 50", screen);
+    }
+
+    [Fact]
+    public void ChangedSettings_SurviveARestart()
+    {
+        UIManager ui = Boot();
+        Tap(ui, "SettingsButton");
+        Assert.Contains("[TerrainBumpCheckbox] (x)", ScreenPrinter.Print(ui));
+        Tap(ui, "TerrainBumpCheckbox");
+        Tap(ui, "UnitsMeasureSlider");
+        Assert.Contains("UnitsStandardLabel: AVIATION STANDARD", ScreenPrinter.Print(ui));
+
+        ui = Restart();
+        Tap(ui, "SettingsButton");
+
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("[TerrainBumpCheckbox] ( )", screen);
+        Assert.Contains("[UnitsMeasureSlider] = 0.5", screen);
+        Assert.Contains("UnitsStandardLabel: AVIATION STANDARD", screen);
+        Assert.False(Useful.TerrainBump);
+    }
+
+    [Theory]
+    [InlineData("WatchStaticAdButton", AdsSystem.StaticAdsNumWings)]
+    [InlineData("WatchVideoAdButton", AdsSystem.RegularNumWings)]
+    [InlineData("WatchRewardedAdButton", AdsSystem.RewardedAdsNumWings)]
+    public void AWatchedAd_AddsItsWingsAndSavesTheBalance(string button, int wings)
+    {
+        MobileAds.Reset();
+        Advertisement.Reset();
+        // The player gave full consent on an earlier run, so the ads get cached.
+        PlayerPrefs.SetInt("GDPRConsent", 3);
+        PlayerPrefs.Save();
+        UIManager ui = Boot();
+        // AdsSystem's Update caches the ads a few seconds after the start.
+        EngineLoop.Frames(12 * 60);
+        Tap(ui, "CoinsTab");
+
+        Tap(ui, button);
+        // The reward follows the ad, once the update freeze after its opening has passed.
+        EngineLoop.Frames(4 * 60);
+
+        Assert.Equal(200 + wings, ui.MissionsMng.GetCrtNumW());
+        Assert.Contains("[CoinsTab] (x) WINGS | " + (200 + wings), ScreenPrinter.Print(ui));
+        ui = Restart();
+        Assert.Equal(200 + wings, ui.MissionsMng.GetCrtNumW());
+    }
+}

@@ -1,0 +1,379 @@
+// Jobs 9, 11, 27, 35, 37, 40 and the floating origin, each run through the game's own entry points on the main scene.
+using System;
+using GoogleMobileAds.Api;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using Xunit;
+
+public class SystemsJobsTests : EngineTest
+{
+    // The scene as the program loads it, booted to the main menu.
+    private static UIManager Boot()
+    {
+        UIManager ui = MainScene.Build();
+        EngineLoop.Frames(5);
+        return ui;
+    }
+
+    // A restart: the prefs are written on quit, the engine is emptied, the prefs file is read again
+    // and the scene is loaded anew.
+    private UIManager Restart()
+    {
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+        PlayerPrefs.FilePath = prefsFile;
+        return Boot();
+    }
+
+    // The game reads the platform once; a phone start is what loads the custom control presets.
+    private static void SetMobile(bool mobile)
+    {
+        Application.SetPlatform(mobile ? RuntimePlatform.Android : RuntimePlatform.WindowsPlayer);
+        typeof(Useful).GetProperty("IsDesktopApp").SetValue(null, !mobile);
+    }
+
+    // The sensitivity sliders send their values to the controls menu.
+    private static void Wire(MenuControls controls)
+    {
+        controls.RollSenseSlider.eventReceiver = controls.gameObject;
+        controls.RollSenseSlider.functionName = "OnRollSensitivity";
+        controls.PitchSenseSlider.eventReceiver = controls.gameObject;
+        controls.PitchSenseSlider.functionName = "OnPitchSensitivity";
+    }
+
+    [Fact]
+    public void HardCrashTearsTheCraftApartAndBreaksItsLights_SoftTouchdownDoesNot()
+    {
+        Boot();
+        SystemsRigs.Ground("Terrains");
+
+        GameObject craft = SystemsRigs.Craft(out Damageable damageable, out ObjectLights lights, out Transform tail);
+        craft.transform.position = new Vector3(0f, 0.5f, 0f);
+        craft.SetActive(true);
+        lights.ExplicitInit();
+        lights.OnToggleLight(null);
+        Rigidbody body = craft.GetComponent<Rigidbody>();
+
+        // Touchdown at 3 m/s: contact, "safe landing" messages, nothing breaks.
+        body.velocity = new Vector3(0f, -3f, 0f);
+        EngineLoop.Frames(60);
+        Assert.False(damageable.IsDestroyed);
+        Assert.Equal(100f, damageable.DamageCanTake);
+        Assert.True(lights.LightSource.enabled);
+        Assert.Equal(LayerMask.NameToLayer("Default"), tail.gameObject.layer);
+
+        // Falling onto the ground at 40 m/s: the impact scores above the wreck's 15 m/s.
+        craft.transform.position = new Vector3(0f, 3f, 0f);
+        body.velocity = new Vector3(0f, -40f, 0f);
+        EngineLoop.Frames(10);
+
+        Assert.True(damageable.IsFullyDestroyed);
+        Assert.True(damageable.DamageCanTake <= 0f);
+        // The damage event reached the lights: both bulbs broken, the main light off.
+        Assert.All(lights.Bulbs, b => Assert.True(b.IsBroken));
+        Assert.False(lights.LightSource.enabled);
+        // The tail is loose debris, kept by the damaged-parts manager; the wreck got its box.
+        Assert.Equal(Useful.WrecksLayer, tail.gameObject.layer);
+        Assert.NotNull(tail.GetComponent<Rigidbody>());
+        Assert.NotNull(tail.GetComponent<DamagedPart>());
+        Assert.Equal(Useful.UseDamagedPartsMng.WrecksParent, tail.parent);
+        Assert.NotNull(craft.transform.Find("AfterDestroyedBox"));
+    }
+
+    [Fact]
+    public void HullFloatsAtTheWorldsWaterLevelAndSinksOnceRuptured()
+    {
+        Boot();
+        // The world has been moved (an origin shift): the sea is where the container puts it.
+        WorldContainer world = Useful.UseWorldContainer;
+        world.transform.position = new Vector3(300f, -40f, 0f);
+        float waterY = world.GetWaterY(Vector3.zero);
+        Assert.Equal(-40f + world.WaterLevel, waterY);
+
+        Floatable hull = SystemsRigs.Hull(new Vector3(0f, waterY + 1.5f, 0f));
+        Rigidbody body = hull.GetComponent<Rigidbody>();
+        EngineLoop.Frames(600);
+
+        Assert.True(hull.InWater);
+        Assert.InRange(hull.transform.position.y, waterY - 0.05f, waterY + 0.05f);
+        Assert.InRange(body.velocity.y, -0.05f, 0.05f);
+        Assert.False(hull.IsFlooded);
+
+        // A ruptured float fills (as AircraftFloatable does when the back breaks on the water).
+        hull.RuptureFloaters(0.3f);
+        EngineLoop.Frames(600);
+        Assert.True(hull.IsFlooded);
+        Assert.True(hull.transform.position.y < waterY - 5f, "the hull went down: y = " + hull.transform.position.y);
+    }
+
+    [Fact]
+    public void MissionPresetsSetTheSkyTheLightsTheFogAndTheWind()
+    {
+        Boot();
+        TimeWeatherManager weather = Useful.UseTimeWeatherMng;
+        TimeWeatherManager.TimeOfDayPreset night = weather.TimeOfDayPresets.Find(p => !p.MainLightPerPixel);
+        TimeWeatherManager.WeatherPreset windy = weather.WeatherPresets.Find(p => p.FogDensity > 0.0004f);
+
+        // As Mission.PrepareBeforeMission applies them.
+        weather.ApplyTimeOfDayPreset(night.UniqueId);
+        weather.ApplyWeatherPreset(windy.UniqueId, true);
+        EngineLoop.Frame();
+
+        Assert.Same(Resources.Load<Texture2D>("DomeTextures/" + night.DomeTexName),
+            weather.DomeMesh.GetComponent<Renderer>().sharedMaterial.mainTexture);
+        Assert.Same(Resources.Load<Texture2D>("DomeTextures/" + night.DomeTexName + "L"),
+            weather.WaterMaterial.GetTexture("_ReflectiveLum"));
+        Assert.Equal(night.FogColor, RenderSettings.fogColor);
+        Assert.Equal(Useful.MultiplyColorRGB(night.AmbientLightColor, night.AmbientLightIntensity), RenderSettings.ambientSkyColor);
+        Assert.Equal(night.MainLightColor, weather.MainLight.color);
+        Assert.Equal(night.MainLightIntensity, weather.MainLight.intensity);
+        Assert.Equal(LightRenderMode.ForceVertex, weather.MainLight.renderMode);
+        Assert.True(weather.IsNight);
+
+        Assert.Equal(windy.FogDensity, RenderSettings.fogDensity);
+        Assert.True(weather.IsFoggy);
+        Assert.True(weather.LowLighting);
+        // The wind: the preset's direction, its magnitude less one (a magnitude of 1 is calm).
+        Vector3 expectedWind = windy.WindForce.normalized * (windy.WindForce.magnitude - 1f);
+        Assert.True((weather.WindForceVector - expectedWind).magnitude < 1e-4f, "wind " + weather.WindForceVector);
+        AudioSource windySound = Useful.FindSoundSourceByClip(weather.WindySoundClip);
+        Assert.NotNull(windySound);
+        Assert.True(windySound.isPlaying);
+
+        // Back to a clear day: light per pixel, no fog, lighting no longer low.
+        TimeWeatherManager.TimeOfDayPreset day = weather.TimeOfDayPresets.Find(p => p.MainLightPerPixel);
+        TimeWeatherManager.WeatherPreset clear = weather.WeatherPresets.Find(p => p.FogDensity == 0f);
+        weather.ApplyTimeOfDayPreset(day.UniqueId);
+        weather.ApplyWeatherPreset(clear.UniqueId, true);
+        Assert.Equal(LightRenderMode.ForcePixel, weather.MainLight.renderMode);
+        Assert.Equal(0f, RenderSettings.fogDensity);
+        Assert.False(weather.LowLighting);
+    }
+
+    [Fact]
+    public void UnitsSliderSwitchesConversionsAndTextsAndIsKeptAcrossARestart()
+    {
+        UIManager ui = Boot();
+        ui.SendMessage("OnShowSettings");
+        EngineLoop.Frames(3);
+        MenuSettings settings = ui.SettingsMenu;
+
+        settings.UnitsMeasureSlider.sliderValue = 0.5f;
+        Assert.Equal(Useful.UnitsStandard.Aviation, Useful.UnitsMeasureStandard);
+        Assert.Equal("AVIATION STANDARD", settings.UnitsStandardLabel.text);
+        Assert.Equal("knots  [kn]", settings.SpeedUnitLabel.text);
+        Assert.Equal(194.384f, 100f * Useful.GetSpeedConversion(), 3);
+        Assert.Equal(3280.84f, 1000f * Useful.GetAltitudeConversion(), 2);
+        Assert.Equal("Fly 53 kn for 10 nmi", Useful.ReplaceSpeedAndFarDist("Fly 100 km/h for 20 km"));
+
+        settings.UnitsMeasureSlider.sliderValue = 1f;
+        Assert.Equal(Useful.UnitsStandard.Imperial, Useful.UnitsMeasureStandard);
+        Assert.Equal("miles  [mi]", settings.DistanceUnitLabel.text);
+        Assert.Equal("Fly 62 mph for 12 mi", Useful.ReplaceSpeedAndFarDist("Fly 100 km/h for 20 km"));
+        Assert.Equal(8046.5f, 5f * Useful.MItoM, 1);
+
+        Useful.UnitsMeasureStandard = Useful.UnitsStandard.Metric;
+        ui = Restart();
+        Assert.Equal(Useful.UnitsStandard.Imperial, Useful.UnitsMeasureStandard);
+        Assert.Equal(1f, ui.SettingsMenu.UnitsMeasureSlider.sliderValue);
+
+        ui.SendMessage("OnShowSettings");
+        EngineLoop.Frames(3);
+        ui.SettingsMenu.UnitsMeasureSlider.sliderValue = 0f;
+        Assert.Equal("Fly 100 km/h for 20 km", Useful.ReplaceSpeedAndFarDist("Fly 100 km/h for 20 km"));
+    }
+
+    [Fact]
+    public void CustomControlPresetsAndCameraOrderSurviveARestart()
+    {
+        SetMobile(true);
+        try
+        {
+            UIManager ui = Boot();
+            MenuControls controls = ui.ControlsMenu;
+            Wire(controls);
+            ui.SendMessage("OnShowControls");
+            EngineLoop.Frames(3);
+
+            // Custom A: a lower roll sensitivity; custom B: also a higher pitch sensitivity.
+            controls.RollSenseSlider.sliderValue = 0.25f;
+            controls.SendMessage("OnSaveToPresetA");
+            controls.PitchSenseSlider.sliderValue = 0.9f;
+            controls.SendMessage("OnSaveToPresetB");
+            MenuControls.MobileControlPreset savedA = controls.Presets[4], savedB = controls.Presets[5];
+            float rollA = savedA.RollSensitivity, pitchA = savedA.PitchSensitivity, pitchB = savedB.PitchSensitivity;
+
+            // The second camera view moved to the top of the list.
+            ui.SendMessage("OnShowSettings");
+            EngineLoop.Frames(3);
+            int[] before = ui.Cams.GetFlavours();
+            CamFlavourItem second = ui.SettingsMenu.CamFlavoursPanel.GetComponentsInChildren<CamFlavourItem>(true)[1];
+            ui.SettingsMenu.SendMessage("OnCamFlavourMoveUp", second.UpBttnArrow.gameObject);
+            int[] moved = ui.Cams.GetFlavours();
+            Assert.Equal(before[1], moved[0]);
+            Assert.Equal(before[0], moved[1]);
+
+            ui = Restart();
+            controls = ui.ControlsMenu;
+            MenuControls.MobileControlPreset a = controls.Presets[4], b = controls.Presets[5];
+            Assert.True(a.IsValid);
+            Assert.True(b.IsValid);
+            Assert.True(a.Checkbox.GetComponent<UIButton>().isEnabled);
+            Assert.Equal(0.25f, rollA);
+            Assert.Equal(rollA, a.RollSensitivity);
+            Assert.Equal(pitchA, a.PitchSensitivity);
+            Assert.Equal(0.25f, b.RollSensitivity);
+            Assert.Equal(pitchB, b.PitchSensitivity);
+            Assert.Equal(0.9f, pitchB);
+            Assert.Equal(moved, ui.Cams.GetFlavours());
+
+            // Picking custom A puts its values back into the controls.
+            Wire(controls);
+            ui.SendMessage("OnShowControls");
+            EngineLoop.Frames(3);
+            controls.PitchSenseSlider.sliderValue = 0.5f;
+            controls.SendMessage("OnCustomPresetA", 2);
+            Assert.Equal(0.25f, Useful.RollSensitivity);
+            Assert.Equal(pitchA, Useful.PitchSensitivity);
+        }
+        finally
+        {
+            SetMobile(false);
+        }
+    }
+
+    [Fact]
+    public void GdprConsentReachesPrefsUnityAdsAndAdMobRequestsAndIsReadBackAtStart()
+    {
+        UIManager ui = Boot();
+        AdsSystem ads = ui.AdsSystem;
+
+        // Partial consent: kept, told to Unity Ads as no consent, AdMob asked for non-personal ads.
+        ads.SetGDPRConsent(2);
+        Assert.Equal(2, PlayerPrefs.GetInt("GDPRConsent"));
+        Assert.Equal("false", Advertisement.GetMetaData("gdpr").Get("consent"));
+        EngineLoop.Frames(600);
+        Assert.NotNull(MobileAds.LastRequest);
+        Assert.Equal("1", MobileAds.LastRequest.Extras["npa"]);
+
+        // Full consent: personalised ads.
+        ads.SetGDPRConsent(3);
+        Assert.Equal("true", Advertisement.GetMetaData("gdpr").Get("consent"));
+        Assert.Null(ads.GDPRWarning);
+
+        ui = Restart();
+        Assert.Equal(3, ui.AdsSystem.GDPRConsent);
+        Assert.Equal("true", Advertisement.GetMetaData("gdpr").Get("consent"));
+        EngineLoop.Frames(600);
+        Assert.Equal("0", MobileAds.LastRequest.Extras["npa"]);
+    }
+
+    [Fact]
+    public void NoConsentCachesNoAds()
+    {
+        UIManager ui = Boot();
+        ui.AdsSystem.SetGDPRConsent(1);
+        EngineLoop.Frames(600);
+        Assert.Null(MobileAds.LastRequest);
+        Assert.NotNull(ui.AdsSystem.GDPRWarning);
+    }
+
+    [Fact]
+    public void AfterTheCamerasOriginShiftAPositionConvertsToTheContainerAndBackExactly()
+    {
+        UIManager ui = Boot();
+        WorldContainer world = Useful.UseWorldContainer;
+        FollowCams cams = ui.Cams;
+        // The scene lists the container among the objects the camera moves back.
+        Assert.Contains(world.transform, cams.RepositionObjects);
+        Transform craft = ui.MissionsMng.CrtMission.CrtControllable.transform;
+
+        // The craft is 1800 m out, over a landmark of the world (a child of the container): the
+        // camera follows it past the 1000 m threshold and shifts the world back.
+        Vector3 inContainer = new Vector3(1800.75f, 120.5f, -1250.25f);
+        GameObject landmark = new GameObject("Landmark");
+        landmark.transform.parent = world.transform;
+        landmark.transform.localPosition = inContainer;
+        craft.position = world.ConvertToWorldSpace(inContainer);
+        EngineLoop.Frames(30);
+
+        Assert.True(world.Origin.magnitude > 1000f, "origin " + world.Origin);
+        Assert.True(cams.transform.position.magnitude < 1000f);
+        Assert.Equal(inContainer, world.ConvertToWorldCont(landmark.transform.position));
+        Assert.Equal(landmark.transform.position, world.ConvertToWorldSpace(inContainer));
+        // An arbitrary world point comes back within the float step of its container coordinate.
+        Vector3 worldPos = craft.position;
+        Assert.True((world.ConvertToWorldSpace(world.ConvertToWorldCont(worldPos)) - worldPos).magnitude < 5e-4f);
+    }
+
+    [Fact]
+    public void StoredCameraOrderDropsViewsTheCameraLacksAndExtraSeparators()
+    {
+        int[] defaults = Boot().Cams.GetFlavours();
+        int first = defaults[0], second = defaults[1];
+        Assert.NotEqual(255, second);
+
+        // A saved order naming a view this camera has not (99) and two separators (255).
+        PlayerPrefsX.SetIntArray("CamFlavours", new[] { second, 99, 255, 255, first });
+        UIManager ui = Restart();
+
+        var expected = new System.Collections.Generic.List<int> { second, 255, first };
+        expected.AddRange(Array.FindAll(defaults, f => !expected.Contains(f)));
+        Assert.Equal(expected.ToArray(), ui.Cams.GetFlavours());
+        Assert.Equal(1, ui.Cams.NumActiveFlavours);
+        Assert.Equal(expected.ToArray(), PlayerPrefsX.GetIntArray("CamFlavours"));
+    }
+
+    [Fact]
+    public void PrefsArraysComeBackBitForBitFromTheFile()
+    {
+        float[] floats = { 0.1f, -0f, float.Epsilon, float.MaxValue, float.NaN, 1f / 3f };
+        int[] ints = { int.MinValue, -1, 0, 255, int.MaxValue };
+        PlayerPrefsX.SetFloatArray("F", floats);
+        PlayerPrefsX.SetIntArray("I", ints);
+        PlayerPrefsX.SetIntArray("Empty", new int[0]);
+        PlayerPrefs.Save();
+        PlayerPrefs.FilePath = prefsFile;
+
+        float[] back = PlayerPrefsX.GetFloatArray("F", 100f, 15);
+        Assert.Equal(Array.ConvertAll(floats, BitConverter.SingleToInt32Bits), Array.ConvertAll(back, BitConverter.SingleToInt32Bits));
+        Assert.Equal(ints, PlayerPrefsX.GetIntArray("I"));
+        Assert.Empty(PlayerPrefsX.GetIntArray("Empty"));
+        // A preset never saved reads as 15 times 100: an empty slot.
+        Assert.Equal(new[] { 100f, 100f, 100f }, PlayerPrefsX.GetFloatArray("CustomPresetA", 100f, 3));
+        Assert.Empty(PlayerPrefsX.GetIntArray("Missing"));
+    }
+
+    [Fact]
+    public void WreckScoresForgiveImpactsAlongTheSafeDirectionOnlyBelowTheUnsafeSpeed()
+    {
+        var gear = new Damageable.WreckDetails
+        {
+            Damage = 10f, ImpactMinSpeed = 5f, ImpactUnsafeSpeed = 20f, ImpactSafeVector = Vector3.down,
+            ImpactColliders = new Collider[0],
+        };
+        Assert.Equal(1, gear.Check(4f, new Vector3(0f, -4f, 0f), null));
+        Assert.Equal(1, gear.Check(10f, new Vector3(0f, -10f, 0f), null));      // straight down: forgiven
+        Assert.Equal(11, gear.Check(10f, new Vector3(10f, 0f, 0f), null));     // sideways
+        Assert.Equal(11, gear.Check(10f, new Vector3(0f, 10f, 0f), null));     // against the safe way
+        Assert.Equal(11, gear.Check(25f, new Vector3(0f, -25f, 0f), null));    // too fast even straight down
+
+        // A negative unsafe speed: breaks above the minimum, or when the safe-way speed exceeds 8.
+        var belly = new Damageable.WreckDetails
+        {
+            Damage = 10f, ImpactMinSpeed = 20f, ImpactUnsafeSpeed = -8f, ImpactSafeVector = Vector3.down,
+            ImpactColliders = new Collider[0],
+        };
+        Assert.Equal(11, belly.Check(25f, new Vector3(25f, 0f, 0f), null));
+        Assert.Equal(11, belly.Check(10f, new Vector3(0f, -10f, 0f), null));
+        Assert.Equal(1, belly.Check(10f, new Vector3(10f, 0f, 0f), null));
+
+        // Its own colliders only, and never a part with negative damage.
+        Collider own = new GameObject("Wing").AddComponent<BoxCollider>();
+        var wing = new Damageable.WreckDetails { Damage = 10f, ImpactMinSpeed = 5f, ImpactColliders = new[] { own } };
+        Assert.Equal(12, wing.Check(9f, Vector3.forward * 9f, own));
+        Assert.Equal(0, wing.Check(9f, Vector3.forward * 9f, new GameObject("Other").AddComponent<BoxCollider>()));
+        wing.Damage = -1f;
+        Assert.Equal(0, wing.Check(9f, Vector3.forward * 9f, own));
+    }
+}
