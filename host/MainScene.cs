@@ -568,6 +568,16 @@ public static class MainScene
         {
             panel.Modules[i] = (ModuleGameUI)Child(panel.SubPanel.transform, modules[i].Name).AddComponent(modules[i]);
         }
+        // The cockpit screens display the common and screens modules share (no screen prefabs: no art).
+        HUDScreensDisplay screens = Child(panel.SubPanel.transform, "HUDScreensDisplay").AddComponent<HUDScreensDisplay>();
+        Fill(screens);
+        ((ModuleCommonUI)panel.Modules[0]).ScreensDisplay = screens;
+        ((ModuleAircraftScreensUI)panel.Modules[4]).ScreensDisplay = screens;
+        // The heads-up display; its tapes are drawn with a tick character.
+        HeadsUpDisplay hud = Child(panel.Modules[4].transform, "HeadsUpDisplay").AddComponent<HeadsUpDisplay>();
+        Fill(hud);
+        hud.AltTape.text = "|";
+        ((ModuleAircraftScreensUI)panel.Modules[4]).HUD = hud;
         panel.WarnDisplay = Child(go.transform, "WarningsDisplay").AddComponent<WarningsDisplay>();
         panel.MarkDisplay = Child(go.transform, "MarkersDisplay").AddComponent<MarkersDisplay>();
         panel.MsgDisplay = Child(go.transform, "MessageDisplay").AddComponent<MessageDisplay>();

@@ -234,12 +234,14 @@ namespace UnityEngine
 
             // Motor and brake: torque over radius. Like static friction, the brake holds (up to its torque)
             // against this wheel's share of the rolling and of the coming push along the wheel (the body's
-            // other forces, gravity on a slope), and against its own motor; it cannot reverse the roll.
+            // other forces, gravity on a slope), and against its own motor and its spring's push along the
+            // ground (the spring leans with the body); it cannot reverse the roll.
             float longForce = radius > 0f ? motorTorque / radius : 0f;
             float invMassFwd = body.InverseMassAt(contact, fwd);
             if (brakeTorque > 0f && radius > 0f && invMassFwd > 0f)
             {
-                float toStop = (vFwd / invMassFwd + Vector3.Dot(pendingDv, fwd) * body.mass) * share / dt + longForce;
+                float toStop = (vFwd / invMassFwd + Vector3.Dot(pendingDv, fwd) * body.mass) * share / dt + longForce
+                    + springForce * Vector3.Dot(up, fwd);
                 longForce -= Mathf.Sign(toStop) * Mathf.Min(brakeTorque / radius, Mathf.Abs(toStop));
             }
             float longLimit = forwardFriction.stiffness * springForce;
