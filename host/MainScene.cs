@@ -22,9 +22,9 @@ public static class MainScene
         new MissionData { Code = "VIEWER", Title = "Hangar", Briefing = "", Lock = LockState.Unlocked },
         new MissionData { Code = "FREE-FLIGHT", Title = "Free flight", Briefing = "", Lock = LockState.LockedAway },
         new MissionData { Code = "T-01", Title = "FIRST TAKEOFF", Lock = LockState.Unlocked, Rewards = new[] { "40; T-02" },
-            Briefing = "Line up on the runway, take off and climb to 300 meters." },
-        new MissionData { Code = "T-02", Title = "TURNS AND HEADINGS", Lock = LockState.LockedAway, Rewards = new[] { "60; T-03" }, TimeOfDay = 1,
-            Briefing = "Fly the three headings called out by the tower, holding your altitude." },
+            Briefing = "Take off from the runway and fly through the three gates ahead, low over the runway." },
+        new MissionData { Code = "T-02", Title = "BASIC FLIGHT", Lock = LockState.LockedAway, Rewards = new[] { "60; T-03" }, TimeOfDay = 1,
+            Briefing = "Pitch, roll and yaw, one at a time; then fly through the checkpoints ahead." },
         new MissionData { Code = "T-03", Title = "LANDING", Lock = LockState.Locked, UnlocksIds = new[] { "RUNWAY-SOUTH" }, Rewards = new[] { "80; FREE-FLIGHT" },
             Briefing = "Join the circuit, line up with the south runway and land." },
         new MissionData { Code = "M-01", Title = "ISLAND HOPPER", Lock = LockState.Locked, UnlocksIds = new[] { "ISLAND-NORTH" }, Rewards = new[] { "120; M-02" }, Weather = 1,
@@ -83,12 +83,16 @@ public static class MainScene
         GameObject aircraft = BuildShowcaseAircraft(out GameObject runway);
 
         MissionsManager missionsMng = BuildMissionsManager(cams);
+        // The runway strip stays put in the world as the origin floats (the missions' checkpoints
+        // move with the missions manager, which FreeFlightScene lists).
+        cams.RepositionObjects.Add(runway.transform);
         GameObject adsObj = Root("AdsSystem");
         AdsSystem ads = adsObj.AddComponent<AdsSystem>();
         Fill(ads);
 
         UIManager ui = BuildUI(missionsMng, ads);
         missionsMng.UIMng = ui;
+        FreeFlightScene.Build(world.GetComponent<WorldContainer>(), timeWeather, cams, paths.GetComponent<PathsManager>(), missionsMng, ui);
 
         foreach (GameObject go in new[] { world, sfx, mat, fueling, timeWeather.gameObject, cams.gameObject, paths, ammo, damaged,
             runway, aircraft, missionsMng.gameObject, adsObj, ui.gameObject })
@@ -222,7 +226,7 @@ public static class MainScene
             m.TimeOfDayPreset = data.TimeOfDay;
             m.WeatherPreset = data.Weather;
             m.MissionPlan = new[] { new Mission.PlanSteps { Text = data.Briefing } };
-            m.MissionObjects = new List<Mission.MsObj>();
+            m.MissionObjects = MissionObjectsOf(data.Code);
             List<Mission.Reward> rewards = new List<Mission.Reward>();
             foreach (string reward in data.Rewards ?? new string[0])
             {
@@ -239,8 +243,319 @@ public static class MainScene
             missions.Add(m);
         }
         mng.Missions = missions.ToArray();
+        RegisterMissionPrefabs(mng);
         Fill(mng);
         return mng;
+    }
+
+    // The prefabs the missions name (MissionsManager.Prefabs, MsObj.PrefabIdx): name, Resources path, kind.
+    private static readonly (string Name, string Asset, MissionsManager.PrefabType Type)[] MissionPrefabs =
+    {
+        ("Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft),
+        ("BasicTraining", "Mods/BasicTraining", MissionsManager.PrefabType.Mod),
+    };
+
+    /// <summary>
+    /// The mission objects of a mission as its data lists them: the player's aircraft (UserControlled
+    /// 0) on the runway or in flight, then the training module that drives it, if any.
+    /// </summary>
+    private static List<Mission.MsObj> MissionObjectsOf(string code)
+    {
+        List<Mission.MsObj> objs = new List<Mission.MsObj>();
+        switch (code)
+        {
+            case "MENU":
+                // The aircraft on show, back on its stand each time the menu returns.
+                objs.Add(MsObj(0, "Trainer", new Vector3(0f, 1.325f, 0f), 0f, (Mission.MsTypeParam.UserControlled, "0")));
+                break;
+            case "T-01":
+            case "M-01":
+            case "M-02":
+                // Lined up on the runway's south end, heading north, engine running.
+                objs.Add(MsObj(0, "Trainer", new Vector3(0f, 1.325f, -500f), 0f, (Mission.MsTypeParam.UserControlled, "0"),
+                    (Mission.MsTypeParam.FuelQuantity, "0.8")));
+                break;
+            case "T-03":
+                // On a long final to the runway, 60 m up at 150 km/h.
+                objs.Add(MsObj(0, "Trainer", new Vector3(0f, 60f, -1400f), 0f, (Mission.MsTypeParam.UserControlled, "0"),
+                    (Mission.MsTypeParam.SetInFlight, "150")));
+                break;
+            case "T-02":
+                // Cruising north at 200 km/h; the module holds the speed and hands the controls over.
+                objs.Add(MsObj(0, "Trainer", new Vector3(0f, 400f, -700f), 0f, (Mission.MsTypeParam.UserControlled, "0"),
+                    (Mission.MsTypeParam.SetInFlight, "200")));
+                // Two series of checkpoints: two silent triggers, then the visible ones (one line each).
+                objs.Add(MsObj(1, "BasicTraining", null, 0f, (Mission.MsTypeParam.ModMissionData, "1; 2; 3; 4\r\n5; 6; 7; 8")));
+                break;
+        }
+        return objs;
+    }
+
+    private static Mission.MsObj MsObj(int id, string prefab, Vector3? position, float heading, params (Mission.MsTypeParam Type, string Value)[] prms)
+    {
+        Mission.MsObj mo = new Mission.MsObj(id, prefab, Array.FindIndex(MissionPrefabs, p => p.Name == prefab));
+        if (position.HasValue)
+        {
+            mo.EncodeLocation(position.Value, new Vector3(0f, heading, 0f));
+        }
+        foreach ((Mission.MsTypeParam type, string value) in prms)
+        {
+            mo.Params.Add(new Mission.MsParam(type, value));
+        }
+        return mo;
+    }
+
+    /// <summary>
+    /// The checkpoints of a mission (Resources "Missions/code"), in route order, each after the one
+    /// before: (id, kind, position, scale). N is a normal checkpoint facing along the route, T a
+    /// silent trigger its mission or module completes, L a trigger collected once landed and stopped.
+    /// </summary>
+    private static (int Id, char Kind, Vector3 Pos, float Scale)[] RouteOf(string code)
+    {
+        switch (code)
+        {
+            case "T-01":
+                // Gates along the runway, from just past the lift-off point.
+                return new[] { (1, 'N', new Vector3(0f, 6f, -150f), 3f), (2, 'N', new Vector3(0f, 8f, 150f), 3f), (3, 'N', new Vector3(0f, 10f, 450f), 3f) };
+            case "M-01":
+            case "M-02":
+                return new[] { (1, 'N', new Vector3(0f, 25f, -100f), 3f), (2, 'N', new Vector3(150f, 80f, 400f), 3f), (3, 'N', new Vector3(400f, 120f, 800f), 3f) };
+            case "T-03":
+                return new[] { (1, 'L', new Vector3(0f, 0f, 0f), 1f) };
+            case "T-02":
+                // Where the module places them: leaders ahead of the aircraft, followers 400 m on.
+                return new[]
+                {
+                    (1, 'T', Vector3.zero, 1f), (2, 'T', Vector3.zero, 1f), (3, 'N', new Vector3(0f, 400f, 0f), 3f), (4, 'N', new Vector3(0f, 400f, 400f), 3f),
+                    (5, 'T', Vector3.zero, 1f), (6, 'T', Vector3.zero, 1f), (7, 'N', new Vector3(0f, 400f, 800f), 3f), (8, 'N', new Vector3(0f, 400f, 1200f), 3f),
+                };
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Registers what the missions load: the aircraft and module prefabs under their asset names, the
+    /// cockpit's damage screen, the checkpoint and route-marker prefabs, and one checkpoint set per
+    /// mission under "Missions/code".
+    /// </summary>
+    private static void RegisterMissionPrefabs(MissionsManager mng)
+    {
+        List<MissionsManager.PrefabData> prefabs = new List<MissionsManager.PrefabData>();
+        foreach ((string name, string asset, MissionsManager.PrefabType type) in MissionPrefabs)
+        {
+            prefabs.Add(new MissionsManager.PrefabData { Name = name, AssetName = asset, TypePrefab = type, DescriptionColor = Color.white });
+        }
+        mng.Prefabs = prefabs.ToArray();
+        Resources.Add("Aircraft/Trainer", BuildTrainer());
+        Resources.Add("Mods/BasicTraining", BuildBasicTraining());
+        GameObject dmg = new GameObject("ScreenDMG");
+        dmg.AddComponent<ScreenDMG>().ViewParts = new ScreenDMG.ViewDamagedPart[0];
+        Resources.Add(TrainerDMGScreen, dmg);
+
+        mng.PrefabCheckpointNormal = EngineLoop.MarkPrefab(NormalCheckpoint(null, "CpNormal", 0, Vector3.zero, Vector3.forward, 1f, null).gameObject);
+        mng.PrefabCheckpointTrigger = EngineLoop.MarkPrefab(TriggerCheckpoint(null, "CpTrigger", 0, null).gameObject);
+        mng.PrefabRouteStop = Marker("RouteStop");
+        mng.PrefabRouteFinishNormal = Marker("RouteFinishNormal");
+        mng.PrefabRouteFinishLandingStop = Marker("RouteFinishLandingStop");
+        mng.PrefabRouteFinishLandingSlow = Marker("RouteFinishLandingSlow");
+        mng.PrefabRouteStall = Marker("RouteStall");
+
+        foreach (MissionData data in MissionsData)
+        {
+            var route = RouteOf(data.Code);
+            if (route == null)
+            {
+                continue;
+            }
+            GameObject set = new GameObject(data.Code);
+            Checkpoint previous = null;
+            for (int i = 0; i < route.Length; i++)
+            {
+                (int id, char kind, Vector3 pos, float scale) = route[i];
+                string name = "Cp" + id.ToString("00");
+                if (kind == 'T' || kind == 'L')
+                {
+                    CheckpointTrigger trigger = TriggerCheckpoint(set.transform, name, id, previous);
+                    if (kind == 'L')
+                    {
+                        trigger.transform.position = pos;
+                        trigger.Trigger = CheckpointTrigger.TriggerType.LandedAnywhere;
+                        trigger.Visible = true;
+                    }
+                    previous = trigger;
+                    continue;
+                }
+                // Facing from the checkpoint before to the one after.
+                Vector3 from = (i > 0 && route[i - 1].Kind == 'N') ? route[i - 1].Pos : pos - Vector3.forward;
+                Vector3 to = (i + 1 < route.Length && route[i + 1].Kind == 'N') ? route[i + 1].Pos : pos + (pos - from);
+                previous = NormalCheckpoint(set.transform, name, id, pos, to - from, scale, previous);
+            }
+            Resources.Add("Missions/" + data.Code, set);
+        }
+    }
+
+    private const string TrainerDMGScreen = "Screens/DMG";
+
+    /// <summary>
+    /// The missions' aircraft: the trainer with the damage receivers its mission and game panel take
+    /// over by name, and a plain cockpit (levers without models, the damage screen).
+    /// </summary>
+    private static GameObject BuildTrainer()
+    {
+        GameObject go = Prefabs.BuildAircraft("Trainer");
+        Damageable damageable = go.GetComponent<Damageable>();
+        damageable.DamageEventReceivers = new[]
+        {
+            new Useful.EventReceivers { CallbackFunction = "_Reserved_Mission_" },
+            new Useful.EventReceivers { CallbackFunction = "_Reserved_PanelGame_" },
+        };
+        // One way to break: the whole airframe, when its body (not a wheel) hits above 25 m/s.
+        damageable.WreckTypes = new[]
+        {
+            new Damageable.WreckDetails
+            {
+                DamageType = Damageable.DamageType.Full,
+                Damage = 100f,
+                ImpactMinSpeed = 25f,
+                ImpactColliders = damageable.ParentColliders.GetComponentsInChildren<Collider>(true),
+                PartMsgParam = Damageable.DamageMsgParam.the_fuselage,
+                PartsChild = new Transform[0],
+                PartsTear = new Transform[0],
+                PartsHide = new Transform[0],
+                PartsShow = new Transform[0],
+                CollidersDisable = new Collider[0],
+                ScriptsDisable = new MonoBehaviour[0],
+                MassTotal = 1000f,
+                DoorsRemovedIndices = "",
+                CrashSFXParams = "",
+            },
+        };
+        AircraftCockpit cockpit = go.AddComponent<AircraftCockpit>();
+        cockpit.InitializationOrder = 40;
+        cockpit.CockpitTransform = Child(go.transform, "Cockpit").transform;
+        Transform c = cockpit.CockpitTransform;
+        cockpit.UIScreenDMGPrefabName = TrainerDMGScreen;
+        cockpit.ScreensPivots = new Transform[0];
+        cockpit.Sticks = new[] { Child(c, "Stick").transform };
+        cockpit.Pedals = new[] { Child(c, "PedalL").transform, Child(c, "PedalR").transform };
+        cockpit.ThrustLevers = new[] { Child(c, "ThrustLever").transform };
+        cockpit.EngineButtonLevers = new[] { Child(c, "EngineLever").transform };
+        cockpit.SlotsHUDs = new SlotHUD[0];
+        Fill(cockpit);
+        return go;
+    }
+
+    /// <summary>
+    /// The basic flight training module and its tutorial: five message boxes that hand over pitch,
+    /// then roll, then full control, then place the two series of checkpoints.
+    /// </summary>
+    private static GameObject BuildBasicTraining()
+    {
+        GameObject tutorialGo = new GameObject("BasicTutorial");
+        Tutorial tutorial = tutorialGo.AddComponent<Tutorial>();
+        tutorial.ForMobiles = false;
+        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>
+        {
+            TutorialBox(tutorialGo.transform, "WelcomeBox", "Controls are locked for now: the trainer flies itself. Tap CONTINUE.", true,
+                Tutorial.InteractionType.ContinueAndExit, "OnEnablePitchControl",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 500) },
+                new[] { Cond(Tutorial.ConditionType.Button, Tutorial.ComparisonType.Always, 0) }),
+            TutorialBox(tutorialGo.transform, "PitchBox", "PITCH: pull back to raise the nose.", false,
+                Tutorial.InteractionType.ContinueAndExit, "OnEnableRollControl",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                new[] { Cond(Tutorial.ConditionType.PitchInput_percent, Tutorial.ComparisonType.BiggerEqual, 30) }),
+            TutorialBox(tutorialGo.transform, "RollBox", "ROLL: bank the wings to the right.", false,
+                Tutorial.InteractionType.ContinueAndExit, "OnEnableFullControl",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                new[] { Cond(Tutorial.ConditionType.RollInput_percent, Tutorial.ComparisonType.BiggerEqual, 30) }),
+            TutorialBox(tutorialGo.transform, "CheckpointsBox", "Full control is yours. Fly through the checkpoints ahead.", false,
+                Tutorial.InteractionType.NoSlowdown, "OnEnableCheckpoints",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 2000) }),
+            TutorialBox(tutorialGo.transform, "FinalBox", "Well flown. Two more checkpoints to finish.", false,
+                Tutorial.InteractionType.NoSlowdown, "OnEnableFinalCheckpoints",
+                new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) },
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 2000) }),
+        };
+        EngineLoop.MarkPrefab(tutorialGo);
+
+        GameObject go = new GameObject("BasicTraining");
+        ModBasicTraining mod = go.AddComponent<ModBasicTraining>();
+        mod.PrefabTutorial = tutorialGo;
+        // The trainer's numbers: its cruise speed, checkpoints 500 m ahead between 300 and 800 m up.
+        mod.AutoSpeed = 200f;
+        mod.DistToCheckpoint = 500f;
+        mod.MinAltitude = 300f;
+        mod.MaxAltitude = 800f;
+        return go;
+    }
+
+    // A message box: its text on the "MessageLabel" child, a CONTINUE button when the box waits for it.
+    private static Tutorial.TutorialBox TutorialBox(Transform tutorial, string name, string text, bool withButton,
+        Tutorial.InteractionType interaction, string onExit, Tutorial.Condition[] enter, Tutorial.Condition[] exit)
+    {
+        GameObject box = Child(tutorial, name, false);
+        Label(box.transform, Tutorial.NameInfoTextLabel, text);
+        if (withButton)
+        {
+            Button(box.transform, "ContinueButton", "CONTINUE", null, "OnButtonPress");
+        }
+        return new Tutorial.TutorialBox
+        {
+            MessageBox = box,
+            Interaction = interaction,
+            EventReceiver = new Useful.EventReceivers { CallbackFunction = onExit },
+            EnterConditions = new List<Tutorial.Condition>(enter),
+            ExitConditions = new List<Tutorial.Condition>(exit),
+        };
+    }
+
+    private static Tutorial.Condition Cond(Tutorial.ConditionType type, Tutorial.ComparisonType comp, int value)
+    {
+        return new Tutorial.Condition { Type = type, Comp = comp, Value = value };
+    }
+
+    // A normal checkpoint: four 6 x 6 m sectors at scale 1 (12 m across).
+    private static CheckpointNormal NormalCheckpoint(Transform set, string name, int id, Vector3 pos, Vector3 forward, float scale, Checkpoint previous)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = set;
+        go.transform.position = pos;
+        go.transform.rotation = Quaternion.LookRotation(forward);
+        CheckpointNormal cp = go.AddComponent<CheckpointNormal>();
+        cp.Id = id;
+        cp.TypeCheckpoint = Checkpoint.CheckType.Normal;
+        cp.Previous = previous;
+        cp.Pieces = new Transform[4];
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject piece = Child(go.transform, "Sector" + i);
+            Mesh mesh = new Mesh { name = "Sector" };
+            mesh.vertices = new[] { new Vector3(0f, 0f, -0.3f), new Vector3(6f, 6f, 0.3f) };
+            piece.AddComponent<MeshFilter>().sharedMesh = mesh;
+            piece.AddComponent<MeshRenderer>();
+            piece.transform.localScale = Vector3.one * scale;
+            cp.Pieces[i] = piece.transform;
+        }
+        return cp;
+    }
+
+    // A trigger checkpoint: no model, silent, completed by its mission or module.
+    private static CheckpointTrigger TriggerCheckpoint(Transform set, string name, int id, Checkpoint previous)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = set;
+        CheckpointTrigger cp = go.AddComponent<CheckpointTrigger>();
+        cp.Id = id;
+        cp.TypeCheckpoint = Checkpoint.CheckType.Trigger;
+        cp.Visible = false;
+        cp.Previous = previous;
+        return cp;
+    }
+
+    private static GameObject Marker(string name)
+    {
+        return EngineLoop.MarkPrefab(new GameObject(name));
     }
     #endregion
 
@@ -325,6 +640,14 @@ public static class MainScene
         menu.BackFunction = "";
         menu.ProgressLabel = Label(go.transform, "ProgressLabel", "");
 
+        // The aircraft icons the mission buttons show, one per aircraft prefab ("Icon" + name, 2:1).
+        UIAtlas icons = Child(go.transform, "IconsAtlas").AddComponent<UIAtlas>();
+        foreach ((string name, string asset, MissionsManager.PrefabType type) in MissionPrefabs)
+        {
+            Rect rect = new Rect(0f, 0f, 120f, 60f);
+            icons.spriteList.Add(new UIAtlas.Sprite { name = "Icon" + name, outer = rect, inner = rect });
+        }
+
         // Tutorials are listed on mission buttons, missions on level buttons.
         List<ButtonMission> missionButtons = new List<ButtonMission>();
         List<ButtonLevel> levelButtons = new List<ButtonLevel>();
@@ -338,6 +661,8 @@ public static class MainScene
                 bm.CodeLabel = Label(b.transform, "CodeLabel", "");
                 bm.TitleLabel = Label(b.transform, "TitleLabel", "");
                 bm.RewardLabel = Label(b.transform, "RewardLabel", "");
+                bm.AircraftIcon = Child(b.transform, "AircraftIcon").AddComponent<UISprite>();
+                bm.AircraftIcon.atlas = icons;
                 bm.Lock = Child(b.transform, "Lock");
                 bm.WingUnlock = Child(bm.Lock.transform, "WingUnlock").AddComponent<UISprite>();
                 bm.CostUnlockLabel = Label(bm.Lock.transform, "CostUnlockLabel", "");
@@ -580,6 +905,21 @@ public static class MainScene
         ((ModuleAircraftScreensUI)panel.Modules[4]).HUD = hud;
         panel.WarnDisplay = Child(go.transform, "WarningsDisplay").AddComponent<WarningsDisplay>();
         panel.MarkDisplay = Child(go.transform, "MarkersDisplay").AddComponent<MarkersDisplay>();
+        // The markers: an arrow, one target sprite per prefab index the display uses (0 flag ... 8
+        // aircraft with arrow; the aircraft ones carry a label), a colour per relation, a scale row per target type.
+        MarkersDisplay markers = panel.MarkDisplay;
+        markers.PrefabArrow = MarkerWidget("MarkerArrow", false);
+        markers.PrefabsTargetTypes = new GameObject[9];
+        for (int i = 0; i < markers.PrefabsTargetTypes.Length; i++)
+        {
+            markers.PrefabsTargetTypes[i] = MarkerWidget("MarkerTarget" + i, i >= 7);
+        }
+        markers.ColorsRelation = new[] { Color.white, Color.red, Color.green, Color.yellow };
+        markers.ScaleFactors = new Vector4[(int)MarkersDisplay.TargetType.MapMarker + 1];
+        for (int i = 0; i < markers.ScaleFactors.Length; i++)
+        {
+            markers.ScaleFactors[i] = new Vector4(10f, 1000f, 1f, 0.5f);
+        }
         panel.MsgDisplay = Child(go.transform, "MessageDisplay").AddComponent<MessageDisplay>();
         panel.PaningArea = Child(go.transform, "PaningArea").AddComponent<AxSimpleDrag>();
         panel.EndContainer = Child(go.transform, "EndContainer", false);
@@ -603,6 +943,40 @@ public static class MainScene
         }
         panel.SubModeButtons = new PanelMainGame.SubModeButton[0];
         panel.CtrlsGroups = new PanelMainGame.CtrlsGroup[0];
+        // The aircraft controls: a throttle (and a thrust) joystick per engine count, 1 to 4, and the
+        // thrust-angle joystick, each in its own container that the module shows or hides.
+        ModuleAircraftCtrlsUI ctrls = (ModuleAircraftCtrlsUI)panel.Modules[2];
+        ctrls.ThrottleJoysticks = new AxJoystick[4];
+        ctrls.ThrustJoysticks = new AxJoystick[4];
+        for (int i = 0; i < 4; i++)
+        {
+            ctrls.ThrottleJoysticks[i] = Joystick(ctrls.transform, "Throttle" + (i + 1), i + 1);
+            ctrls.ThrustJoysticks[i] = Joystick(ctrls.transform, "Thrust" + (i + 1), i + 1);
+        }
+        ctrls.ThrustAngleJoystick = Joystick(ctrls.transform, "ThrustAngle");
+        // The engines drawer: a start button and ON/OFF lights per engine, 1 to 4.
+        ModuleMechanicalCommonUI mech = (ModuleMechanicalCommonUI)panel.Modules[1];
+        mech.EnginesButtons = new UIButtonMessage[4];
+        mech.EnginesLightsON = new UISprite[4];
+        mech.EnginesLightsOFF = new UISprite[4];
+        for (int i = 0; i < 4; i++)
+        {
+            mech.EnginesButtons[i] = Button(mech.transform, "Engine" + (i + 1) + "Button", "ENGINE " + (i + 1), null, "");
+            mech.EnginesLightsON[i] = Child(mech.EnginesButtons[i].transform, "LightON").AddComponent<UISprite>();
+            mech.EnginesLightsOFF[i] = Child(mech.EnginesButtons[i].transform, "LightOFF").AddComponent<UISprite>();
+        }
+        // The warnings: four message lines with their frames, two alarm sounds (stall, overspeed).
+        WarningsDisplay warn = panel.WarnDisplay;
+        warn.MessageLabels = new UILabel[4];
+        warn.FrameSprites = new UISprite[4];
+        for (int i = 0; i < 4; i++)
+        {
+            warn.MessageLabels[i] = Label(warn.transform, "WarningLabel" + (i + 1), "");
+            warn.FrameSprites[i] = Child(warn.MessageLabels[i].transform, "Frame").AddComponent<UISprite>();
+        }
+        warn.AlarmsClips = new[] { AudioClip.Create("AlarmStall", 4410, 1, 44100, false), AudioClip.Create("AlarmOverspeed", 4410, 1, 44100, false) };
+        warn.AlarmsVolumes = new[] { 1f, 1f };
+        warn.AlarmsPitches = new[] { 1f, 1f };
         foreach (ModuleGameUI module in panel.Modules)
         {
             Fill(module);
@@ -613,6 +987,33 @@ public static class MainScene
         Fill(panel.PaningArea);
         Fill(panel);
         return panel;
+    }
+
+    // A joystick with its thumb (and a thumb per engine it drives), alone in a container named after it.
+    private static AxJoystick Joystick(Transform parent, string name, int drivenThumbs = 0)
+    {
+        GameObject container = Child(parent, name + "Container");
+        AxJoystick joystick = Child(container.transform, name + "Joystick").AddComponent<AxJoystick>();
+        joystick.thumb = Child(joystick.transform, "thumb").AddComponent<UISprite>().transform;
+        joystick.drivenThumbs = new AxJoystick.DrivenThumb[drivenThumbs];
+        for (int i = 0; i < drivenThumbs; i++)
+        {
+            joystick.drivenThumbs[i] = new AxJoystick.DrivenThumb { Trans = Child(joystick.transform, "thumb" + (i + 1)).AddComponent<UISprite>().transform };
+        }
+        FillObject(joystick, joystick.transform, 1);
+        return joystick;
+    }
+
+    // A marker prefab: a sprite, and a label for the ones naming their target.
+    private static GameObject MarkerWidget(string name, bool withLabel)
+    {
+        GameObject go = new GameObject(name);
+        go.AddComponent<UISprite>();
+        if (withLabel)
+        {
+            Child(go.transform, "Label").AddComponent<UILabel>();
+        }
+        return EngineLoop.MarkPrefab(go);
     }
 
     private static T BuildPauseMenu<T>(Transform parent, string name, GameObject uiRoot, int rows) where T : MenuPauseMission

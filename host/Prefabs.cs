@@ -131,7 +131,7 @@ public static class Prefabs
         // Per unit mass (x pitch, y yaw, z roll) of a 2 x 1.8 x 5 m box.
         phys.InertiaTensor = new Vector3(2.4f, 2.4f, 0.6f);
         phys.EngineClip = AudioClip.Create("EngineTruck", 4410, 1, 44100, false);
-        phys.WarningEventReceivers = new Useful.EventReceivers[0];
+        phys.WarningEventReceivers = new[] { new Useful.EventReceivers { CallbackFunction = "_Reserved_WarningsDisplay_" } };
         phys.ProxyCollidersName = "";
 
         Damageable damageable = root.AddComponent<Damageable>();
@@ -241,7 +241,8 @@ public static class Prefabs
             Surface(root.transform, "Rudder", new Vector3(0f, 1.2f, -4f), AircraftPhysics.ControlSurface.TypeSurf.Rudder, AircraftPhysics.ControlSurface.TypeAxis.Y, 25f)
         };
 
-        phys.WarningEventReceivers = new Useful.EventReceivers[0];
+        // The game panel's warnings display takes this entry over (WarningsDisplay.LinkToWarningsSource).
+        phys.WarningEventReceivers = new[] { new Useful.EventReceivers { CallbackFunction = "_Reserved_WarningsDisplay_" } };
         phys.FXParticles = new AircraftPhysics.ParticlesGenerators[0];
         // Impact probes: left wing tip, nose (the centre one, IndexCenterLocCheckImpacts), right wing tip.
         phys.LocatorsCheckImpacts = new Vector4[]

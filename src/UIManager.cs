@@ -7,7 +7,8 @@ public class UIManager : MonoBehaviour
     {
         None,
         UnlockItem,
-        SkipMission
+        SkipMission,
+        GDPRConsent
     }
 
     private static readonly string PrevVersionKey = "LastRunVersion";
@@ -147,6 +148,13 @@ public class UIManager : MonoBehaviour
         pendingMenu = MissionsMenu;
         Step2AttachUIToMission(MissionsMng.CrtMission);
         Step3StartNewMission(false);
+
+        // No consent saved yet (AdsSystem.OneTimeInit applies a saved one): the player is asked.
+        if (AdsSystem.GDPRConsent <= 0)
+        {
+            messageAction = MessageAction.GDPRConsent;
+            ShowMessage("PRIVACY: DO YOU CONSENT TO PERSONALISED ADS? WITHOUT CONSENT NO ADS ARE LOADED, SO NO WINGS CAN BE EARNED BY WATCHING THEM.", true);
+        }
     }
 
     private void Update()
@@ -619,7 +627,8 @@ public class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// YES pays for the asked unlock or skip; a short balance opens the coins menu's notice.
+    /// YES pays for the asked unlock or skip (a short balance opens the coins menu's notice), or
+    /// gives full ads consent (3).
     /// </summary>
     private void OnMessageYes()
     {
@@ -646,14 +655,22 @@ public class UIManager : MonoBehaviour
                 SwitchToMenu(MissionsMenu);
             }
         }
+        else if (action == MessageAction.GDPRConsent)
+        {
+            AdsSystem.SetGDPRConsent(3);
+        }
     }
 
     /// <summary>
-    /// NO and OK both close the message.
+    /// NO and OK both close the message; NO to the ads consent saves no consent (1).
     /// </summary>
     private void OnMessageNo()
     {
         PlayClickButtonSound();
+        if (messageAction == MessageAction.GDPRConsent)
+        {
+            AdsSystem.SetGDPRConsent(1);
+        }
         messageAction = MessageAction.None;
         MessageBox.SetActive(false);
     }

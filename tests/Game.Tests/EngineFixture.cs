@@ -13,6 +13,10 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         EngineLoop.Reset();
+        // The game's statics start over as in a new process (settings, sensitivities, services).
+        foreach (Type type in typeof(Useful).Assembly.GetTypes())
+            if (!type.ContainsGenericParameters)
+                type.TypeInitializer?.Invoke(null, null);
         GoogleMobileAds.Api.MobileAds.Reset();
         UnityEngine.Advertisements.Advertisement.Reset();
         PlayerPrefs.FilePath = prefsFile;

@@ -1,7 +1,8 @@
-// Stands in for the Unity engine's legacy Animation, AnimationState, AnimationClip and WrapMode. States
-// come from clips added with AddClip (or set as clip); a playing state advances its time by deltaTime *
-// speed each frame and, leaving [0, length], stops and rewinds (Once/Default), wraps (Loop) or holds
-// (ClampForever). Play stops the other states of the same layer. No curves are sampled.
+// Stands in for the Unity engine's legacy Animation, AnimationState, AnimationClip, AnimationEvent and
+// WrapMode. States come from clips added with AddClip (or set as clip); a playing state advances its time
+// by deltaTime * speed each frame and, leaving [0, length], stops and rewinds (Once/Default), wraps (Loop)
+// or holds (ClampForever). Play stops the other states of the same layer. No curves are sampled; a clip's
+// events are called on the animated object when the playing time passes them (either way).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,8 +15,22 @@ namespace UnityEngine
         ClampForever = 8
     }
 
+    // One call a clip makes: when its time passes `time`, the animated object's method functionName gets
+    // the parameter of its own parameter type (float, int, string, object, the event), or none.
+    public sealed class AnimationEvent
+    {
+        public float time;
+        public string functionName;
+        public float floatParameter;
+        public int intParameter;
+        public string stringParameter;
+        public Object objectReferenceParameter;
+    }
+
     public sealed class AnimationClip : Object
     {
+        List<AnimationEvent> m_Events = new List<AnimationEvent>();
+
         public AnimationClip()
         {
         }
@@ -30,6 +45,17 @@ namespace UnityEngine
         public float length { get; private set; }
 
         public WrapMode wrapMode { get; set; }
+
+        public AnimationEvent[] events
+        {
+            get { return m_Events.ToArray(); }
+            set { m_Events = new List<AnimationEvent>(value); }
+        }
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            m_Events.Add(evt);
+        }
     }
 
     public sealed class AnimationState
@@ -66,9 +92,18 @@ namespace UnityEngine
             set { time = value * length; }
         }
 
-        internal void Advance(float deltaTime)
+        internal void Advance(float deltaTime, GameObject owner)
         {
+            float from = time;
             time += deltaTime * speed;
+            // The events passed this frame, played forwards or backwards.
+            foreach (AnimationEvent e in clip.events)
+            {
+                if (time > from ? (e.time > from && e.time <= time) : (time < from && e.time < from && e.time >= time))
+                {
+                    Messages.SendAnimationEvent(owner, e);
+                }
+            }
             float len = length;
             if (time >= 0f && time <= len)
             {
@@ -205,7 +240,7 @@ namespace UnityEngine
             {
                 if (s.enabled)
                 {
-                    s.Advance(deltaTime);
+                    s.Advance(deltaTime, gameObject);
                 }
             }
         }

@@ -115,6 +115,34 @@ namespace UnityEngine
             }
         }
 
+        // An animation event: each script's method of that name gets the event's parameter of the
+        // method's parameter type (float, int, string, the event, else the object reference), or none.
+        internal static void SendAnimationEvent(GameObject go, AnimationEvent e)
+        {
+            foreach (Component c in go.m_Components.ToArray())
+            {
+                MonoBehaviour mb = c as MonoBehaviour;
+                if (mb == null || mb.m_Destroyed)
+                {
+                    continue;
+                }
+                MethodInfo[] methods = MethodsNamed(mb.GetType(), e.functionName);
+                if (methods.Length == 0)
+                {
+                    continue;
+                }
+                ParameterInfo[] ps = methods[0].GetParameters();
+                object[] args = null;
+                if (ps.Length == 1)
+                {
+                    Type pt = ps[0].ParameterType;
+                    args = new object[] { pt == typeof(float) ? e.floatParameter : pt == typeof(int) ? e.intParameter :
+                        pt == typeof(string) ? e.stringParameter : pt == typeof(AnimationEvent) ? (object)e : e.objectReferenceParameter };
+                }
+                Invoke(mb, methods[0], args);
+            }
+        }
+
         // Calls a parameterless message if the script has one.
         internal static object Call(MonoBehaviour target, string name)
         {

@@ -1,0 +1,445 @@
+// The mission jobs as a player runs them from the start program: a mission started from its briefing and flown to its end screen, a crash, pause and restart, skipping, the basic training, and the rules they rest on.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+public class MissionJobsTests : EngineTest, System.IDisposable
+{
+    const float Dt = 1f / 50f;
+
+    readonly ITestOutputHelper output;
+    readonly List<string> errors = new List<string>();
+
+    public MissionJobsTests(ITestOutputHelper output)
+    {
+        this.output = output;
+        Application.logMessageReceived += OnLog;
+    }
+
+    // Scripts' exceptions are logged by the engine loop, not thrown. The missions manager's debug
+    // damage panel reads the current controllable, which a mission switch leaves unset for a few frames.
+    void OnLog(string condition, string stackTrace, LogType type)
+    {
+        if ((type == LogType.Exception || type == LogType.Error) && !(stackTrace ?? "").Contains("MissionsManager.OnGUI"))
+        {
+            errors.Add(type + ": " + condition + "\n" + stackTrace);
+        }
+    }
+
+    void AssertNoErrors()
+    {
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
+    }
+
+    void System.IDisposable.Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        Input.ResetAll();
+        Dispose();
+    }
+
+    // Boots to the main menu and answers the ads consent question (no consent).
+    private UIManager Boot()
+    {
+        UIManager ui = Program.Start(prefsFile);
+        if (ui.MessageBox.activeSelf)
+        {
+            Tap(ui, "NoButton");
+        }
+        return ui;
+    }
+
+    private UIManager Restart()
+    {
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+        return Program.Start(prefsFile);
+    }
+
+    private static void Tap(UIManager ui, string name)
+    {
+        Assert.True(Program.Tap(ui, name), "no active widget " + name);
+    }
+
+    // From the missions menu: the mission's button, then START in its briefing.
+    private static void StartFromBriefing(UIManager ui, string code)
+    {
+        Tap(ui, code);
+        Tap(ui, "StartButton");
+        Assert.Equal(code, ui.MissionsMng.CrtMission.MissionCode);
+    }
+
+    // From the missions menu: the mission's button, SKIP in its briefing, YES to the fee.
+    private static void SkipFromBriefing(UIManager ui, string code)
+    {
+        Tap(ui, code);
+        Tap(ui, "SkipButton");
+        Assert.Contains("SKIP THIS MISSION FOR 100 WINGS?", ScreenPrinter.Print(ui));
+        Tap(ui, "YesButton");
+    }
+
+    /// <summary>
+    /// Flies the player's aircraft by the desktop axes toward the mission's current checkpoint:
+    /// full throttle, rotating on the runway past take-off speed, then banking toward the checkpoint
+    /// and pitching for its height (holding the heading and height while the current one is a
+    /// trigger), until the mission is over or the time runs out.
+    /// </summary>
+    private void FlyRoute(MissionsManager mng, float maxSeconds)
+    {
+        Mission mission = mng.CrtMission;
+        AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
+        Transform t = phys.transform;
+        Input.SetAxis("Throttle", 1f);
+        float time = 0f;
+        for (; time < maxSeconds && mng.MissionOver == 0; time += Dt)
+        {
+            Checkpoint cp = mission.FirstCrtCheckpoint;
+            if (!phys.IsAirborne)
+            {
+                // Rotating gently: the fuselage's tail touches the runway past 0.17 rad.
+                Input.SetAxis("Pitch", phys.ForwardSpeed > phys.TakeOffSpeed ? Mathf.Clamp(3f * (0.1f - phys.PitchAngle), 0f, 0.3f) : 0f);
+            }
+            else
+            {
+                Vector3 target = (cp != null && cp.TypeCheckpoint == Checkpoint.CheckType.Normal) ? cp.Position :
+                    t.position + Useful.GetPlanarVector(t.forward).normalized * 500f;
+                Steer(phys, target);
+            }
+            EngineLoop.Frame(Dt);
+        }
+        output.WriteLine("flew {0:F1} s to {1}: {2} checkpoints reached, {3} missed", time, t.position, mng.NumCheckpointsReached, mng.NumCheckpointsMissed);
+        Input.ResetAll();
+    }
+
+    // Banks (at most 0.3 rad) toward the target and pitches for its height.
+    private static void Steer(AircraftPhysics phys, Vector3 target)
+    {
+        Vector3 local = phys.transform.InverseTransformPoint(target);
+        float heading = Mathf.Atan2(local.x, local.z);
+        float climb = Mathf.Atan2(target.y - phys.transform.position.y, new Vector2(local.x, local.z).magnitude);
+        Input.SetAxis("Roll", Mathf.Clamp(2f * (Mathf.Clamp(heading * 2f, -0.3f, 0.3f) - phys.RollAngle), -1f, 1f));
+        Input.SetAxis("Pitch", Mathf.Clamp(2f * (Mathf.Clamp(climb * 2f, -0.15f, 0.2f) - phys.PitchAngle), -1f, 1f));
+    }
+
+    /// <summary>
+    /// The trainer sinks in level flight, so for checkpoints up high the aircraft is moved between
+    /// frames to 100 m before the mission's current normal checkpoint, along its direction at the
+    /// same speed, and flies on through it; triggers are left to the mission and its module.
+    /// </summary>
+    private void FlyThroughCheckpoints(MissionsManager mng, float maxSeconds)
+    {
+        Mission mission = mng.CrtMission;
+        AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
+        Rigidbody body = phys.OwnRigid;
+        Checkpoint placedFor = null;
+        float time = 0f;
+        for (; time < maxSeconds && mng.MissionOver == 0; time += Dt)
+        {
+            Checkpoint cp = mission.FirstCrtCheckpoint;
+            if (cp != null && cp != placedFor && cp.TypeCheckpoint == Checkpoint.CheckType.Normal)
+            {
+                placedFor = cp;
+                Vector3 dir = cp.transform.forward;
+                float speed = body.velocity.magnitude;
+                body.position = phys.transform.position = cp.Position - dir * 100f;
+                body.rotation = phys.transform.rotation = Quaternion.LookRotation(dir);
+                body.velocity = dir * speed;
+                body.angularVelocity = Vector3.zero;
+            }
+            EngineLoop.Frame(Dt);
+        }
+        output.WriteLine("flew {0:F1} s: {1} checkpoints reached, {2} missed", time, mng.NumCheckpointsReached, mng.NumCheckpointsMissed);
+    }
+
+    // Holds the wings level and the present heading and height for a while.
+    private static void HoldLevel(AircraftPhysics phys, float seconds)
+    {
+        Transform t = phys.transform;
+        Vector3 target = t.position + Useful.GetPlanarVector(t.forward).normalized * 500f;
+        for (float time = 0f; time < seconds; time += Dt)
+        {
+            target += Useful.GetPlanarVector(phys.Velocity) * Dt;
+            Steer(phys, target);
+            EngineLoop.Frame(Dt);
+        }
+    }
+
+    // ---------- job 4: a mission from its briefing to its end screen ----------
+
+    [Fact]
+    public void MissionStartedFromItsBriefing_IsFlownThroughItsCheckpointsToTheEndScreen()
+    {
+        UIManager ui = Boot();
+        MissionsManager mng = ui.MissionsMng;
+        StartFromBriefing(ui, "T-01");
+
+        // The gameplay panel is up on the player's trainer, made from its prefab as the mission's object 0.
+        Mission mission = mng.CrtMission;
+        Assert.True(ui.GamePanel.gameObject.activeInHierarchy);
+        Assert.False(ui.MenusPanel.gameObject.activeInHierarchy);
+        Assert.Equal(Mission.TypeGameplay.Route, mission.TypeOfMission);
+        Assert.Equal(ControlStatus.Active, mission.CrtControllable.State);
+        Assert.Same(mission.MissionObjects[0].GameObjReference, mission.CrtControllable.gameObject);
+        Assert.Equal(3, mission.NumCheckpoints);
+
+        FlyRoute(mng, 90f);
+
+        // Each gate was collected by its own check as the trainer passed it (on its take-off run:
+        // it does not leave the runway yet); the last one ended the mission.
+        Assert.Equal(1, mng.MissionOver);
+        Assert.Equal(3, mng.NumCheckpointsReached);
+        Assert.Equal(0, mng.NumCheckpointsMissed);
+        Assert.Equal(ControlStatus.NoUserInput, mission.CrtControllable.State);
+        Assert.Contains("LEVEL COMPLETED", ScreenPrinter.Print(ui));
+
+        Tap(ui, "EndPauseButton");
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("== EndMenu ==", screen);
+        Assert.Contains("GeneralInfoLabel: LEVEL COMPLETED", screen);
+        Assert.Contains("ProgressVal1: SUCCESS", screen);
+        Assert.Contains("ProgressVal3: 3 / 3", screen);
+        Assert.Contains("ProgressVal5: +40", screen);
+        Assert.Equal(200 + 40, mng.GetCrtNumW());
+        Assert.Equal(LockState.CanGoNext, mission.LockStatus);
+
+        // Back to the menu: the mission the reward opened has its briefing up.
+        Tap(ui, "EndMenuBackToMenu");
+        Assert.Contains("TitleLabel: TUTORIAL T-02 - BASIC FLIGHT", ScreenPrinter.Print(ui));
+        AssertNoErrors();
+
+        ui = Restart();
+        Assert.Equal(200 + 40, ui.MissionsMng.GetCrtNumW());
+        Assert.Equal(LockState.CanGoNext, ui.MissionsMng.FindMission("T-01").LockStatus);
+        Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindMission("T-02").LockStatus);
+        screen = ScreenPrinter.Print(ui);
+        Assert.Contains("ProgressLabel: 1 / 5", screen);
+        Assert.Contains("[T-02] T-02 | BASIC FLIGHT | +60", screen);
+    }
+
+    [Fact]
+    public void AircraftDestroyedDuringTheMission_FailsItWithNoReward()
+    {
+        UIManager ui = Boot();
+        MissionsManager mng = ui.MissionsMng;
+        StartFromBriefing(ui, "T-01");
+        Mission mission = mng.CrtMission;
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(100, Dt);
+
+        // The debug damage panel's "Full Fuselage" button (second column, sixth row at 1280 x 720)
+        // wrecks the aircraft; its Damageable tells the mission through the reserved receiver.
+        GUI.SetClick(new Vector2(440f, 590f));
+        EngineLoop.Frames(5, Dt);
+
+        Assert.Equal(-1, mng.MissionOver);
+        Assert.Contains("LEVEL FAILED", ScreenPrinter.Print(ui));
+        Assert.Contains("CAUSE: Aircraft destroyed", ScreenPrinter.Print(ui));
+        Tap(ui, "EndPauseButton");
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("ProgressVal1: FAILURE", screen);
+        Assert.Contains("ProgressVal5: 0", screen);
+        Assert.Equal(200, mng.GetCrtNumW());
+        Assert.Equal(LockState.Unlocked, mission.LockStatus);
+        Assert.Equal(LockState.LockedAway, mng.FindMission("T-02").LockStatus);
+        AssertNoErrors();
+    }
+
+    // ---------- job 12: pause, resume, restart, back to the menu ----------
+
+    [Fact]
+    public void PausedMission_ResumesRestartsAndGoesBackToTheMenu()
+    {
+        UIManager ui = Boot();
+        MissionsManager mng = ui.MissionsMng;
+        StartFromBriefing(ui, "T-01");
+        Controllable aircraft = mng.CrtMission.CrtControllable;
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(250, Dt);
+
+        Tap(ui, "PauseButton");
+        Vector3 pausedAt = aircraft.transform.position;
+        float pausedTimer = mng.TimerMission;
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("== PauseMenu ==", screen);
+        Assert.Contains("GeneralInfoLabel: T-01 - FIRST TAKEOFF", screen);
+        Assert.Contains("ProgressDescr2: CHECKPOINTS REACHED", screen);
+        Assert.Contains("ProgressVal2: 0 / 3", screen);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(ControlStatus.Paused, aircraft.State);
+        EngineLoop.Frames(50, Dt);
+        Assert.Equal(pausedAt, aircraft.transform.position);
+        Assert.Equal(pausedTimer, mng.TimerMission);
+
+        Tap(ui, "PauseMenuResume");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(ControlStatus.Active, aircraft.State);
+        Assert.True(aircraft.transform.position.z > pausedAt.z + 2f);
+
+        // Restart: the same mission again from its start, a new aircraft on the runway.
+        Tap(ui, "PauseButton");
+        Tap(ui, "PauseMenuRestart");
+        Assert.Equal("T-01", mng.CrtMission.MissionCode);
+        Controllable again = mng.CrtMission.CrtControllable;
+        Assert.True(aircraft == null);
+        Assert.InRange(again.transform.position.z, -501f, -499f);
+        Assert.True(mng.TimerMission < 1f);
+        Assert.Equal(ControlStatus.Active, again.State);
+
+        Tap(ui, "PauseButton");
+        Tap(ui, "PauseMenuBackToMenu");
+        Assert.Equal(Mission.TypeGameplay.Menu, mng.CrtMission.TypeOfMission);
+        Assert.Contains("== MissionsMenu ==", ScreenPrinter.Print(ui));
+        Assert.Equal(LockState.Unlocked, mng.FindMission("T-01").LockStatus);
+        Assert.Equal(200, mng.GetCrtNumW());
+        AssertNoErrors();
+    }
+
+    // ---------- job 3: skipping a mission for its fee ----------
+
+    [Fact]
+    public void SkipWithEnoughWings_PaysTheFeeAndOpensTheNextMission()
+    {
+        UIManager ui = Boot();
+        MissionsManager mng = ui.MissionsMng;
+
+        SkipFromBriefing(ui, "T-01");
+
+        // Passed for the fee: no reward wings, but the next mission opens; all saved.
+        Assert.Equal(200 - 100, mng.GetCrtNumW());
+        Assert.Equal(LockState.CanGoNext, mng.FindMission("T-01").LockStatus);
+        Assert.Equal(LockState.Unlocked, mng.FindMission("T-02").LockStatus);
+        Assert.Contains("== MissionsMenu ==", ScreenPrinter.Print(ui));
+        ui = Restart();
+        Assert.Equal(100, ui.MissionsMng.GetCrtNumW());
+        Assert.Equal(LockState.CanGoNext, ui.MissionsMng.FindMission("T-01").LockStatus);
+        Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindMission("T-02").LockStatus);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void SkipWithTooFewWings_IsRefusedWithTheNotice()
+    {
+        UIManager ui = Boot();
+        MissionsManager mng = ui.MissionsMng;
+        // Opening T-03 costs 150 of the 200 wings.
+        Tap(ui, "T-03");
+        Assert.Equal(50, mng.GetCrtNumW());
+
+        Tap(ui, "SkipButton");
+        Tap(ui, "YesButton");
+
+        Assert.Equal(50, mng.GetCrtNumW());
+        Assert.Equal(LockState.Unlocked, mng.FindMission("T-03").LockStatus);
+        Assert.True(ui.CoinsMenu.NotEnoughFunds.activeInHierarchy);
+        AssertNoErrors();
+    }
+
+    // ---------- job 13: the basic flight training ----------
+
+    [Fact]
+    public void BasicTraining_HandsOverTheControlsStepByStepAndEndsOnItsCheckpoints()
+    {
+        UIManager ui = Boot();
+        MissionsManager mng = ui.MissionsMng;
+        SkipFromBriefing(ui, "T-01");
+        StartFromBriefing(ui, "T-02");
+
+        // The module, made as the mission's object 1, locks every axis and holds the cruise speed.
+        Mission mission = mng.CrtMission;
+        ModBasicTraining mod = mission.MissionObjects[1].GameObjReference.GetComponent<ModBasicTraining>();
+        Assert.NotNull(mod);
+        AircraftUserInput input = (AircraftUserInput)mission.CrtControllable;
+        Assert.Equal(LimitedControl.All, input.Limited);
+        // The welcome message shows half a second in.
+        EngineLoop.Frames(25, Dt);
+        Assert.Contains("Controls are locked for now", ScreenPrinter.Print(ui));
+
+        Tap(ui, "ContinueButton");
+        Assert.Equal(LimitedControl.NoYaw, input.Limited);
+        Assert.Contains("PITCH: pull back", ScreenPrinter.Print(ui));
+
+        AircraftPhysics phys = (AircraftPhysics)input.PhysSystem;
+        Input.SetAxis("Pitch", 0.6f);
+        EngineLoop.Frames(5, Dt);
+        Assert.Equal(LimitedControl.NoPitch, input.Limited);
+        Assert.Contains("ROLL: bank the wings", ScreenPrinter.Print(ui));
+        HoldLevel(phys, 3f);
+
+        Input.SetAxis("Roll", 0.6f);
+        EngineLoop.Frames(5, Dt);
+        Assert.Equal(LimitedControl.Unlimited, input.Limited);
+        HoldLevel(phys, 3f);
+
+        // The first series now waits ahead of the aircraft; the second follows once two are flown.
+        Assert.Equal(3, mission.FirstCrtCheckpoint.Id);
+        FlyThroughCheckpoints(mng, 60f);
+
+        Assert.Equal(1, mng.MissionOver);
+        Assert.Equal(4, mng.NumCheckpointsReached);
+        Assert.Equal(200 - 100 + 60, mng.GetCrtNumW());
+        AssertNoErrors();
+    }
+
+    // ---------- the rules these rest on ----------
+
+    [Fact]
+    public void MissionStatus_SurvivesEncodeAndDecodeWithItsClaimedRewards()
+    {
+        Mission saved = new GameObject("Saved").AddComponent<Mission>();
+        Mission loaded = new GameObject("Loaded").AddComponent<Mission>();
+        foreach (Mission m in new[] { saved, loaded })
+        {
+            m.Rewards = new[] { new Mission.Reward { RewardParams = "40" }, new Mission.Reward { RewardParams = "20" }, new Mission.Reward { RewardParams = "10" } };
+        }
+        saved.LockStatus = LockState.CanGoNext;
+        saved.Rewards[0].IsClaimed = true;
+        saved.Rewards[2].IsClaimed = true;
+        loaded.Rewards[1].IsWon = true;
+
+        loaded.DecodeMissionStatus(saved.EncodeMissionStatus());
+
+        Assert.Equal(LockState.CanGoNext, loaded.LockStatus);
+        Assert.True(loaded.Rewards[0].IsClaimed);
+        Assert.False(loaded.Rewards[1].IsWon);
+        Assert.True(loaded.Rewards[2].IsClaimed);
+        // A lock state comes back as itself.
+        saved.LockStatus = LockState.Locked;
+        loaded.DecodeMissionStatus(saved.EncodeMissionStatus());
+        Assert.Equal(LockState.Locked, loaded.LockStatus);
+    }
+
+    [Fact]
+    public void MissionPassedTwice_PaysItsRewardOnce()
+    {
+        UIManager ui = Boot();
+        MissionsManager mng = ui.MissionsMng;
+        Mission mission = mng.FindMission("T-01");
+
+        for (int i = 0; i < 2; i++)
+        {
+            mission.CheckRewardsWon(30f, 3);
+            mng.ChangeMissionLockStatus(mission, 1);
+        }
+
+        Assert.Equal(200 + 40, mng.GetCrtNumW());
+        Assert.True(mission.Rewards[0].IsClaimed);
+    }
+
+    [Fact]
+    public void RewardNamingAPaidMission_DoesNotUnlockItForFree()
+    {
+        UIManager ui = Boot();
+        MissionsManager mng = ui.MissionsMng;
+        Mission t02 = mng.FindMission("T-02");
+        t02.LockStatus = LockState.Unlocked;
+
+        // T-02's reward names T-03, whose unlock costs 150.
+        t02.CheckRewardsWon(30f, 4);
+        mng.ChangeMissionLockStatus(t02, 1);
+
+        Assert.Equal(LockState.Locked, mng.FindMission("T-03").LockStatus);
+        Assert.NotEqual(LockState.Unlocked, mng.FindUnlock("RUNWAY-SOUTH").LockStatus);
+        Assert.Equal(200 + 60, mng.GetCrtNumW());
+    }
+}
