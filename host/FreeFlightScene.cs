@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using static Prefabs;
 
 public static class FreeFlightScene
 {
@@ -38,7 +39,7 @@ public static class FreeFlightScene
 
     /// <summary>
     /// Adds the free-flight and hangar data to the scene Build made (before it is switched on).
-    /// Lists the other parts of the scene fill are appended to, never replaced.
+    /// Lists that other parts of the scene fill are appended to, never replaced.
     /// </summary>
     public static void Build(WorldContainer world, TimeWeatherManager timeWeather, FollowCams cams, PathsManager paths,
         MissionsManager mng, UIManager ui)
@@ -107,7 +108,7 @@ public static class FreeFlightScene
     // The paths manager clones these for the routes it makes (autopilot, AI).
     private static void BuildPathPrefabs(PathsManager paths)
     {
-        if (paths.PathPrefab.GetComponent<Path>() != null)
+        if (paths.PathPrefab != null && paths.PathPrefab.GetComponent<Path>() != null)
         {
             return;
         }
@@ -716,23 +717,6 @@ public static class FreeFlightScene
         GameObject go = new GameObject(name);
         go.SetActive(false);
         return go;
-    }
-
-    private static GameObject Child(Transform parent, string name, Vector3 localPos)
-    {
-        GameObject go = new GameObject(name);
-        go.layer = parent.gameObject.layer;
-        go.transform.parent = parent;
-        go.transform.localPosition = localPos;
-        go.transform.localRotation = Quaternion.identity;
-        return go;
-    }
-
-    private static UILabel Label(Transform parent, string name, string text)
-    {
-        UILabel label = Child(parent, name, Vector3.zero).AddComponent<UILabel>();
-        label.text = text;
-        return label;
     }
 
     // A tappable button (collider, button, message to the target) with an optional caption.

@@ -92,6 +92,8 @@ public static class MainScene
 
         UIManager ui = BuildUI(missionsMng, ads);
         missionsMng.UIMng = ui;
+        // The HUD markers follow the camera: a camera-position receiver, as the scene lists it.
+        cams.AddEventReceiver(FollowCams.FollowCamEventType.MainMoved, ui.GamePanel.MarkDisplay.gameObject, "UpdateOnCameraMoved");
         FreeFlightScene.Build(world.GetComponent<WorldContainer>(), timeWeather, cams, paths.GetComponent<PathsManager>(), missionsMng, ui);
 
         foreach (GameObject go in new[] { world, sfx, mat, fueling, timeWeather.gameObject, cams.gameObject, paths, ammo, damaged,
@@ -1288,6 +1290,215 @@ public static class MainScene
             typeof(MeshFilter), typeof(MeshRenderer), typeof(Camera), typeof(Light),
         };
         return Array.IndexOf(widgets, ft) >= 0 ? ft : null;
+    }
+    #endregion
+    #region Training missions
+    /// <summary>
+    /// A training mission the missions menu does not list: its prefabs (the module, any extra
+    /// aircraft) registered after the scene's, its checkpoint set under "Missions/code", the mission
+    /// itself made as the scene's missions are and initialised as MissionsManager.OneTimeInit does.
+    /// Started by MissionsManager.StartNewMission(code) like any other mission.
+    /// </summary>
+    public static Mission AddTrainingMission(MissionsManager mng, string code)
+    {
+        List<Mission.MsObj> objs = new List<Mission.MsObj>();
+        (int Id, char Kind, Vector3 Pos, float Scale)[] route;
+        switch (code)
+        {
+            case "TRAIN-TAXI":
+                // On the runway's south end with the module's tutorial: two taxi gates on the ground,
+                // then trigger 3, the line-up point the module completes, then the climb-out gates.
+                objs.Add(TrainingObj(mng, 0, "TaxiTrainer", "Aircraft/TaxiTrainer", MissionsManager.PrefabType.Aircraft, BuildTaxiTrainer,
+                    new Vector3(0f, 1.325f, -500f), (Mission.MsTypeParam.UserControlled, "0")));
+                objs.Add(TrainingObj(mng, 1, "TaxiTakeoff", "Mods/TaxiTakeoff", MissionsManager.PrefabType.Mod, BuildTaxiTakeoffTraining,
+                    null, (Mission.MsTypeParam.ModMissionData, "3")));
+                route = new[]
+                {
+                    (1, 'N', new Vector3(0f, 3f, -470f), 3f), (2, 'N', new Vector3(0f, 3f, -420f), 3f), (3, 'P', new Vector3(0f, 0f, -300f), 1f),
+                    (4, 'N', new Vector3(0f, 40f, 500f), 3f), (5, 'N', new Vector3(0f, 60f, 900f), 3f),
+                };
+                break;
+            case "TRAIN-STALL":
+                // Cruising 400 m up at 150 km/h; the module closes the stall checkpoint in below
+                // 130 km/h, then has the recovery trigger, then the last trigger ends the training.
+                objs.Add(TrainingObj(mng, 0, "Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft, BuildTrainer,
+                    new Vector3(0f, 400f, -700f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "150")));
+                objs.Add(TrainingObj(mng, 1, "StallTraining", "Mods/StallTraining", MissionsManager.PrefabType.Mod, BuildStallTraining,
+                    null, (Mission.MsTypeParam.ModMissionData, "130; 150\r\n1; 2; 300; 0.5; 1")));
+                route = new[] { (1, 'N', new Vector3(0f, 420f, -400f), 2f), (2, 'T', Vector3.zero, 1f), (3, 'T', Vector3.zero, 1f) };
+                break;
+            case "TRAIN-EMERGENCY":
+                // Gliding in 300 m up, 2 km south of the runway, engine out; landing anywhere stopped
+                // (the trigger at the runway) ends it, the reward asks for 500 (the module's
+                // Param01Mission) at most.
+                objs.Add(TrainingObj(mng, 0, "Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft, BuildTrainer,
+                    new Vector3(0f, 300f, -2000f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "150"),
+                    (Mission.MsTypeParam.EnginesInitialRPM, "0")));
+                objs.Add(TrainingObj(mng, 1, "EmergencyLanding", "Mods/EmergencyLanding", MissionsManager.PrefabType.Mod, BuildEmergencyLanding,
+                    null, (Mission.MsTypeParam.ModMissionData, "0; 1")));
+                route = new[] { (1, 'L', new Vector3(0f, 0f, 0f), 1f) };
+                break;
+            default:
+                return null;
+        }
+
+        GameObject mGo = new GameObject(code);
+        mGo.SetActive(false);
+        mGo.transform.parent = mng.transform;
+        mGo.transform.localPosition = Vector3.zero;
+        Mission m = mGo.AddComponent<Mission>();
+        m.MissionCode = code;
+        m.MissionTitle = code;
+        m.MissionBriefing = "";
+        m.LockStatus = LockState.Unlocked;
+        m.UnlocksIds = new string[0];
+        m.MissionPlan = new Mission.PlanSteps[0];
+        m.MissionObjects = objs;
+        m.Rewards = new[] { new Mission.Reward { Description = "Complete the mission", Conditions = Mission.Reward.TypeCondition.Complete_Mission, CondParams = "", RewardParams = "10" } };
+        Fill(m);
+        mGo.SetActive(true);
+        Resources.Add("Missions/" + code, TrainingRoute(code, route));
+        m.OneTimeInit(mng, mng.Cams);
+        List<Mission> missions = new List<Mission>(mng.Missions) { m };
+        mng.Missions = missions.ToArray();
+        return m;
+    }
+
+    // A mission object of a training prefab, the prefab registered (and built) on its first use.
+    private static Mission.MsObj TrainingObj(MissionsManager mng, int id, string name, string asset, MissionsManager.PrefabType type,
+        Func<GameObject> build, Vector3? position, params (Mission.MsTypeParam Type, string Value)[] prms)
+    {
+        int idx = Array.FindIndex(mng.Prefabs, p => p.Name == name);
+        if (idx < 0)
+        {
+            List<MissionsManager.PrefabData> prefabs = new List<MissionsManager.PrefabData>(mng.Prefabs)
+            {
+                new MissionsManager.PrefabData { Name = name, AssetName = asset, TypePrefab = type, DescriptionColor = Color.white },
+            };
+            mng.Prefabs = prefabs.ToArray();
+            idx = prefabs.Count - 1;
+            Resources.Add(asset, build());
+        }
+        Mission.MsObj mo = MsObj(id, name, position, 0f, prms);
+        mo.PrefabIdx = idx;
+        return mo;
+    }
+
+    /// <summary>
+    /// A training mission's checkpoint set: N a normal checkpoint facing along the route, T a silent
+    /// trigger its module completes, P a trigger placed where the module points at it, L a trigger
+    /// collected once landed and stopped.
+    /// </summary>
+    private static GameObject TrainingRoute(string code, (int Id, char Kind, Vector3 Pos, float Scale)[] route)
+    {
+        GameObject set = new GameObject(code);
+        Checkpoint previous = null;
+        for (int i = 0; i < route.Length; i++)
+        {
+            (int id, char kind, Vector3 pos, float scale) = route[i];
+            string name = "Cp" + id.ToString("00");
+            if (kind == 'T' || kind == 'P' || kind == 'L')
+            {
+                CheckpointTrigger trigger = TriggerCheckpoint(set.transform, name, id, previous);
+                trigger.transform.position = pos;
+                if (kind == 'L')
+                {
+                    trigger.Trigger = CheckpointTrigger.TriggerType.LandedAnywhere;
+                    trigger.Visible = true;
+                }
+                previous = trigger;
+                continue;
+            }
+            Vector3 from = (i > 0) ? route[i - 1].Pos : pos - Vector3.forward;
+            Vector3 to = (i + 1 < route.Length) ? route[i + 1].Pos : pos + (pos - from);
+            previous = NormalCheckpoint(set.transform, name, id, pos, to - from, scale, previous);
+        }
+        return set;
+    }
+
+    // The emergency landing module (all it needs comes from the mission data).
+    private static GameObject BuildEmergencyLanding()
+    {
+        GameObject go = new GameObject("EmergencyLanding");
+        go.AddComponent<ModEmergencyLanding>();
+        return go;
+    }
+
+    // The stall training module: the mod's own defaults (its series come from the mission data).
+    private static GameObject BuildStallTraining()
+    {
+        GameObject go = new GameObject("StallTraining");
+        go.AddComponent<ModStallTraining>();
+        return go;
+    }
+
+    // The trainer with the two attached views the taxi training switches to.
+    private static GameObject BuildTaxiTrainer()
+    {
+        GameObject go = BuildTrainer();
+        Transform pivots = go.transform.Find("CamPivots");
+        foreach ((string name, CamPivot.Flavour flavour, Vector3 pos, Vector3 eulers) in new[]
+        {
+            ("PivotForwardAttached", CamPivot.Flavour.Forward_Attached, new Vector3(0f, 2f, -9f), Vector3.zero),
+            ("PivotLeftAttached", CamPivot.Flavour.Left_Attached, new Vector3(-9f, 1f, 0f), new Vector3(0f, 90f, 0f)),
+        })
+        {
+            GameObject p = Child(pivots, name);
+            p.transform.localPosition = pos;
+            p.transform.localEulerAngles = eulers;
+            CamPivot pivot = p.AddComponent<CamPivot>();
+            pivot.Flavo = flavour;
+            pivot.Categ = CamPivot.Category.Undefined;
+            pivot.Group = CamPivot.Grouping.AircraftDefault;
+            pivot.IsAttached = true;
+        }
+        return go;
+    }
+
+    /// <summary>
+    /// The taxi and take-off training: taxi through two gates (the camera on the next one), line up
+    /// (ALIGN points the camera at the runway, the view attaches and the stick locks), full throttle (hands the stick over), rolling (the runway trigger is done, the gates
+    /// follow), lift-off, and the climb-out (the trainer's gear is fixed: the box waits for 30 m).
+    /// </summary>
+    private static GameObject BuildTaxiTakeoffTraining()
+    {
+        GameObject tutorialGo = new GameObject("TaxiTakeoffTutorial");
+        Tutorial tutorial = tutorialGo.AddComponent<Tutorial>();
+        tutorial.ForMobiles = false;
+        Tutorial.TutorialBox align = TutorialBox(tutorialGo.transform, "AlignBox", "Line up on the runway centre line, then tap ALIGN.", false,
+            Tutorial.InteractionType.ContinueAndExit, "OnAlignedWithRunway",
+            new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) },
+            new[] { Cond(Tutorial.ConditionType.Button, Tutorial.ComparisonType.Always, 0) });
+        Button(align.MessageBox.transform, "AlignButton", "ALIGN", null, "OnButtonPress01");
+        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>
+        {
+            TutorialBox(tutorialGo.transform, "TaxiBox", "Taxi slowly through the two gates to the runway.", false,
+                Tutorial.InteractionType.NoSlowdown, "",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 500) },
+                new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) }),
+            align,
+            TutorialBox(tutorialGo.transform, "ThrottleBox", "Throttle up to full power.", false,
+                Tutorial.InteractionType.NoSlowdown, "OnStartTakeoff",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                new[] { Cond(Tutorial.ConditionType.Throttle_percent, Tutorial.ComparisonType.BiggerEqual, 90) }),
+            TutorialBox(tutorialGo.transform, "RollBox", "Keep her on the centre line as the speed builds.", false,
+                Tutorial.InteractionType.NoSlowdown, "OnGoToRouteCheckpoints",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                new[] { Cond(Tutorial.ConditionType.SpeedFwd_kmh, Tutorial.ComparisonType.BiggerEqual, 40) }),
+            TutorialBox(tutorialGo.transform, "RotateBox", "Past take-off speed, pull back gently to lift off.", false,
+                Tutorial.InteractionType.NoSlowdown, "OnLiftOff",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.BiggerEqual, 3) }),
+            TutorialBox(tutorialGo.transform, "ClimbBox", "Positive climb: the gear is fixed, climb on to 30 m.", false,
+                Tutorial.InteractionType.NoSlowdown, "OnGearUp",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.BiggerEqual, 30) }),
+        };
+        EngineLoop.MarkPrefab(tutorialGo);
+
+        GameObject go = new GameObject("TaxiTakeoff");
+        go.AddComponent<ModTaxiTakeoffTraining>().PrefabTutorial = tutorialGo;
+        return go;
     }
     #endregion
 }

@@ -13,6 +13,9 @@ public static class Prefabs
     /// <summary>
     /// A high-wing single-engine aircraft with fixed tricycle gear (1000 kg, 10 m span, 8 m long).
     /// At rest on its wheels its origin (the centre of mass) is GroundClearance above the ground.
+    /// The flight model steers the velocity along an axis AngleOfAttackInFlight (3 deg) below the nose:
+    /// it flies level with the nose 3 deg up and climbs with more; past TakeOffSpeed it rotates off the
+    /// runway with 8 to 10 deg.
     /// </summary>
     public static GameObject BuildAircraft(string name)
     {
@@ -177,8 +180,12 @@ public static class Prefabs
 
         // Solid shapes on the aircraft layer, under the Damageable's parent of colliders.
         GameObject colliders = Child(root.transform, "Colliders", Vector3.zero);
-        BoxCollider fuselage = Child(colliders.transform, "Fuselage", Vector3.zero).AddComponent<BoxCollider>();
-        fuselage.size = new Vector3(1.2f, 1.4f, 8f);
+        // The cabin, and a slimmer tail cone rising behind the main wheels: the tail clears the runway up to
+        // about 16 deg nose up (a 1.4 m deep box the whole 8 m would touch from 10 deg).
+        BoxCollider fuselage = Child(colliders.transform, "Fuselage", new Vector3(0f, 0f, 1.8f)).AddComponent<BoxCollider>();
+        fuselage.size = new Vector3(1.2f, 1.4f, 4.6f);
+        BoxCollider tailCone = Child(colliders.transform, "TailCone", new Vector3(0f, 0.15f, -2.25f)).AddComponent<BoxCollider>();
+        tailCone.size = new Vector3(0.8f, 0.9f, 3.5f);
         BoxCollider wing = Child(colliders.transform, "Wing", new Vector3(0f, 0.8f, 0.3f)).AddComponent<BoxCollider>();
         wing.size = new Vector3(10f, 0.2f, 1.5f);
         BoxCollider tail = Child(colliders.transform, "Tailplane", new Vector3(0f, 0.4f, -3.6f)).AddComponent<BoxCollider>();
@@ -336,7 +343,7 @@ public static class Prefabs
     }
 
     // Children take their parent's layer, as a prefab's parts do.
-    static GameObject Child(Transform parent, string name, Vector3 localPos)
+    public static GameObject Child(Transform parent, string name, Vector3 localPos)
     {
         GameObject go = new GameObject(name);
         go.layer = parent.gameObject.layer;
@@ -344,6 +351,14 @@ public static class Prefabs
         go.transform.localPosition = localPos;
         go.transform.localRotation = Quaternion.identity;
         return go;
+    }
+
+    // A text label child.
+    public static UILabel Label(Transform parent, string name, string text)
+    {
+        UILabel label = Child(parent, name, Vector3.zero).AddComponent<UILabel>();
+        label.text = text;
+        return label;
     }
 
     // A blank mesh whose bounds are a box of the given size (mesh space).

@@ -1288,7 +1288,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             AutoBrakes = false;
             this.wantedSpeedRateSign = (wantedSpeed < 0f) ? 0f : 1f;
-            base.SendWarningEventMessage(WarningsDisplay.WarnType.AutoBrakesOff);
+            SendWarningEventMessage(WarningsDisplay.WarnType.AutoBrakesOff);
         }
     }
 
@@ -2171,12 +2171,12 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         }
         if (this.IsStallingHighAbove)
         {
-            base.SendWarningEventMessage(WarningsDisplay.WarnType.Stall);
+            SendWarningEventMessage(WarningsDisplay.WarnType.Stall);
         }
         //impending bank
         else if (Mathf.Abs(RollAngle) >= this.WarnBankAngle)
         {
-            base.SendWarningEventMessage(WarningsDisplay.WarnType.BankAngle);
+            SendWarningEventMessage(WarningsDisplay.WarnType.BankAngle);
         }
 
         checkForEmergenciesTimer -= dt;
@@ -2192,7 +2192,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 // WarnSinkRateAngle from vertical and the vertical speed is below -30 m/s.
                 if (veloNorm.y < -this.warnSinkRateCosine && ownRigid.velocity.y < -30f)
                 {
-                    base.SendWarningEventMessage(WarningsDisplay.WarnType.SinkRate);
+                    SendWarningEventMessage(WarningsDisplay.WarnType.SinkRate);
                 }
 
                 float dotPitch = Vector3.Dot(veloNorm, this.Forward);
@@ -2236,14 +2236,14 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                                 {
                                     // In the first 60% of the warning time the call is
                                     // Terrain; later it becomes PullUp.
-                                    base.SendWarningEventMessage((timeToHit >= 0.4f * maxCheckAheadTime) ? WarningsDisplay.WarnType.Terrain : WarningsDisplay.WarnType.PullUp);
+                                    SendWarningEventMessage((timeToHit >= 0.4f * maxCheckAheadTime) ? WarningsDisplay.WarnType.Terrain : WarningsDisplay.WarnType.PullUp);
                                 }
                             }
                             else if (layer == Useful.StructuresLayer)
                             {         //hit structures
                                 if (!this.GearDown || (this.GroundDist > 20f && this.Velo > this.GearUpWarningSpeed))
                                 {
-                                    base.SendWarningEventMessage(WarningsDisplay.WarnType.Warning);
+                                    SendWarningEventMessage(WarningsDisplay.WarnType.Warning);
                                 }
                             }
                             else if (layer == Useful.AircraftLayer)
@@ -2261,16 +2261,16 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                                 }
                                 if (doIt)
                                 {
-                                    base.SendWarningEventMessage(WarningsDisplay.WarnType.Warning);
+                                    SendWarningEventMessage(WarningsDisplay.WarnType.Warning);
                                 }
                             }
                             else if (layer == Useful.WaterLayer)
                             {        //hit water
-                                base.SendWarningEventMessage(WarningsDisplay.WarnType.PullUp);
+                                SendWarningEventMessage(WarningsDisplay.WarnType.PullUp);
                             }
                             else
                             {                               //hit something else
-                                base.SendWarningEventMessage(WarningsDisplay.WarnType.Warning);
+                                SendWarningEventMessage(WarningsDisplay.WarnType.Warning);
                             }
                             // After any warning the next probe runs sooner (30% of the remaining
                             // timer).
@@ -2287,17 +2287,17 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 {
                     if (this.GearDown && this.ForwardSpeed > this.GearUpWarningSpeed && !this.GearDamagedShortcut)
                     {
-                        base.SendWarningEventMessage(WarningsDisplay.WarnType.GearSpeedExceeded);
+                        SendWarningEventMessage(WarningsDisplay.WarnType.GearSpeedExceeded);
                     }
                     if (this.flapsIndex > 0 && this.ForwardSpeed > this.FlapsWarningSpeed && !this.FlapsDamagedShortcut)
                     {
-                        base.SendWarningEventMessage(WarningsDisplay.WarnType.FlapsSpeedExceeded);
+                        SendWarningEventMessage(WarningsDisplay.WarnType.FlapsSpeedExceeded);
                     }
                 }
             }
             if (this.VibrationFactor > 0f)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.SpeedCritical);
+                SendWarningEventMessage(WarningsDisplay.WarnType.SpeedCritical);
             }
         }
 
@@ -2324,7 +2324,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                             {
                                 // Call-out warnings are numbered 240 plus the Minimums index, so
                                 // that enum block must follow the same order as the array.
-                                base.SendWarningEventMessage((WarningsDisplay.WarnType)(240 + j));
+                                SendWarningEventMessage((WarningsDisplay.WarnType)(240 + j));
                                 this.timerMinimumCalls = TimeMinimumCalls;
                                 this.lastMinimumCall = j;
                             }
@@ -2476,21 +2476,21 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.EngineDefective);
+                SendWarningEventMessage(WarningsDisplay.WarnType.EngineDefective);
             }
         }
         else if (epf.IsStarting(this.EngineIdleRPM))
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.EngineStarting);
+                SendWarningEventMessage(WarningsDisplay.WarnType.EngineStarting);
             }
         }
         else if (epf.IsShuttingDown)
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.EngineShuttingDown);
+                SendWarningEventMessage(WarningsDisplay.WarnType.EngineShuttingDown);
             }
         }
         else
@@ -2502,7 +2502,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 {
                     if (canIssueWarning)
                     {
-                        base.SendWarningEventMessage(WarningsDisplay.WarnType.OutOfFuel);
+                        SendWarningEventMessage(WarningsDisplay.WarnType.OutOfFuel);
                     }
                     return false;
                 }
@@ -2524,7 +2524,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.SpoilersInoperable);
+                SendWarningEventMessage(WarningsDisplay.WarnType.SpoilersInoperable);
             }
             return false;
         }
@@ -2542,7 +2542,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             {
                 if (canIssueWarning)
                 {
-                    base.SendWarningEventMessage(WarningsDisplay.WarnType.AutoBrakesThrottleDown);
+                    SendWarningEventMessage(WarningsDisplay.WarnType.AutoBrakesThrottleDown);
                 }
                 return false;
             }
@@ -2570,7 +2570,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 {
                     if (checkForMalfunctions == 2)
                     {
-                        base.SendWarningEventMessage(WarningsDisplay.WarnType.SpoilersInoperable);
+                        SendWarningEventMessage(WarningsDisplay.WarnType.SpoilersInoperable);
                     }
                     return false;
                 }
@@ -2655,7 +2655,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.GearInoperable);
+                SendWarningEventMessage(WarningsDisplay.WarnType.GearInoperable);
             }
             return false;
         }
@@ -2664,7 +2664,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.GearOnGround);
+                SendWarningEventMessage(WarningsDisplay.WarnType.GearOnGround);
             }
             return false;
         }
@@ -2674,7 +2674,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage((gearAnimationState.speed <= 0f) ? WarningsDisplay.WarnType.GearDeploying : WarningsDisplay.WarnType.GearRetracting);
+                SendWarningEventMessage((gearAnimationState.speed <= 0f) ? WarningsDisplay.WarnType.GearDeploying : WarningsDisplay.WarnType.GearRetracting);
             }
             return false;
         }
@@ -2701,7 +2701,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             {
                 if (canIssueWarning)
                 {
-                    base.SendWarningEventMessage(WarningsDisplay.WarnType.GearSlowDown);
+                    SendWarningEventMessage(WarningsDisplay.WarnType.GearSlowDown);
                 }
                 return false;
             }
@@ -2723,7 +2723,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.ReversersInoperable);
+                SendWarningEventMessage(WarningsDisplay.WarnType.ReversersInoperable);
             }
             return false;
         }
@@ -2738,7 +2738,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             {
                 if (canIssueWarning)
                 {
-                    base.SendWarningEventMessage(WarningsDisplay.WarnType.NoReversers);
+                    SendWarningEventMessage(WarningsDisplay.WarnType.NoReversers);
                 }
                 return false;
             }
@@ -2756,7 +2756,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.FlapsInoperable);
+                SendWarningEventMessage(WarningsDisplay.WarnType.FlapsInoperable);
             }
             return false;
         }
@@ -2782,7 +2782,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             {
                 if (canIssueWarning)
                 {
-                    base.SendWarningEventMessage(WarningsDisplay.WarnType.FlapsSlowDown);
+                    SendWarningEventMessage(WarningsDisplay.WarnType.FlapsSlowDown);
                 }
                 return false;
             }
@@ -2808,7 +2808,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         {
             if (canIssueWarning)
             {
-                base.SendWarningEventMessage(WarningsDisplay.WarnType.FlapsInoperable);
+                SendWarningEventMessage(WarningsDisplay.WarnType.FlapsInoperable);
             }
             return false;
         }
@@ -2826,7 +2826,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             {
                 if (canIssueWarning)
                 {
-                    base.SendWarningEventMessage(WarningsDisplay.WarnType.FlapsInoperable);
+                    SendWarningEventMessage(WarningsDisplay.WarnType.FlapsInoperable);
                 }
             }
             else
@@ -2893,7 +2893,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             this.DisableProxyColliders();
             if (!flag && warnType != WarningsDisplay.WarnType.None)
             {
-                base.SendWarningEventMessage(warnType);
+                SendWarningEventMessage(warnType);
             }
         }
         else if (damageType != Damageable.DamageType.None && damageType != Damageable.DamageType.OutRunway)
@@ -2983,7 +2983,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             }
             if (!flag && warnType != WarningsDisplay.WarnType.None)
             {
-                base.SendWarningEventMessage(warnType);
+                SendWarningEventMessage(warnType);
             }
         }
 

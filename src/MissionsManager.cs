@@ -881,9 +881,6 @@ public class MissionsManager : MonoBehaviour
 
   void OnGUI() {
 
-    // Between a mission's cleanup and the next one's preparation nothing is controlled.
-    if (CrtMission.CrtControllable == null) { return; }
-
     Damageable dmgbl2 = CrtMission.CrtControllable.gameObject.GetComponent<Damageable>();
 
     AircraftPhysics AP = CrtMission.CrtControllable.gameObject.GetComponent<AircraftPhysics>();

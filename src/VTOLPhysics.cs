@@ -126,6 +126,36 @@ public class VTOLPhysics : AircraftPhysics
         lerpThrustFull = Mathf.InverseLerp(0f, VTOLModeNormalizedThrustAng, NormalizedCrtThrustAng);
     }
 
+    private float baseAngularDrag;
+
+    /// <summary>
+    /// In hover the rotors, not the airflow, turn and steady the aircraft: weighted by the VTOL
+    /// configuration and the engines running, they act as the airflow at take-off speed.
+    /// </summary>
+    private float HoverControlSpeed
+    {
+        get { return lerpThrustFull * EnginesActiveRatio * TakeOffSpeed; }
+    }
+
+    public override void ExplicitInit()
+    {
+        if (!initialized)
+            baseAngularDrag = GetComponent<Rigidbody>().angularDrag;
+        base.ExplicitInit();
+    }
+
+    protected override float GetTorqueFactor(float aeroFactor)
+    {
+        return Mathf.Max(base.GetTorqueFactor(aeroFactor), HoverControlSpeed);
+    }
+
+    protected override void CalculateDrag(float suplimentaryDragFactor = 0f)
+    {
+        base.CalculateDrag(suplimentaryDragFactor);
+        // The angular drag grows with the same speed as the control authority.
+        OwnRigid.angularDrag = Mathf.Max(OwnRigid.angularDrag, baseAngularDrag * HoverControlSpeed);
+    }
+
     /// <summary>
     /// Hover thrust fades near the ceiling, from full 1000 m below MaxAltitude to none 1000 m above.
     /// </summary>

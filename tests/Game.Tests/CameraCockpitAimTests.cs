@@ -192,18 +192,29 @@ public class CameraCockpitAimTests : EngineTest
         };
     }
 
+    // The main scene, the gunship in flight with the orbit aim mode, and the game panel with the aim
+    // controls module (not yet linked); the camera on the gunship's views.
+    static PanelGame GunshipWithAimControls(out FollowCams cams, out GunshipFireCtrl ctrl, out ModuleAimCtrlsUI module)
+    {
+        Rigs.World();
+        cams = Useful.UseFollowCams;
+        ctrl = Rigs.Gunship(OrbitMode());
+        module = Rigs.AimCtrlsModule();
+        PanelGame panel = Rigs.GamePanel(module);
+        cams.ResetCamViews(ctrl.GetComponent<CamViews>());
+        return panel;
+    }
+
     // issue 11: linking the gunship's fire control to the aim controls module starts its orbit aim
     // mode: the camera moves to the aim pivot, and the aim point, where that pivot looks, gets its
     // marker at the centre of the markers display.
     [Fact]
     public void AimControlsModuleMovesTheCameraToTheAimPivotAndShowsTheAimMarker()
     {
-        Rigs.World();
-        FollowCams cams = Useful.UseFollowCams;
-        GunshipFireCtrl ctrl = Rigs.Gunship(OrbitMode());
-        ModuleAimCtrlsUI module = Rigs.AimCtrlsModule();
-        PanelGame panel = Rigs.GamePanel(module);
-        cams.ResetCamViews(ctrl.GetComponent<CamViews>());
+        FollowCams cams;
+        GunshipFireCtrl ctrl;
+        ModuleAimCtrlsUI module;
+        PanelGame panel = GunshipWithAimControls(out cams, out ctrl, out module);
         EngineLoop.Frame();
         Assert.Equal(CamPivot.Flavour.Forward_Floating, cams.CrtCamPivot.Flavo);
         Transform markers = panel.MarkDisplay.ParentMarkers;
@@ -236,12 +247,10 @@ public class CameraCockpitAimTests : EngineTest
     [Fact]
     public void DraggingTheAimStopsAtTheModeLimits()
     {
-        Rigs.World();
-        FollowCams cams = Useful.UseFollowCams;
-        GunshipFireCtrl ctrl = Rigs.Gunship(OrbitMode());
-        ModuleAimCtrlsUI module = Rigs.AimCtrlsModule();
-        PanelGame panel = Rigs.GamePanel(module);
-        cams.ResetCamViews(ctrl.GetComponent<CamViews>());
+        FollowCams cams;
+        GunshipFireCtrl ctrl;
+        ModuleAimCtrlsUI module;
+        PanelGame panel = GunshipWithAimControls(out cams, out ctrl, out module);
         module.LinkTo(ctrl);
         EngineLoop.Frame();
 
@@ -262,14 +271,12 @@ public class CameraCockpitAimTests : EngineTest
     [Fact]
     public void LeavingTheAimViewsEndsTheModeAndRemovesItsMarkers()
     {
-        Rigs.World();
-        FollowCams cams = Useful.UseFollowCams;
-        GunshipFireCtrl ctrl = Rigs.Gunship(OrbitMode());
-        ModuleAimCtrlsUI module = Rigs.AimCtrlsModule();
-        PanelGame panel = Rigs.GamePanel(module);
+        FollowCams cams;
+        GunshipFireCtrl ctrl;
+        ModuleAimCtrlsUI module;
+        PanelGame panel = GunshipWithAimControls(out cams, out ctrl, out module);
         CamViews views = ctrl.GetComponent<CamViews>();
         AircraftAIInput ai = ctrl.GetComponent<AircraftAIInput>();
-        cams.ResetCamViews(views);
         module.LinkTo(ctrl);
         EngineLoop.Frame();
         Assert.Equal(ctrl.RollAngleInOrbit, ai.ForceRollAngle);

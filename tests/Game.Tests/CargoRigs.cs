@@ -7,12 +7,11 @@ using UnityEngine;
 public static class CargoRigs
 {
     /// <summary>
-    /// The main scene (world services, cameras, missions, UI), alive and started.
+    /// The main scene (world services, cameras, missions, UI), alive and started, with the warning lines.
     /// </summary>
     public static UIManager World()
     {
-        UIManager ui = MainScene.Build();
-        EngineLoop.Frames(2);
+        UIManager ui = Rigs.World();
         WarningLines(Useful.UseGamePanel.WarnDisplay);
         return ui;
     }

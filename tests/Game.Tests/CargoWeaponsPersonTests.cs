@@ -3,30 +3,21 @@ using System;
 using UnityEngine;
 using Xunit;
 
-public class CargoWeaponsPersonTests : EngineTest
+public class CargoWeaponsPersonTests : EngineTest, IDisposable
 {
     // Exceptions the engine caught in the scripts' callbacks (it logs them and carries on).
-    readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
-
-    public CargoWeaponsPersonTests()
-    {
-        Application.logMessageReceived += OnLog;
-    }
-
-    void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception || type == LogType.Error)
-        {
-            errors.Add(condition + "\n" + stackTrace);
-        }
-    }
+    readonly ScriptErrors errors = new ScriptErrors();
 
     // No exception came out of the classes under test (the scene around them is others' to check).
     void AssertNoScriptErrors(params string[] classes)
     {
-        Application.logMessageReceived -= OnLog;
-        string[] ours = errors.FindAll(e => Array.Exists(classes, c => e.Contains(" " + c + "."))).ToArray();
-        Assert.True(ours.Length == 0, string.Join("\n", ours));
+        errors.AssertNoneFrom(classes);
+    }
+
+    void IDisposable.Dispose()
+    {
+        errors.Dispose();
+        Dispose();
     }
 
     static void Activate(Component c)
@@ -116,7 +107,8 @@ public class CargoWeaponsPersonTests : EngineTest
     {
         CargoRigs.World();
         CargoRigs.Ground(0f);
-        PersonUserInput person = CargoRigs.Person(new Vector3(0f, 0.05f, 0f));
+        // On open ground beside the main menu's showcase aircraft, which stands parked at the origin.
+        PersonUserInput person = CargoRigs.Person(new Vector3(-15f, 0.05f, 0f));
         Activate(person);
         CargoRigs.ExplicitInitAll(person.gameObject);
         Useful.UseTouchControls = true;

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -8,15 +11,24 @@ using Xunit;
 
 public abstract class EngineTest : IDisposable
 {
+    // The game's static fields as a new process has them, taken before any test runs.
+    static readonly Type[] gameTypes = typeof(Useful).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).ToArray();
+    static readonly Dictionary<FieldInfo, object> freshStatics = gameTypes
+        .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+        .Where(f => !f.IsLiteral && !f.IsInitOnly)
+        .ToDictionary(f => f, f => f.GetValue(null));
+
     protected readonly string prefsFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".prefs");
 
     protected EngineTest()
     {
         EngineLoop.Reset();
-        // The game's statics start over as in a new process (settings, sensitivities, services).
-        foreach (Type type in typeof(Useful).Assembly.GetTypes())
-            if (!type.ContainsGenericParameters)
-                type.TypeInitializer?.Invoke(null, null);
+        // The game's statics start over as in a new process (settings, sensitivities, services):
+        // their first values back, then their initializers run again for fresh objects.
+        foreach (var field in freshStatics)
+            field.Key.SetValue(null, field.Value);
+        foreach (Type type in gameTypes)
+            type.TypeInitializer?.Invoke(null, null);
         GoogleMobileAds.Api.MobileAds.Reset();
         UnityEngine.Advertisements.Advertisement.Reset();
         PlayerPrefs.FilePath = prefsFile;

@@ -10,96 +10,28 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     const float Dt = 0.02f; // one frame, one fixed step
 
     readonly ITestOutputHelper output;
-    readonly List<string> errors = new List<string>();
+    readonly ScriptErrors errors = new ScriptErrors();
 
     public FlightJobsTests(ITestOutputHelper output)
     {
         this.output = output;
-        Application.logMessageReceived += OnLog;
         Useful.UseTouchControls = false;
         Useful.PitchInvert = false;
-    }
-
-    void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception || type == LogType.Error)
-        {
-            errors.Add(type + ": " + condition + "\n" + stackTrace);
-        }
     }
 
     // Scripts' exceptions are logged by the engine loop, not thrown: none may have happened.
     void AssertNoErrors()
     {
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
+        errors.AssertNone();
     }
 
     void System.IDisposable.Dispose()
     {
-        Application.logMessageReceived -= OnLog;
+        errors.Dispose();
         Dispose();
     }
 
     // ---------- the scene around the tests ----------
-
-    // The scene services the flying code reaches through Useful. Those whose Awake only registers them
-    // come alive; the heavy ones (cameras, missions) stay inactive with just the fields these jobs read.
-    sealed class World
-    {
-        public readonly Mission Mission;
-        public readonly MissionsManager Manager;
-
-        public World()
-        {
-            new GameObject("WorldContainer").AddComponent<WorldContainer>();
-            new GameObject("DamagedPartsManager").AddComponent<DamagedPartsManager>();
-            GameObject hose = new GameObject("HoseSegment");
-            hose.SetActive(false);
-            GameObject fueling = new GameObject("FuelingManager");
-            fueling.SetActive(false);
-            fueling.AddComponent<FuelingManager>().HoseSegmentPrefab = hose;
-            fueling.SetActive(true);
-
-            GameObject sfx = new GameObject("CommonSFXManager");
-            sfx.SetActive(false);
-            Useful.UseSFXManager = sfx.AddComponent<CommonSFXManager>();
-
-            GameObject cam = new GameObject("Main Camera");
-            cam.SetActive(false);
-            FollowCams cams = cam.AddComponent<FollowCams>();
-            cams.CamPosReceivers = new List<Useful.EventReceivers>();
-            cams.RepositionReceivers = new List<Useful.EventReceivers>();
-            cams.RepositionObjects = new List<Transform>();
-            cams.RepositionParticles = new List<ParticleSystem>();
-            Useful.UseFollowCams = cams;
-
-            GameObject mng = new GameObject("MissionsManager");
-            mng.SetActive(false);
-            Manager = mng.AddComponent<MissionsManager>();
-            Manager.CpHighlight = new GameObject("CpHighlight");
-            Manager.CpHighlight.transform.parent = mng.transform;
-            Mission = new GameObject("Mission").AddComponent<Mission>();
-            Mission.transform.parent = mng.transform;
-            Mission.MissionObjects = new List<Mission.MsObj>();
-            Manager.CrtMission = Mission;
-            Useful.UseMissionsMng = Manager;
-        }
-
-        public void AddMissionObject(GameObject go)
-        {
-            Mission.MsObj mo = new Mission.MsObj(Mission.MissionObjects.Count + 1, go.name);
-            mo.GameObjReference = go;
-            Mission.MissionObjects.Add(mo);
-        }
-
-        // The player's controllable, as Mission sets it for a UserControlled 0 object.
-        public void SetPlayer(GameObject go)
-        {
-            AddMissionObject(go);
-            typeof(Mission).GetField("crtControllable", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(Mission, go.GetComponent<Controllable>());
-        }
-    }
 
     // A 3 km concrete strip on the runway layer, its top at y = 0.
     static GameObject Runway()
@@ -113,7 +45,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
 
     // An instance made as Mission makes one from its (inactive) prefab: copied, placed, initialized while
     // still inactive, registered as the player's, switched on.
-    static GameObject SpawnPlayer(World world, GameObject prefab, Vector3 position)
+    static GameObject SpawnPlayer(ServicesWorld world, GameObject prefab, Vector3 position)
     {
         GameObject go = Object.Instantiate(prefab);
         go.transform.position = position;
@@ -125,52 +57,84 @@ public class FlightJobsTests : EngineTest, System.IDisposable
 
     // ---------- issue 15: flying, driving, checkpoints ----------
 
-    [Fact]
-    public void AircraftOnRunwayAtFullThrottleLiftsOffPastTakeOffSpeed()
+    // Counts the collisions of the collider on its object (the aircraft's fuselage parts).
+    sealed class ContactCounter : MonoBehaviour
     {
-        World world = new World();
+        public int Count;
+        void OnCollisionEnter(Collision c) { Count++; }
+        void OnCollisionStay(Collision c) { Count++; }
+    }
+
+    [Fact]
+    public void AircraftAtFullThrottleRotatesPastTakeOffSpeedLeavesTheRunwayOnItsWheelsAndClimbs()
+    {
+        ServicesWorld world = new ServicesWorld();
         Runway();
         GameObject go = SpawnPlayer(world, Prefabs.BuildAircraft("Trainer"), new Vector3(0f, 1.325f, -1200f));
         AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
         AircraftUserInput input = go.GetComponent<AircraftUserInput>();
+        ContactCounter fuselage = go.transform.Find("Colliders/Fuselage").gameObject.AddComponent<ContactCounter>();
+        ContactCounter tailCone = go.transform.Find("Colliders/TailCone").gameObject.AddComponent<ContactCounter>();
 
         EngineLoop.Frames(50, Dt);
         Assert.True(phys.IsGrounded);
         Assert.True(phys.Velo < 0.1f, "parked aircraft creeps at " + phys.Velo);
         float restY = go.transform.position.y;
 
+        // Full throttle; past take-off speed the pilot pulls back to 0.15 rad nose up and holds it (the
+        // flight path follows an axis 3 deg below the nose). PitchAngle is positive nose down.
         input.State = ControlStatus.Active;
         Input.SetAxis("Throttle", 1f);
-        float liftOffSpeed = -1f;
-        float liftOffZ = 0f;
+        float rotateAt = -1f, liftOffAt = -1f, liftOffSpeed = 0f, liftOffZ = 0f, maxNoseUp = 0f;
         float t = 0f;
-        for (; t < 60f && liftOffSpeed < 0f; t += Dt)
+        for (; t < 40f && (rotateAt < 0f || t < rotateAt + 12f); t += Dt)
         {
-            // The pilot rotates (pulls back) once past take-off speed.
-            if (phys.ForwardSpeed > phys.TakeOffSpeed)
+            if (rotateAt < 0f && phys.ForwardSpeed > phys.TakeOffSpeed)
             {
-                Input.SetAxis("Pitch", 0.3f);
+                rotateAt = t;
             }
+            Input.SetAxis("Pitch", rotateAt < 0f ? 0f : Mathf.Clamp(3f * (0.15f + phys.PitchAngle), -1f, 1f));
             EngineLoop.Frame(Dt);
-            if (phys.IsAirborne)
+            maxNoseUp = Mathf.Max(maxNoseUp, -phys.PitchAngle);
+            if (liftOffAt < 0f && phys.IsAirborne)
             {
+                liftOffAt = t;
                 liftOffSpeed = phys.ForwardSpeed;
-                liftOffZ = go.transform.position.z;
+                liftOffZ = go.transform.position.z + 1200f;
             }
         }
-        output.WriteLine("rest y {0:F3}, lift-off after {1:F1} s at {2:F1} m/s ({3:F0} m), take-off speed {4:F1} m/s",
-            restY, t, liftOffSpeed, liftOffZ + 1200f, phys.TakeOffSpeed);
+        float climbed = go.transform.position.y - restY;
+        output.WriteLine("rotated at {0:F1} s, airborne at {1:F1} s at {2:F1} m/s after {3:F0} m (take-off speed {4:F1} m/s), nose up at most {5:F3} rad",
+            rotateAt, liftOffAt, liftOffSpeed, liftOffZ, phys.TakeOffSpeed, maxNoseUp);
+        output.WriteLine("12 s after rotating: {0:F1} m up, climbing {1:F1} m/s at {2:F1} m/s; fuselage contacts {3}",
+            climbed, phys.Velocity.y, phys.ForwardSpeed, fuselage.Count + tailCone.Count);
 
-        Assert.True(liftOffSpeed > 0f, "never left the ground");
+        Assert.True(rotateAt > 0f && liftOffAt > rotateAt, "never left the ground");
         Assert.True(liftOffSpeed >= phys.TakeOffSpeed);
         Assert.True(liftOffZ < 1500f, "ran off the runway");
+        Assert.Equal(0, fuselage.Count + tailCone.Count);
+        Assert.True(climbed > 25f && phys.Velocity.y > 2f, "climbed only " + climbed + " m");
+
+        // Nose 3 deg up (AngleOfAttackInFlight): level flight.
+        float levelY = 0f;
+        for (int i = 0; i < 300; i++)
+        {
+            Input.SetAxis("Pitch", Mathf.Clamp(3f * (0.0524f + phys.PitchAngle), -1f, 1f));
+            EngineLoop.Frame(Dt);
+            if (i == 100)
+            {
+                levelY = go.transform.position.y;
+            }
+        }
+        output.WriteLine("nose 3 deg up: {0:F2} m in 4 s, {1:F1} m/s", go.transform.position.y - levelY, phys.ForwardSpeed);
+        Assert.InRange(go.transform.position.y - levelY, -2f, 2f);
         AssertNoErrors();
     }
 
     [Fact]
     public void VehicleDrivesForwardOnRunway()
     {
-        World world = new World();
+        ServicesWorld world = new ServicesWorld();
         Runway();
         GameObject go = SpawnPlayer(world, Prefabs.BuildVehicle("Truck"), new Vector3(0f, 0.825f, -1200f));
         VehiclePhysics phys = go.GetComponent<VehiclePhysics>();
@@ -222,7 +186,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void CheckpointFlownThroughIsCollected()
     {
-        World world = new World();
+        ServicesWorld world = new ServicesWorld();
         GameObject go = Prefabs.BuildAircraft("Trainer");
         Prefabs.Init(go);
         // As a mission's SetInFlight parameter places it: 300 m up, heading north at 180 km/h.
@@ -264,7 +228,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void ActiveUserInputReachesMoveEachFixedStepAndTrainingLimitsCutAxes()
     {
-        World world = new World();
+        ServicesWorld world = new ServicesWorld();
         Runway();
         GameObject go = SpawnPlayer(world, Prefabs.BuildAircraft("Trainer"), new Vector3(0f, 1.325f, -1200f));
         AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
@@ -313,7 +277,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void ThrustAngleInputTurnsTiltWingThrustFromForwardToUp()
     {
-        World world = new World();
+        ServicesWorld world = new ServicesWorld();
         Runway();
         GameObject go = SpawnPlayer(world, Prefabs.BuildTiltWing("TiltWing"), new Vector3(0f, 1.325f, -1200f));
         TiltWingPhysics phys = go.GetComponent<TiltWingPhysics>();
@@ -374,7 +338,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void FuelFallsWhileTheEngineRunsAndStopsWhenItIsShutDown()
     {
-        World world = new World();
+        ServicesWorld world = new ServicesWorld();
         Runway();
         GameObject go = SpawnPlayer(world, Prefabs.BuildAircraft("Trainer"), new Vector3(0f, 1.325f, -1200f));
         AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
@@ -400,7 +364,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     }
 
     // A ground fuel station (a fuel truck without its own tank): hose drum, hose and nozzle.
-    static FuelStation BuildFuelStation(World world, Vector3 position)
+    static FuelStation BuildFuelStation(ServicesWorld world, Vector3 position)
     {
         GameObject go = new GameObject("FuelTruck");
         go.SetActive(false);
@@ -430,7 +394,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void RefuelFromFuelStationFillsTheTankThroughConnectedAndTransferringBackToNone()
     {
-        World world = new World();
+        ServicesWorld world = new ServicesWorld();
         Runway();
         GameObject go = Prefabs.BuildAircraft("Trainer");
         go.transform.position = new Vector3(0f, 1.325f, 0f);
@@ -494,7 +458,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void EmptyTankStopsTheEngineNeverGoesNegativeAndBlocksRestartUntilRefuelled()
     {
-        World world = new World();
+        ServicesWorld world = new ServicesWorld();
         Runway();
         GameObject go = Prefabs.BuildAircraft("Trainer");
         go.transform.position = new Vector3(0f, 1.325f, -1200f);
@@ -532,7 +496,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void ForceStopHoldsTheAircraftAgainstFullThrottleUntilLifted()
     {
-        World world = new World();
+        ServicesWorld world = new ServicesWorld();
         Runway();
         GameObject go = SpawnPlayer(world, Prefabs.BuildAircraft("Trainer"), new Vector3(0f, 1.325f, -1200f));
         AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
@@ -562,7 +526,7 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void VehicleThrottleLimitHoldsTheBrakes()
     {
-        World world = new World();
+        ServicesWorld world = new ServicesWorld();
         Runway();
         GameObject go = SpawnPlayer(world, Prefabs.BuildVehicle("Truck"), new Vector3(0f, 0.825f, -1200f));
         VehicleUserInput input = go.GetComponent<VehicleUserInput>();

@@ -2,34 +2,10 @@
 using System;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class FreeFlightJobsTests : EngineTest
 {
-    private UIManager Boot()
-    {
-        return Program.Start(prefsFile);
-    }
-
-    private UIManager Restart()
-    {
-        EngineLoop.Quit();
-        EngineLoop.Reset();
-        return Program.Start(prefsFile);
-    }
-
-    private static void Tap(UIManager ui, string name)
-    {
-        Assert.True(Program.Tap(ui, name), "no active widget " + name);
-    }
-
-    // A consent given on an earlier run, so no question is up.
-    private UIManager BootConsented()
-    {
-        PlayerPrefs.SetInt("GDPRConsent", 3);
-        PlayerPrefs.Save();
-        return Boot();
-    }
-
     private static Mission FreeFlight(UIManager ui)
     {
         return ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight);
@@ -53,7 +29,7 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void AircraftTab_ShowsTheViewerAircraftSpecs_OrbitsIt_WorksGearAndLiveries()
     {
-        UIManager ui = BootConsented();
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
 
         Tap(ui, "AircraftTab");
 
@@ -100,7 +76,7 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void FreeFlight_OpensWhenRewardedAndPaid_AndStartsWithTheChosenAircraftPlaceAndTime()
     {
-        UIManager ui = BootConsented();
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
         Assert.Null(Program.FindActive(ui, "FreeFlightTab"));
 
         // A passed mission's reward names free flight: its tab shows, but START wants the licence (250).
@@ -156,7 +132,7 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void PauseMenuMap_ShowsTheAircraft_AndSetsALandingRunwayAndACustomCheckpoint()
     {
-        UIManager ui = BootConsented();
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
         RewardFreeFlight(ui, 100);
         Tap(ui, "FreeFlightTab");
         StartFreeFlight(ui);
@@ -205,7 +181,7 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void FirstRun_AsksForAdsConsent_YesLetsARewardedAdBeWatched_AndIsNotAskedAgain()
     {
-        UIManager ui = Boot();
+        UIManager ui = Boot(prefsFile);
         Assert.Contains("== MessageBox ==", ScreenPrinter.Print(ui));
         // Unanswered, no ad is loaded.
         EngineLoop.Frames(12 * 60);
@@ -221,7 +197,7 @@ public class FreeFlightJobsTests : EngineTest
         EngineLoop.Frames(4 * 60);
         Assert.Equal(200 + AdsSystem.RewardedAdsNumWings, ui.MissionsMng.GetCrtNumW());
 
-        ui = Restart();
+        ui = Restart(prefsFile);
         Assert.DoesNotContain("== MessageBox ==", ScreenPrinter.Print(ui));
         Assert.Equal(3, ui.AdsSystem.GDPRConsent);
     }
@@ -229,7 +205,7 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void Autopilot_TurnsAndClimbsToTheSetHeadingAndAltitude_AndHoldsThem()
     {
-        UIManager ui = BootConsented();
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
         RewardFreeFlight(ui, 100);
         Tap(ui, "FreeFlightTab");
         Tap(ui, "StartAIRPORT-HOME");
@@ -267,7 +243,7 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void RunwayStartCode_CarriesToAOneRunwayAirfield_AndAnApproachStartsInFlightBeforeTheFarApproachPoint()
     {
-        UIManager ui = BootConsented();
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
         RewardFreeFlight(ui, 400);
         Tap(ui, "FreeFlightTab");
         // The approach of runway 18 (the home runway's back direction, code -10) ...
@@ -295,7 +271,7 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void Vehicles_CannotBeBoughtBeforeTheInPersonMission_ThenAreOfferedForTheirPrice()
     {
-        UIManager ui = BootConsented();
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
         RewardFreeFlight(ui, 0);
         Tap(ui, "FreeFlightTab");
 
@@ -321,7 +297,7 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void BoughtLicenceAndItems_StayBoughtAfterARestart()
     {
-        UIManager ui = BootConsented();
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
         RewardFreeFlight(ui, 300);
         Tap(ui, "FreeFlightTab");
         Tap(ui, "PRESET-NIGHT");
@@ -329,7 +305,7 @@ public class FreeFlightJobsTests : EngineTest
         StartFreeFlight(ui);
         Assert.Equal(500 - 100 - 250, ui.MissionsMng.GetCrtNumW());
 
-        ui = Restart();
+        ui = Restart(prefsFile);
 
         Assert.Equal(LockState.Unlocked, FreeFlight(ui).LockStatus);
         Tap(ui, "FreeFlightTab");

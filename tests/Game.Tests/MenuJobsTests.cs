@@ -3,27 +3,10 @@ using GoogleMobileAds.Api;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
+using static TestGame;
 
 public class MenuJobsTests : EngineTest
 {
-    private UIManager Boot()
-    {
-        return Program.Start(prefsFile);
-    }
-
-    // Quits as the engine does (OnApplicationQuit, prefs saved) and starts again on the same prefs file.
-    private UIManager Restart()
-    {
-        EngineLoop.Quit();
-        EngineLoop.Reset();
-        return Program.Start(prefsFile);
-    }
-
-    private static void Tap(UIManager ui, string name)
-    {
-        Assert.True(Program.Tap(ui, name), "no active widget " + name);
-    }
-
     private static Mission FindMission(UIManager ui, string code)
     {
         return ui.MissionsMng.FindMission(code);
@@ -32,7 +15,7 @@ public class MenuJobsTests : EngineTest
     [Fact]
     public void Boot_ShowsMainMenuWithMissionsAndStartFunds()
     {
-        UIManager ui = Boot();
+        UIManager ui = Boot(prefsFile);
 
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("== MissionsMenu ==", screen);
@@ -47,11 +30,11 @@ public class MenuJobsTests : EngineTest
     [Fact]
     public void Restart_KeepsTheSavedBalance()
     {
-        UIManager ui = Boot();
+        UIManager ui = Boot(prefsFile);
         Tap(ui, "T-03");
         Assert.Equal(50, ui.MissionsMng.GetCrtNumW());
 
-        ui = Restart();
+        ui = Restart(prefsFile);
 
         Assert.Equal(50, ui.MissionsMng.GetCrtNumW());
         Assert.Contains("[CoinsTab] ( ) WINGS | 50", ScreenPrinter.Print(ui));
@@ -61,7 +44,7 @@ public class MenuJobsTests : EngineTest
     [Fact]
     public void UnlockCostingMoreThanTheBalance_IsRefusedWithTheNotice()
     {
-        UIManager ui = Boot();
+        UIManager ui = Boot(prefsFile);
 
         Tap(ui, "M-01");
 
@@ -76,7 +59,7 @@ public class MenuJobsTests : EngineTest
     [Fact]
     public void UnlockCostingLessThanTheBalance_IsPaidAndOpensTheBriefing()
     {
-        UIManager ui = Boot();
+        UIManager ui = Boot(prefsFile);
 
         Tap(ui, "T-03");
 
@@ -92,14 +75,14 @@ public class MenuJobsTests : EngineTest
     [Fact]
     public void ChangedSettings_SurviveARestart()
     {
-        UIManager ui = Boot();
+        UIManager ui = Boot(prefsFile);
         Tap(ui, "SettingsButton");
         Assert.Contains("[TerrainBumpCheckbox] (x)", ScreenPrinter.Print(ui));
         Tap(ui, "TerrainBumpCheckbox");
         Tap(ui, "UnitsMeasureSlider");
         Assert.Contains("UnitsStandardLabel: AVIATION STANDARD", ScreenPrinter.Print(ui));
 
-        ui = Restart();
+        ui = Restart(prefsFile);
         Tap(ui, "SettingsButton");
 
         string screen = ScreenPrinter.Print(ui);
@@ -120,7 +103,7 @@ public class MenuJobsTests : EngineTest
         // The player gave full consent on an earlier run, so the ads get cached.
         PlayerPrefs.SetInt("GDPRConsent", 3);
         PlayerPrefs.Save();
-        UIManager ui = Boot();
+        UIManager ui = Boot(prefsFile);
         // AdsSystem's Update caches the ads a few seconds after the start.
         EngineLoop.Frames(12 * 60);
         Tap(ui, "CoinsTab");
@@ -131,7 +114,7 @@ public class MenuJobsTests : EngineTest
 
         Assert.Equal(200 + wings, ui.MissionsMng.GetCrtNumW());
         Assert.Contains("[CoinsTab] (x) WINGS | " + (200 + wings), ScreenPrinter.Print(ui));
-        ui = Restart();
+        ui = Restart(prefsFile);
         Assert.Equal(200 + wings, ui.MissionsMng.GetCrtNumW());
     }
 }

@@ -3,63 +3,31 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
+using static TestGame;
 
 public class MissionJobsTests : EngineTest, System.IDisposable
 {
     const float Dt = 1f / 50f;
 
     readonly ITestOutputHelper output;
-    readonly List<string> errors = new List<string>();
+    readonly ScriptErrors errors = new ScriptErrors();
 
     public MissionJobsTests(ITestOutputHelper output)
     {
         this.output = output;
-        Application.logMessageReceived += OnLog;
     }
 
-    // Scripts' exceptions are logged by the engine loop, not thrown. The missions manager's debug
-    // damage panel reads the current controllable, which a mission switch leaves unset for a few frames.
-    void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if ((type == LogType.Exception || type == LogType.Error) && !(stackTrace ?? "").Contains("MissionsManager.OnGUI"))
-        {
-            errors.Add(type + ": " + condition + "\n" + stackTrace);
-        }
-    }
-
+    // Scripts' exceptions are logged by the engine loop, not thrown: none may have happened.
     void AssertNoErrors()
     {
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
+        errors.AssertNone();
     }
 
     void System.IDisposable.Dispose()
     {
-        Application.logMessageReceived -= OnLog;
+        errors.Dispose();
         Input.ResetAll();
         Dispose();
-    }
-
-    // Boots to the main menu and answers the ads consent question (no consent).
-    private UIManager Boot()
-    {
-        UIManager ui = Program.Start(prefsFile);
-        if (ui.MessageBox.activeSelf)
-        {
-            Tap(ui, "NoButton");
-        }
-        return ui;
-    }
-
-    private UIManager Restart()
-    {
-        EngineLoop.Quit();
-        EngineLoop.Reset();
-        return Program.Start(prefsFile);
-    }
-
-    private static void Tap(UIManager ui, string name)
-    {
-        Assert.True(Program.Tap(ui, name), "no active widget " + name);
     }
 
     // From the missions menu: the mission's button, then START in its briefing.
@@ -97,8 +65,8 @@ public class MissionJobsTests : EngineTest, System.IDisposable
             Checkpoint cp = mission.FirstCrtCheckpoint;
             if (!phys.IsAirborne)
             {
-                // Rotating gently: the fuselage's tail touches the runway past 0.17 rad.
-                Input.SetAxis("Pitch", phys.ForwardSpeed > phys.TakeOffSpeed ? Mathf.Clamp(3f * (0.1f - phys.PitchAngle), 0f, 0.3f) : 0f);
+                // Rotating gently to 0.1 rad nose up (PitchAngle is positive nose down).
+                SetPitchAxis(phys.ForwardSpeed > phys.TakeOffSpeed ? Mathf.Clamp(3f * (0.1f + phys.PitchAngle), 0f, 0.3f) : 0f);
             }
             else
             {
@@ -112,14 +80,14 @@ public class MissionJobsTests : EngineTest, System.IDisposable
         Input.ResetAll();
     }
 
-    // Banks (at most 0.3 rad) toward the target and pitches for its height.
+    // Banks (at most 0.3 rad) toward the target and pitches for its height (nose up, in rad).
     private static void Steer(AircraftPhysics phys, Vector3 target)
     {
         Vector3 local = phys.transform.InverseTransformPoint(target);
         float heading = Mathf.Atan2(local.x, local.z);
         float climb = Mathf.Atan2(target.y - phys.transform.position.y, new Vector2(local.x, local.z).magnitude);
         Input.SetAxis("Roll", Mathf.Clamp(2f * (Mathf.Clamp(heading * 2f, -0.3f, 0.3f) - phys.RollAngle), -1f, 1f));
-        Input.SetAxis("Pitch", Mathf.Clamp(2f * (Mathf.Clamp(climb * 2f, -0.15f, 0.2f) - phys.PitchAngle), -1f, 1f));
+        SetPitchAxis(Mathf.Clamp(2f * (Mathf.Clamp(climb * 2f, -0.15f, 0.2f) + phys.PitchAngle), -1f, 1f));
     }
 
     /// <summary>
@@ -170,7 +138,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void MissionStartedFromItsBriefing_IsFlownThroughItsCheckpointsToTheEndScreen()
     {
-        UIManager ui = Boot();
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
         MissionsManager mng = ui.MissionsMng;
         StartFromBriefing(ui, "T-01");
 
@@ -185,8 +153,8 @@ public class MissionJobsTests : EngineTest, System.IDisposable
 
         FlyRoute(mng, 90f);
 
-        // Each gate was collected by its own check as the trainer passed it (on its take-off run:
-        // it does not leave the runway yet); the last one ended the mission.
+        // Each gate was collected by its own check as the trainer passed it (lifting off and
+        // climbing along the runway); the last one ended the mission.
         Assert.Equal(1, mng.MissionOver);
         Assert.Equal(3, mng.NumCheckpointsReached);
         Assert.Equal(0, mng.NumCheckpointsMissed);
@@ -208,7 +176,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
         Assert.Contains("TitleLabel: TUTORIAL T-02 - BASIC FLIGHT", ScreenPrinter.Print(ui));
         AssertNoErrors();
 
-        ui = Restart();
+        ui = Restart(prefsFile);
         Assert.Equal(200 + 40, ui.MissionsMng.GetCrtNumW());
         Assert.Equal(LockState.CanGoNext, ui.MissionsMng.FindMission("T-01").LockStatus);
         Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindMission("T-02").LockStatus);
@@ -220,7 +188,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void AircraftDestroyedDuringTheMission_FailsItWithNoReward()
     {
-        UIManager ui = Boot();
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
         MissionsManager mng = ui.MissionsMng;
         StartFromBriefing(ui, "T-01");
         Mission mission = mng.CrtMission;
@@ -250,7 +218,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void PausedMission_ResumesRestartsAndGoesBackToTheMenu()
     {
-        UIManager ui = Boot();
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
         MissionsManager mng = ui.MissionsMng;
         StartFromBriefing(ui, "T-01");
         Controllable aircraft = mng.CrtMission.CrtControllable;
@@ -300,7 +268,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void SkipWithEnoughWings_PaysTheFeeAndOpensTheNextMission()
     {
-        UIManager ui = Boot();
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
         MissionsManager mng = ui.MissionsMng;
 
         SkipFromBriefing(ui, "T-01");
@@ -310,7 +278,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
         Assert.Equal(LockState.CanGoNext, mng.FindMission("T-01").LockStatus);
         Assert.Equal(LockState.Unlocked, mng.FindMission("T-02").LockStatus);
         Assert.Contains("== MissionsMenu ==", ScreenPrinter.Print(ui));
-        ui = Restart();
+        ui = Restart(prefsFile);
         Assert.Equal(100, ui.MissionsMng.GetCrtNumW());
         Assert.Equal(LockState.CanGoNext, ui.MissionsMng.FindMission("T-01").LockStatus);
         Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindMission("T-02").LockStatus);
@@ -320,7 +288,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void SkipWithTooFewWings_IsRefusedWithTheNotice()
     {
-        UIManager ui = Boot();
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
         MissionsManager mng = ui.MissionsMng;
         // Opening T-03 costs 150 of the 200 wings.
         Tap(ui, "T-03");
@@ -340,7 +308,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void BasicTraining_HandsOverTheControlsStepByStepAndEndsOnItsCheckpoints()
     {
-        UIManager ui = Boot();
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
         MissionsManager mng = ui.MissionsMng;
         SkipFromBriefing(ui, "T-01");
         StartFromBriefing(ui, "T-02");
@@ -412,7 +380,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void MissionPassedTwice_PaysItsRewardOnce()
     {
-        UIManager ui = Boot();
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
         MissionsManager mng = ui.MissionsMng;
         Mission mission = mng.FindMission("T-01");
 
@@ -429,7 +397,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
     [Fact]
     public void RewardNamingAPaidMission_DoesNotUnlockItForFree()
     {
-        UIManager ui = Boot();
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
         MissionsManager mng = ui.MissionsMng;
         Mission t02 = mng.FindMission("T-02");
         t02.LockStatus = LockState.Unlocked;

@@ -4,36 +4,28 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
+using static TestGame;
 
-public class VehiclesWorldTests : EngineTest
+public class VehiclesWorldTests : EngineTest, IDisposable
 {
     readonly ITestOutputHelper output;
-    readonly List<string> errors = new List<string>();
+    readonly ScriptErrors errors = new ScriptErrors();
 
     public VehiclesWorldTests(ITestOutputHelper output)
     {
         this.output = output;
-        Application.logMessageReceived += OnLog;
-    }
-
-    void OnLog(string condition, string stackTrace, LogType type)
-    {
-        if (type == LogType.Exception || type == LogType.Error)
-        {
-            errors.Add(condition + "\n" + stackTrace);
-        }
     }
 
     // No script raised an exception (the engine logs and carries on).
     void AssertNoScriptErrors()
     {
-        Application.logMessageReceived -= OnLog;
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
+        errors.AssertNone();
     }
 
-    static void Tap(UIManager ui, string name)
+    void IDisposable.Dispose()
     {
-        Assert.True(Program.Tap(ui, name), "no active widget " + name);
+        errors.Dispose();
+        Dispose();
     }
 
     // ---------- job 32: trailer, amphibious ----------
@@ -404,9 +396,7 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void AnAdsPackPaysItsWingsUpFrontThenEachVideoCountsDownAndTheRegularOffersReturnAtTheEnd()
     {
-        PlayerPrefs.SetInt("GDPRConsent", 3);
-        PlayerPrefs.Save();
-        UIManager ui = Program.Start(prefsFile);
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
         AdsSystem ads = ui.AdsSystem;
         MissionsManager mng = ui.MissionsMng;
 
@@ -430,9 +420,7 @@ public class VehiclesWorldTests : EngineTest
         EngineLoop.Frames(4 * 60);
         Assert.Equal(2, ads.SelPackCrtNumAds);
         Assert.Equal(700, mng.GetCrtNumW());
-        EngineLoop.Quit();
-        EngineLoop.Reset();
-        ui = Program.Start(prefsFile);
+        ui = Restart(prefsFile);
         ads = ui.AdsSystem;
         mng = ui.MissionsMng;
         Assert.Equal(700, mng.GetCrtNumW());

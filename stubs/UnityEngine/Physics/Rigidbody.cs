@@ -272,8 +272,9 @@ namespace UnityEngine
                 Vector3 accel = linearAcceleration + (useGravity ? Physics.gravity : Vector3.zero);
                 velocity += accel * dt + linearVelocityChange;
                 angularVelocity += angularAcceleration * dt + angularVelocityChange;
-                velocity *= 1f / (1f + drag * dt);
-                angularVelocity *= 1f / (1f + angularDrag * dt);
+                // Unity's damping: each step takes drag * dt of the velocity away (all of it at drag * dt >= 1).
+                velocity *= Mathf.Max(0f, 1f - drag * dt);
+                angularVelocity *= Mathf.Max(0f, 1f - angularDrag * dt);
                 if (angularVelocity.sqrMagnitude > MaxAngularVelocity * MaxAngularVelocity)
                 {
                     angularVelocity = angularVelocity.normalized * MaxAngularVelocity;

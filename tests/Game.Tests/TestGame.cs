@@ -1,0 +1,172 @@
+// Shared test helpers: the program started, restarted and tapped as a player does, the pilot's pitch axis, the scripts' logged exceptions, and the scene services the flying code reaches through Useful.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public static class TestGame
+{
+    /// <summary>
+    /// Starts the program on the prefs file: the main menu (the ads consent question may be up).
+    /// </summary>
+    public static UIManager Boot(string prefsFile)
+    {
+        return Program.Start(prefsFile);
+    }
+
+    /// <summary>
+    /// Boots to the main menu and answers the ads consent question (no consent).
+    /// </summary>
+    public static UIManager BootDecliningAdsConsent(string prefsFile)
+    {
+        UIManager ui = Program.Start(prefsFile);
+        if (ui.MessageBox.activeSelf)
+        {
+            Tap(ui, "NoButton");
+        }
+        return ui;
+    }
+
+    /// <summary>
+    /// Boots with the ads consent given on an earlier run, so no question is up.
+    /// </summary>
+    public static UIManager BootWithAdsConsentGiven(string prefsFile)
+    {
+        PlayerPrefs.SetInt("GDPRConsent", 3);
+        PlayerPrefs.Save();
+        return Program.Start(prefsFile);
+    }
+
+    /// <summary>
+    /// Quits as the engine does (OnApplicationQuit, prefs saved) and starts again on the same prefs file.
+    /// </summary>
+    public static UIManager Restart(string prefsFile)
+    {
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+        return Program.Start(prefsFile);
+    }
+
+    public static void Tap(UIManager ui, string name)
+    {
+        Assert.True(Program.Tap(ui, name), "no active widget " + name);
+    }
+
+    /// <summary>
+    /// The stick's pitch axis for a nose-up input (positive pulls the nose up): the settings' pitch
+    /// inversion (on by default on desktop) decides which way the axis turns the nose.
+    /// </summary>
+    public static void SetPitchAxis(float noseUpInput)
+    {
+        Input.SetAxis("Pitch", Useful.PitchInvert ? -noseUpInput : noseUpInput);
+    }
+}
+
+/// <summary>
+/// The exceptions and errors the engine loop logged from the scripts (it logs them and carries on),
+/// from its making until Dispose.
+/// </summary>
+public sealed class ScriptErrors : IDisposable
+{
+    readonly List<string> errors = new List<string>();
+
+    public ScriptErrors()
+    {
+        Application.logMessageReceived += OnLog;
+    }
+
+    // The missions manager's debug damage panel (OnGUI) reads the current controllable, which a
+    // mission switch leaves unset for a few frames: as in the engine, it only logs and the loop goes on.
+    void OnLog(string condition, string stackTrace, LogType type)
+    {
+        if ((type == LogType.Exception || type == LogType.Error) && !(stackTrace ?? "").Contains("MissionsManager.OnGUI"))
+        {
+            errors.Add(type + ": " + condition + "\n" + stackTrace);
+        }
+    }
+
+    /// <summary>
+    /// None was logged.
+    /// </summary>
+    public void AssertNone()
+    {
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
+    }
+
+    /// <summary>
+    /// None came out of the given classes (the scene around them is others' to check).
+    /// </summary>
+    public void AssertNoneFrom(params string[] classes)
+    {
+        string[] ours = errors.FindAll(e => Array.Exists(classes, c => e.Contains(" " + c + "."))).ToArray();
+        Assert.True(ours.Length == 0, string.Join("\n", ours));
+    }
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+    }
+}
+
+/// <summary>
+/// The scene services the flying code reaches through Useful. Those whose Awake only registers them
+/// come alive; the heavy ones (cameras, missions) stay inactive with just the fields the flying jobs
+/// read, and a mission lists the objects.
+/// </summary>
+public sealed class ServicesWorld
+{
+    public readonly Mission Mission;
+    public readonly MissionsManager Manager;
+
+    public ServicesWorld()
+    {
+        new GameObject("WorldContainer").AddComponent<WorldContainer>();
+        new GameObject("DamagedPartsManager").AddComponent<DamagedPartsManager>();
+        GameObject hose = new GameObject("HoseSegment");
+        hose.SetActive(false);
+        GameObject fueling = new GameObject("FuelingManager");
+        fueling.SetActive(false);
+        fueling.AddComponent<FuelingManager>().HoseSegmentPrefab = hose;
+        fueling.SetActive(true);
+
+        GameObject sfx = new GameObject("CommonSFXManager");
+        sfx.SetActive(false);
+        Useful.UseSFXManager = sfx.AddComponent<CommonSFXManager>();
+
+        GameObject cam = new GameObject("Main Camera");
+        cam.SetActive(false);
+        FollowCams cams = cam.AddComponent<FollowCams>();
+        cams.CamPosReceivers = new List<Useful.EventReceivers>();
+        cams.RepositionReceivers = new List<Useful.EventReceivers>();
+        cams.RepositionObjects = new List<Transform>();
+        cams.RepositionParticles = new List<ParticleSystem>();
+        Useful.UseFollowCams = cams;
+
+        GameObject mng = new GameObject("MissionsManager");
+        mng.SetActive(false);
+        Manager = mng.AddComponent<MissionsManager>();
+        Manager.CpHighlight = new GameObject("CpHighlight");
+        Manager.CpHighlight.transform.parent = mng.transform;
+        Mission = new GameObject("Mission").AddComponent<Mission>();
+        Mission.transform.parent = mng.transform;
+        Mission.MissionObjects = new List<Mission.MsObj>();
+        Manager.CrtMission = Mission;
+        Useful.UseMissionsMng = Manager;
+    }
+
+    public void AddMissionObject(GameObject go)
+    {
+        Mission.MsObj mo = new Mission.MsObj(Mission.MissionObjects.Count + 1, go.name);
+        mo.GameObjReference = go;
+        Mission.MissionObjects.Add(mo);
+    }
+
+    // The player's controllable, as Mission sets it for a UserControlled 0 object.
+    public void SetPlayer(GameObject go)
+    {
+        AddMissionObject(go);
+        typeof(Mission).GetField("crtControllable", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(Mission, go.GetComponent<Controllable>());
+    }
+}
