@@ -1338,6 +1338,50 @@ public static class MainScene
                     null, (Mission.MsTypeParam.ModMissionData, "0; 1")));
                 route = new[] { (1, 'L', new Vector3(0f, 0f, 0f), 1f) };
                 break;
+            case "TRAIN-FOLLOW":
+                // Cruising north 400 m up at 180 km/h, 100 m behind the leader, whose autopilot flies
+                // the 3 km route (path 900, listed first so it is there when the leader wakes; it
+                // extends itself past its end); the module wants 60 % of it flown within 200 m. The
+                // trigger is never done: the module ends it.
+                objs.Add(TrainingObj(mng, 1, "FollowRoute", "Paths/FollowRoute", MissionsManager.PrefabType.Path,
+                    () => BuildTrainingPath("FollowRoute",
+                        new[] { new PathSegment.Param(PathSegment.ParamKind.Flight, "180"), new PathSegment.Param(PathSegment.ParamKind.ExtendPath, "1000") },
+                        new Vector3(0f, 400f, -600f), new Vector3(0f, 400f, 900f), new Vector3(0f, 400f, 2400f)),
+                    null, (Mission.MsTypeParam.None, "900")));
+                objs.Add(TrainingObj(mng, 0, "Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft, BuildTrainer,
+                    new Vector3(0f, 400f, -700f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "180")));
+                objs.Add(TrainingObj(mng, 2, "AutoTrainer", "Aircraft/AutoTrainer", MissionsManager.PrefabType.Aircraft, BuildAutoTrainer,
+                    new Vector3(0f, 400f, -600f), (Mission.MsTypeParam.UserControlled, "1"), (Mission.MsTypeParam.SetInFlight, "180"),
+                    (Mission.MsTypeParam.RoutePoints, "900 StartPoint")));
+                objs.Add(TrainingObj(mng, 3, "FollowTraining", "Mods/FollowTraining", MissionsManager.PrefabType.Mod, BuildFollowTraining,
+                    null, (Mission.MsTypeParam.ModMissionData, "0; 2; 200; 1; 60")));
+                route = new[] { (1, 'T', Vector3.zero, 1f) };
+                break;
+            case "TRAIN-SIGNAL":
+                // Cruising north 400 m up at 180 km/h; the S.O.S. source lies on the ground 2.5 km
+                // ahead. The module ends it once found (the trigger is never done).
+                objs.Add(TrainingObj(mng, 0, "Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft, BuildTrainer,
+                    new Vector3(0f, 400f, -700f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "180")));
+                objs.Add(TrainingObj(mng, 1, "SignalSource", "Misc/SignalSource", MissionsManager.PrefabType.Misc, () => new GameObject("SignalSource"),
+                    new Vector3(0f, 0f, 1800f)));
+                objs.Add(TrainingObj(mng, 2, "SignalDetector", "Mods/SignalDetector", MissionsManager.PrefabType.Mod, BuildSignalDetector,
+                    null, (Mission.MsTypeParam.ModMissionData, "0; 1")));
+                route = new[] { (1, 'T', Vector3.zero, 1f) };
+                break;
+            case "TRAIN-AIROUTE":
+                // On the runway's south end: taxi through the gate (checkpoint 1), then the autopilot
+                // taxis the aircraft along path 901 (its route postponed until then) to the path's end
+                // and stops; at the full stop the module has trigger 2 done.
+                objs.Add(TrainingObj(mng, 1, "TaxiRoute", "Paths/TaxiRoute", MissionsManager.PrefabType.Path,
+                    () => BuildTrainingPath("TaxiRoute", new[] { new PathSegment.Param(PathSegment.ParamKind.Taxiway) },
+                        new Vector3(0f, PathPoint.HeightFromGround, -490f), new Vector3(0f, PathPoint.HeightFromGround, -150f)),
+                    null, (Mission.MsTypeParam.None, "901")));
+                objs.Add(TrainingObj(mng, 0, "AutoTrainer", "Aircraft/AutoTrainer", MissionsManager.PrefabType.Aircraft, BuildAutoTrainer,
+                    new Vector3(0f, 1.325f, -500f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.RoutePoints, "901 StartPoint\r\nPostpone")));
+                objs.Add(TrainingObj(mng, 2, "AIRoute", "Mods/AIRoute", MissionsManager.PrefabType.Mod, () => new GameObject("AIRoute").AddComponent<ModAIRoute>().gameObject,
+                    null, (Mission.MsTypeParam.ModMissionData, "0; 1; 2")));
+                route = new[] { (1, 'N', new Vector3(0f, 3f, -470f), 3f), (2, 'T', Vector3.zero, 1f) };
+                break;
             default:
                 return null;
         }
@@ -1421,6 +1465,85 @@ public static class MainScene
     {
         GameObject go = new GameObject("EmergencyLanding");
         go.AddComponent<ModEmergencyLanding>();
+        return go;
+    }
+
+    // The trainer with the autopilot that flies (or taxis) mission routes.
+    private static GameObject BuildAutoTrainer()
+    {
+        GameObject go = BuildTrainer();
+        FreeFlightScene.AddAutoPilot(go);
+        return go;
+    }
+
+    /// <summary>
+    /// A mission route as a path prefab: straight segments through the points, each with the same
+    /// parameters (its id is the mission object's).
+    /// </summary>
+    private static GameObject BuildTrainingPath(string name, PathSegment.Param[] prms, params Vector3[] points)
+    {
+        GameObject go = Root(name);
+        Path path = go.AddComponent<Path>();
+        PathPoint previous = null;
+        for (int i = 0; i < points.Length; i++)
+        {
+            Vector3 dir = (i + 1 < points.Length) ? points[i + 1] - points[i] : points[i] - points[i - 1];
+            GameObject pointGo = Child(go.transform, "Point" + i);
+            pointGo.transform.position = points[i];
+            pointGo.transform.rotation = Quaternion.LookRotation(dir);
+            PathPoint point = pointGo.AddComponent<PathPoint>();
+            point.Path = path;
+            point.PointId = i;
+            point.SegmentsIn = new PathSegment[0];
+            point.SegmentsOut = new PathSegment[0];
+            if (previous == null)
+            {
+                path.FirstPoint = point;
+            }
+            else
+            {
+                PathSegment seg = Child(go.transform, "Segment" + (i - 1)).AddComponent<PathSegment>();
+                seg.SegmentId = i - 1;
+                seg.PointStart = previous;
+                seg.PointEnd = point;
+                seg.StartRelLength = seg.EndRelLength = PathSegment.DefaultStraightRelLengths;
+                seg.Params = (PathSegment.Param[])prms.Clone();
+                previous.AddSegment(seg, false);
+                point.AddSegment(seg, true);
+            }
+            previous = point;
+        }
+        path.NumPoints = path.NextPointId = points.Length;
+        path.NextSegmentId = points.Length - 1;
+        return go;
+    }
+
+    // The follow training module; its tutorial has no boxes (the marker and the progress are the module's).
+    private static GameObject BuildFollowTraining()
+    {
+        GameObject tutorialGo = new GameObject("FollowTutorial");
+        Tutorial tutorial = tutorialGo.AddComponent<Tutorial>();
+        tutorial.ForMobiles = false;
+        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>();
+        EngineLoop.MarkPrefab(tutorialGo);
+
+        GameObject go = new GameObject("FollowTraining");
+        go.AddComponent<ModFollowTraining>().PrefabTutorial = tutorialGo;
+        return go;
+    }
+
+    // The S.O.S. detector module: its UI (range label, beep light) and beep sound.
+    private static GameObject BuildSignalDetector()
+    {
+        GameObject ui = new GameObject("DetectorUI");
+        Label(ui.transform, "RangeLabel", "");
+        Child(ui.transform, "BeepSprite").AddComponent<UISprite>();
+        EngineLoop.MarkPrefab(ui);
+
+        GameObject go = new GameObject("SignalDetector");
+        ModSignalDetector mod = go.AddComponent<ModSignalDetector>();
+        mod.PrefabDetectorUI = ui;
+        mod.BeepClip = AudioClip.Create("Beep", 4410, 1, 44100, false);
         return go;
     }
 
