@@ -16,20 +16,20 @@ public class ArrayR<T> : IEnumerable<T>
     private int count;
     private readonly int growStep;
 
-    /// <summary>Empty array with room for `capacity` items, growing by `growStep` (at least 1) when full.</summary>
+    /// <summary>Empty array with room for `capacity` items, growing by `growStep` when full.</summary>
     public ArrayR(int capacity, int growStep = 16)
     {
-        this.data = new T[Math.Max(0, capacity)];
+        this.data = new T[capacity];
         this.count = 0;
-        this.growStep = Math.Max(1, growStep);
+        this.growStep = growStep;
     }
 
     /// <summary>Takes `items` as its storage (not copied), all of them counted.</summary>
     public ArrayR(T[] items, int growStep)
     {
-        this.data = items ?? new T[0];
-        this.count = this.data.Length;
-        this.growStep = Math.Max(1, growStep);
+        this.data = items;
+        this.count = items.Length;
+        this.growStep = growStep;
     }
 
     public int Count

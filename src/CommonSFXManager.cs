@@ -30,7 +30,6 @@ public class CommonSFXManager : MonoBehaviour
 
     private float crtAttenuation;
     private float targetAttenuation;
-    private float lastInsideAttenuation;
     private float fadeSpeed;
     private float appliedAttenuation = -1f;
 
@@ -65,7 +64,6 @@ public class CommonSFXManager : MonoBehaviour
     public void TrySetInsideAttenuation(float attenuation, float fadeTime = 0f)
     {
         targetAttenuation = Mathf.Clamp01(attenuation);
-        lastInsideAttenuation = targetAttenuation;
         if (fadeTime <= 0f)
         {
             crtAttenuation = targetAttenuation;
@@ -77,12 +75,13 @@ public class CommonSFXManager : MonoBehaviour
         }
     }
 
-    /// <summary>An outside camera drops the attenuation at once; an inside one restores the last asked.</summary>
+    /// <summary>An outside camera (inside false) drops the attenuation at once.</summary>
     public void TrySetInsideAttenuation(bool inside)
     {
-        targetAttenuation = inside ? lastInsideAttenuation : 0f;
-        crtAttenuation = targetAttenuation;
-        ApplyAttenuation();
+        if (!inside)
+        {
+            TrySetInsideAttenuation(0f);
+        }
     }
 
     /// <summary>Called every frame after the camera moved: advances a fade in progress.</summary>

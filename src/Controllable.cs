@@ -1,12 +1,11 @@
 // Controllable: the player's input component of anything that can be driven (aircraft, vehicle, person).
 using UnityEngine;
-using System.Collections.Generic;
 using System.Reflection;
 
 /// <summary>
 /// Base of AircraftUserInput, VehicleUserInput and PersonUserInput. Keeps the control state, the
 /// control limits and the driven PhysSystem, and joins UI buttons to the auxiliary commands
-/// (gear, auto brakes, reversers, engines, jump...) of the subclass.
+/// (gear, auto brakes, reversers, engines, jump) of the subclass.
 /// </summary>
 public abstract class Controllable : ExplicitInitBehaviour
 {
@@ -32,18 +31,6 @@ public abstract class Controllable : ExplicitInitBehaviour
     }
 
     /// <summary>
-    /// One auxiliary command joined to a button: the receiver method of this component that runs
-    /// it, and whether an input button of the same name exists for the keyboard.
-    /// </summary>
-    struct AuxCommand
-    {
-        public string Name;
-        public MethodInfo Receiver;
-        public GameObject Button;
-        public bool HasKey;
-    }
-
-    /// <summary>
     /// Serialized, so a prefab may start in ExternalInput (the subclasses' Awake keep it).
     /// </summary>
     [SerializeField]
@@ -54,8 +41,6 @@ public abstract class Controllable : ExplicitInitBehaviour
     /// </summary>
     [SerializeField]
     LimitedControl limited;
-
-    List<AuxCommand> auxCommands = new List<AuxCommand>();
 
     public virtual ControlStatus State
     {
@@ -99,77 +84,43 @@ public abstract class Controllable : ExplicitInitBehaviour
     }
 
     /// <summary>
-    /// Without touch controls, an input button named like a linked auxiliary command runs it.
-    /// Subclasses call this only while active.
+    /// The controllables' own Update call it; the base has no frame work of its own.
     /// </summary>
     protected virtual void Update()
     {
-        if (state != ControlStatus.Active || Useful.UseTouchControls)
-        {
-            return;
-        }
-
-        for (int i = 0; i < auxCommands.Count; i++)
-        {
-            AuxCommand cmd = auxCommands[i];
-            if (cmd.HasKey && Input.GetButtonDown(cmd.Name))
-            {
-                RunAuxCommand(cmd);
-            }
-        }
     }
 
     /// <summary>
-    /// Points the button's UIButtonMessage at the receiver of the named command on this object,
-    /// sent on buttonEvent (e.g. "OnClick"). Returns false when this controllable has no such
-    /// command (e.g. "Engine3" on a twin-engine aircraft), the button has no UIButtonMessage or the
-    /// event is unknown; the button is then left as it was.
+    /// Points the button's UIButtonMessage, sent on buttonEvent (e.g. "OnClick"), at the receiver of
+    /// the named command on this object. Returns false when this controllable has no such command
+    /// (e.g. "Engine3" on a twin-engine aircraft); the button is then left as it was.
     /// </summary>
     public bool LinkAuxCommandToButton(string command, GameObject button, string buttonEvent)
     {
-        UIButtonMessage message = button.GetComponent<UIButtonMessage>();
-        MethodInfo receiver = FindAuxCommandReceiver(command);
-        UIButtonMessage.Trigger trigger;
-
-        if (message == null || receiver == null || !System.Enum.TryParse(buttonEvent, out trigger))
+        string receiver = FindAuxCommandReceiver(command);
+        if (receiver == null)
         {
             return false;
         }
 
+        UIButtonMessage message = button.GetComponent<UIButtonMessage>();
         message.target = gameObject;
-        message.functionName = receiver.Name;
-        message.trigger = trigger;
-
-        AuxCommand cmd = new AuxCommand();
-        cmd.Name = command;
-        cmd.Receiver = receiver;
-        cmd.Button = button;
-        cmd.HasKey = HasInputButton(command);
-
-        // A relinked command replaces its earlier entry.
-        int idx = auxCommands.FindIndex((AuxCommand c) => c.Name == command);
-        if (idx >= 0)
-        {
-            auxCommands[idx] = cmd;
-        }
-        else
-        {
-            auxCommands.Add(cmd);
-        }
+        message.functionName = receiver;
+        message.trigger = (UIButtonMessage.Trigger)System.Enum.Parse(typeof(UIButtonMessage.Trigger), buttonEvent);
         return true;
     }
 
     /// <summary>
-    /// The receiver is the method "Receive" + command + "Input" of the subclass, taking nothing or
-    /// the button's GameObject (what UIButtonMessage sends). "EngineN" needs at least N engines.
+    /// The receiver is the method "Receive" + command + "Input" of the subclass. "EngineN" needs at
+    /// least N engines.
     /// </summary>
-    MethodInfo FindAuxCommandReceiver(string command)
+    string FindAuxCommandReceiver(string command)
     {
         int engineNumber;
         if (command.StartsWith("Engine") && int.TryParse(command.Substring(6), out engineNumber))
         {
             AircraftPhysics aircraft = PhysSystem as AircraftPhysics;
-            if (aircraft == null || engineNumber < 1 || engineNumber > aircraft.Engines.Length)
+            if (aircraft == null || engineNumber > aircraft.Engines.Length)
             {
                 return null;
             }
@@ -182,45 +133,11 @@ public abstract class Controllable : ExplicitInitBehaviour
 
         foreach (string name in names)
         {
-            MethodInfo method = GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (method == null)
+            if (GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)
             {
-                continue;
-            }
-            ParameterInfo[] prms = method.GetParameters();
-            if (prms.Length == 0 || (prms.Length == 1 && prms[0].ParameterType == typeof(GameObject)))
-            {
-                return method;
+                return name;
             }
         }
         return null;
-    }
-
-    void RunAuxCommand(AuxCommand cmd)
-    {
-        if (cmd.Receiver.GetParameters().Length == 0)
-        {
-            cmd.Receiver.Invoke(this, null);
-        }
-        else
-        {
-            cmd.Receiver.Invoke(this, new object[] { cmd.Button });
-        }
-    }
-
-    /// <summary>
-    /// The engine refuses names missing from the input settings with an ArgumentException.
-    /// </summary>
-    static bool HasInputButton(string name)
-    {
-        try
-        {
-            Input.GetButton(name);
-            return true;
-        }
-        catch (System.ArgumentException)
-        {
-            return false;
-        }
     }
 }

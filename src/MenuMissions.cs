@@ -41,17 +41,7 @@ public class MenuMissions : MenuBaseMissions
             return;
         }
         manager.PlayClickButtonSound();
-        if (mission.LockStatus == LockState.Locked)
-        {
-            // The unlock is paid only when the balance covers it; otherwise the coins menu says so.
-            if (manager.MissionsMng.ChangeMissionLockStatus(mission, 0) < 0)
-            {
-                manager.OpenCoinsNotEnoughFunds();
-                return;
-            }
-            RefreshMissionStatusInfo(mission);
-        }
-        if (mission.LockStatus >= LockState.Unlocked)
+        if (manager.PayUnlockIfLocked(mission))
         {
             SelectedMissionCode = mission.MissionCode;
             manager.OpenBriefing(mission);

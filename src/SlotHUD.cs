@@ -1,4 +1,4 @@
-// A deployable HUD mount point of a cockpit: the HUD container is parented to Pivot, and Hinge folds the mount in and out.
+// A deployable HUD mount point of a cockpit: the HUD container is parented to Pivot, which folds in and out.
 using System;
 using UnityEngine;
 
@@ -12,11 +12,10 @@ public class SlotHUD
     public const int StateRetracting = -1;
 
     public Cockpit.HUDPivot TypePivot;
-    public Transform Pivot;
     /// <summary>
-    /// Part that turns about its local X axis to deploy or retract; Pivot itself when not set.
+    /// Turns about its local X axis to deploy or retract.
     /// </summary>
-    public Transform Hinge;
+    public Transform Pivot;
     public float DeployedAngleX;
     public float RetractedAngleX = 90f;
     public bool DeployedAtStart = true;
@@ -24,15 +23,13 @@ public class SlotHUD
     public int CrtState { get; private set; }
     public bool IsDeployed { get { return CrtState == StateDeployed; } }
 
-    Transform HingeTrans { get { return Hinge != null ? Hinge : Pivot; } }
-
     /// <summary>
     /// Snaps the mount to its starting state.
     /// </summary>
     public void Init()
     {
         CrtState = DeployedAtStart ? StateDeployed : StateRetracted;
-        Useful.ChangeTransformLocalEulers(HingeTrans, Useful.ElemName.X, DeployedAtStart ? DeployedAngleX : RetractedAngleX);
+        Useful.ChangeTransformLocalEulers(Pivot, Useful.ElemName.X, DeployedAtStart ? DeployedAngleX : RetractedAngleX);
     }
 
     /// <summary>
@@ -51,10 +48,9 @@ public class SlotHUD
         if (CrtState != StateDeploying && CrtState != StateRetracting)
             return false;
 
-        Transform hinge = HingeTrans;
         float target = CrtState == StateDeploying ? DeployedAngleX : RetractedAngleX;
-        float ang = Mathf.MoveTowardsAngle(hinge.localEulerAngles.x, target, angStep);
-        Useful.ChangeTransformLocalEulers(hinge, Useful.ElemName.X, ang);
+        float ang = Mathf.MoveTowardsAngle(Pivot.localEulerAngles.x, target, angStep);
+        Useful.ChangeTransformLocalEulers(Pivot, Useful.ElemName.X, ang);
 
         if (Mathf.Abs(Mathf.DeltaAngle(ang, target)) > 0.01f)
             return false;

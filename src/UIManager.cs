@@ -362,28 +362,33 @@ public class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Briefing START: a still locked mission is paid for first, only when the balance covers it.
+    /// A still locked mission is paid for, only when the balance covers it (otherwise the coins
+    /// menu opens with its notice). True when the mission is open to play.
     /// </summary>
-    private void OnStartMission()
+    public bool PayUnlockIfLocked(Mission mission)
     {
-        PlayClickButtonSound();
-        Mission mission = briefingMission;
         if (mission.LockStatus == LockState.Locked)
         {
             if (MissionsMng.ChangeMissionLockStatus(mission, 0) < 0)
             {
                 OpenCoinsNotEnoughFunds();
-                return;
+                return false;
             }
             MissionsMenu.RefreshMissionStatusInfo(mission);
         }
-        if (mission.LockStatus < LockState.Unlocked)
+        return mission.LockStatus >= LockState.Unlocked;
+    }
+
+    private void OnStartMission()
+    {
+        PlayClickButtonSound();
+        if (!PayUnlockIfLocked(briefingMission))
         {
             return;
         }
         MissionsMenu.SaveLoadLastPlayedMission();
         launchMenu = MissionsMenu;
-        StartMission(mission);
+        StartMission(briefingMission);
     }
 
     /// <summary>
@@ -400,19 +405,10 @@ public class UIManager : MonoBehaviour
         ShowMessage(string.Format("SKIP THIS MISSION FOR {0} WINGS?", briefingMission.SkipFee), true);
     }
 
-    /// <summary>
-    /// Free-flight START: like a mission, a locked free flight is paid for first, only when the
-    /// balance covers it.
-    /// </summary>
     private void OnStartFreeFlight()
     {
         PlayClickButtonSound();
-        if (freeFlightMission.LockStatus == LockState.Locked && MissionsMng.ChangeMissionLockStatus(freeFlightMission, 0) < 0)
-        {
-            OpenCoinsNotEnoughFunds();
-            return;
-        }
-        if (freeFlightMission.LockStatus < LockState.Unlocked)
+        if (!PayUnlockIfLocked(freeFlightMission))
         {
             return;
         }

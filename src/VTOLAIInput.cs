@@ -30,10 +30,9 @@ public class VTOLAIInput : AircraftAIInput
                 // Holds the place where hovering starts; the thrust turns fully upward.
                 hoverPosWC = Useful.UseWorldContainer.ConvertToWorldCont(transform.position);
                 hoverThrottle = aircraftPhys.Throttle;
-                if (vtolPhys != null)
-                    vtolPhys.ReceiveThrustAngleInput(new Vector2(0f, -1f));
+                vtolPhys.ReceiveThrustAngleInput(new Vector2(0f, -1f));
             }
-            else if (vtolPhys != null)
+            else
             {
                 // Back to forward thrust for path following.
                 vtolPhys.ReceiveThrustAngleInput(Vector2.zero);
