@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using static Prefabs;
 
-public static class FreeFlightScene
+public static partial class FreeFlightScene
 {
     // Unlocks the free-flight items ask for: id, description, cost in wings. An item whose id is
     // not listed here is open from the start.

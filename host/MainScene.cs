@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
-public static class MainScene
+public static partial class MainScene
 {
     // Mission data of the scene: code, title, briefing, lock state, unlock ids, rewards ("wings; ids").
     private sealed class MissionData
@@ -943,7 +943,15 @@ public static class MainScene
             box.radioButtonRoot = modes;
             panel.ModeButtons[i] = new PanelMainGame.ModeButton { Checkbox = box, Label = box.GetComponentInChildren<UILabel>(true) };
         }
-        panel.SubModeButtons = new PanelMainGame.SubModeButton[0];
+        // Three sub-mode buttons (a mechanism of a controllable, such as its gunship controls) beside them.
+        panel.SubModeButtons = new PanelMainGame.SubModeButton[3];
+        string[] subModeHandlers = { "OnSubModeButtonOne", "OnSubModeButtonTwo", "OnSubModeButtonThree" };
+        for (int i = 0; i < panel.SubModeButtons.Length; i++)
+        {
+            UICheckbox box = Checkbox(modes, "SubModeButton" + (i + 1), "", go, subModeHandlers[i]);
+            box.radioButtonRoot = modes;
+            panel.SubModeButtons[i] = new PanelMainGame.SubModeButton { Checkbox = box, Label = box.GetComponentInChildren<UILabel>(true), IdxParentModeButton = -1 };
+        }
         panel.CtrlsGroups = new PanelMainGame.CtrlsGroup[0];
         // The aircraft controls: a throttle (and a thrust) joystick per engine count, 1 to 4, and the
         // thrust-angle joystick, each in its own container that the module shows or hides.

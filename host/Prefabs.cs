@@ -8,7 +8,7 @@ using UnityEngine;
 /// not initialized: use it as a prefab (Resources.Add, Instantiate), or call Init on it and then
 /// SetActive(true), as Mission does with its instances.
 /// </summary>
-public static class Prefabs
+public static partial class Prefabs
 {
     /// <summary>
     /// A high-wing single-engine aircraft with fixed tricycle gear (1000 kg, 10 m span, 8 m long).
