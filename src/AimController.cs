@@ -1,4 +1,3 @@
-// Base of the aiming controllers (search camera, gunship, forward gun): aim modes with their camera pivots, angles, zoom and aim point.
 using System;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// Aim marker object: a point a weapon or camera aims at, shown on MarkersDisplay.
 using UnityEngine;
 
 public class AimPoint : MonoBehaviour

@@ -1,4 +1,3 @@
-// Sound controller of an aircraft: switches the Doppler effect of its audio sources.
 using UnityEngine;
 
 public class AircraftSounds : MonoBehaviour

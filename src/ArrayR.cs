@@ -1,4 +1,3 @@
-// Resizable array with direct access to its backing storage, growing by a fixed step.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-// CamPivot: one camera viewpoint of a vehicle, aircraft or person, with the parameters FollowCams follows it by.
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-// CamViews: the set of camera pivots of one aircraft, vehicle or person, which FollowCams switches through.
 using UnityEngine;
 
 public class CamViews : MonoBehaviour

@@ -1,4 +1,3 @@
-// Base of the 3-D cockpits (aircraft, vehicle): inside view, HUD placement and the cockpit screens presets.
 using System;
 using UnityEngine;
 

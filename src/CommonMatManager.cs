@@ -1,4 +1,3 @@
-// Shared-material cache: livery materials, and colour and occlusion variants made once and reused by every object.
 using System.Collections.Generic;
 using UnityEngine;
 

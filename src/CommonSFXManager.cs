@@ -1,4 +1,3 @@
-// Sound-effects service: named one-shot effects, and the damping of outside sounds while the camera is inside a cabin.
 using System;
 using UnityEngine;
 using UnityEngine.Audio;

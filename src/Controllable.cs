@@ -1,4 +1,3 @@
-// Controllable: the player's input component of anything that can be driven (aircraft, vehicle, person).
 using UnityEngine;
 using System.Reflection;
 

@@ -1,4 +1,3 @@
-// DoorSide: the side from which interior objects are shown, as Interior.ChangeInnerObjectsVisibility's int argument.
 
 /// <summary>
 /// Values of Interior.ChangeInnerObjectsVisibility's cam1Doors2Person3 argument used by the walk-around

@@ -1,4 +1,3 @@
-// One free-flight configuration parameter: its type and its value as text ("" = not set).
 using System;
 using UnityEngine;
 

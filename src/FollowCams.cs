@@ -1381,7 +1381,7 @@ public class FollowCams : MonoBehaviour
                 eulerAngleYOffset = 0f;
             }
         }
-        else if (crtPivot.Flavo == CamPivot.Flavour.Free_Orbit)
+        else if (crtPivot.Flavo == CamPivot.Flavour.Free_Orbit && dragData.Flag != AxSimpleDrag.DragFlag.Began)
         {
             if (dragData.Flag != AxSimpleDrag.DragFlag.Pinch)
             {

@@ -1,4 +1,3 @@
-// Fuel tank and refuel receiver of a vehicle or aircraft: quantity, consumption, intake and refuel state.
 using UnityEngine;
 
 public abstract class FuelSystem : ExplicitInitBehaviour

@@ -1,4 +1,3 @@
-// Scene service for refuelling: assigns (or spawns) air tankers to aircraft and lays ground refuel hoses.
 using System.Collections.Generic;
 using UnityEngine;
 

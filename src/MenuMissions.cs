@@ -1,4 +1,3 @@
-// The missions menu: lists the missions on ButtonMission and ButtonLevel buttons with their lock states, pays a locked mission's unlock and opens its briefing.
 using System.Collections.Generic;
 using UnityEngine;
 

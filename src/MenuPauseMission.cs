@@ -1,4 +1,3 @@
-// The pause menu: the mission's title, its progress rows and the map while a mission is paused; base of MenuEndMission.
 using UnityEngine;
 
 public class MenuPauseMission : MenuBase

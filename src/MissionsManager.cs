@@ -161,8 +161,6 @@ public class MissionsManager : MonoBehaviour
       un.Cost += MissionsManager.ValAditiva ;
     }
     SkipMissionFee += MissionsManager.ValAditiva ;
-    // No wings are granted here: the balance reads zero until AdsSystem.OneTimeInit loads the saved
-    // funds (or DefaultStartFunds on a first run) through ResetInitialW.
     valCurenta = valTotala = valCumparata = MissionsManager.ValAditiva ;
   }
 
@@ -257,6 +255,7 @@ public class MissionsManager : MonoBehaviour
 
   public void DecodeMissionsStats(byte[] missionsStats)
   {
+    foreach (UnlockAcquisition un in Unlocks) { CheckSavedUnlockStatus (un.UniqueId, false) ; }
     if (null != missionsStats) {
       // A saved array shorter than Missions makes the indexing below throw.
       for (int idx = 0, num = Missions.Length ; idx < num ; idx++) {
@@ -334,6 +333,7 @@ public class MissionsManager : MonoBehaviour
             if (unlockableMission != null &&
                 unlockableMission.LockStatus != LockState.Unlocked) {
               unlockableMission.LockStatus = LockState.Unlocked ;
+              PlayerPrefs.SetInt (unlockableId, 1) ;
             }
           }
           RemW (missionUnlockCost) ;

@@ -419,7 +419,7 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 				{
 					isOn = false;
 				}
-				else if (this.IdxFlashSequence >= 0 && flashes != null)
+				else if (this.IdxFlashSequence >= 0)
 				{
 					isOn = flashes[this.IdxFlashSequence].IsOn;
 				}

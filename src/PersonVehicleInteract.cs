@@ -1,4 +1,3 @@
-// PersonVehicleInteract: the walk-around interactions of a person with a vehicle (seats, doors, driving), twin of PersonAircraftInteract.
 using UnityEngine;
 
 public class PersonVehicleInteract : PersonMechanicalInteract

@@ -1,4 +1,3 @@
-// Keeps byte, int and float arrays in PlayerPrefs: each array is one string, base64 of its little-endian bytes.
 using System;
 using System.Buffers.Binary;
 using UnityEngine;

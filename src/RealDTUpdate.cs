@@ -1,4 +1,3 @@
-// RealDTUpdate: on the main camera, measures the real frame time (ignoring Time.timeScale) that Useful.RealDT reads.
 using UnityEngine;
 
 public class RealDTUpdate : MonoBehaviour

@@ -1,4 +1,3 @@
-// The rewarded-ad offer: a "watch an ad for wings" button that moves onto the coins or end-mission menu being shown.
 using UnityEngine;
 
 public class RewardedAdsOffer : MonoBehaviour

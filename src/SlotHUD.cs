@@ -1,4 +1,3 @@
-// A deployable HUD mount point of a cockpit: the HUD container is parented to Pivot, which folds in and out.
 using System;
 using UnityEngine;
 

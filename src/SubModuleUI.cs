@@ -1,4 +1,3 @@
-// SubModuleUI: a sub-panel of the vehicle HUD module, linked, unlinked and refreshed with ModuleVehicleUI.
 using UnityEngine;
 
 public class SubModuleUI : MonoBehaviour

@@ -1,4 +1,3 @@
-// The menus' manager: start-up of the UI, screen switching, the mission switch, pause, fades, wings display, unlock messages and ad callbacks.
 using UnityEngine;
 
 public class UIManager : MonoBehaviour
@@ -346,7 +345,7 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void UnlockFreeFlight()
     {
-        FreeFlightMenu.MenuCheckbox.gameObject.SetActive(freeFlightMission.LockStatus != default(LockState));
+        FreeFlightMenu.MenuCheckbox.gameObject.SetActive(freeFlightMission.LockStatus != LockState.LockedAway);
     }
     #endregion
 
@@ -515,7 +514,7 @@ public class UIManager : MonoBehaviour
         Time.timeScale = 0f;
         SettingsMenu.StoreOtherSettings();
         GamePanel.SetActive(false);
-        if (MissionsMng.MissionOver != 0)
+        if (MissionsMng.MissionOver != MissionsManager.MissionContinues)
         {
             EndMenu.SetActive(true);
         }
@@ -527,7 +526,7 @@ public class UIManager : MonoBehaviour
 
     private void OnResume()
     {
-        if (!paused || MissionsMng.MissionOver != 0)
+        if (!paused || MissionsMng.MissionOver != MissionsManager.MissionContinues)
         {
             return;
         }

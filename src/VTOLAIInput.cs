@@ -1,4 +1,3 @@
-// Autopilot of a VTOL aircraft: adds a hover mode that holds the position, the AP altitude and the AP heading.
 using UnityEngine;
 
 public class VTOLAIInput : AircraftAIInput

@@ -1,4 +1,3 @@
-// Showcase VTOL model: wings tilt, rotor blades extend and change pitch from 0..1 values set by the person interaction.
 using UnityEngine;
 
 public class VTOLDemo : MonoBehaviour

@@ -1,4 +1,3 @@
-// Thrust-vectoring aircraft physics (tilt-rotor, tilt-wing): the thrust turns from forward to upward with the thrust angle.
 using UnityEngine;
 
 public class VTOLPhysics : AircraftPhysics

@@ -88,8 +88,6 @@ public class VehicleAmphibious : VehicleFloatable
         for (int i = WaterDevices.Length - 1; i >= 0; i--)
         {
             Floatable.WaterDevice wd = WaterDevices[i];
-            // Relies on the steered types (Rudder, Thruster) being last in WaterDevices and before
-            // Propeller in the enum.
             if (wd.DeviceType < Floatable.WaterDeviceType.Propeller)    // from Propeller on, devices are props
             {
                 if (!wd.Deactivated)

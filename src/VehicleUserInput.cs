@@ -160,8 +160,6 @@ public class VehicleUserInput : Controllable
 			vehiclePhys.Move(deltaTime, steer, throttle, brakes);
 		} else {
 			var absSpeed = vehiclePhys.CrtAbsSpeedFromWheels;
-			// A vehicle still mobile above 2 speed units coasts with brakes rising from 0 at 10
-			// to 1 at 2 before movement is disabled.
 			if (absSpeed > 2.0f && vehiclePhys.Mobility == PhysSystem.MobilityState.Mobile)
 				vehiclePhys.Move(deltaTime, 0.0f, 0.0f, Mathf.InverseLerp(10.0f, 2.0f, absSpeed));
 			else {

@@ -1,4 +1,3 @@
-// World root: floating origin, islands and airports, sea level and the runway/tower/structure signal lights.
 using System.Collections.Generic;
 using UnityEngine;
 
