@@ -592,6 +592,7 @@ public static partial class MainScene
         UILabel fundsOnBttn = Label(coinsTab.transform, "FundsLabelOnBttn", "");
         Button(menusGo.transform, "SettingsButton", "SETTINGS", root, "OnShowSettings");
         Button(menusGo.transform, "ControlsButton", "CONTROLS", root, "OnShowControls");
+        Button(menusGo.transform, "PrivacyButton", "PRIVACY POLICY", root, "OnShowPrivacy");
 
         GameObject back = Button(menusGo.transform, "BackButton", null, root, "OnBack").gameObject;
         ui.BackButton = back;
@@ -624,7 +625,7 @@ public static partial class MainScene
         Button(ok.transform, "OkButton", "OK", root, "OnMessageNo");
         ui.MessageOk = ok;
 
-        ui.AdsErrorLabel = Label(root.transform, "AdsErrorLabel", "");
+        ui.AdsErrorLabel = Label(ui.CoinsMenu.transform, "AdsErrorLabel", "");
         ui.AdsErrorLabel.gameObject.SetActive(false);
         UISprite fade = Child(root.transform, "FadeWidget").AddComponent<UISprite>();
         fade.color = Color.black;
@@ -870,6 +871,7 @@ public static partial class MainScene
         menu.RegularAdsLabel = Label(toggle.transform, "RegularAdsLabel", "");
         menu.RegularAdsLabel.alpha = 0.5f;
         menu.ContainerAdsPacks = Child(go.transform, "ContainerAdsPacks");
+        BuildCoinsAds(menu, stat, video);
         // The developer tools are off in a release scene.
         menu.DevContainer = Child(go.transform, "DevContainer", false);
         menu.DevSampleAds = Child(menu.DevContainer.transform, "DevSampleAds").AddComponent<UISprite>();

@@ -32,6 +32,9 @@ public class AdsSystem: MonoBehaviour
 	public const int PackSmallNumWings = 500;
 	public const int PackMediumNumWings = 1000;
 	public const int PackLargeNumWings = 1500;
+	public const int PackSmallNumAds = 4;
+	public const int PackMediumNumAds = 7;
+	public const int PackLargeNumAds = 10;
 	public const int RegularNumWings = 150;
 	
 	private const float DisabledTime = 1e6f;
@@ -621,6 +624,7 @@ public class AdsSystem: MonoBehaviour
 	private void OnCacheStaticMob(object sender, EventArgs args)
 	{
 		manager.LogAdsNetworkEvent ("AdMob Static Ad Cached");
+		manager.RefreshRewardedAdsMode ();
 	}
 	
 	private void OnFailLoadStaticMob(object sender, AdFailedToLoadEventArgs args)
@@ -664,6 +668,7 @@ public class AdsSystem: MonoBehaviour
 	private void OnCacheVideoMob(object sender, EventArgs args)
 	{
 		manager.LogAdsNetworkEvent ("AdMob Video Ad Cached");
+		manager.RefreshRewardedAdsMode ();
 	}
 
 	private void OnFailLoadVideoMob(object sender, AdFailedToLoadEventArgs args)
@@ -700,6 +705,7 @@ public class AdsSystem: MonoBehaviour
 	private void OnCacheRewardedMob(object sender, EventArgs args)
 	{
 		manager.LogAdsNetworkEvent("AdMob Rewarded Ad Cached");
+		manager.RefreshRewardedAdsMode ();
 	}
 	
 	private void OnFailLoadRewardedMob(object sender, AdFailedToLoadEventArgs args)

@@ -15,6 +15,12 @@ public class MenuCoins : MenuBase
 
 	public UISprite RegularWingsSprite;
 
+	public UIButton StaticAdButton;
+
+	public UIButton VideoAdButton;
+
+	public UILabel SelPackLabel;
+
 	[Space(5f)]
 	public GameObject ContainerAdsPacks;
 
@@ -78,6 +84,48 @@ public class MenuCoins : MenuBase
 			bool flag2 = adsSystem.SelPackCrtNumAds <= 0;
 			ContainerAdsPacks.SetActive(flag2);
 			ContainerRegulars.SetActive(flag2);
+			SelPackLabel.gameObject.SetActive(!flag2);
+			SelPackLabel.text = string.Format("PACK OF {0} WINGS: {1} / {2} ADS SEEN", adsSystem.SelPackNumWings, adsSystem.SelPackTotalNumAds - adsSystem.SelPackCrtNumAds, adsSystem.SelPackTotalNumAds);
+		}
+	}
+
+	/// <summary>
+	/// The static and video buttons work only while their ad is ready.
+	/// </summary>
+	public void RefreshAdsButtons()
+	{
+		StaticAdButton.isEnabled = adsSystem.HasMobStaticAd;
+		VideoAdButton.isEnabled = adsSystem.HasMobVideoAd || adsSystem.IsAnyUnityAdReady;
+	}
+
+	private void OnAdsPackSmall()
+	{
+		SelectAdsPack(AdsSystem.PackSmallNumWings, AdsSystem.PackSmallNumAds);
+	}
+
+	private void OnAdsPackMedium()
+	{
+		SelectAdsPack(AdsSystem.PackMediumNumWings, AdsSystem.PackMediumNumAds);
+	}
+
+	private void OnAdsPackLarge()
+	{
+		SelectAdsPack(AdsSystem.PackLargeNumWings, AdsSystem.PackLargeNumAds);
+	}
+
+	/// <summary>
+	/// A pack pays its wings now; its ads show at the next mission switches.
+	/// </summary>
+	private void SelectAdsPack(int numWings, int numAds)
+	{
+		Useful.PlayClickButtonSound();
+		if (adsSystem.PrepareAdsPack(numWings, numAds))
+		{
+			EnableDisableAdsPacksAndRegulars();
+		}
+		else
+		{
+			manager.SetAdsNetworkError(adsSystem.ErrorText);
 		}
 	}
 

@@ -151,9 +151,17 @@ public class UIManager : MonoBehaviour
         // No consent saved yet (AdsSystem.OneTimeInit applies a saved one): the player is asked.
         if (AdsSystem.GDPRConsent <= 0)
         {
-            messageAction = MessageAction.GDPRConsent;
-            ShowMessage("PRIVACY: DO YOU CONSENT TO PERSONALISED ADS? WITHOUT CONSENT NO ADS ARE LOADED, SO NO WINGS CAN BE EARNED BY WATCHING THEM.", true);
+            OnShowPrivacy();
         }
+    }
+
+    /// <summary>
+    /// The main screen's PRIVACY POLICY entry asks the consent question again.
+    /// </summary>
+    private void OnShowPrivacy()
+    {
+        messageAction = MessageAction.GDPRConsent;
+        ShowMessage("PRIVACY: DO YOU CONSENT TO PERSONALISED ADS? WITHOUT CONSENT NO ADS ARE LOADED, SO NO WINGS CAN BE EARNED BY WATCHING THEM.", true);
     }
 
     private void Update()
@@ -357,6 +365,8 @@ public class UIManager : MonoBehaviour
             return;
         }
         switchingMission = true;
+        // The regular ads and a chosen pack's ads show at the switch (AdsSystem.ShowAd checks which may).
+        AdsSystem.ShowAd(AdsSystem.AdType.Video);
         StartCoroutine(MissionsMng.StartNewMission(mission.MissionCode));
     }
 
@@ -682,6 +692,7 @@ public class UIManager : MonoBehaviour
     public void RefreshRewardedAdsMode()
     {
         RewardedAds.Refresh(AdsSystem);
+        CoinsMenu.RefreshAdsButtons();
     }
 
     public void LogAdsNetworkEvent(string text)

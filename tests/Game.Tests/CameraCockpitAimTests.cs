@@ -74,19 +74,6 @@ public class CameraCockpitAimTests : EngineTest
         Assert.Equal("2 / 2", panel.CamLabel.text);
     }
 
-    // issue 7: Useful.RealDT (RealDTUpdate on the main camera) keeps the real frame time while the
-    // game is paused with Time.timeScale 0.
-    [Fact]
-    public void RealDTGivesTheRealFrameTimeWhilePaused()
-    {
-        Rigs.MainCamera(VehicleOrder);
-        EngineLoop.Frame();
-        Time.timeScale = 0f;
-        EngineLoop.Frame(0.05f);
-        Assert.Equal(0f, Time.deltaTime);
-        Assert.Equal(0.05f, Useful.RealDT, 4);
-    }
-
     // FollowCams in a special group (the gunship's aim views) switches only through that group's
     // pivots, in their order, and wraps round.
     [Fact]

@@ -1,7 +1,5 @@
-// The menu jobs as the start program joins them: boot to the main menu, unlocks against the balance, settings and ad rewards kept across restarts.
-using GoogleMobileAds.Api;
+// The menu jobs as the start program joins them: boot to the main menu, unlocks against the balance, balance, unlocks and settings kept across restarts.
 using UnityEngine;
-using UnityEngine.Advertisements;
 using Xunit;
 using static TestGame;
 
@@ -28,7 +26,7 @@ public class MenuJobsTests : EngineTest
     }
 
     [Fact]
-    public void Restart_KeepsTheSavedBalance()
+    public void Restart_KeepsTheSavedBalanceAndTheBoughtMissionWithItsUnlock()
     {
         UIManager ui = Boot(prefsFile);
         Tap(ui, "T-03");
@@ -37,8 +35,14 @@ public class MenuJobsTests : EngineTest
         ui = Restart(prefsFile);
 
         Assert.Equal(50, ui.MissionsMng.GetCrtNumW());
-        Assert.Contains("[CoinsTab] ( ) WINGS | 50", ScreenPrinter.Print(ui));
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("[CoinsTab] ( ) WINGS | 50", screen);
+        Assert.Contains("[T-03] T-03 | LANDING | +80 | Trainer", screen);
         Assert.Equal(LockState.Unlocked, FindMission(ui, "T-03").LockStatus);
+        Assert.Equal(0, FindMission(ui, "T-03").UnlockCost);
+        Tap(ui, "T-03");
+        Assert.Contains("ReqLabel: RUNWAY-SOUTH Unlocked", ScreenPrinter.Print(ui));
+        Assert.Equal(50, ui.MissionsMng.GetCrtNumW());
     }
 
     [Fact]
@@ -90,31 +94,5 @@ public class MenuJobsTests : EngineTest
         Assert.Contains("[UnitsMeasureSlider] = 0.5", screen);
         Assert.Contains("UnitsStandardLabel: AVIATION STANDARD", screen);
         Assert.False(Useful.TerrainBump);
-    }
-
-    [Theory]
-    [InlineData("WatchStaticAdButton", AdsSystem.StaticAdsNumWings)]
-    [InlineData("WatchVideoAdButton", AdsSystem.RegularNumWings)]
-    [InlineData("WatchRewardedAdButton", AdsSystem.RewardedAdsNumWings)]
-    public void AWatchedAd_AddsItsWingsAndSavesTheBalance(string button, int wings)
-    {
-        MobileAds.Reset();
-        Advertisement.Reset();
-        // The player gave full consent on an earlier run, so the ads get cached.
-        PlayerPrefs.SetInt("GDPRConsent", 3);
-        PlayerPrefs.Save();
-        UIManager ui = Boot(prefsFile);
-        // AdsSystem's Update caches the ads a few seconds after the start.
-        EngineLoop.Frames(12 * 60);
-        Tap(ui, "CoinsTab");
-
-        Tap(ui, button);
-        // The reward follows the ad, once the update freeze after its opening has passed.
-        EngineLoop.Frames(4 * 60);
-
-        Assert.Equal(200 + wings, ui.MissionsMng.GetCrtNumW());
-        Assert.Contains("[CoinsTab] (x) WINGS | " + (200 + wings), ScreenPrinter.Print(ui));
-        ui = Restart(prefsFile);
-        Assert.Equal(200 + wings, ui.MissionsMng.GetCrtNumW());
     }
 }

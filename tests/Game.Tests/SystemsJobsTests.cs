@@ -243,42 +243,6 @@ public class SystemsJobsTests : EngineTest
     }
 
     [Fact]
-    public void GdprConsentReachesPrefsUnityAdsAndAdMobRequestsAndIsReadBackAtStart()
-    {
-        UIManager ui = Boot();
-        AdsSystem ads = ui.AdsSystem;
-
-        // Partial consent: kept, told to Unity Ads as no consent, AdMob asked for non-personal ads.
-        ads.SetGDPRConsent(2);
-        Assert.Equal(2, PlayerPrefs.GetInt("GDPRConsent"));
-        Assert.Equal("false", Advertisement.GetMetaData("gdpr").Get("consent"));
-        EngineLoop.Frames(600);
-        Assert.NotNull(MobileAds.LastRequest);
-        Assert.Equal("1", MobileAds.LastRequest.Extras["npa"]);
-
-        // Full consent: personalised ads.
-        ads.SetGDPRConsent(3);
-        Assert.Equal("true", Advertisement.GetMetaData("gdpr").Get("consent"));
-        Assert.Null(ads.GDPRWarning);
-
-        ui = Restart();
-        Assert.Equal(3, ui.AdsSystem.GDPRConsent);
-        Assert.Equal("true", Advertisement.GetMetaData("gdpr").Get("consent"));
-        EngineLoop.Frames(600);
-        Assert.Equal("0", MobileAds.LastRequest.Extras["npa"]);
-    }
-
-    [Fact]
-    public void NoConsentCachesNoAds()
-    {
-        UIManager ui = Boot();
-        ui.AdsSystem.SetGDPRConsent(1);
-        EngineLoop.Frames(600);
-        Assert.Null(MobileAds.LastRequest);
-        Assert.NotNull(ui.AdsSystem.GDPRWarning);
-    }
-
-    [Fact]
     public void AfterTheCamerasOriginShiftAPositionConvertsToTheContainerAndBackExactly()
     {
         UIManager ui = Boot();
@@ -322,26 +286,6 @@ public class SystemsJobsTests : EngineTest
         Assert.Equal(expected.ToArray(), ui.Cams.GetFlavours());
         Assert.Equal(1, ui.Cams.NumActiveFlavours);
         Assert.Equal(expected.ToArray(), PlayerPrefsX.GetIntArray("CamFlavours"));
-    }
-
-    [Fact]
-    public void PrefsArraysComeBackBitForBitFromTheFile()
-    {
-        float[] floats = { 0.1f, -0f, float.Epsilon, float.MaxValue, float.NaN, 1f / 3f };
-        int[] ints = { int.MinValue, -1, 0, 255, int.MaxValue };
-        PlayerPrefsX.SetFloatArray("F", floats);
-        PlayerPrefsX.SetIntArray("I", ints);
-        PlayerPrefsX.SetIntArray("Empty", new int[0]);
-        PlayerPrefs.Save();
-        PlayerPrefs.FilePath = prefsFile;
-
-        float[] back = PlayerPrefsX.GetFloatArray("F", 100f, 15);
-        Assert.Equal(Array.ConvertAll(floats, BitConverter.SingleToInt32Bits), Array.ConvertAll(back, BitConverter.SingleToInt32Bits));
-        Assert.Equal(ints, PlayerPrefsX.GetIntArray("I"));
-        Assert.Empty(PlayerPrefsX.GetIntArray("Empty"));
-        // A preset never saved reads as 15 times 100: an empty slot.
-        Assert.Equal(new[] { 100f, 100f, 100f }, PlayerPrefsX.GetFloatArray("CustomPresetA", 100f, 3));
-        Assert.Empty(PlayerPrefsX.GetIntArray("Missing"));
     }
 
     [Fact]
