@@ -255,7 +255,10 @@ public class MissionsManager : MonoBehaviour
 
   public void DecodeMissionsStats(byte[] missionsStats)
   {
-    foreach (UnlockAcquisition un in Unlocks) { CheckSavedUnlockStatus (un.UniqueId, false) ; }
+    // Unlocks bought with a mission are kept as their PlayerPrefs keys.
+    foreach (UnlockAcquisition un in Unlocks) {
+      CheckSavedUnlockStatus (un.UniqueId, false) ;
+    }
     if (null != missionsStats) {
       // A saved array shorter than Missions makes the indexing below throw.
       for (int idx = 0, num = Missions.Length ; idx < num ; idx++) {
