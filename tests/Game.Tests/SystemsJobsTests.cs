@@ -1,8 +1,6 @@
-// Jobs 9, 11, 27, 35, 37, 40 and the floating origin, each run through the game's own entry points on the main scene.
+// Jobs 9, 27, 35, 37, 40 and the floating origin, each run through the game's own entry points on the main scene.
 using System;
-using GoogleMobileAds.Api;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using Xunit;
 
 public class SystemsJobsTests : EngineTest
