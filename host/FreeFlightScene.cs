@@ -138,7 +138,6 @@ public static partial class FreeFlightScene
         island.CentroidOffset = new Vector3(2500f, 0f, 0f);
         island.ApproxTotalRadius = 8000f;
         island.MainCamera = cams.GetComponent<Camera>();
-        island.GridObjects = new IslandGrid.GridObject[0];
         island.NameBaseTerrainMaterial = "HomeIsland";
         GameObject terrain = Child(islandGo.transform, "Terrain", new Vector3(0f, -0.5f, 0f));
         terrain.layer = Useful.TerrainsLayer;
@@ -146,6 +145,17 @@ public static partial class FreeFlightScene
         terrain.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Terrain")) { name = "HomeIsland" };
         terrain.AddComponent<BoxCollider>().size = new Vector3(16000f, 1f, 16000f);
         island.TerrainObjects = new[] { terrain };
+        // The terrain is the island's grid object (one version, any distance); its materials per
+        // season, 3 splats, with and without bump ("Materials/HomeIsland_<season>_3_Bump/_Diffuse").
+        island.GridObjects = new[] { new IslandGrid.GridObject { Params = "Terrain", LODVersions = new[] { terrain } } };
+        foreach (int season in Enum.GetValues(typeof(TimeWeatherManager.Season)))
+        {
+            foreach (string detail in new[] { "Bump", "Diffuse" })
+            {
+                string mat = "HomeIsland_" + season + "_3_" + detail;
+                Resources.Add("Materials/" + mat, new Material(Shader.Find("Terrain")) { name = mat });
+            }
+        }
 
         Airport home = BuildAirport(islandGo.transform, HomeAirportId, Vector3.zero, 0f, "36", "18", 1120f);
         Airport east = BuildAirport(islandGo.transform, EastAirportId, new Vector3(5000f, 0f, 0f), 90f, "09", "27", 900f);
@@ -701,10 +711,10 @@ public static partial class FreeFlightScene
         return button;
     }
 
-    // A map marker prefab: a sprite.
+    // A map marker prefab: a sprite, active as its copies show.
     private static GameObject Marker(string name)
     {
-        GameObject go = Inactive(name);
+        GameObject go = new GameObject(name);
         go.AddComponent<UISprite>();
         return EngineLoop.MarkPrefab(go);
     }

@@ -410,6 +410,7 @@ public static partial class MainScene
         {
             new Useful.EventReceivers { CallbackFunction = "_Reserved_Mission_" },
             new Useful.EventReceivers { CallbackFunction = "_Reserved_PanelGame_" },
+            new Useful.EventReceivers { CallbackFunction = "OnApplyDamageEffect" },
         };
         // One way to break: the whole airframe, when its body (not a wheel) hits above 25 m/s.
         damageable.WreckTypes = new[]
@@ -431,6 +432,8 @@ public static partial class MainScene
                 DoorsRemovedIndices = "",
                 CrashSFXParams = "",
             },
+            WingWreck(Damageable.DamageType.LeftWing, damageable),
+            WingWreck(Damageable.DamageType.RightWing, damageable),
         };
         AircraftCockpit cockpit = go.AddComponent<AircraftCockpit>();
         cockpit.InitializationOrder = 40;
@@ -737,7 +740,9 @@ public static partial class MainScene
             ButtonGeneric bg = b.AddComponent<ButtonGeneric>();
             bg.BttnMessage = b.GetComponent<UIButtonMessage>();
             bg.BttnCollider = b.GetComponent<BoxCollider>();
-            bg.Sprites = new UIWidget[] { Child(b.transform, "Back").AddComponent<UISprite>() };
+            // The toggles light their front sprite when on.
+            bg.Sprites = new UIWidget[] { Child(b.transform, "Back").AddComponent<UISprite>(), Child(b.transform, "Front").AddComponent<UISprite>() };
+            bg.IdxFirstFrontSprite = 1;
             Fill(bg);
             menu.Buttons[i] = bg;
         }
@@ -777,8 +782,15 @@ public static partial class MainScene
         menu.HUDMaterial = new Material(Shader.Find("HUD")) { name = "HUD" };
         menu.HUDsColorSlider = Slider(go.transform, "HUDsColorSlider", go, "OnHUDsColorChange", 5);
         menu.HUDColors = new[] { Color.green, new Color(0f, 1f, 1f), Color.white, Color.yellow, new Color(1f, 0.5f, 0f) };
-        menu.FPSLimit30Checkbox = Checkbox(go.transform, "FPSLimit30Checkbox", "LIMIT 30 FPS", go, "OnFPSLimit30Checked");
-        menu.FPSLimit40Checkbox = Checkbox(go.transform, "FPSLimit40Checkbox", "LIMIT 40 FPS", go, "OnFPSLimit40Checked");
+        // The two FPS limits: a radio group that can be left with none.
+        Transform fpsLimits = Child(go.transform, "FPSLimits").transform;
+        menu.FPSLimit30Checkbox = Checkbox(fpsLimits, "FPSLimit30Checkbox", "LIMIT 30 FPS", go, "OnFPSLimit30Checked");
+        menu.FPSLimit40Checkbox = Checkbox(fpsLimits, "FPSLimit40Checkbox", "LIMIT 40 FPS", go, "OnFPSLimit40Checked");
+        foreach (UICheckbox box in new[] { menu.FPSLimit30Checkbox, menu.FPSLimit40Checkbox })
+        {
+            box.radioButtonRoot = fpsLimits;
+            box.optionCanBeNone = true;
+        }
         menu.TerrainBumpCheckbox = Checkbox(go.transform, "TerrainBumpCheckbox", "TERRAIN DETAIL", go, "OnTerrainBumpChecked");
         menu.BlobShadowCheckbox = Checkbox(go.transform, "BlobShadowCheckbox", "SHADOWS", go, "OnBlobShadowChecked");
         menu.AutoLevelCheckbox = Checkbox(go.transform, "AutoLevelCheckbox", "AUTO LEVEL", go, "");
@@ -902,6 +914,7 @@ public static partial class MainScene
         ((ModuleAircraftScreensUI)panel.Modules[4]).ScreensDisplay = screens;
         // The heads-up display; its tapes are drawn with a tick character.
         HeadsUpDisplay hud = Child(panel.Modules[4].transform, "HeadsUpDisplay").AddComponent<HeadsUpDisplay>();
+        hud.IsAircraftComponent = false;
         Fill(hud);
         hud.AltTape.text = "|";
         ((ModuleAircraftScreensUI)panel.Modules[4]).HUD = hud;
@@ -994,6 +1007,11 @@ public static partial class MainScene
         Fill(panel.WarnDisplay);
         Fill(panel.MarkDisplay);
         Fill(panel.MsgDisplay);
+        // The message's widgets sit in its container, which shows and hides them as one.
+        foreach (Component w in new Component[] { panel.MsgDisplay.Title, panel.MsgDisplay.Msg, panel.MsgDisplay.Back, panel.MsgDisplay.Frame, panel.MsgDisplay.Shadow })
+        {
+            w.transform.parent = panel.MsgDisplay.Container.transform;
+        }
         Fill(panel.PaningArea);
         Fill(panel);
         return panel;

@@ -261,7 +261,8 @@ public static partial class Prefabs
 
         Damageable damageable = root.AddComponent<Damageable>();
         damageable.ParentColliders = colliders.transform;
-        damageable.DamageEventReceivers = new Useful.EventReceivers[0];
+        // The flight model takes the damage (AircraftPhysics.OnApplyDamageEffect, on the aircraft itself).
+        damageable.DamageEventReceivers = new[] { new Useful.EventReceivers { CallbackFunction = "OnApplyDamageEffect" } };
         damageable.WreckTypes = new Damageable.WreckDetails[0];
         damageable.ColliderDimAfterDestroyed = new Vector3(1.2f, 1.4f, 8f);
 

@@ -2898,10 +2898,10 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         }
         else if (damageType != Damageable.DamageType.None && damageType != Damageable.DamageType.OutRunway)
         {
-            // No HP left clears IsMostlyDestroyed here, before the branches that may set it.
+            // No HP left: the aircraft is mostly destroyed, whatever the part.
             if (dmgData.HPRemaining <= 0f)
             {
-                this.IsMostlyDestroyed = false;
+                this.IsMostlyDestroyed = true;
             }
             if (damageType == Damageable.DamageType.LeftWing)
             {

@@ -743,6 +743,9 @@ public class FollowCams : MonoBehaviour
 
     public bool SelectCamPivot (CamPivot.Flavour flavour, bool setDefaultPos = false, CamPivot.Grouping useGroup = CamPivot.Grouping.Any)
     {
+        // A view the settings have disabled (listed past NumActiveFlavours) falls back to the first enabled one.
+        if (Array.IndexOf (CamFlavours, flavour) >= NumActiveFlavours)
+            flavour = CamFlavours[0];
         CamPivot foundPivot = views.FindCamPivotByFlavour (flavour);
         if (foundPivot == null || (useGroup != CamPivot.Grouping.Any && foundPivot.Group != useGroup))
             return false;

@@ -327,7 +327,7 @@ public class MenuAircraft : MenuBaseMain
 		float num = speedMS * 3.6f;
 		float num2 = speedMS * 1.94384f;
 		float num3 = speedMS * 2.23694f;
-		return $"{num:F0} {Useful.GetSpeedUnitString()}\n{num2:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Aviation)}   {num3:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Imperial)}";
+		return $"{num:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Metric)}\n{num2:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Aviation)}   {num3:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Imperial)}";
 	}
 
 	private void OnLandingGear()
