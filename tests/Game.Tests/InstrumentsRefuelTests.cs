@@ -45,28 +45,18 @@ public class InstrumentsRefuelTests : EngineTest, System.IDisposable
     }
 
     [Fact]
-    public void InFlightThePFDShowsTheAircraftsValues_AStallSoundsItsAlarm_TheMarkerSitsOnTheCheckpoint_AndTheEndIsAMessage()
+    public void InFlightTheHUDShowsTheAircraftsValues_AStallSoundsItsAlarm_TheMarkerSitsOnTheCheckpoint_AndTheEndIsAMessage()
     {
         UIManager ui = BootDecliningAdsConsent(prefsFile);
         PanelGame panel = ui.GamePanel;
-        HUDScreensDisplay screens = panel.GetComponentInChildren<HUDScreensDisplay>(true);
-        Resources.Add("Screens/PFD", InstrumentsRigs.PFDScreen("ScreenPFD"));
-        screens.AircraftScreensPrefabsNames = new[] { "Screens/PFD" };
-
+        // The first mission of the run: the HUD follows the aircraft the mission linked.
         Tap(ui, "T-01");
         Tap(ui, "StartButton");
         MissionsManager mng = ui.MissionsMng;
         Mission mission = mng.CrtMission;
         Assert.Equal("T-01", mission.MissionCode);
         AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
-
-        // The display made the PFD from its prefab and the cockpit's damage screen; the PFD shows.
-        ScreenPFD pfd = screens.FindScreen<ScreenPFD>();
-        Assert.NotNull(pfd);
-        Assert.NotNull(screens.FindScreen<ScreenDMG>());
-        Assert.True(pfd.gameObject.activeInHierarchy);
-        Assert.False(screens.FindScreen<ScreenDMG>().gameObject.activeSelf);
-        Assert.Equal("1 / 2", screens.ScreensLabel.text);
+        HeadsUpDisplay hud = panel.GetModule<ModuleAircraftScreensUI>().HUD;
 
         WarningsDisplay warn = panel.WarnDisplay;
         AudioSource alarm = System.Array.Find(warn.GetComponents<AudioSource>(), a => a.clip == warn.AlarmsClips[0]);
@@ -90,11 +80,11 @@ public class InstrumentsRefuelTests : EngineTest, System.IDisposable
             if (phase == 0 && !checkedInFlight && phys.GroundDist > 3f)
             {
                 checkedInFlight = true;
-                // The PFD reads the aircraft in the units set: speed, altitude, height above ground.
-                output.WriteLine("PFD {0} {1}, {2} {3}, ground {4}", pfd.SpeedLabel.text, pfd.SpeedUnitLabel.text, pfd.AltLabel.text, pfd.AltUnitLabel.text, pfd.DistGndLabel.text);
-                Assert.Equal((phys.FwdAndBackSpeed * Useful.GetSpeedConversion()).ToString("F0"), pfd.SpeedLabel.text);
-                Assert.Equal((phys.Altitude * Useful.GetAltitudeConversion()).ToString("F0"), pfd.AltLabel.text);
-                Assert.Equal(Useful.GetSpeedUnitString(Useful.UnitsStandard.None), pfd.SpeedUnitLabel.text);
+                // The HUD reads the aircraft in the units set: speed and altitude.
+                output.WriteLine("HUD {0} {1}, {2} {3}", hud.SpeedLabel.text, hud.SpeedUnitLabel.text, hud.AltLabel.text, hud.AltUnitLabel.text);
+                Assert.Equal((phys.FwdAndBackSpeed * Useful.GetSpeedConversion()).ToString("F0"), hud.SpeedLabel.text);
+                Assert.Equal((phys.Altitude * Useful.GetAltitudeConversion()).ToString("F0"), hud.AltLabel.text);
+                Assert.Equal(Useful.GetSpeedUnitString(Useful.UnitsStandard.None), hud.SpeedUnitLabel.text);
                 Assert.True(phys.ForwardSpeed * 3.6f > 100f);
 
                 // The next gate's arrow sits at the gate's point on the screen.
@@ -277,14 +267,13 @@ public class InstrumentsRefuelTests : EngineTest, System.IDisposable
         Tap(ui, "StartButton");
         WarningsDisplay warn = ui.GamePanel.WarnDisplay;
         AudioSource alarm = System.Array.Find(warn.GetComponents<AudioSource>(), a => a.clip == warn.AlarmsClips[0]);
-        Useful.EventReceivers[] receivers = { new Useful.EventReceivers { CallbackFunction = "_Reserved_WarningsDisplay_" } };
-        warn.LinkToWarningsSource(receivers);
+        PhysSystem aircraft = ui.MissionsMng.CrtMission.CrtControllable.PhysSystem;
 
         // An aircraft stalling for 3 s sends the warning every 0.5 s.
         for (int i = 0; i < 150; i++)
         {
             if (i % 25 == 0)
-                receivers[0].SendMessage(WarningsDisplay.WarnType.Stall);
+                aircraft.SendWarningEventMessage(WarningsDisplay.WarnType.Stall);
             EngineLoop.Frame(Dt);
         }
         string[] lines = System.Array.ConvertAll(warn.MessageLabels, l => l.text);
