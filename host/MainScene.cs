@@ -572,7 +572,7 @@ public static partial class MainScene
         ui.AdsSystem = ads;
 
         GameObject camGo = Child(root.transform, "Camera");
-        camGo.transform.localPosition = new Vector3(0f, 0f, -10f);
+        camGo.transform.localPosition = new Vector3(0f, 0f, -UICameraDistance);
         camGo.AddComponent<Camera>().depth = 10f;
         camGo.AddComponent<UICamera>();
 
@@ -795,6 +795,7 @@ public static partial class MainScene
             item.UpBttnArrow = Button(row.transform, "Up" + (i + 1), "UP", go, "OnCamFlavourMoveUp").gameObject.AddComponent<UISprite>();
             item.DownBttnArrow = Button(row.transform, "Down" + (i + 1), "DOWN", go, "OnCamFlavourMoveDown").gameObject.AddComponent<UISprite>();
         }
+        LayOutRows(go.transform);
         Fill(menu);
         return menu;
     }
@@ -987,6 +988,9 @@ public static partial class MainScene
         warn.AlarmsClips = new[] { AudioClip.Create("AlarmStall", 4410, 1, 44100, false), AudioClip.Create("AlarmOverspeed", 4410, 1, 44100, false) };
         warn.AlarmsVolumes = new[] { 1f, 1f };
         warn.AlarmsPitches = new[] { 1f, 1f };
+        AddAircraftControls(ctrls);
+        AddVehicleControls((ModuleVehicleUI)panel.Modules[6]);
+        AddPanelControls(panel);
         foreach (ModuleGameUI module in panel.Modules)
         {
             Fill(module);
@@ -1125,7 +1129,7 @@ public static partial class MainScene
     private static UISlider Slider(Transform parent, string name, GameObject receiver, string function, int steps)
     {
         GameObject go = Child(parent, name);
-        go.AddComponent<BoxCollider>();
+        go.AddComponent<BoxCollider>().size = new Vector3(100f, 10f, 1f);
         UISlider slider = go.AddComponent<UISlider>();
         Transform fg = Child(go.transform, "Foreground").transform;
         fg.localPosition = new Vector3(-50f, 0f, 0f);

@@ -1,6 +1,7 @@
-// Stands in for the Unity engine's immediate-mode GUI: color, Box and Button. Nothing is drawn; a click
-// set with GUI.SetClick (a stand-in control, GUI coordinates: y down from the top) makes the first
-// GUI.Button whose rect holds it answer true once, in the OnGUI pass of the next frame.
+// Stands in for the Unity engine's immediate-mode GUI: color, Box and Button. Nothing is drawn; a release
+// of Input's left mouse button, or a click set with GUI.SetClick (a stand-in control, GUI coordinates: y
+// down from the top), makes the first GUI.Button whose rect holds it answer true once, in the OnGUI pass
+// of that frame (of the next frame for SetClick).
 namespace UnityEngine
 {
     public static class GUI
@@ -38,6 +39,11 @@ namespace UnityEngine
             s_HasClick = s_HasPendingClick;
             s_Click = s_PendingClick;
             s_HasPendingClick = false;
+            if (Input.GetMouseButtonUp(0))
+            {
+                s_HasClick = true;
+                s_Click = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+            }
         }
 
         internal static void EndPass()

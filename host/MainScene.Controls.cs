@@ -1,0 +1,106 @@
+// The game panel's controls as their prefabs join them (buttons, joysticks, camera button, panning area) and the settings' rows.
+using UnityEngine;
+
+public static partial class MainScene
+{
+    // The UI camera's distance (in UI pixels) at which the UI's 720 pixels fill its 60 degree view.
+    private static readonly float UICameraDistance = 360f / Mathf.Tan(30f * Mathf.Deg2Rad);
+
+    /// <summary>
+    /// The settings' rows, one under the other from the top, so a press reaches the one under it.
+    /// </summary>
+    private static void LayOutRows(Transform menu)
+    {
+        int row = 0;
+        foreach (Transform t in menu)
+        {
+            if (t.GetComponent<Collider>() != null)
+            {
+                t.localPosition = new Vector3(0f, 300f - 40f * row++, 0f);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The aircraft controls' buttons in a column at the right, shown with an aircraft, each sending its handler to the
+    /// aircraft (the module sets the target), the hide/show joystick button holding its label, the
+    /// thrust-angle lever and the throttle joysticks' messages, and a bar per engine.
+    /// </summary>
+    private static void AddAircraftControls(ModuleAircraftCtrlsUI ctrls)
+    {
+        Transform t = Child(ctrls.transform, "AircraftButtons").transform;
+        ctrls.UIContainers = new[] { t.gameObject };
+        ctrls.GearButton = PanelButton(t, "GearButton", "GEAR", "ReceiveGearInput", 0);
+        ctrls.FlapsContainer = Child(t, "FlapsContainer");
+        ctrls.FlapsDecreaseButton = PanelButton(ctrls.FlapsContainer.transform, "FlapsDecreaseButton", "", "ReceiveFlapsDecreaseInput", 1);
+        ctrls.FlapsIncreaseButton = PanelButton(ctrls.FlapsContainer.transform, "FlapsIncreaseButton", "", "ReceiveFlapsIncreaseInput", 2);
+        ctrls.FlapsDecreaseProps = ctrls.FlapsDecreaseButton.GetComponent<UIButton>();
+        ctrls.FlapsIncreaseProps = ctrls.FlapsIncreaseButton.GetComponent<UIButton>();
+        ctrls.FlapsDecreaseLabel = ctrls.FlapsDecreaseButton.GetComponentInChildren<UILabel>();
+        ctrls.FlapsIncreaseLabel = ctrls.FlapsIncreaseButton.GetComponentInChildren<UILabel>();
+        ctrls.VTOLThrustButton = PanelButton(t, "VTOLThrustButton", "VTOL", "OnVTOLThrust", 1);
+        ctrls.BrakesButton = PanelButton(t, "BrakesButton", "BRAKES", "ReceiveBrakesInput", 3);
+        ctrls.AuxBrakesButton = PanelButton(t, "AuxBrakesButton", "BRAKES", "ReceiveBrakesInput", 4);
+        ctrls.BrakesButton.trigger = ctrls.AuxBrakesButton.trigger = UIButtonMessage.Trigger.OnPress;
+        ctrls.AutoBrakesButton = PanelButton(t, "AutoBrakesButton", "AUTO BRAKES", "ReceiveAutoBrakesInput", 5);
+        ctrls.ReversersButton = PanelButton(t, "ReversersButton", "REVERSE", "ReceiveReverserInput", 6);
+        ctrls.HideShowRollPitchLabel = Label(Button(ctrls.transform, "HideShowJoystickButton", null, ctrls.gameObject, "OnHideShowJoystick").transform, "HideShowRollPitchLabel", "");
+
+        for (int i = 0; i < 4; i++)
+        {
+            ctrls.ThrottleJoysticks[i].functionName = ctrls.ThrustJoysticks[i].functionName = "ReceiveThrottleInput";
+        }
+        // The thrust-angle lever stays where it is left; down asks for the VTOL angle.
+        AxJoystick lever = ctrls.ThrustAngleJoystick;
+        lever.functionName = "ReceiveThrustAngleInput";
+        lever.resetOnRelease = AxJoystick.ResetOnRelease.None;
+        lever.xAxis = false;
+        lever.transform.parent.localPosition = new Vector3(ctrls.ThrustAngleTransNormalPosX, -200f, 0f);
+        Child(lever.transform, "Background").AddComponent<UISprite>().transform.localScale = new Vector3(60f, 200f, 1f);
+        lever.gameObject.AddComponent<BoxCollider>().size = new Vector3(60f, 200f, 1f);
+
+        ctrls.EngineBars = new Transform[4];
+        for (int i = 0; i < 4; i++)
+        {
+            ctrls.EngineBars[i] = Child(ctrls.transform, "EngineBar" + (i + 1)).transform;
+        }
+    }
+
+    /// <summary>
+    /// The vehicle controls' buttons with the handlers the vehicle's input has, shown with a vehicle.
+    /// </summary>
+    private static void AddVehicleControls(ModuleVehicleUI vehicle)
+    {
+        Transform t = Child(vehicle.transform, "VehicleButtons").transform;
+        vehicle.UIContainers = new[] { t.gameObject };
+        vehicle.BrakesButton = PanelButton(t, "BrakesButton", "BRAKES", "ReceiveBrakesInput", 3);
+        vehicle.BrakesButton.trigger = UIButtonMessage.Trigger.OnPress;
+        vehicle.AutoBrakesButton = PanelButton(t, "AutoBrakesButton", "AUTO BRAKES", "ReceiveAutoBrakesInput", 5);
+        vehicle.ReverseButton = PanelButton(t, "ReverseButton", "REVERSE", "ReceiveReverseInput", 6);
+    }
+
+    /// <summary>
+    /// The camera button (its label the view's number) and the panning area behind the panel's
+    /// widgets, covering the screen, whose drags go to the receiver the panel sets (the camera).
+    /// </summary>
+    private static void AddPanelControls(PanelGame panel)
+    {
+        GameObject cam = Button(panel.SubPanel.transform, "CameraButton", null, panel.gameObject, "OnNextCamera").gameObject;
+        cam.transform.localPosition = new Vector3(560f, 300f, 0f);
+        cam.GetComponent<BoxCollider>().size = new Vector3(100f, 50f, 1f);
+        panel.CamLabel = Label(cam.transform, "CamLabel", "");
+
+        panel.PaningArea.transform.localPosition = new Vector3(0f, 0f, 1f);
+        panel.PaningArea.gameObject.AddComponent<BoxCollider>().size = new Vector3(4000f, 4000f, 1f);
+        panel.PaningArea.Receiver = new Useful.EventReceivers { CallbackFunction = "OnPaning" };
+    }
+
+    // A game panel button in the column at the right (row 0 at the top), 100 x 50 pixels.
+    private static UIButtonMessage PanelButton(Transform parent, string name, string text, string function, int row)
+    {
+        UIButtonMessage b = Button(parent, name, text, null, function);
+        b.transform.localPosition = new Vector3(560f, 200f - 60f * row, 0f);
+        b.GetComponent<BoxCollider>().size = new Vector3(100f, 50f, 1f);
+        return b;
+    }
+}
