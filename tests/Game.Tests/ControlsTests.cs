@@ -64,4 +64,102 @@ public class ControlsTests : EngineTest
         Click(ScreenOf(ui, Program.FindActive(ui, "HUDTransparencySlider"), new Vector3(-30f, 0f, 0f)));
         Assert.Equal(0.2f, Widget<UISlider>(ui, "HUDTransparencySlider").sliderValue, 2);
     }
+
+    static Mission StartMission(UIManager ui, string code)
+    {
+        Tap(ui, code);
+        Tap(ui, "StartButton");
+        Assert.Equal(code, ui.MissionsMng.CrtMission.MissionCode);
+        return ui.MissionsMng.CrtMission;
+    }
+
+    // Free flight opened (a reward named it, its licence paid) and started with the chosen aircraft.
+    static Mission StartFreeFlight(UIManager ui, string aircraft = null)
+    {
+        ui.MissionsMng.AddW(1000);
+        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight), 2);
+        EngineLoop.Frames(Program.FramesPerStep);
+        Tap(ui, "FreeFlightTab");
+        if (aircraft != null)
+        {
+            Tap(ui, aircraft);
+            Tap(ui, "YesButton");
+            Tap(ui, "FreeFlightTab");
+        }
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+        return ui.MissionsMng.CrtMission;
+    }
+
+    [Fact]
+    public void MapTakesATapOffItsCentreAndPansWhenDragged()
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        Mission ff = StartFreeFlight(ui);
+        Tap(ui, "PauseButton");
+        MapDisplay map = ui.PauseMenu.Map;
+
+        // A point added 200 pixels right of and 100 above the island's centre (the screen's), on the map's scale and zoom.
+        Tap(ui, "FocusIslandButton");
+        Tap(ui, "AddPointButton");
+        Click(new Vector3(640f + 200f, 360f + 100f, 0f));
+        Checkpoint free = ff.GetCheckpointByType(Checkpoint.CheckType.Free);
+        Assert.NotNull(free);
+        Vector3 expected = Useful.UseWorldContainer.Islands[0].Centroid + new Vector3(200f, 0f, 100f) / (map.ScaleFactor * map.CrtZoom);
+        Assert.True(Vector3.Distance(Useful.GetPlanarVector(expected), Useful.GetPlanarVector(free.Position)) < 1f, "at " + free.Position + ", not " + expected);
+
+        // Dragged 120 pixels right and 80 down: the map moves with the mouse.
+        Vector3 before = map.ContainerMove.localPosition;
+        Drag(new Vector3(300f, 360f, 0f), new Vector3(120f, -80f, 0f));
+        Vector3 moved = (map.ContainerMove.localPosition - before) * map.CrtZoom;
+        Assert.Equal(120f, moved.x, 0);
+        Assert.Equal(-80f, moved.y, 0);
+    }
+
+    // ---------- items 2 and 5: the panning area and the camera button ----------
+
+    [Fact]
+    public void CameraButtonCyclesTheViewsAndDraggingThePanningAreaTurnsTheCockpitView()
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        StartMission(ui, "T-01");
+        FollowCams cams = Useful.UseFollowCams;
+        Assert.Contains("[CameraButton] 1 / 3", ScreenPrinter.Print(ui));
+        CamPivot.Flavour first = cams.CrtCamPivot.Flavo;
+
+        Tap(ui, "CameraButton");
+        Assert.Contains("[CameraButton] 2 / 3", ScreenPrinter.Print(ui));
+        Tap(ui, "CameraButton");
+        Assert.Equal(CamPivot.Flavour.Cockpit_Captain, cams.CrtCamPivot.Flavo);
+        Assert.Contains("[CameraButton] 3 / 3", ScreenPrinter.Print(ui));
+
+        // A drag a tenth of the screen's height to the right turns the view right.
+        Transform aircraft = ui.MissionsMng.CrtMission.CrtControllable.transform;
+        float yawBefore = Useful.ClampAngle180(cams.transform.eulerAngles.y - aircraft.eulerAngles.y);
+        Drag(new Vector3(400f, 300f, 0f), new Vector3(72f, 0f, 0f));
+        EngineLoop.Frames(30);
+        float turned = Useful.ClampAngle180(cams.transform.eulerAngles.y - aircraft.eulerAngles.y) - yawBefore;
+        Assert.True(turned > 3f, "turned " + turned);
+
+        Tap(ui, "CameraButton");
+        Assert.Equal(first, cams.CrtCamPivot.Flavo);
+        Assert.Contains("[CameraButton] 1 / 3", ScreenPrinter.Print(ui));
+    }
+
+    // ---------- item 9: the debug damage panel ----------
+
+    [Fact]
+    public void MouseClickOnTheDebugDamagePanelAppliesItsDamage()
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Mission mission = StartMission(ui, "T-01");
+        Damageable.WreckDetails full = mission.CrtControllable.GetComponent<Damageable>().WreckTypes[0];
+
+        // Beside the panel's buttons: nothing.
+        Click(new Vector3(1200f, 100f, 0f));
+        Assert.False(full.IsAppliedAlready);
+        // "Full Fuselage", the second column's sixth button at 1280 x 720 (GUI y 590 from the top).
+        Click(new Vector3(440f, 720f - 590f, 0f));
+        Assert.True(full.IsAppliedAlready);
+    }
 }
