@@ -323,17 +323,8 @@ public static partial class FreeFlightScene
     private static void AddHangarParts(GameObject go, Material livery)
     {
         AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
-        Animation anim = go.AddComponent<Animation>();
-        // The gear clip plays forwards to retract, backwards to extend; its events tell the physics
-        // when the wheels are down (Gear 1), up (Gear 0) and stowed.
-        AnimationClip gear = new AnimationClip("GearRetract", 2f);
-        gear.AddEvent(new AnimationEvent { time = 0.05f, functionName = "Gear", floatParameter = 1f });
-        gear.AddEvent(new AnimationEvent { time = 0.3f, functionName = "Gear", floatParameter = 0f });
-        gear.AddEvent(new AnimationEvent { time = 2f, functionName = "GearRetractionComplete" });
-        anim.AddClip(gear, "GearRetract");
+        Animation anim = Prefabs.AddGearAnimation(go);
         anim.AddClip(new AnimationClip("DoorOpen", 1f), "DoorOpen");
-        anim.clip = anim["GearRetract"].clip;
-        phys.GearAnimClipName = "GearRetract";
 
         Interior interior = go.AddComponent<Interior>();
         interior.InnerObjects = new GameObject[0];

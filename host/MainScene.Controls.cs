@@ -36,8 +36,8 @@ public static partial class MainScene
         ctrls.FlapsIncreaseButton = PanelButton(ctrls.FlapsContainer.transform, "FlapsIncreaseButton", "", "ReceiveFlapsIncreaseInput", 2);
         ctrls.FlapsDecreaseProps = ctrls.FlapsDecreaseButton.GetComponent<UIButton>();
         ctrls.FlapsIncreaseProps = ctrls.FlapsIncreaseButton.GetComponent<UIButton>();
-        ctrls.FlapsDecreaseLabel = ctrls.FlapsDecreaseButton.GetComponentInChildren<UILabel>();
-        ctrls.FlapsIncreaseLabel = ctrls.FlapsIncreaseButton.GetComponentInChildren<UILabel>();
+        ctrls.FlapsDecreaseLabel = ctrls.FlapsDecreaseButton.GetComponentInChildren<UILabel>(true);
+        ctrls.FlapsIncreaseLabel = ctrls.FlapsIncreaseButton.GetComponentInChildren<UILabel>(true);
         ctrls.VTOLThrustButton = PanelButton(t, "VTOLThrustButton", "VTOL", "OnVTOLThrust", 1);
         ctrls.BrakesButton = PanelButton(t, "BrakesButton", "BRAKES", "ReceiveBrakesInput", 3);
         ctrls.AuxBrakesButton = PanelButton(t, "AuxBrakesButton", "BRAKES", "ReceiveBrakesInput", 4);

@@ -405,6 +405,7 @@ public static partial class MainScene
     private static GameObject BuildTrainer()
     {
         GameObject go = Prefabs.BuildAircraft("Trainer");
+        Prefabs.AddGearAnimation(go);
         Damageable damageable = go.GetComponent<Damageable>();
         damageable.DamageEventReceivers = new[]
         {

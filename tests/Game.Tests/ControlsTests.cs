@@ -162,4 +162,52 @@ public class ControlsTests : EngineTest
         Click(new Vector3(440f, 720f - 590f, 0f));
         Assert.True(full.IsAppliedAlready);
     }
+
+    // ---------- item 3: the aircraft controls on desktop ----------
+
+    // T-03 flown as a pilot would: gear and flaps from their buttons, down the glide path with the
+    // stick and throttle keys until the wheels touch the runway, throttle idle, then the brakes
+    // button held with the mouse until the aircraft stands.
+    [Fact]
+    public void OnDesktopGearFlapsAndBrakesButtonsLandT03AndStopIt()
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Mission mission = StartMission(ui, "T-03");
+        AircraftPhysics phys = mission.CrtControllable.GetComponent<AircraftPhysics>();
+        Transform runway = GameObject.Find("Runway").transform;
+        Assert.Equal(0, phys.GearStateByAnimation);
+
+        Tap(ui, "GearButton");
+        Tap(ui, "FlapsIncreaseButton");
+        Tap(ui, "FlapsIncreaseButton");
+        Assert.Contains("FlapsLabel: 1 / 3", ScreenPrinter.Print(ui));
+
+        // A glide path to 450 m before the runway's middle, then a slow sink; about 38 m/s.
+        for (int i = 0; i < 3000 && !phys.IsGrounded; i++)
+        {
+            float z = phys.transform.position.z - runway.position.z;
+            float pathHeight = z < -450f ? 50f * (-450f - z) / 900f : 0f;
+            float sink = z < -450f ? -2.2f : -0.7f;
+            float noseUp = Mathf.Clamp(0.06f + 0.02f * (pathHeight - phys.GroundDist) + 0.05f * (sink - phys.Velocity.y), -0.1f, 0.2f);
+            SetPitchAxis(Mathf.Clamp(3f * (noseUp + phys.PitchAngle), -1f, 1f));
+            Input.SetAxis("Throttle", phys.ForwardSpeed < 36f ? 1f : phys.ForwardSpeed > 40f ? -1f : 0f);
+            EngineLoop.Frame(0.02f);
+        }
+        Assert.True(phys.GearDown);
+        Assert.True(phys.IsGrounded);
+        float touchdown = phys.transform.position.z - runway.position.z;
+        Assert.InRange(touchdown, -600f, 0f);
+
+        Input.SetAxis("Throttle", -1f);
+        SetPitchAxis(0f);
+        UICamera.Press(ScreenOf(ui, Program.FindActive(ui, "BrakesButton")));
+        EngineLoop.Frames(100, 0.02f);
+        Assert.Equal(1f, phys.BrakesInput);
+        EngineLoop.Frames(500, 0.02f);
+        UICamera.Release();
+
+        Assert.Equal(1, ui.MissionsMng.MissionOver);
+        Assert.Contains("Msg: Landed safely.", ScreenPrinter.Print(ui));
+        Assert.InRange(phys.transform.position.z - runway.position.z - touchdown, 0f, 300f);
+    }
 }
