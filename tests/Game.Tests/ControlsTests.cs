@@ -210,4 +210,35 @@ public class ControlsTests : EngineTest
         Assert.Contains("Msg: Landed safely.", ScreenPrinter.Print(ui));
         Assert.InRange(phys.transform.position.z - runway.position.z - touchdown, 0f, 300f);
     }
+
+    // ---------- items 4 and 7: the tilt-wing's thrust angle ----------
+
+    // The tilt-wing in free flight: the thrust-angle lever pressed at its foot asks for the VTOL
+    // angle and pushed back up for forward thrust; the VTOL button asks for it too (and holds the
+    // altitude); its engine bars are drawn with no exception.
+    [Fact]
+    public void TiltWingThrustAngleFollowsItsLeverAndTheVTOLButton()
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        using (ScriptErrors errors = new ScriptErrors())
+        {
+            Mission ff = StartFreeFlight(ui, FreeFlightScene.TiltwingName);
+            VTOLPhysics vtol = ff.CrtControllable.GetComponent<VTOLPhysics>();
+            Assert.NotNull(vtol);
+            Assert.Equal(0f, vtol.NormalizedTgtThrustAng);
+
+            GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
+            Click(ScreenOf(ui, lever, new Vector3(0f, -100f, 0f)));
+            Assert.InRange(vtol.NormalizedTgtThrustAng, 0.98f, 1f);
+            EngineLoop.Frames(300);
+            Assert.InRange(vtol.NormalizedCrtThrustAng, 0.98f, 1f);
+            Click(ScreenOf(ui, lever, new Vector3(0f, 100f, 0f)));
+            Assert.Equal(0f, vtol.NormalizedTgtThrustAng, 2);
+
+            Tap(ui, "VTOLThrustButton");
+            Assert.Equal(1f, vtol.NormalizedTgtThrustAng);
+            Assert.NotEqual(0, vtol.VTOLAutoThrustState);
+            errors.AssertNoneFrom("ModuleAircraftCtrlsUI", "VTOLPhysics");
+        }
+    }
 }
