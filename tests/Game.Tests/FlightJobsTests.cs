@@ -57,33 +57,30 @@ public class FlightJobsTests : EngineTest, System.IDisposable
 
     // ---------- issue 15: flying, driving, checkpoints ----------
 
-    // Counts the collisions of the collider on its object (the aircraft's fuselage parts).
-    sealed class ContactCounter : MonoBehaviour
+    // T-01 from the missions list: the trainer lined up on the runway 500 m before its middle, engine
+    // running, the player's. Heights and distances are taken from the runway (the origin floats).
+    static AircraftPhysics StartT01(UIManager ui, out Transform runway)
     {
-        public int Count;
-        void OnCollisionEnter(Collision c) { Count++; }
-        void OnCollisionStay(Collision c) { Count++; }
+        TestGame.Tap(ui, "T-01");
+        TestGame.Tap(ui, "StartButton");
+        runway = GameObject.Find("Runway").transform;
+        return (AircraftPhysics)ui.MissionsMng.CrtMission.CrtControllable.PhysSystem;
     }
 
     [Fact]
     public void AircraftAtFullThrottleRotatesPastTakeOffSpeedLeavesTheRunwayOnItsWheelsAndClimbs()
     {
-        ServicesWorld world = new ServicesWorld();
-        Runway();
-        GameObject go = SpawnPlayer(world, Prefabs.BuildAircraft("Trainer"), new Vector3(0f, 1.325f, -1200f));
-        AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
-        AircraftUserInput input = go.GetComponent<AircraftUserInput>();
-        ContactCounter fuselage = go.transform.Find("Colliders/Fuselage").gameObject.AddComponent<ContactCounter>();
-        ContactCounter tailCone = go.transform.Find("Colliders/TailCone").gameObject.AddComponent<ContactCounter>();
+        UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
+        AircraftPhysics phys = StartT01(ui, out Transform runway);
+        Transform go = phys.transform;
 
         EngineLoop.Frames(50, Dt);
         Assert.True(phys.IsGrounded);
         Assert.True(phys.Velo < 0.1f, "parked aircraft creeps at " + phys.Velo);
-        float restY = go.transform.position.y;
+        float restY = go.position.y - runway.position.y;
 
         // Full throttle; past take-off speed the pilot pulls back to 0.15 rad nose up and holds it (the
         // flight path follows an axis 3 deg below the nose). PitchAngle is positive nose down.
-        input.State = ControlStatus.Active;
         Input.SetAxis("Throttle", 1f);
         float rotateAt = -1f, liftOffAt = -1f, liftOffSpeed = 0f, liftOffZ = 0f, maxNoseUp = 0f;
         float t = 0f;
@@ -93,41 +90,40 @@ public class FlightJobsTests : EngineTest, System.IDisposable
             {
                 rotateAt = t;
             }
-            Input.SetAxis("Pitch", rotateAt < 0f ? 0f : Mathf.Clamp(3f * (0.15f + phys.PitchAngle), -1f, 1f));
+            TestGame.SetPitchAxis(rotateAt < 0f ? 0f : Mathf.Clamp(3f * (0.15f + phys.PitchAngle), -1f, 1f));
             EngineLoop.Frame(Dt);
             maxNoseUp = Mathf.Max(maxNoseUp, -phys.PitchAngle);
             if (liftOffAt < 0f && phys.IsAirborne)
             {
                 liftOffAt = t;
                 liftOffSpeed = phys.ForwardSpeed;
-                liftOffZ = go.transform.position.z + 1200f;
+                liftOffZ = go.position.z - runway.position.z;
             }
         }
-        float climbed = go.transform.position.y - restY;
-        output.WriteLine("rotated at {0:F1} s, airborne at {1:F1} s at {2:F1} m/s after {3:F0} m (take-off speed {4:F1} m/s), nose up at most {5:F3} rad",
+        float climbed = go.position.y - runway.position.y - restY;
+        output.WriteLine("rotated at {0:F1} s, airborne at {1:F1} s at {2:F1} m/s at {3:F0} m from the runway's middle (take-off speed {4:F1} m/s), nose up at most {5:F3} rad",
             rotateAt, liftOffAt, liftOffSpeed, liftOffZ, phys.TakeOffSpeed, maxNoseUp);
-        output.WriteLine("12 s after rotating: {0:F1} m up, climbing {1:F1} m/s at {2:F1} m/s; fuselage contacts {3}",
-            climbed, phys.Velocity.y, phys.ForwardSpeed, fuselage.Count + tailCone.Count);
+        output.WriteLine("12 s after rotating: {0:F1} m up, climbing {1:F1} m/s at {2:F1} m/s", climbed, phys.Velocity.y, phys.ForwardSpeed);
 
         Assert.True(rotateAt > 0f && liftOffAt > rotateAt, "never left the ground");
         Assert.True(liftOffSpeed >= phys.TakeOffSpeed);
-        Assert.True(liftOffZ < 1500f, "ran off the runway");
-        Assert.Equal(0, fuselage.Count + tailCone.Count);
+        Assert.True(liftOffZ < 600f, "ran off the runway");
         Assert.True(climbed > 25f && phys.Velocity.y > 2f, "climbed only " + climbed + " m");
+        Assert.False(phys.GetComponent<Damageable>().WreckTypes[0].IsAppliedAlready);
 
         // Nose 3 deg up (AngleOfAttackInFlight): level flight.
         float levelY = 0f;
         for (int i = 0; i < 300; i++)
         {
-            Input.SetAxis("Pitch", Mathf.Clamp(3f * (0.0524f + phys.PitchAngle), -1f, 1f));
+            TestGame.SetPitchAxis(Mathf.Clamp(3f * (0.0524f + phys.PitchAngle), -1f, 1f));
             EngineLoop.Frame(Dt);
             if (i == 100)
             {
-                levelY = go.transform.position.y;
+                levelY = go.position.y - runway.position.y;
             }
         }
-        output.WriteLine("nose 3 deg up: {0:F2} m in 4 s, {1:F1} m/s", go.transform.position.y - levelY, phys.ForwardSpeed);
-        Assert.InRange(go.transform.position.y - levelY, -2f, 2f);
+        output.WriteLine("nose 3 deg up: {0:F2} m in 4 s, {1:F1} m/s", go.position.y - runway.position.y - levelY, phys.ForwardSpeed);
+        Assert.InRange(go.position.y - runway.position.y - levelY, -2f, 2f);
         AssertNoErrors();
     }
 
@@ -161,84 +157,65 @@ public class FlightJobsTests : EngineTest, System.IDisposable
         AssertNoErrors();
     }
 
-    // A normal checkpoint of four 6 x 6 m sectors (12 m across), facing +Z.
-    static CheckpointNormal BuildCheckpoint(Vector3 position)
+    // Banks (at most 0.6 rad) toward the target and pitches for its height (nose up at most 0.2 rad).
+    static void Steer(AircraftPhysics phys, Vector3 target)
     {
-        GameObject go = new GameObject("Cp01");
-        go.SetActive(false);
-        go.transform.position = position;
-        CheckpointNormal cp = go.AddComponent<CheckpointNormal>();
-        cp.Pieces = new Transform[4];
-        for (int i = 0; i < 4; i++)
-        {
-            GameObject piece = new GameObject("Sector" + i);
-            piece.transform.parent = go.transform;
-            Mesh mesh = new Mesh();
-            mesh.vertices = new Vector3[] { new Vector3(0f, 0f, -0.3f), new Vector3(6f, 6f, 0.3f) };
-            piece.AddComponent<MeshFilter>().sharedMesh = mesh;
-            piece.AddComponent<MeshRenderer>();
-            cp.Pieces[i] = piece.transform;
-        }
-        go.SetActive(true);
-        return cp;
+        Vector3 local = phys.transform.InverseTransformPoint(target);
+        float heading = Mathf.Atan2(local.x, local.z);
+        float climb = Mathf.Atan2(target.y - phys.transform.position.y, new Vector2(local.x, local.z).magnitude);
+        Input.SetAxis("Roll", Mathf.Clamp(2f * (Mathf.Clamp(heading * 2f, -0.6f, 0.6f) - phys.RollAngle), -1f, 1f));
+        TestGame.SetPitchAxis(Mathf.Clamp(2f * (Mathf.Clamp(climb * 2f, -0.15f, 0.2f) + phys.PitchAngle), -1f, 1f));
     }
 
+    // T-01's gates as its trainer takes off along the runway: the first, flown through, is collected
+    // as the trainer passes it; the second, passed 40 m aside, is missed once it is behind.
     [Fact]
     public void CheckpointFlownThroughIsCollected()
     {
-        ServicesWorld world = new ServicesWorld();
-        GameObject go = Prefabs.BuildAircraft("Trainer");
-        Prefabs.Init(go);
-        // As a mission's SetInFlight parameter places it: 300 m up, heading north at 180 km/h.
-        go.GetComponent<AircraftPhysics>().SetInFlight(new Vector3(0f, 300f, -150f), Vector3.zero, 180f);
-        world.SetPlayer(go);
-        go.SetActive(true);
-        AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
-        CheckpointNormal cp = BuildCheckpoint(new Vector3(0f, 300f, 0f));
-        PhysSystem[] controllables = { phys };
-        int mask = 1 << go.layer;
-
-        Checkpoint.Collected status = Checkpoint.Collected.TBD;
+        UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
+        AircraftPhysics phys = StartT01(ui, out Transform runway);
+        MissionsManager mng = ui.MissionsMng;
+        Checkpoint first = mng.CrtMission.FirstCrtCheckpoint;
+        Input.SetAxis("Throttle", 1f);
         float zAtCollect = float.NaN;
-        for (int i = 0; i < 300 && status == Checkpoint.Collected.TBD; i++)
+        for (int i = 0; i < 3000 && mng.NumCheckpointsReached + mng.NumCheckpointsMissed == 0; i++)
         {
+            TestGame.SetPitchAxis(phys.ForwardSpeed < phys.TakeOffSpeed ? 0f : Mathf.Clamp(3f * (0.1f + phys.PitchAngle), -1f, 1f));
             EngineLoop.Frame(Dt);
-            status = cp.CheckCollected(controllables, mask);
-            zAtCollect = go.transform.position.z;
+            zAtCollect = phys.transform.position.z - first.Position.z;
         }
-        output.WriteLine("{0} at z {1:F1} (checkpoint at 0), height {2:F1}, speed {3:F1} m/s", status, zAtCollect,
-            go.transform.position.y, phys.ForwardSpeed);
-        Assert.Equal(Checkpoint.Collected.Yes, status);
+        output.WriteLine("reached {0}, missed {1}, at {2:F1} m from the gate, {3:F1} m up", mng.NumCheckpointsReached, mng.NumCheckpointsMissed, zAtCollect, phys.GroundDist);
+        Assert.Equal(1, mng.NumCheckpointsReached);
         Assert.InRange(zAtCollect, -12f, 12f);
 
-        // One that the aircraft passes 40 m aside is missed once it is behind.
-        CheckpointNormal aside = BuildCheckpoint(go.transform.position + new Vector3(40f, 0f, 100f));
-        Checkpoint.Collected asideStatus = Checkpoint.Collected.TBD;
-        for (int i = 0; i < 300 && asideStatus == Checkpoint.Collected.TBD; i++)
+        Checkpoint second = mng.CrtMission.FirstCrtCheckpoint;
+        Assert.NotSame(first, second);
+        for (int i = 0; i < 1000 && mng.NumCheckpointsReached + mng.NumCheckpointsMissed == 1; i++)
         {
+            Steer(phys, second.Position + new Vector3(60f, 0f, 0f));
             EngineLoop.Frame(Dt);
-            asideStatus = aside.CheckCollected(controllables, mask);
         }
-        Assert.Equal(Checkpoint.Collected.No, asideStatus);
+        output.WriteLine("{0:F1} m aside, {1:F1} m past", phys.transform.position.x - second.Position.x, phys.transform.position.z - second.Position.z);
+        Assert.Equal(1, mng.NumCheckpointsMissed);
+        Assert.Equal(1, mng.NumCheckpointsReached);
+        Assert.Contains("MISSED", ScreenPrinter.Print(ui));
         AssertNoErrors();
     }
 
     // ---------- issue 6: the player's input ----------
 
+    // T-01's trainer, the player's (the mission makes its input active): the stick, pedals and throttle.
     [Fact]
     public void ActiveUserInputReachesMoveEachFixedStepAndTrainingLimitsCutAxes()
     {
-        ServicesWorld world = new ServicesWorld();
-        Runway();
-        GameObject go = SpawnPlayer(world, Prefabs.BuildAircraft("Trainer"), new Vector3(0f, 1.325f, -1200f));
-        AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
-        AircraftUserInput input = go.GetComponent<AircraftUserInput>();
-        EngineLoop.Frames(10, Dt);
+        UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
+        AircraftPhysics phys = StartT01(ui, out Transform runway);
+        AircraftUserInput input = phys.GetComponent<AircraftUserInput>();
+        Assert.Equal(ControlStatus.Active, input.State);
         Assert.Equal(0f, phys.Throttle);
 
-        input.State = ControlStatus.Active;
         Input.SetAxis("Roll", 0.5f);
-        Input.SetAxis("Pitch", 0.4f);
+        TestGame.SetPitchAxis(0.4f);
         Input.SetAxis("Yaw", -0.3f);
         Input.SetAxis("Throttle", 1f);
 
@@ -493,31 +470,29 @@ public class FlightJobsTests : EngineTest, System.IDisposable
         AssertNoErrors();
     }
 
+    // T-01's trainer on the runway, held by its input's full stop.
     [Fact]
     public void ForceStopHoldsTheAircraftAgainstFullThrottleUntilLifted()
     {
-        ServicesWorld world = new ServicesWorld();
-        Runway();
-        GameObject go = SpawnPlayer(world, Prefabs.BuildAircraft("Trainer"), new Vector3(0f, 1.325f, -1200f));
-        AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
-        AircraftUserInput input = go.GetComponent<AircraftUserInput>();
-        EngineLoop.Frames(25, Dt);
+        UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
+        AircraftPhysics phys = StartT01(ui, out Transform runway);
+        Transform go = phys.transform;
+        AircraftUserInput input = phys.GetComponent<AircraftUserInput>();
 
-        input.State = ControlStatus.Active;
         input.FullStop(true);
         Input.SetAxis("Throttle", 1f);
         // The first seconds the gear settles under the push; then it must not creep.
         EngineLoop.Frames(250, Dt);
-        Vector3 start = go.transform.position;
+        Vector3 start = go.position - runway.position;
         EngineLoop.Frames(250, Dt);
-        float crept = (go.transform.position - start).magnitude;
+        float crept = (go.position - runway.position - start).magnitude;
         output.WriteLine("held 5 more s at throttle {0:F2}: crept {1:F3} m, speed {2:F3} m/s", phys.Throttle, crept, phys.Velo);
         Assert.Equal(1f, phys.Throttle);
         Assert.True(crept < 0.05f, "brakes gave way: " + crept + " m");
 
         input.FullStop(false);
         EngineLoop.Frames(250, Dt);
-        float rolled = (go.transform.position - start).magnitude;
+        float rolled = (go.position - runway.position - start).magnitude;
         output.WriteLine("released 5 s: rolled {0:F1} m", rolled);
         Assert.True(rolled > 20f, "brakes still on after release: " + rolled + " m");
         AssertNoErrors();
