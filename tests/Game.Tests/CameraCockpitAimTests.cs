@@ -15,63 +15,65 @@ public class CameraCockpitAimTests : EngineTest
         Assert.True((expected - actual).magnitude < tolerance, "expected " + expected + " got " + actual);
     }
 
-    // issue 7: the HUD's next-camera button goes through the vehicle's views, and the camera follows
-    // the chosen pivot.
+    // T-01 started from the missions list: the trainer on the runway, the scene's camera on its views.
+    static UIManager StartT01(string prefsFile)
+    {
+        UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
+        TestGame.Tap(ui, "T-01");
+        TestGame.Tap(ui, "StartButton");
+        return ui;
+    }
+
+    // issue 7: the game panel's camera button goes through the trainer's views (outside, floating,
+    // the captain's seat) and back, and the camera follows the chosen pivot as the trainer rolls.
     [Fact]
     public void NextCameraSwitchesThroughTheViewsAndTheCameraFollowsThePivot()
     {
-        FollowCams cams = Rigs.MainCamera(VehicleOrder);
-        PanelGame panel = Rigs.GamePanel();
-        CamViews views = Rigs.Vehicle();
-        cams.ResetCamViews(views);      // as Mission links its controllable
-        EngineLoop.Frame();
+        UIManager ui = StartT01(prefsFile);
+        FollowCams cams = Useful.UseFollowCams;
+        Assert.Equal(CamPivot.Flavour.Exterior, cams.CrtCamPivot.Flavo);
+
+        TestGame.Tap(ui, "CameraButton");
         Assert.Equal(CamPivot.Flavour.Forward_Floating, cams.CrtCamPivot.Flavo);
-
-        panel.OnNextCamera();
-        CamPivot attached = cams.CrtCamPivot;
-        Assert.Equal(CamPivot.Flavour.Forward_Attached, attached.Flavo);
-        Assert.Equal("2 / 4", panel.CamLabel.text);
-
-        views.transform.position = new Vector3(100f, 5f, -30f);
-        views.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
-        EngineLoop.Frame();
-        AssertNear(attached.Position, cams.transform.position);
-        Assert.True(Quaternion.Angle(attached.Rotation, cams.transform.rotation) < 0.1f);
-
-        panel.OnNextCamera();
+        Assert.Equal("2 / 3", ui.GamePanel.CamLabel.text);
+        TestGame.Tap(ui, "CameraButton");
         CamPivot cockpit = cams.CrtCamPivot;
         Assert.Equal(CamPivot.Flavour.Cockpit_Captain, cockpit.Flavo);
         Assert.True(cams.IsCrtPivotInside);
-        views.transform.position += new Vector3(0f, 0f, 20f);
-        EngineLoop.Frame();
-        AssertNear(cockpit.Position, cams.transform.position);
 
-        panel.OnNextCamera();
-        panel.OnNextCamera();
-        Assert.Equal(CamPivot.Flavour.Forward_Floating, cams.CrtCamPivot.Flavo);
-        Assert.Equal("1 / 4", panel.CamLabel.text);
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(300);
+        Assert.True(((AircraftPhysics)ui.MissionsMng.CrtMission.CrtControllable.PhysSystem).ForwardSpeed > 5f);
+        AssertNear(cockpit.Position, cams.transform.position);
+        Assert.True(Quaternion.Angle(cockpit.Rotation, cams.transform.rotation) < 0.1f);
+
+        TestGame.Tap(ui, "CameraButton");
+        Assert.Equal(CamPivot.Flavour.Exterior, cams.CrtCamPivot.Flavo);
+        Assert.Equal("1 / 3", ui.GamePanel.CamLabel.text);
     }
 
-    // issue 7: the order and the disabled views set in the settings menu (FollowCams.SetFlavours, as
-    // MenuSettings calls it) decide the next view.
+    // issue 7: the order and the disabled views set in the settings menu (the camera rows' UP and
+    // DOWN buttons) decide the next view: the captain's seat moved up, the floating view moved
+    // down past the separator (disabled).
     [Fact]
     public void CameraOrderFromSettingsDecidesTheNextViewAndSkipsDisabledOnes()
     {
-        FollowCams cams = Rigs.MainCamera(VehicleOrder);
-        PanelGame panel = Rigs.GamePanel();
-        cams.ResetCamViews(Rigs.Vehicle(), CamPivot.Flavour.Forward_Floating);
-        cams.SetFlavours(new int[]
-        {
-            (int)CamPivot.Flavour.Cockpit_Captain, (int)CamPivot.Flavour.Forward_Floating,
-            (int)CamPivot.Flavour.Invalid, (int)CamPivot.Flavour.Forward_Attached, (int)CamPivot.Flavour.Free_Orbit
-        });
+        UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
+        TestGame.Tap(ui, "SettingsButton");
+        TestGame.Tap(ui, "Up3");
+        TestGame.Tap(ui, "Down3");
+        FollowCams cams = Useful.UseFollowCams;
         Assert.Equal(2, cams.NumActiveFlavours);
+        TestGame.Tap(ui, "BackButton");
+        TestGame.Tap(ui, "T-01");
+        TestGame.Tap(ui, "StartButton");
+        Assert.Equal(CamPivot.Flavour.Exterior, cams.CrtCamPivot.Flavo);
 
-        panel.OnNextCamera();
+        TestGame.Tap(ui, "CameraButton");
         Assert.Equal(CamPivot.Flavour.Cockpit_Captain, cams.CrtCamPivot.Flavo);
-        panel.OnNextCamera();
-        Assert.Equal(CamPivot.Flavour.Forward_Floating, cams.CrtCamPivot.Flavo);
-        Assert.Equal("2 / 2", panel.CamLabel.text);
+        Assert.Equal("2 / 2", ui.GamePanel.CamLabel.text);
+        TestGame.Tap(ui, "CameraButton");
+        Assert.Equal(CamPivot.Flavour.Exterior, cams.CrtCamPivot.Flavo);
     }
 
     // issue 7: Useful.RealDT (RealDTUpdate on the main camera) keeps the real frame time while the
