@@ -22,9 +22,9 @@ public static partial class MainScene
     }
 
     /// <summary>
-    /// The aircraft controls' buttons in a column at the right, shown with an aircraft, each sending its handler to the
-    /// aircraft (the module sets the target), the hide/show joystick button holding its label, the
-    /// thrust-angle lever and the throttle joysticks' messages, and a bar per engine.
+    /// The aircraft controls' buttons in a column at the right, shown with an aircraft, each sending
+    /// its handler to the aircraft (the module sets the target); the hide/show joystick button holding
+    /// its label; the thrust-angle lever's and the throttle joysticks' messages; a bar per engine.
     /// </summary>
     private static void AddAircraftControls(ModuleAircraftCtrlsUI ctrls)
     {
