@@ -1,0 +1,238 @@
+// The mouse reaching the screens (sliders, map, panning area, debug damage panel) and the game panel's controls, played from the start.
+using UnityEngine;
+using Xunit;
+using static TestGame;
+
+public class ControlsTests : EngineTest
+{
+    // The screen point of a point of a widget (in its own pixels), as the UI camera shows it.
+    static Vector3 ScreenOf(UIManager ui, GameObject widget, Vector3 local = default)
+    {
+        return ui.GetComponentInChildren<Camera>().WorldToScreenPoint(widget.transform.TransformPoint(local));
+    }
+
+    // A click of the left mouse button at a screen point: down in one frame, up in the next.
+    static void Click(Vector3 screen)
+    {
+        Input.SetMousePosition(screen);
+        Input.SetMouseButtonDown(0);
+        EngineLoop.Frames(3);
+    }
+
+    // The mouse pressed at a screen point, moved in steps by the offset, then released.
+    static void Drag(Vector3 from, Vector3 by, int steps = 10)
+    {
+        UICamera.Press(from);
+        for (int i = 1; i <= steps; i++)
+        {
+            Input.SetMousePosition(from + by * i / steps);
+            EngineLoop.Frame();
+        }
+        UICamera.Release();
+        EngineLoop.Frame();
+    }
+
+    static T Widget<T>(UIManager ui, string name) where T : Component
+    {
+        return Program.FindActive(ui, name).GetComponent<T>();
+    }
+
+    // ---------- item 1: a press at a screen point ----------
+
+    [Fact]
+    public void SliderPressedAtAPointTakesThatValue_ImperialUnitsAndTransparencyReached()
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Tap(ui, "SettingsButton");
+        UISlider alarms = Widget<UISlider>(ui, "AlarmsVolumeSlider");
+        Assert.Equal(0.5f, alarms.sliderValue, 2);
+
+        // Three quarters along the 100-pixel bar.
+        Click(ScreenOf(ui, alarms.gameObject, new Vector3(25f, 0f, 0f)));
+        Assert.Equal(0.75f, alarms.sliderValue, 2);
+        Assert.Equal(0.75f, ui.GamePanel.WarnDisplay.MasterWarningsVolume, 2);
+
+        // The units slider's right end (of three steps): imperial units.
+        Click(ScreenOf(ui, Program.FindActive(ui, "UnitsMeasureSlider"), new Vector3(45f, 0f, 0f)));
+        Assert.Equal(Useful.UnitsStandard.Imperial, Useful.UnitsMeasureStandard);
+        Assert.Contains("[UnitsMeasureSlider] = 1", ScreenPrinter.Print(ui));
+
+        // Dragged along the bar, from a quarter to near its left end.
+        GameObject uiAlpha = Program.FindActive(ui, "UITransparencySlider");
+        Drag(ScreenOf(ui, uiAlpha, new Vector3(-25f, 0f, 0f)), ScreenOf(ui, uiAlpha, new Vector3(-40f, 0f, 0f)) - ScreenOf(ui, uiAlpha, new Vector3(-25f, 0f, 0f)));
+        Assert.Equal(0.1f, Useful.UseGamePanel.UIAlpha, 2);
+        Click(ScreenOf(ui, Program.FindActive(ui, "HUDTransparencySlider"), new Vector3(-30f, 0f, 0f)));
+        Assert.Equal(0.2f, Widget<UISlider>(ui, "HUDTransparencySlider").sliderValue, 2);
+    }
+
+    static Mission StartMission(UIManager ui, string code)
+    {
+        Tap(ui, code);
+        Tap(ui, "StartButton");
+        Assert.Equal(code, ui.MissionsMng.CrtMission.MissionCode);
+        return ui.MissionsMng.CrtMission;
+    }
+
+    // Free flight opened (a reward named it, its licence paid) and started with the chosen aircraft.
+    static Mission StartFreeFlight(UIManager ui, string aircraft = null)
+    {
+        ui.MissionsMng.AddW(1000);
+        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight), 2);
+        EngineLoop.Frames(Program.FramesPerStep);
+        Tap(ui, "FreeFlightTab");
+        if (aircraft != null)
+        {
+            Tap(ui, aircraft);
+            Tap(ui, "YesButton");
+            Tap(ui, "FreeFlightTab");
+        }
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+        return ui.MissionsMng.CrtMission;
+    }
+
+    [Fact]
+    public void MapTakesATapOffItsCentreAndPansWhenDragged()
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        Mission ff = StartFreeFlight(ui);
+        Tap(ui, "PauseButton");
+        MapDisplay map = ui.PauseMenu.Map;
+
+        // A point added 200 pixels right of and 100 above the island's centre (the screen's), on the map's scale and zoom.
+        Tap(ui, "FocusIslandButton");
+        Tap(ui, "AddPointButton");
+        Click(new Vector3(640f + 200f, 360f + 100f, 0f));
+        Checkpoint free = ff.GetCheckpointByType(Checkpoint.CheckType.Free);
+        Assert.NotNull(free);
+        Vector3 expected = Useful.UseWorldContainer.Islands[0].Centroid + new Vector3(200f, 0f, 100f) / (map.ScaleFactor * map.CrtZoom);
+        Assert.True(Vector3.Distance(Useful.GetPlanarVector(expected), Useful.GetPlanarVector(free.Position)) < 1f, "at " + free.Position + ", not " + expected);
+
+        // Dragged 120 pixels right and 80 down: the map moves with the mouse.
+        Vector3 before = map.ContainerMove.localPosition;
+        Drag(new Vector3(300f, 360f, 0f), new Vector3(120f, -80f, 0f));
+        Vector3 moved = (map.ContainerMove.localPosition - before) * map.CrtZoom;
+        Assert.Equal(120f, moved.x, 0);
+        Assert.Equal(-80f, moved.y, 0);
+    }
+
+    // ---------- items 2 and 5: the camera button and the panning area ----------
+
+    // The camera button shows the view's number and takes the trainer to the captain's seat; there
+    // a drag on the panning area, a tenth of the screen's height to the right, turns the view right.
+    [Fact]
+    public void CameraButtonReachesTheCockpitViewWhereDraggingThePanningAreaTurnsIt()
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        StartMission(ui, "T-01");
+        FollowCams cams = Useful.UseFollowCams;
+        Assert.Contains("[CameraButton] 1 / 3", ScreenPrinter.Print(ui));
+        Tap(ui, "CameraButton");
+        Tap(ui, "CameraButton");
+        Assert.Equal(CamPivot.Flavour.Cockpit_Captain, cams.CrtCamPivot.Flavo);
+        Assert.Contains("[CameraButton] 3 / 3", ScreenPrinter.Print(ui));
+
+        Transform aircraft = ui.MissionsMng.CrtMission.CrtControllable.transform;
+        float yawBefore = Useful.ClampAngle180(cams.transform.eulerAngles.y - aircraft.eulerAngles.y);
+        Drag(new Vector3(400f, 300f, 0f), new Vector3(72f, 0f, 0f));
+        EngineLoop.Frames(30);
+        float turned = Useful.ClampAngle180(cams.transform.eulerAngles.y - aircraft.eulerAngles.y) - yawBefore;
+        Assert.True(turned > 3f, "turned " + turned);
+    }
+
+    // ---------- item 9: the debug damage panel ----------
+
+    [Fact]
+    public void MouseClickOnTheDebugDamagePanelAppliesItsDamage()
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Mission mission = StartMission(ui, "T-01");
+        Damageable.WreckDetails full = mission.CrtControllable.GetComponent<Damageable>().WreckTypes[0];
+
+        // Beside the panel's buttons: nothing.
+        Click(new Vector3(1200f, 100f, 0f));
+        Assert.False(full.IsAppliedAlready);
+        // "Full Fuselage", the second column's sixth button at 1280 x 720 (GUI y 590 from the top).
+        Click(new Vector3(440f, 720f - 590f, 0f));
+        Assert.True(full.IsAppliedAlready);
+    }
+
+    // ---------- item 3: the aircraft controls on desktop ----------
+
+    // T-03 flown as a pilot would: gear and flaps from their buttons, down the glide path with the
+    // stick and throttle keys until the wheels touch the runway, throttle idle, then the brakes
+    // button held with the mouse until the aircraft stands.
+    [Fact]
+    public void OnDesktopGearFlapsAndBrakesButtonsLandT03AndStopIt()
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Mission mission = StartMission(ui, "T-03");
+        AircraftPhysics phys = mission.CrtControllable.GetComponent<AircraftPhysics>();
+        Transform runway = GameObject.Find("Runway").transform;
+        Assert.Equal(0, phys.GearStateByAnimation);
+
+        Tap(ui, "GearButton");
+        Tap(ui, "FlapsIncreaseButton");
+        Tap(ui, "FlapsIncreaseButton");
+        Assert.Contains("FlapsLabel: 1 / 3", ScreenPrinter.Print(ui));
+
+        // A glide path to 450 m before the runway's middle, then a slow sink; about 38 m/s.
+        for (int i = 0; i < 3000 && !phys.IsGrounded; i++)
+        {
+            float z = phys.transform.position.z - runway.position.z;
+            float pathHeight = z < -450f ? 50f * (-450f - z) / 900f : 0f;
+            float sink = z < -450f ? -2.2f : -0.7f;
+            float noseUp = Mathf.Clamp(0.06f + 0.02f * (pathHeight - phys.GroundDist) + 0.05f * (sink - phys.Velocity.y), -0.1f, 0.2f);
+            SetPitchAxis(Mathf.Clamp(3f * (noseUp + phys.PitchAngle), -1f, 1f));
+            Input.SetAxis("Throttle", phys.ForwardSpeed < 36f ? 1f : phys.ForwardSpeed > 40f ? -1f : 0f);
+            EngineLoop.Frame(0.02f);
+        }
+        Assert.True(phys.GearDown);
+        Assert.True(phys.IsGrounded);
+        float touchdown = phys.transform.position.z - runway.position.z;
+        Assert.InRange(touchdown, -600f, 0f);
+
+        Input.SetAxis("Throttle", -1f);
+        SetPitchAxis(0f);
+        UICamera.Press(ScreenOf(ui, Program.FindActive(ui, "BrakesButton")));
+        EngineLoop.Frames(100, 0.02f);
+        Assert.Equal(1f, phys.BrakesInput);
+        EngineLoop.Frames(500, 0.02f);
+        UICamera.Release();
+
+        Assert.Equal(1, ui.MissionsMng.MissionOver);
+        Assert.Contains("Msg: Landed safely.", ScreenPrinter.Print(ui));
+        Assert.InRange(phys.transform.position.z - runway.position.z - touchdown, 0f, 300f);
+    }
+
+    // ---------- items 4 and 7: the tilt-wing's thrust angle ----------
+
+    // The tilt-wing in free flight: the thrust-angle lever pressed at its foot asks for the VTOL
+    // angle and pushed back up for forward thrust; the VTOL button asks for it too (and holds the
+    // altitude); its engine bars are drawn with no exception.
+    [Fact]
+    public void TiltWingThrustAngleFollowsItsLeverAndTheVTOLButton()
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        using (ScriptErrors errors = new ScriptErrors())
+        {
+            Mission ff = StartFreeFlight(ui, FreeFlightScene.TiltwingName);
+            VTOLPhysics vtol = ff.CrtControllable.GetComponent<VTOLPhysics>();
+            Assert.NotNull(vtol);
+            Assert.Equal(0f, vtol.NormalizedTgtThrustAng);
+
+            GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
+            Click(ScreenOf(ui, lever, new Vector3(0f, -100f, 0f)));
+            Assert.InRange(vtol.NormalizedTgtThrustAng, 0.98f, 1f);
+            EngineLoop.Frames(300);
+            Assert.InRange(vtol.NormalizedCrtThrustAng, 0.98f, 1f);
+            Click(ScreenOf(ui, lever, new Vector3(0f, 100f, 0f)));
+            Assert.Equal(0f, vtol.NormalizedTgtThrustAng, 2);
+
+            Tap(ui, "VTOLThrustButton");
+            Assert.Equal(1f, vtol.NormalizedTgtThrustAng);
+            Assert.NotEqual(0, vtol.VTOLAutoThrustState);
+            errors.AssertNoneFrom("ModuleAircraftCtrlsUI", "VTOLPhysics");
+        }
+    }
+}
