@@ -210,14 +210,14 @@ public class ScreensTests : EngineTest, System.IDisposable
         UIManager ui = BootDecliningAdsConsent(prefsFile);
         Tap(ui, "T-01");
         Tap(ui, "StartButton");
-        // The camera key twice: the cockpit view, the third of three.
+        // The camera key twice: the cockpit view, the third of three (the camera button reads it).
         for (int i = 0; i < 2; i++)
         {
             Input.SetButtonDown("Camera");
             EngineLoop.Frames(2, Dt);
         }
         Assert.Equal(CamPivot.Flavour.Cockpit_Captain, ui.Cams.CrtCamPivot.Flavo);
-        Assert.Contains("CamLabel: 3 / 3", ScreenPrinter.Print(ui));
+        Assert.Contains("[CameraButton] 3 / 3", ScreenPrinter.Print(ui));
         Tap(ui, "PauseButton");
         Tap(ui, "PauseMenuBackToMenu");
 
@@ -229,6 +229,6 @@ public class ScreensTests : EngineTest, System.IDisposable
         Tap(ui, "StartButton");
         EngineLoop.Frames(5, Dt);
         Assert.Equal(CamPivot.Flavour.Exterior, ui.Cams.CrtCamPivot.Flavo);
-        Assert.Contains("CamLabel: 1 / 2", ScreenPrinter.Print(ui));
+        Assert.Contains("[CameraButton] 1 / 2", ScreenPrinter.Print(ui));
     }
 }
