@@ -83,6 +83,7 @@ public static partial class FreeFlightScene
         AddMiscButtons(ui.GamePanel.GetModule<ModuleMechanicalCommonUI>());
         FillAircraftMenu(ui.AircraftMenu);
         FillFreeFlightMenu(ui.FreeFlightMenu);
+        AddInFlightRefuelling(mng, ui.FreeFlightMenu);
         ui.PauseMenu.Map = BuildMap(ui.PauseMenu.transform);
     }
 
@@ -375,7 +376,7 @@ public static partial class FreeFlightScene
     /// </summary>
     public static AircraftAIInput AddAutoPilot(GameObject aircraft)
     {
-        AircraftAIInput ai = aircraft.AddComponent<AircraftAIInput>();
+        AircraftAIInput ai = aircraft.GetComponent<VTOLPhysics>() != null ? aircraft.AddComponent<VTOLAIInput>() : aircraft.AddComponent<AircraftAIInput>();
         ai.InitializationOrder = 25;
         ai.PathPivot = Child(aircraft.transform, "PathPivot", new Vector3(0f, -aircraft.GetComponent<AircraftPhysics>().GroundClearance, 0f)).transform;
         // Deceleration (m/s2, negative) at speed (km/h).

@@ -61,7 +61,8 @@ public static partial class MainScene
         GameObject mat = Root("CommonMatManager");
         Fill(mat.AddComponent<CommonMatManager>());
         GameObject fueling = Root("FuelingManager");
-        Fill(fueling.AddComponent<FuelingManager>());
+        fueling.AddComponent<FuelingManager>().TankerPrefabName = FreeFlightScene.TankerName;
+        Fill(fueling.GetComponent<FuelingManager>());
 
         TimeWeatherManager timeWeather = BuildTimeWeather();
         FollowCams cams = BuildMainCamera();
@@ -246,6 +247,7 @@ public static partial class MainScene
         }
         mng.Missions = missions.ToArray();
         RegisterMissionPrefabs(mng);
+        AddFuelStation(mng);
         Fill(mng);
         return mng;
     }
@@ -987,6 +989,7 @@ public static partial class MainScene
         warn.AlarmsClips = new[] { AudioClip.Create("AlarmStall", 4410, 1, 44100, false), AudioClip.Create("AlarmOverspeed", 4410, 1, 44100, false) };
         warn.AlarmsVolumes = new[] { 1f, 1f };
         warn.AlarmsPitches = new[] { 1f, 1f };
+        BuildRefuelButton(panel);
         foreach (ModuleGameUI module in panel.Modules)
         {
             Fill(module);

@@ -67,6 +67,11 @@ public class ModuleMechanicalCommonUI: ModuleGameUI
 	public UILabel CycleScreensLabel;
 
 	/// <summary>
+	/// Asks the linked object's fuel system for fuel from the nearest supplier
+	/// </summary>
+	public UIButtonMessage RefuelButton;
+
+	/// <summary>
 	/// Lights on for X Engines, Light off for X Engines, per added engine, buttons included
 	/// </summary>
 	public UISprite[] EnginesLightsON;
@@ -240,6 +245,7 @@ public class ModuleMechanicalCommonUI: ModuleGameUI
 		}
 
 		ToggleHUDButton.target = mechanicalElem;
+		RefuelButton.target = mechanicalElem;
 	}
 
 	/// <summary>
