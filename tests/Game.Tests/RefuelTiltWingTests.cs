@@ -78,4 +78,67 @@ public class RefuelTiltWingTests : EngineTest, System.IDisposable
         Assert.Contains("NO NEED TO REFUEL!", Warnings(ui));
         errors.AssertNone();
     }
+
+    // Free flight named by a passed mission's reward, with the wings for its licence and more.
+    static UIManager FreeFlightMenu(string prefsFile, int extraWings)
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        ui.MissionsMng.AddW(extraWings);
+        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight), 2);
+        EngineLoop.Frames(Program.FramesPerStep);
+        Tap(ui, "FreeFlightTab");
+        return ui;
+    }
+
+    static void StartFreeFlight(UIManager ui)
+    {
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+    }
+
+    [Fact]
+    public void InFlightWithTheProbeTheRefuelButtonBringsATankerWhoseDrogueFillsTheTank()
+    {
+        UIManager ui = FreeFlightMenu(prefsFile, 100);
+        Tap(ui, "Hopper");
+        Tap(ui, "RefuelProbe");
+        Tap(ui, "StartAIRPORT-HOME");
+        Tap(ui, "ApproachMain");
+        StartFreeFlight(ui);
+        Mission mission = ui.MissionsMng.CrtMission;
+        AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
+        AircraftFuelSystem fuel = phys.GetComponent<AircraftFuelSystem>();
+        Assert.True(fuel.CanRefuelInMidAir);
+        Assert.Empty(mission.GetComponentsOfMissionObjects<AircraftTanker>());
+        float trim = -phys.PitchAngle;
+
+        Tap(ui, "RefuelButton");
+        AircraftTanker tanker = mission.GetComponentsOfMissionObjects<AircraftTanker>()[0];
+        Assert.Equal(FuelSystem.RefuelState.AirPreparing, RefuelStateOf(fuel));
+        Transform drogue = tanker.Pods[0].Drogue;
+        // Spawned 300 m ahead and 30 m above.
+        Vector3 ahead = tanker.transform.position - phys.Position;
+        Assert.Equal(300f, Vector3.Dot(ahead, phys.FlatForward), 0);
+        Assert.Equal(30f, ahead.y, 0);
+
+        // Full throttle: the formation auto-brakes hold the speed that closes on the tanker; the
+        // pilot holds the probe at the drogue's height.
+        Input.SetAxis("Throttle", 1f);
+        float sumDy = 0f, before = fuel.CrtQuantity;
+        List<FuelSystem.RefuelState> states = RunRefuel(fuel, 240f, () =>
+        {
+            float dy = drogue.position.y - fuel.ProbeTip.position.y;
+            sumDy += dy * Dt;
+            float noseUp = trim + Mathf.Clamp(0.05f * dy + 0.01f * sumDy - 0.03f * phys.Velocity.y, -0.1f, 0.1f);
+            SetPitchAxis(Mathf.Clamp(2f * (noseUp + phys.PitchAngle), -1f, 1f));
+        });
+        output.WriteLine("{0} -> {1} l through {2}", before, fuel.CrtQuantity, string.Join(", ", states));
+        Assert.Equal(new[]
+        {
+            FuelSystem.RefuelState.AirPreparing, FuelSystem.RefuelState.AirDisconnected, FuelSystem.RefuelState.AirTransferring,
+            FuelSystem.RefuelState.AirFinishing, FuelSystem.RefuelState.None
+        }, states);
+        Assert.True(fuel.CrtQuantity > fuel.Capacity - 0.1f);
+        errors.AssertNone();
+    }
 }
