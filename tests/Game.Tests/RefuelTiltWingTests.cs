@@ -59,7 +59,6 @@ public class RefuelTiltWingTests : EngineTest, System.IDisposable
         AircraftFuelSystem fuel = mission.CrtControllable.GetComponent<AircraftFuelSystem>();
         FuelStation station = mission.GetComponentsOfMissionObjects<FuelStation>()[0];
         float before = fuel.CrtQuantity;
-        output.WriteLine("{0}", ScreenPrinter.Print(ui));
         Assert.True(before < 0.85f * fuel.Capacity);
 
         Tap(ui, "RefuelButton");
@@ -139,6 +138,140 @@ public class RefuelTiltWingTests : EngineTest, System.IDisposable
             FuelSystem.RefuelState.AirFinishing, FuelSystem.RefuelState.None
         }, states);
         Assert.True(fuel.CrtQuantity > fuel.Capacity - 0.1f);
+        errors.AssertNone();
+    }
+
+    // The test pilot for n seconds: throttle for the wanted vertical speed (NaN: full), and the stick
+    // for no forward speed (hovering) or a gentle climb (in forward flight).
+    void Fly(AircraftPhysics phys, float secs, float vSpeed, bool hover, string what, System.Func<bool> until = null)
+    {
+        for (float t = 0f; t < secs && (until == null || !until()); t += Dt)
+        {
+            Input.SetAxis("Throttle", float.IsNaN(vSpeed) ? 1f : Mathf.Clamp(0.5f * (vSpeed - phys.Velocity.y), -1f, 1f));
+            float noseUp = hover ? Mathf.Clamp(0.03f * phys.ForwardSpeed, -0.2f, 0.2f) : 0.05f;
+            SetPitchAxis(Mathf.Clamp(2f * (noseUp + phys.PitchAngle), -1f, 1f));
+            EngineLoop.Frame(Dt);
+        }
+        output.WriteLine("{0}: pos {1} ground {2:F1} vy {3:F1} fwd {4:F1} angle {5:F2} throttle {6:F2} pitch {7:F3} roll {8:F3}", what, phys.Position, phys.GroundDist,
+            phys.Velocity.y, phys.ForwardSpeed, ((VTOLPhysics)phys).NormalizedCrtThrustAng, phys.Throttle, phys.PitchAngle, phys.RollAngle);
+    }
+
+    [Fact]
+    public void TheTiltWingTakesOffVertically_ItsHoverAutopilotHolds_ItFliesForwardAndBack_AndLandsVertically()
+    {
+        UIManager ui = FreeFlightMenu(prefsFile, 400);
+        Tap(ui, "Tiltwing");
+        Tap(ui, "YesButton");
+        Tap(ui, "StartAIRPORT-HOME");
+        Tap(ui, "StandsEngOn");
+        StartFreeFlight(ui);
+        Mission mission = ui.MissionsMng.CrtMission;
+        TiltWingPhysics phys = Assert.IsType<TiltWingPhysics>(mission.CrtControllable.PhysSystem);
+        VTOLAIInput ai = phys.GetComponent<VTOLAIInput>();
+        Assert.NotNull(ai);
+        Assert.True(phys.IsGrounded);
+        // Started on the stands with the engines on: the thrust already upward.
+        Assert.Equal(1f, phys.NormalizedCrtThrustAng);
+        Vector3 start = phys.Position;
+
+        // Full power with the thrust upward: it climbs, the pilot keeping it from drifting.
+        Fly(phys, 30f, 4f, true, "vertical take-off");
+        Fly(phys, 5f, 0f, true, "hover");
+        Assert.True(phys.GroundDist > 90f);
+        Assert.True(Vector3.Distance(Useful.GetPlanarVector(phys.Position), Useful.GetPlanarVector(start)) < 60f);
+        Assert.True(phys.ForwardSpeed < 0.1f * phys.StallSpeed);
+
+        // The autopilot (the panel hands the aircraft to it) and its hover toggle hold the place and height.
+        ui.GamePanel.LinkToControllable(0, typeof(AircraftAIInput));
+        ui.GamePanel.GetModule<ModuleAutoPilotUI>().gameObject.SendMessage("OnAPToggleHover");
+        Assert.True(ai.IsInHoverFlightMode);
+        Vector3 held = phys.Position;
+        float maxOff = 0f, maxDh = 0f;
+        for (float t = 0f; t < 30f; t += Dt)
+        {
+            EngineLoop.Frame(Dt);
+            maxOff = Mathf.Max(maxOff, Vector3.Distance(Useful.GetPlanarVector(phys.Position), Useful.GetPlanarVector(held)));
+            maxDh = Mathf.Max(maxDh, Mathf.Abs(phys.Altitude - ai.APAltitude));
+        }
+        output.WriteLine("autopilot hover: {0:F1} m off the place, {1:F1} m off the height", maxOff, maxDh);
+        Assert.True(maxOff < 6f && maxDh < 3f);
+
+        // Back to the pilot (as the mode button does): the hover ends and the thrust turns forward;
+        // full power flies it on its wings.
+        ui.GamePanel.LinkToControllable(0);
+        Assert.Equal(0f, phys.NormalizedTgtThrustAng);
+        Fly(phys, 30f, float.NaN, false, "forward flight");
+        Assert.Equal(0f, phys.NormalizedCrtThrustAng);
+        Assert.True(phys.ForwardSpeed > phys.TakeOffSpeed && phys.GroundDist > 50f);
+
+        // The thrust-angle joystick pushed down: upward thrust again, it slows to a hover and
+        // comes down vertically.
+        phys.ReceiveThrustAngleInput(new Vector2(0f, -1f));
+        Fly(phys, 40f, 0f, true, "back to hover");
+        Assert.Equal(1f, phys.NormalizedCrtThrustAng);
+        Assert.True(phys.ForwardSpeed < 3f);
+        Fly(phys, 120f, -3f, true, "vertical landing", () => phys.IsGrounded);
+        Assert.True(phys.IsGrounded);
+        Assert.True(Useful.GetPlanarVector(phys.Velocity).magnitude < 3f && phys.Velocity.y > -4f);
+        Assert.False(phys.IsMostlyDestroyed);
+        Assert.Equal(0, ui.MissionsMng.MissionOver);
+        errors.AssertNoneFrom("VTOLPhysics", "TiltWingPhysics", "AircraftPhysics", "VTOLAIInput", "AircraftAIInput", "ModuleAutoPilotUI");
+    }
+
+    [Fact]
+    public void InFlightWithoutTheProbeNoTankerComes()
+    {
+        UIManager ui = FreeFlightMenu(prefsFile, 100);
+        Tap(ui, "StartAIRPORT-HOME");
+        Tap(ui, "ApproachMain");
+        StartFreeFlight(ui);
+        Tap(ui, "RefuelButton");
+        Assert.Contains("CAN'T REFUEL NOW!", Warnings(ui));
+        Assert.Empty(ui.MissionsMng.CrtMission.GetComponentsOfMissionObjects<AircraftTanker>());
+        Assert.False(ui.MissionsMng.CrtMission.CrtControllable.GetComponent<FuelSystem>().IsOccupied);
+    }
+
+    [Fact]
+    public void TheEngineBurnsFuelAtIdle_NotWhenShutDown_StopsOnAnEmptyTank_AndStartsAgainOnlyOnceRefuelled()
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Tap(ui, "T-01");
+        Tap(ui, "StartButton");
+        AircraftPhysics phys = (AircraftPhysics)ui.MissionsMng.CrtMission.CrtControllable.PhysSystem;
+        AircraftFuelSystem fuel = phys.GetComponent<AircraftFuelSystem>();
+        Assert.True(phys.Engines[0].RPM >= phys.EngineIdleRPM, "engine not running");
+
+        float before = fuel.CrtQuantity;
+        EngineLoop.Frames(1000, Dt);
+        Assert.Equal(20f * fuel.ConsumptionRateMin, before - fuel.CrtQuantity, 2);
+        Tap(ui, "Engine1Button");
+        EngineLoop.Frames(100, Dt);
+        float left = fuel.CrtQuantity;
+        EngineLoop.Frames(500, Dt);
+        Assert.Equal(left, fuel.CrtQuantity);
+
+        // With 0.04 l (a mission's FuelQuantity) the restarted engine runs 13 s at idle and stops.
+        fuel.CrtQuantityNormalized = 0.0002f;
+        Tap(ui, "Engine1Button");
+        float minSeen = float.MaxValue;
+        for (int i = 0; i < 3000 && (phys.Engines[0].RPM != 0f || i < 100); i++)
+        {
+            EngineLoop.Frame(Dt);
+            minSeen = Mathf.Min(minSeen, fuel.CrtQuantity);
+        }
+        Assert.Equal(0f, phys.Engines[0].RPM);
+        Assert.Equal(0f, minSeen);
+        Assert.Contains("OUT OF FUEL!", Warnings(ui));
+        Tap(ui, "Engine1Button");
+        EngineLoop.Frames(100, Dt);
+        Assert.Equal(0f, phys.Engines[0].RPM);
+
+        Tap(ui, "RefuelButton");
+        RunRefuel(fuel, 60f);
+        Assert.Equal(fuel.Capacity, fuel.CrtQuantity, 1);
+        Tap(ui, "Engine1Button");
+        EngineLoop.Frames(200, Dt);
+        Assert.Equal(1f, phys.EnginesActiveRatio);
         errors.AssertNone();
     }
 }
