@@ -371,7 +371,7 @@ public static partial class FreeFlightScene
     }
 
     /// <summary>
-    /// The autopilot of a small aircraft: turns of 400 m radius, 600 m lead-outs, paths followed
+    /// The autopilot of a small aircraft (of a VTOL, the one with the hover mode): turns of 400 m radius, 600 m lead-outs, paths followed
     /// by a pivot at the wheels. Speeds in km/h as authored (ExplicitInit converts them).
     /// </summary>
     public static AircraftAIInput AddAutoPilot(GameObject aircraft)

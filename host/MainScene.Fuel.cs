@@ -8,6 +8,24 @@ public static partial class MainScene
     private const string FuelStationName = "FuelStation";
 
     /// <summary>
+    /// The fueling manager: it spawns free flight's tanker and lays hoses of 1 m pieces (a blank
+    /// mesh along +Z, scaled to each stretch).
+    /// </summary>
+    private static FuelingManager BuildFuelingManager(GameObject go)
+    {
+        FuelingManager fueling = go.AddComponent<FuelingManager>();
+        fueling.TankerPrefabName = FreeFlightScene.TankerName;
+        GameObject hose = new GameObject("HoseSegment");
+        hose.SetActive(false);
+        Mesh mesh = new Mesh { name = "HoseSegment" };
+        mesh.vertices = new[] { new Vector3(-0.05f, -0.05f, 0f), new Vector3(0.05f, 0.05f, 1f) };
+        hose.AddComponent<MeshFilter>().sharedMesh = mesh;
+        hose.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Hose" };
+        fueling.HoseSegmentPrefab = EngineLoop.MarkPrefab(hose);
+        return fueling;
+    }
+
+    /// <summary>
     /// The refuel button ("RefuelButton") in the panel's fuel block, which the panel always shows;
     /// the mechanical module points it at the linked aircraft or vehicle.
     /// </summary>

@@ -61,8 +61,7 @@ public static partial class MainScene
         GameObject mat = Root("CommonMatManager");
         Fill(mat.AddComponent<CommonMatManager>());
         GameObject fueling = Root("FuelingManager");
-        fueling.AddComponent<FuelingManager>().TankerPrefabName = FreeFlightScene.TankerName;
-        Fill(fueling.GetComponent<FuelingManager>());
+        Fill(BuildFuelingManager(fueling));
 
         TimeWeatherManager timeWeather = BuildTimeWeather();
         FollowCams cams = BuildMainCamera();
