@@ -83,6 +83,7 @@ public static partial class FreeFlightScene
         AddMiscButtons(ui.GamePanel.GetModule<ModuleMechanicalCommonUI>());
         FillAircraftMenu(ui.AircraftMenu);
         FillFreeFlightMenu(ui.FreeFlightMenu);
+        AddInFlightRefuelling(mng, ui.FreeFlightMenu);
         ui.PauseMenu.Map = BuildMap(ui.PauseMenu.transform);
     }
 
@@ -371,12 +372,12 @@ public static partial class FreeFlightScene
     }
 
     /// <summary>
-    /// The autopilot of a small aircraft: turns of 400 m radius, 600 m lead-outs, paths followed
+    /// The autopilot of a small aircraft (of a VTOL, the one with the hover mode): turns of 400 m radius, 600 m lead-outs, paths followed
     /// by a pivot at the wheels. Speeds in km/h as authored (ExplicitInit converts them).
     /// </summary>
     public static AircraftAIInput AddAutoPilot(GameObject aircraft)
     {
-        AircraftAIInput ai = aircraft.AddComponent<AircraftAIInput>();
+        AircraftAIInput ai = aircraft.GetComponent<VTOLPhysics>() != null ? aircraft.AddComponent<VTOLAIInput>() : aircraft.AddComponent<AircraftAIInput>();
         ai.InitializationOrder = 25;
         ai.PathPivot = Child(aircraft.transform, "PathPivot", new Vector3(0f, -aircraft.GetComponent<AircraftPhysics>().GroundClearance, 0f)).transform;
         // Deceleration (m/s2, negative) at speed (km/h).

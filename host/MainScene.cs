@@ -61,7 +61,7 @@ public static partial class MainScene
         GameObject mat = Root("CommonMatManager");
         Fill(mat.AddComponent<CommonMatManager>());
         GameObject fueling = Root("FuelingManager");
-        Fill(fueling.AddComponent<FuelingManager>());
+        Fill(BuildFuelingManager(fueling));
 
         TimeWeatherManager timeWeather = BuildTimeWeather();
         FollowCams cams = BuildMainCamera();
@@ -246,6 +246,7 @@ public static partial class MainScene
         }
         mng.Missions = missions.ToArray();
         RegisterMissionPrefabs(mng);
+        AddFuelStation(mng);
         Fill(mng);
         return mng;
     }
@@ -1007,6 +1008,7 @@ public static partial class MainScene
         AddAircraftControls(ctrls);
         AddVehicleControls((ModuleVehicleUI)panel.Modules[6]);
         AddPanelControls(panel);
+        BuildRefuelButton(panel);
         foreach (ModuleGameUI module in panel.Modules)
         {
             Fill(module);
