@@ -823,26 +823,29 @@ public static partial class MainScene
             UICheckbox box = Checkbox(presetsGroup, presets[i].name, presets[i].name.Replace("Preset", "").ToUpperInvariant(), go, presets[i].func);
             box.radioButtonRoot = presetsGroup;
             box.gameObject.AddComponent<UIButton>();
-            bool tiltRoll = i < 2;
+            // Beginner: tilt to a bank (and pitch) angle; full tilt: tilt to a rate; mixed: tilt roll, joystick pitch.
+            bool tiltRoll = i != 2;
+            Useful.MobileControlMethod output = i == 0 ? Useful.MobileControlMethod.Circular : Useful.MobileControlMethod.TiltAndCircular;
             menu.Presets[i] = new MenuControls.MobileControlPreset
             {
                 Checkbox = box,
                 RollInputType = tiltRoll ? Useful.MobileControlMethod.Tilt : Useful.MobileControlMethod.Joystick,
-                RollOutputType = Useful.MobileControlMethod.TiltAndCircular,
+                RollOutputType = output,
                 RollSensitivity = 0.5f,
                 RollSmoothness = 0.5f,
                 PitchInputType = i == 0 || i == 1 ? Useful.MobileControlMethod.Tilt : Useful.MobileControlMethod.Joystick,
-                PitchOutputType = Useful.MobileControlMethod.TiltAndCircular,
+                PitchOutputType = output,
                 PitchSensitivity = 0.8f,
                 PitchSmoothness = 0.5f,
                 SteerInputType = Useful.MobileControlMethod.Tilt,
-                SteerSensitivity = 0.5f,
+                SteerSensitivity = 0f,
                 MoveSensitivity = 0.5f,
                 RotateSensitivity = 0.5f,
             };
         }
         menu.RollGraphDots = Dots(menu.GroupMobile.transform, "RollDot");
         menu.PitchGraphDots = Dots(menu.GroupMobile.transform, "PitchDot");
+        BuildTouchControls(menu);
         // The touch controls' widgets sit in the mobile group, hidden on desktop.
         FillObject(menu, menu.GroupMobile.transform, 0);
         return menu;
@@ -987,6 +990,7 @@ public static partial class MainScene
         warn.AlarmsClips = new[] { AudioClip.Create("AlarmStall", 4410, 1, 44100, false), AudioClip.Create("AlarmOverspeed", 4410, 1, 44100, false) };
         warn.AlarmsVolumes = new[] { 1f, 1f };
         warn.AlarmsPitches = new[] { 1f, 1f };
+        BuildAutoPilot((ModuleAutoPilotUI)panel.Modules[3]);
         foreach (ModuleGameUI module in panel.Modules)
         {
             Fill(module);

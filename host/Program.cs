@@ -28,7 +28,8 @@ public static class Program
             }
         };
 
-        UIManager ui = Start(args.Length > 0 ? args[0] : System.IO.Path.Combine(AppContext.BaseDirectory, "game.prefs"));
+        UIManager ui = Start(args.Length > 0 ? args[0] : System.IO.Path.Combine(AppContext.BaseDirectory, "game.prefs"),
+            args.Length > 1 ? Enum.Parse<RuntimePlatform>(args[1], true) : RuntimePlatform.WindowsPlayer);
         ScreenPrinter.Print(ui, screen);
 
         string line;
@@ -53,13 +54,13 @@ public static class Program
     }
 
     /// <summary>
-    /// The engine's start: names the prefs file and the platform (desktop), loads the main scene and
-    /// runs the player loop until the main menu is up.
+    /// The engine's start: names the prefs file and the platform (desktop unless a touch one, such as
+    /// Android, is given), loads the main scene and runs the player loop until the main menu is up.
     /// </summary>
-    public static UIManager Start(string prefsFile)
+    public static UIManager Start(string prefsFile, RuntimePlatform platform = RuntimePlatform.WindowsPlayer)
     {
         PlayerPrefs.FilePath = prefsFile;
-        Application.SetPlatform(RuntimePlatform.WindowsPlayer);
+        Application.SetPlatform(platform);
         Screen.SetResolution(1280, 720, false);
         UIManager ui = MainScene.Build();
         EngineLoop.Frames(FramesPerStep);

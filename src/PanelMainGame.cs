@@ -157,6 +157,12 @@ public class PanelMainGame : PanelGame
 					// Wraps to 0 if it would pass the last sub-mode button.
 					idxNextButton = (++idxNextButton) % SubModeButtons.Length;
 				}
+				
+				if (c.GetComponent<AircraftAIInput>() != null) // Aircraft has an autopilot
+				{
+					SubModeButtons[idxNextButton].SetActive(true, "AUTOPILOT");
+					SubModeButtons[idxNextButton].SetData(buttonIdx, typeof(AircraftAIInput));
+				}
 			}
 			
 			foreach (SubModeButton btn in SubModeButtons) // Hide other buttons

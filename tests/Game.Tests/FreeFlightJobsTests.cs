@@ -1,4 +1,4 @@
-// The hangar, free flight, its map, the autopilot and the ads consent as the program runs them: tapped widgets, the game's own loop.
+// The hangar, free flight, its map and the ads consent as the program runs them: tapped widgets, the game's own loop.
 using System;
 using UnityEngine;
 using Xunit;
@@ -200,44 +200,6 @@ public class FreeFlightJobsTests : EngineTest
         ui = Restart(prefsFile);
         Assert.DoesNotContain("== MessageBox ==", ScreenPrinter.Print(ui));
         Assert.Equal(3, ui.AdsSystem.GDPRConsent);
-    }
-
-    [Fact]
-    public void Autopilot_TurnsAndClimbsToTheSetHeadingAndAltitude_AndHoldsThem()
-    {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        RewardFreeFlight(ui, 100);
-        Tap(ui, "FreeFlightTab");
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, "HighAbove");
-        StartFreeFlight(ui);
-        AircraftPhysics aircraft = ui.MissionsMng.CrtMission.CrtControllable.GetComponent<AircraftPhysics>();
-        AircraftAIInput ai = aircraft.GetComponent<AircraftAIInput>();
-        ModuleAutoPilotUI module = ui.GamePanel.GetModule<ModuleAutoPilotUI>();
-        Assert.True(aircraft.Altitude > 2500f);
-
-        // The game panel hands the aircraft to its autopilot, which takes over the present
-        // altitude, heading and speed (as the mode switch does for an autopilot in use).
-        ui.GamePanel.LinkToControllable(0, typeof(AircraftAIInput));
-        Assert.True(ai.AutoPilotModeInUse);
-        float startAltitude = aircraft.Altitude;
-        float startHeading = ai.APHeading;
-        Assert.Equal(aircraft.Heading, startHeading, 1);
-
-        // The heading dial dragged 6 steps (30 degrees) right, the altitude 3 steps (300 m) up.
-        module.gameObject.SendMessage("OnAPHeading", new AxSimpleDrag.DragData(0f, 0f, 6f * module.HeadingDragDelta, 0f, AxSimpleDrag.DragFlag.Normal));
-        module.gameObject.SendMessage("OnAPAltitude", new AxSimpleDrag.DragData(0f, 0f, 0f, 3f * module.AltDragDelta, AxSimpleDrag.DragFlag.Normal));
-        float heading = Useful.ClampAngle(startHeading + 6f * module.HeadingIncrement);
-        Assert.Equal(heading, ai.APHeading, 1);
-        Assert.True(ai.APAltitude > startAltitude + 200f);
-
-        // Flown by AircraftAIInput's FixedUpdate alone; the floating origin moves the world (and
-        // the autopilot's path) back to the aircraft a few times on the way.
-        EngineLoop.Frames(90 * 60);
-
-        Assert.InRange(aircraft.Altitude, ai.APAltitude - 3f, ai.APAltitude + 3f);
-        Assert.True(Mathf.Abs(Mathf.DeltaAngle(heading, aircraft.Heading)) < 3f, "heading " + aircraft.Heading + ", set " + heading);
-        Assert.InRange(aircraft.ForwardSpeed, ai.APSpeed - 1f, ai.APSpeed + 1f);
     }
 
     [Fact]

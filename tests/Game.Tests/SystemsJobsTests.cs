@@ -25,22 +25,6 @@ public class SystemsJobsTests : EngineTest
         return Boot();
     }
 
-    // The game reads the platform once; a phone start is what loads the custom control presets.
-    private static void SetMobile(bool mobile)
-    {
-        Application.SetPlatform(mobile ? RuntimePlatform.Android : RuntimePlatform.WindowsPlayer);
-        typeof(Useful).GetProperty("IsDesktopApp").SetValue(null, !mobile);
-    }
-
-    // The sensitivity sliders send their values to the controls menu.
-    private static void Wire(MenuControls controls)
-    {
-        controls.RollSenseSlider.eventReceiver = controls.gameObject;
-        controls.RollSenseSlider.functionName = "OnRollSensitivity";
-        controls.PitchSenseSlider.eventReceiver = controls.gameObject;
-        controls.PitchSenseSlider.functionName = "OnPitchSensitivity";
-    }
-
     [Fact]
     public void HardCrashTearsTheCraftApartAndBreaksItsLights_SoftTouchdownDoesNot()
     {
@@ -181,65 +165,6 @@ public class SystemsJobsTests : EngineTest
         EngineLoop.Frames(3);
         ui.SettingsMenu.UnitsMeasureSlider.sliderValue = 0f;
         Assert.Equal("Fly 100 km/h for 20 km", Useful.ReplaceSpeedAndFarDist("Fly 100 km/h for 20 km"));
-    }
-
-    [Fact]
-    public void CustomControlPresetsAndCameraOrderSurviveARestart()
-    {
-        SetMobile(true);
-        try
-        {
-            UIManager ui = Boot();
-            MenuControls controls = ui.ControlsMenu;
-            Wire(controls);
-            ui.SendMessage("OnShowControls");
-            EngineLoop.Frames(3);
-
-            // Custom A: a lower roll sensitivity; custom B: also a higher pitch sensitivity.
-            controls.RollSenseSlider.sliderValue = 0.25f;
-            controls.SendMessage("OnSaveToPresetA");
-            controls.PitchSenseSlider.sliderValue = 0.9f;
-            controls.SendMessage("OnSaveToPresetB");
-            MenuControls.MobileControlPreset savedA = controls.Presets[4], savedB = controls.Presets[5];
-            float rollA = savedA.RollSensitivity, pitchA = savedA.PitchSensitivity, pitchB = savedB.PitchSensitivity;
-
-            // The second camera view moved to the top of the list.
-            ui.SendMessage("OnShowSettings");
-            EngineLoop.Frames(3);
-            int[] before = ui.Cams.GetFlavours();
-            CamFlavourItem second = ui.SettingsMenu.CamFlavoursPanel.GetComponentsInChildren<CamFlavourItem>(true)[1];
-            ui.SettingsMenu.SendMessage("OnCamFlavourMoveUp", second.UpBttnArrow.gameObject);
-            int[] moved = ui.Cams.GetFlavours();
-            Assert.Equal(before[1], moved[0]);
-            Assert.Equal(before[0], moved[1]);
-
-            ui = Restart();
-            controls = ui.ControlsMenu;
-            MenuControls.MobileControlPreset a = controls.Presets[4], b = controls.Presets[5];
-            Assert.True(a.IsValid);
-            Assert.True(b.IsValid);
-            Assert.True(a.Checkbox.GetComponent<UIButton>().isEnabled);
-            Assert.Equal(0.25f, rollA);
-            Assert.Equal(rollA, a.RollSensitivity);
-            Assert.Equal(pitchA, a.PitchSensitivity);
-            Assert.Equal(0.25f, b.RollSensitivity);
-            Assert.Equal(pitchB, b.PitchSensitivity);
-            Assert.Equal(0.9f, pitchB);
-            Assert.Equal(moved, ui.Cams.GetFlavours());
-
-            // Picking custom A puts its values back into the controls.
-            Wire(controls);
-            ui.SendMessage("OnShowControls");
-            EngineLoop.Frames(3);
-            controls.PitchSenseSlider.sliderValue = 0.5f;
-            controls.SendMessage("OnCustomPresetA", 2);
-            Assert.Equal(0.25f, Useful.RollSensitivity);
-            Assert.Equal(pitchA, Useful.PitchSensitivity);
-        }
-        finally
-        {
-            SetMobile(false);
-        }
     }
 
     [Fact]

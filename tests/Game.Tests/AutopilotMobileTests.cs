@@ -1,0 +1,206 @@
+// The autopilot switched on and off from the game panel, its dials, buttons and a route set on the map; the touch platform's controls screen.
+using System;
+using System.Diagnostics;
+using UnityEngine;
+using Xunit;
+using static TestGame;
+
+public class AutopilotMobileTests : EngineTest
+{
+    // Free flight rewarded and paid, started in the Hopper at the home airport (high above it, or on its runway).
+    private static UIManager FreeFlight(string prefsFile, string start)
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        ui.MissionsMng.AddW(100);
+        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight), 2);
+        EngineLoop.Frames(Program.FramesPerStep);
+        Tap(ui, "FreeFlightTab");
+        Tap(ui, "StartAIRPORT-HOME");
+        Tap(ui, start);
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+        return ui;
+    }
+
+    // A finger dragged over a dial by that many pixels in one move, as UICamera delivers it.
+    private static void Drag(UIManager ui, string dial, Vector2 pixels)
+    {
+        GameObject go = Program.FindActive(ui, dial);
+        UICamera.currentTouchID = 0;
+        UICamera.currentTouch = UICamera.GetTouch(0, true);
+        UICamera.currentTouch.pos = Vector2.zero;
+        go.SendMessage("OnPress", true);
+        UICamera.currentTouch.pos = pixels;
+        go.SendMessage("OnDrag", pixels);
+        go.SendMessage("OnPress", false);
+        UICamera.currentTouch = null;
+        EngineLoop.Frames(Program.FramesPerStep);
+    }
+
+    [Fact]
+    public void Autopilot_SwitchedOnFromThePanel_LevelsABankedClimb_HoldsItsAltitudeAndHeading_AndIsSwitchedOff()
+    {
+        UIManager ui = FreeFlight(prefsFile, "HighAbove");
+        AircraftPhysics aircraft = ui.MissionsMng.CrtMission.CrtControllable.GetComponent<AircraftPhysics>();
+        AircraftAIInput ai = aircraft.GetComponent<AircraftAIInput>();
+        Assert.Contains("[SubModeButton1] ( ) AUTOPILOT", ScreenPrinter.Print(ui));
+        // The pilot banks and climbs, then lets go of the stick.
+        Input.SetAxis("Roll", 0.2f);
+        SetPitchAxis(0.2f);
+        EngineLoop.Frames(45);
+        Input.SetAxis("Roll", 0f);
+        SetPitchAxis(0f);
+        Assert.True(aircraft.RollAngle > 0.3f && aircraft.Velocity.y > 1f);
+
+        Tap(ui, "SubModeButton1");
+        Assert.True(ai.AutoPilotModeInUse);
+        Assert.Equal(ControlStatus.ExternalInput, ui.MissionsMng.CrtMission.CrtControllable.State);
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("SpeedValLabel: ", screen);
+        Assert.Contains("AltValLabel: ", screen);
+        Assert.Contains("[APStabilizeButton] STABILIZE", screen);
+        float altitude = ai.APAltitude, heading = ai.APHeading;
+        EngineLoop.Frames(60 * 60);
+        Assert.InRange(aircraft.Altitude, altitude - 3f, altitude + 3f);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(heading, aircraft.Heading)) < 3f, "heading " + aircraft.Heading + ", held " + heading);
+        Assert.True(Mathf.Abs(aircraft.RollAngle) < 0.02f);
+
+        // Back to the pilot: the autopilot lets go and its dials are put away.
+        Tap(ui, "ModeButton1");
+        Assert.False(ai.Active);
+        Assert.False(ai.AutoPilotMode);
+        Assert.Equal(ControlStatus.Active, ui.MissionsMng.CrtMission.CrtControllable.State);
+        Assert.DoesNotContain("APStabilizeButton", ScreenPrinter.Print(ui));
+    }
+
+    [Fact]
+    public void Autopilot_Dials_TurnAndClimbToTheSetHeadingAndAltitude_AndHoldThem()
+    {
+        UIManager ui = FreeFlight(prefsFile, "HighAbove");
+        AircraftPhysics aircraft = ui.MissionsMng.CrtMission.CrtControllable.GetComponent<AircraftPhysics>();
+        AircraftAIInput ai = aircraft.GetComponent<AircraftAIInput>();
+        Tap(ui, "SubModeButton1");
+        float startAltitude = ai.APAltitude, startHeading = ai.APHeading;
+
+        // 22 pixels of 720: the heading dial 6 steps (30 degrees) right, the altitude dial 3 steps (300 m) up.
+        Drag(ui, "APHeadingDrag", new Vector2(22f, 0f));
+        Drag(ui, "APAltitudeDrag", new Vector2(0f, 22f));
+        float heading = Useful.ClampAngle(startHeading + 30f);
+        Assert.Equal(heading, ai.APHeading, 1);
+        Assert.Contains("HeadingNumericLabel: " + ((int)(heading / 5f) * 5), ScreenPrinter.Print(ui));
+        Assert.True(ai.APAltitude > startAltitude + 200f);
+
+        // The floating origin moves the world (and the autopilot's path) back to the aircraft a few times on the way.
+        EngineLoop.Frames(90 * 60);
+        Assert.InRange(aircraft.Altitude, ai.APAltitude - 3f, ai.APAltitude + 3f);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(heading, aircraft.Heading)) < 3f, "heading " + aircraft.Heading + ", set " + heading);
+        Assert.InRange(aircraft.ForwardSpeed, ai.APSpeed - 1f, ai.APSpeed + 1f);
+    }
+
+    [Fact]
+    public void Autopilot_FliesARouteSetOnThePauseMenusMap()
+    {
+        UIManager ui = FreeFlight(prefsFile, "HighAbove");
+        Mission ff = ui.MissionsMng.CrtMission;
+        AircraftPhysics aircraft = ff.CrtControllable.GetComponent<AircraftPhysics>();
+        AircraftAIInput ai = aircraft.GetComponent<AircraftAIInput>();
+        Tap(ui, "SubModeButton1");
+
+        // SET ROUTE opens the pause menu's map: a point on the island's centre, 2.5 km east.
+        Tap(ui, "APSetRouteButton");
+        Assert.Contains("== PauseMenu ==", ScreenPrinter.Print(ui));
+        Tap(ui, "FocusIslandButton");
+        Tap(ui, "AddPointButton");
+        Tap(ui, "MapArea");
+        Tap(ui, "PauseMenuResume");
+        Checkpoint point = ff.FirstCrtCheckpoint;
+        Assert.NotNull(point);
+        Assert.True(ai.AutoPilotModeInUse);
+
+        Tap(ui, "APFollowRouteButton");
+        Assert.True(ai.IsCheckpointPath);
+        EngineLoop.Frames(60 * 60);
+        Assert.Equal(Checkpoint.Collected.Yes, point.IsCollected);
+        Assert.False(ai.IsCheckpointPath);
+        Assert.True(ai.AutoPilotModeInUse);
+    }
+
+    [Fact]
+    public void Autopilot_OnTheGround_CannotHoldAnything_AndWarnsSo()
+    {
+        UIManager ui = FreeFlight(prefsFile, "StandsEngOn");
+        Tap(ui, "SubModeButton1");
+        Tap(ui, "APStabilizeButton");
+        Assert.Contains("WarningLabel1: CAN'T USE WHILE ON THE GROUND!", ScreenPrinter.Print(ui));
+        ModuleAutoPilotUI module = ui.GamePanel.GetModule<ModuleAutoPilotUI>();
+        Assert.False(module.AltLightOn.enabled);
+        Assert.False(module.HeadingLightOn.enabled);
+    }
+
+    [Fact]
+    public void CameraOrder_MovedUpInTheSettings_IsKeptAfterARestart()
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        Tap(ui, "SettingsButton");
+        int[] before = ui.Cams.GetFlavours();
+        Tap(ui, "Up2");
+        int[] moved = ui.Cams.GetFlavours();
+        Assert.Equal(before[1], moved[0]);
+        Assert.Equal(before[0], moved[1]);
+
+        ui = Restart(prefsFile);
+        Assert.Equal(moved, ui.Cams.GetFlavours());
+    }
+
+    [Fact]
+    public void DesktopStart_ControlsScreen_ShowsTheKeyboardOption_NotTheTouchOnes()
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        Tap(ui, "ControlsButton");
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("[KeyboardPitchInvertCheckbox] (x) INVERT PITCH", screen);
+        Assert.DoesNotContain("Preset", screen);
+        Assert.False(Useful.UseTouchControls);
+    }
+
+    // The program run as the README starts it on the touch platform ("[prefs file] Android"), the
+    // widgets typed in, one a line; the screen printed after the last.
+    private string RunOnTouchPlatform(params string[] taps)
+    {
+        string dotnet = System.IO.Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
+        ProcessStartInfo start = new ProcessStartInfo(dotnet)
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+        };
+        start.ArgumentList.Add(System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+        start.ArgumentList.Add(prefsFile);
+        start.ArgumentList.Add("Android");
+        using Process program = Process.Start(start);
+        program.StandardInput.Write(string.Join("\n", taps) + "\n");
+        program.StandardInput.Close();
+        program.StandardError.ReadToEndAsync();
+        string output = program.StandardOutput.ReadToEnd();
+        program.WaitForExit();
+        return output.Substring(output.LastIndexOf("> "));
+    }
+
+    [Fact]
+    public void TouchStart_ControlsScreen_ShowsThePresets_ACustomPresetSavedAndChosenIsAppliedAfterARestart()
+    {
+        string screen = RunOnTouchPlatform("NoButton", "ControlsButton");
+        Assert.Contains("[BeginnerPreset] (x) BEGINNER", screen);
+        Assert.Contains("[CustomPresetA] (off) ( ) CUSTOMA", screen);
+        Assert.DoesNotContain("KeyboardPitchInvertCheckbox", screen);
+
+        // Roll by joystick, pitch at half sensitivity, saved to custom A; the beginner preset, then custom A again.
+        screen = RunOnTouchPlatform("ControlsButton", "RollJoystickCheckbox", "PitchSenseSlider", "SaveToPresetAButton", "BeginnerPreset", "CustomPresetA");
+        Assert.Contains("[CustomPresetA] (x) CUSTOMA", screen);
+        Assert.Contains("[RollJoystickCheckbox] (x) JOYSTICK", screen);
+
+        // The next start takes the chosen preset's settings.
+        screen = RunOnTouchPlatform("ControlsButton");
+        Assert.Contains("[CustomPresetA] (x) CUSTOMA", screen);
+        Assert.Contains("[RollJoystickCheckbox] (x) JOYSTICK", screen);
+        Assert.Contains("[PitchSenseSlider] = 0.5", screen);
+    }
+}
