@@ -22,7 +22,8 @@ public class AutopilotMobileTests : EngineTest
         return ui;
     }
 
-    // A finger dragged over a dial by that many pixels in one move, as UICamera delivers it.
+    // A finger dragged over a dial by that many pixels in one move, as UICamera delivers it (its own
+    // presses go by screen point, and the placeholder widgets share one).
     private static void Drag(UIManager ui, string dial, Vector2 pixels)
     {
         GameObject go = Program.FindActive(ui, dial);
@@ -123,6 +124,33 @@ public class AutopilotMobileTests : EngineTest
         Assert.Equal(Checkpoint.Collected.Yes, point.IsCollected);
         Assert.False(ai.IsCheckpointPath);
         Assert.True(ai.AutoPilotModeInUse);
+    }
+
+    [Fact]
+    public void Autopilot_Loiter_CirclesWhereItWasTapped_AndStabilizeLeavesTheCircle()
+    {
+        UIManager ui = FreeFlight(prefsFile, "HighAbove");
+        AircraftPhysics aircraft = ui.MissionsMng.CrtMission.CrtControllable.GetComponent<AircraftPhysics>();
+        AircraftAIInput ai = aircraft.GetComponent<AircraftAIInput>();
+        Tap(ui, "SubModeButton1");
+        Tap(ui, "APLoiterButton");
+        Assert.True(ai.IsLoiterPath);
+
+        // Two minutes on the circle: never far from the tapped place, all round the compass.
+        Vector3 start = aircraft.transform.position - Useful.UseWorldContainer.Origin;
+        float minHeading = 360f, maxHeading = 0f, farthest = 0f;
+        for (int i = 0; i < 24; i++)
+        {
+            EngineLoop.Frames(5 * 60);
+            farthest = Mathf.Max(farthest, Useful.GetPlanarVector(aircraft.transform.position - Useful.UseWorldContainer.Origin - start).magnitude);
+            minHeading = Mathf.Min(minHeading, aircraft.Heading);
+            maxHeading = Mathf.Max(maxHeading, aircraft.Heading);
+        }
+        Assert.True(farthest < 2f * ai.APTurnRadius + 100f, "went " + farthest + " m away");
+        Assert.True(maxHeading - minHeading > 300f);
+
+        Tap(ui, "APStabilizeButton");
+        Assert.False(ai.IsLoiterPath);
     }
 
     [Fact]
