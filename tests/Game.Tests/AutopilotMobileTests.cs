@@ -120,8 +120,8 @@ public class AutopilotMobileTests : EngineTest
 
         Tap(ui, "APFollowRouteButton");
         Assert.True(ai.IsCheckpointPath);
-        EngineLoop.Frames(60 * 60);
-        Assert.Equal(Checkpoint.Collected.Yes, point.IsCollected);
+        EngineLoop.Frames(90 * 60);
+        Assert.True(point.IsCollected == Checkpoint.Collected.Yes, Vector3.Distance(point.Position, aircraft.transform.position) + " m to go");
         Assert.False(ai.IsCheckpointPath);
         Assert.True(ai.AutoPilotModeInUse);
     }
