@@ -216,7 +216,7 @@ public static partial class MainScene
         mng.Unlocks = unlocks.ToArray();
 
         List<Mission> missions = new List<Mission>();
-        foreach (MissionData data in MissionsData)
+        foreach (MissionData data in AllMissionsData)
         {
             GameObject mGo = Child(go.transform, data.Code);
             Mission m = mGo.AddComponent<Mission>();
@@ -281,6 +281,8 @@ public static partial class MainScene
                 // On a long final to the runway, 60 m up at 150 km/h.
                 objs.Add(MsObj(0, "Trainer", new Vector3(0f, 60f, -1400f), 0f, (Mission.MsTypeParam.UserControlled, "0"),
                     (Mission.MsTypeParam.SetInFlight, "150")));
+                // The landing training's module: trigger 1 done once the throttle is back.
+                objs.Add(TrainingObj(1, "LandingTraining", null, (Mission.MsTypeParam.ModMissionData, "1")));
                 break;
             case "T-02":
                 // Cruising north at 200 km/h; the module holds the speed and hands the controls over.
@@ -290,7 +292,7 @@ public static partial class MainScene
                 objs.Add(MsObj(1, "BasicTraining", null, 0f, (Mission.MsTypeParam.ModMissionData, "1; 2; 3; 4\r\n5; 6; 7; 8")));
                 break;
         }
-        return objs;
+        return objs.Count > 0 ? objs : TrainingObjectsOf(code);
     }
 
     private static Mission.MsObj MsObj(int id, string prefab, Vector3? position, float heading, params (Mission.MsTypeParam Type, string Value)[] prms)
@@ -310,7 +312,7 @@ public static partial class MainScene
     /// <summary>
     /// The checkpoints of a mission (Resources "Missions/code"), in route order, each after the one
     /// before: (id, kind, position, scale). N is a normal checkpoint facing along the route, T a
-    /// silent trigger its mission or module completes, L a trigger collected once landed and stopped.
+    /// silent trigger its mission or module completes (P one at its place), L a trigger collected once landed and stopped.
     /// </summary>
     private static (int Id, char Kind, Vector3 Pos, float Scale)[] RouteOf(string code)
     {
@@ -323,7 +325,7 @@ public static partial class MainScene
             case "M-02":
                 return new[] { (1, 'N', new Vector3(0f, 25f, -100f), 3f), (2, 'N', new Vector3(150f, 80f, 400f), 3f), (3, 'N', new Vector3(400f, 120f, 800f), 3f) };
             case "T-03":
-                return new[] { (1, 'L', new Vector3(0f, 0f, 0f), 1f) };
+                return new[] { (1, 'T', Vector3.zero, 1f), (2, 'L', new Vector3(0f, 0f, 0f), 1f) };
             case "T-02":
                 // Where the module places them: leaders ahead of the aircraft, followers 400 m on.
                 return new[]
@@ -332,7 +334,7 @@ public static partial class MainScene
                     (5, 'T', Vector3.zero, 1f), (6, 'T', Vector3.zero, 1f), (7, 'N', new Vector3(0f, 400f, 800f), 3f), (8, 'N', new Vector3(0f, 400f, 1200f), 3f),
                 };
         }
-        return null;
+        return TrainingRouteOf(code);
     }
 
     /// <summary>
@@ -348,6 +350,7 @@ public static partial class MainScene
             prefabs.Add(new MissionsManager.PrefabData { Name = name, AssetName = asset, TypePrefab = type, DescriptionColor = Color.white });
         }
         mng.Prefabs = prefabs.ToArray();
+        AddTrainingPrefabs(mng);
         Resources.Add("Aircraft/Trainer", BuildTrainer());
         Resources.Add("Mods/BasicTraining", BuildBasicTraining());
         GameObject dmg = new GameObject("ScreenDMG");
@@ -362,7 +365,7 @@ public static partial class MainScene
         mng.PrefabRouteFinishLandingSlow = Marker("RouteFinishLandingSlow");
         mng.PrefabRouteStall = Marker("RouteStall");
 
-        foreach (MissionData data in MissionsData)
+        foreach (MissionData data in AllMissionsData)
         {
             var route = RouteOf(data.Code);
             if (route == null)
@@ -375,12 +378,12 @@ public static partial class MainScene
             {
                 (int id, char kind, Vector3 pos, float scale) = route[i];
                 string name = "Cp" + id.ToString("00");
-                if (kind == 'T' || kind == 'L')
+                if (kind != 'N')
                 {
                     CheckpointTrigger trigger = TriggerCheckpoint(set.transform, name, id, previous);
+                    trigger.transform.position = pos;
                     if (kind == 'L')
                     {
-                        trigger.transform.position = pos;
                         trigger.Trigger = CheckpointTrigger.TriggerType.LandedAnywhere;
                         trigger.Visible = true;
                     }
@@ -465,7 +468,7 @@ public static partial class MainScene
             TutorialBox(tutorialGo.transform, "PitchBox", "PITCH: pull back to raise the nose.", false,
                 Tutorial.InteractionType.ContinueAndExit, "OnEnableRollControl",
                 new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.PitchInput_percent, Tutorial.ComparisonType.BiggerEqual, 30) }),
+                new[] { Cond(Tutorial.ConditionType.PitchInput_percent, Tutorial.ComparisonType.SmallerEqual, -30) }),
             TutorialBox(tutorialGo.transform, "RollBox", "ROLL: bank the wings to the right.", false,
                 Tutorial.InteractionType.ContinueAndExit, "OnEnableFullControl",
                 new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
@@ -649,13 +652,14 @@ public static partial class MainScene
             Rect rect = new Rect(0f, 0f, 120f, 60f);
             icons.spriteList.Add(new UIAtlas.Sprite { name = "Icon" + name, outer = rect, inner = rect });
         }
+        AddTrainingIcons(icons);
 
         // Tutorials are listed on mission buttons, missions on level buttons.
         List<ButtonMission> missionButtons = new List<ButtonMission>();
         List<ButtonLevel> levelButtons = new List<ButtonLevel>();
         foreach (Mission m in missionsMng.Missions)
         {
-            if (m.MissionCode.StartsWith("T-"))
+            if (m.MissionCode.StartsWith("T-") || m.MissionCode.StartsWith("TRAIN-"))
             {
                 GameObject b = TapTarget(go.transform, m.MissionCode, go, "OnMissionSelect");
                 ButtonMission bm = b.AddComponent<ButtonMission>();
@@ -1298,338 +1302,6 @@ public static partial class MainScene
             typeof(MeshFilter), typeof(MeshRenderer), typeof(Camera), typeof(Light),
         };
         return Array.IndexOf(widgets, ft) >= 0 ? ft : null;
-    }
-    #endregion
-    #region Training missions
-    /// <summary>
-    /// A training mission the missions menu does not list: its prefabs (the module, any extra
-    /// aircraft) registered after the scene's, its checkpoint set under "Missions/code", the mission
-    /// itself made as the scene's missions are and initialised as MissionsManager.OneTimeInit does.
-    /// Started by MissionsManager.StartNewMission(code) like any other mission.
-    /// </summary>
-    public static Mission AddTrainingMission(MissionsManager mng, string code)
-    {
-        List<Mission.MsObj> objs = new List<Mission.MsObj>();
-        (int Id, char Kind, Vector3 Pos, float Scale)[] route;
-        switch (code)
-        {
-            case "TRAIN-TAXI":
-                // On the runway's south end with the module's tutorial: two taxi gates on the ground,
-                // then trigger 3, the line-up point the module completes, then the climb-out gates.
-                objs.Add(TrainingObj(mng, 0, "TaxiTrainer", "Aircraft/TaxiTrainer", MissionsManager.PrefabType.Aircraft, BuildTaxiTrainer,
-                    new Vector3(0f, 1.325f, -500f), (Mission.MsTypeParam.UserControlled, "0")));
-                objs.Add(TrainingObj(mng, 1, "TaxiTakeoff", "Mods/TaxiTakeoff", MissionsManager.PrefabType.Mod, BuildTaxiTakeoffTraining,
-                    null, (Mission.MsTypeParam.ModMissionData, "3")));
-                route = new[]
-                {
-                    (1, 'N', new Vector3(0f, 3f, -470f), 3f), (2, 'N', new Vector3(0f, 3f, -420f), 3f), (3, 'P', new Vector3(0f, 0f, -300f), 1f),
-                    (4, 'N', new Vector3(0f, 40f, 500f), 3f), (5, 'N', new Vector3(0f, 60f, 900f), 3f),
-                };
-                break;
-            case "TRAIN-STALL":
-                // Cruising 400 m up at 150 km/h; the module closes the stall checkpoint in below
-                // 130 km/h, then has the recovery trigger, then the last trigger ends the training.
-                objs.Add(TrainingObj(mng, 0, "Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft, BuildTrainer,
-                    new Vector3(0f, 400f, -700f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "150")));
-                objs.Add(TrainingObj(mng, 1, "StallTraining", "Mods/StallTraining", MissionsManager.PrefabType.Mod, BuildStallTraining,
-                    null, (Mission.MsTypeParam.ModMissionData, "130; 150\r\n1; 2; 300; 0.5; 1")));
-                route = new[] { (1, 'N', new Vector3(0f, 420f, -400f), 2f), (2, 'T', Vector3.zero, 1f), (3, 'T', Vector3.zero, 1f) };
-                break;
-            case "TRAIN-EMERGENCY":
-                // Gliding in 300 m up, 2 km south of the runway, engine out; landing anywhere stopped
-                // (the trigger at the runway) ends it, the reward asks for 500 (the module's
-                // Param01Mission) at most.
-                objs.Add(TrainingObj(mng, 0, "Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft, BuildTrainer,
-                    new Vector3(0f, 300f, -2000f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "150"),
-                    (Mission.MsTypeParam.EnginesInitialRPM, "0")));
-                objs.Add(TrainingObj(mng, 1, "EmergencyLanding", "Mods/EmergencyLanding", MissionsManager.PrefabType.Mod, BuildEmergencyLanding,
-                    null, (Mission.MsTypeParam.ModMissionData, "0; 1")));
-                route = new[] { (1, 'L', new Vector3(0f, 0f, 0f), 1f) };
-                break;
-            case "TRAIN-FOLLOW":
-                // Cruising north 400 m up at 180 km/h, 100 m behind the leader, whose autopilot flies
-                // the 3 km route (path 900, listed first so it is there when the leader wakes; it
-                // extends itself past its end); the module wants 60 % of it flown within 200 m. The
-                // trigger is never done: the module ends it.
-                objs.Add(TrainingObj(mng, 1, "FollowRoute", "Paths/FollowRoute", MissionsManager.PrefabType.Path,
-                    () => BuildTrainingPath("FollowRoute",
-                        new[] { new PathSegment.Param(PathSegment.ParamKind.Flight, "180"), new PathSegment.Param(PathSegment.ParamKind.ExtendPath, "1000") },
-                        new Vector3(0f, 400f, -600f), new Vector3(0f, 400f, 900f), new Vector3(0f, 400f, 2400f)),
-                    null, (Mission.MsTypeParam.None, "900")));
-                objs.Add(TrainingObj(mng, 0, "Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft, BuildTrainer,
-                    new Vector3(0f, 400f, -700f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "180")));
-                objs.Add(TrainingObj(mng, 2, "AutoTrainer", "Aircraft/AutoTrainer", MissionsManager.PrefabType.Aircraft, BuildAutoTrainer,
-                    new Vector3(0f, 400f, -600f), (Mission.MsTypeParam.UserControlled, "1"), (Mission.MsTypeParam.SetInFlight, "180"),
-                    (Mission.MsTypeParam.RoutePoints, "900 StartPoint")));
-                objs.Add(TrainingObj(mng, 3, "FollowTraining", "Mods/FollowTraining", MissionsManager.PrefabType.Mod, BuildFollowTraining,
-                    null, (Mission.MsTypeParam.ModMissionData, "0; 2; 200; 1; 60")));
-                route = new[] { (1, 'T', Vector3.zero, 1f) };
-                break;
-            case "TRAIN-SIGNAL":
-                // Cruising north 400 m up at 180 km/h; the S.O.S. source lies on the ground 2.5 km
-                // ahead. The module ends it once found (the trigger is never done).
-                objs.Add(TrainingObj(mng, 0, "Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft, BuildTrainer,
-                    new Vector3(0f, 400f, -700f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "180")));
-                objs.Add(TrainingObj(mng, 1, "SignalSource", "Misc/SignalSource", MissionsManager.PrefabType.Misc, () => new GameObject("SignalSource"),
-                    new Vector3(0f, 0f, 1800f)));
-                objs.Add(TrainingObj(mng, 2, "SignalDetector", "Mods/SignalDetector", MissionsManager.PrefabType.Mod, BuildSignalDetector,
-                    null, (Mission.MsTypeParam.ModMissionData, "0; 1")));
-                route = new[] { (1, 'T', Vector3.zero, 1f) };
-                break;
-            case "TRAIN-AIROUTE":
-                // On the runway's south end: taxi through the gate (checkpoint 1), then the autopilot
-                // taxis the aircraft along path 901 (its route postponed until then) to the path's end
-                // and stops; at the full stop the module has trigger 2 done.
-                objs.Add(TrainingObj(mng, 1, "TaxiRoute", "Paths/TaxiRoute", MissionsManager.PrefabType.Path,
-                    () => BuildTrainingPath("TaxiRoute", new[] { new PathSegment.Param(PathSegment.ParamKind.Taxiway) },
-                        new Vector3(0f, PathPoint.HeightFromGround, -490f), new Vector3(0f, PathPoint.HeightFromGround, -150f)),
-                    null, (Mission.MsTypeParam.None, "901")));
-                objs.Add(TrainingObj(mng, 0, "AutoTrainer", "Aircraft/AutoTrainer", MissionsManager.PrefabType.Aircraft, BuildAutoTrainer,
-                    new Vector3(0f, 1.325f, -500f), (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.RoutePoints, "901 StartPoint\r\nPostpone")));
-                objs.Add(TrainingObj(mng, 2, "AIRoute", "Mods/AIRoute", MissionsManager.PrefabType.Mod, () => new GameObject("AIRoute").AddComponent<ModAIRoute>().gameObject,
-                    null, (Mission.MsTypeParam.ModMissionData, "0; 1; 2")));
-                route = new[] { (1, 'N', new Vector3(0f, 3f, -470f), 3f), (2, 'T', Vector3.zero, 1f) };
-                break;
-            default:
-                return null;
-        }
-
-        GameObject mGo = new GameObject(code);
-        mGo.SetActive(false);
-        mGo.transform.parent = mng.transform;
-        mGo.transform.localPosition = Vector3.zero;
-        Mission m = mGo.AddComponent<Mission>();
-        m.MissionCode = code;
-        m.MissionTitle = code;
-        m.MissionBriefing = "";
-        m.LockStatus = LockState.Unlocked;
-        m.UnlocksIds = new string[0];
-        m.MissionPlan = new Mission.PlanSteps[0];
-        m.MissionObjects = objs;
-        m.Rewards = new[] { new Mission.Reward { Description = "Complete the mission", Conditions = Mission.Reward.TypeCondition.Complete_Mission, CondParams = "", RewardParams = "10" } };
-        Fill(m);
-        mGo.SetActive(true);
-        Resources.Add("Missions/" + code, TrainingRoute(code, route));
-        m.OneTimeInit(mng, mng.Cams);
-        List<Mission> missions = new List<Mission>(mng.Missions) { m };
-        mng.Missions = missions.ToArray();
-        return m;
-    }
-
-    // A mission object of a training prefab, the prefab registered (and built) on its first use.
-    private static Mission.MsObj TrainingObj(MissionsManager mng, int id, string name, string asset, MissionsManager.PrefabType type,
-        Func<GameObject> build, Vector3? position, params (Mission.MsTypeParam Type, string Value)[] prms)
-    {
-        int idx = Array.FindIndex(mng.Prefabs, p => p.Name == name);
-        if (idx < 0)
-        {
-            List<MissionsManager.PrefabData> prefabs = new List<MissionsManager.PrefabData>(mng.Prefabs)
-            {
-                new MissionsManager.PrefabData { Name = name, AssetName = asset, TypePrefab = type, DescriptionColor = Color.white },
-            };
-            mng.Prefabs = prefabs.ToArray();
-            idx = prefabs.Count - 1;
-            Resources.Add(asset, build());
-        }
-        Mission.MsObj mo = MsObj(id, name, position, 0f, prms);
-        mo.PrefabIdx = idx;
-        return mo;
-    }
-
-    /// <summary>
-    /// A training mission's checkpoint set: N a normal checkpoint facing along the route, T a silent
-    /// trigger its module completes, P a trigger placed where the module points at it, L a trigger
-    /// collected once landed and stopped.
-    /// </summary>
-    private static GameObject TrainingRoute(string code, (int Id, char Kind, Vector3 Pos, float Scale)[] route)
-    {
-        GameObject set = new GameObject(code);
-        Checkpoint previous = null;
-        for (int i = 0; i < route.Length; i++)
-        {
-            (int id, char kind, Vector3 pos, float scale) = route[i];
-            string name = "Cp" + id.ToString("00");
-            if (kind == 'T' || kind == 'P' || kind == 'L')
-            {
-                CheckpointTrigger trigger = TriggerCheckpoint(set.transform, name, id, previous);
-                trigger.transform.position = pos;
-                if (kind == 'L')
-                {
-                    trigger.Trigger = CheckpointTrigger.TriggerType.LandedAnywhere;
-                    trigger.Visible = true;
-                }
-                previous = trigger;
-                continue;
-            }
-            Vector3 from = (i > 0) ? route[i - 1].Pos : pos - Vector3.forward;
-            Vector3 to = (i + 1 < route.Length) ? route[i + 1].Pos : pos + (pos - from);
-            previous = NormalCheckpoint(set.transform, name, id, pos, to - from, scale, previous);
-        }
-        return set;
-    }
-
-    // The emergency landing module (all it needs comes from the mission data).
-    private static GameObject BuildEmergencyLanding()
-    {
-        GameObject go = new GameObject("EmergencyLanding");
-        go.AddComponent<ModEmergencyLanding>();
-        return go;
-    }
-
-    // The trainer with the autopilot that flies (or taxis) mission routes.
-    private static GameObject BuildAutoTrainer()
-    {
-        GameObject go = BuildTrainer();
-        FreeFlightScene.AddAutoPilot(go);
-        return go;
-    }
-
-    /// <summary>
-    /// A mission route as a path prefab: straight segments through the points, each with the same
-    /// parameters (its id is the mission object's).
-    /// </summary>
-    private static GameObject BuildTrainingPath(string name, PathSegment.Param[] prms, params Vector3[] points)
-    {
-        GameObject go = Root(name);
-        Path path = go.AddComponent<Path>();
-        PathPoint previous = null;
-        for (int i = 0; i < points.Length; i++)
-        {
-            Vector3 dir = (i + 1 < points.Length) ? points[i + 1] - points[i] : points[i] - points[i - 1];
-            GameObject pointGo = Child(go.transform, "Point" + i);
-            pointGo.transform.position = points[i];
-            pointGo.transform.rotation = Quaternion.LookRotation(dir);
-            PathPoint point = pointGo.AddComponent<PathPoint>();
-            point.Path = path;
-            point.PointId = i;
-            point.SegmentsIn = new PathSegment[0];
-            point.SegmentsOut = new PathSegment[0];
-            if (previous == null)
-            {
-                path.FirstPoint = point;
-            }
-            else
-            {
-                PathSegment seg = Child(go.transform, "Segment" + (i - 1)).AddComponent<PathSegment>();
-                seg.SegmentId = i - 1;
-                seg.PointStart = previous;
-                seg.PointEnd = point;
-                seg.StartRelLength = seg.EndRelLength = PathSegment.DefaultStraightRelLengths;
-                seg.Params = (PathSegment.Param[])prms.Clone();
-                previous.AddSegment(seg, false);
-                point.AddSegment(seg, true);
-            }
-            previous = point;
-        }
-        path.NumPoints = path.NextPointId = points.Length;
-        path.NextSegmentId = points.Length - 1;
-        return go;
-    }
-
-    // The follow training module; its tutorial has no boxes (the marker and the progress are the module's).
-    private static GameObject BuildFollowTraining()
-    {
-        GameObject tutorialGo = new GameObject("FollowTutorial");
-        Tutorial tutorial = tutorialGo.AddComponent<Tutorial>();
-        tutorial.ForMobiles = false;
-        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>();
-        EngineLoop.MarkPrefab(tutorialGo);
-
-        GameObject go = new GameObject("FollowTraining");
-        go.AddComponent<ModFollowTraining>().PrefabTutorial = tutorialGo;
-        return go;
-    }
-
-    // The S.O.S. detector module: its UI (range label, beep light) and beep sound.
-    private static GameObject BuildSignalDetector()
-    {
-        GameObject ui = new GameObject("DetectorUI");
-        Label(ui.transform, "RangeLabel", "");
-        Child(ui.transform, "BeepSprite").AddComponent<UISprite>();
-        EngineLoop.MarkPrefab(ui);
-
-        GameObject go = new GameObject("SignalDetector");
-        ModSignalDetector mod = go.AddComponent<ModSignalDetector>();
-        mod.PrefabDetectorUI = ui;
-        mod.BeepClip = AudioClip.Create("Beep", 4410, 1, 44100, false);
-        return go;
-    }
-
-    // The stall training module: the mod's own defaults (its series come from the mission data).
-    private static GameObject BuildStallTraining()
-    {
-        GameObject go = new GameObject("StallTraining");
-        go.AddComponent<ModStallTraining>();
-        return go;
-    }
-
-    // The trainer with the two attached views the taxi training switches to.
-    private static GameObject BuildTaxiTrainer()
-    {
-        GameObject go = BuildTrainer();
-        Transform pivots = go.transform.Find("CamPivots");
-        foreach ((string name, CamPivot.Flavour flavour, Vector3 pos, Vector3 eulers) in new[]
-        {
-            ("PivotForwardAttached", CamPivot.Flavour.Forward_Attached, new Vector3(0f, 2f, -9f), Vector3.zero),
-            ("PivotLeftAttached", CamPivot.Flavour.Left_Attached, new Vector3(-9f, 1f, 0f), new Vector3(0f, 90f, 0f)),
-        })
-        {
-            GameObject p = Child(pivots, name);
-            p.transform.localPosition = pos;
-            p.transform.localEulerAngles = eulers;
-            CamPivot pivot = p.AddComponent<CamPivot>();
-            pivot.Flavo = flavour;
-            pivot.Categ = CamPivot.Category.Undefined;
-            pivot.Group = CamPivot.Grouping.AircraftDefault;
-            pivot.IsAttached = true;
-        }
-        return go;
-    }
-
-    /// <summary>
-    /// The taxi and take-off training: taxi through two gates (the camera on the next one), line up
-    /// (ALIGN points the camera at the runway, the view attaches and the stick locks), full throttle (hands the stick over), rolling (the runway trigger is done, the gates
-    /// follow), lift-off, and the climb-out (the trainer's gear is fixed: the box waits for 30 m).
-    /// </summary>
-    private static GameObject BuildTaxiTakeoffTraining()
-    {
-        GameObject tutorialGo = new GameObject("TaxiTakeoffTutorial");
-        Tutorial tutorial = tutorialGo.AddComponent<Tutorial>();
-        tutorial.ForMobiles = false;
-        Tutorial.TutorialBox align = TutorialBox(tutorialGo.transform, "AlignBox", "Line up on the runway centre line, then tap ALIGN.", false,
-            Tutorial.InteractionType.ContinueAndExit, "OnAlignedWithRunway",
-            new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) },
-            new[] { Cond(Tutorial.ConditionType.Button, Tutorial.ComparisonType.Always, 0) });
-        Button(align.MessageBox.transform, "AlignButton", "ALIGN", null, "OnButtonPress01");
-        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>
-        {
-            TutorialBox(tutorialGo.transform, "TaxiBox", "Taxi slowly through the two gates to the runway.", false,
-                Tutorial.InteractionType.NoSlowdown, "",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 500) },
-                new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) }),
-            align,
-            TutorialBox(tutorialGo.transform, "ThrottleBox", "Throttle up to full power.", false,
-                Tutorial.InteractionType.NoSlowdown, "OnStartTakeoff",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.Throttle_percent, Tutorial.ComparisonType.BiggerEqual, 90) }),
-            TutorialBox(tutorialGo.transform, "RollBox", "Keep her on the centre line as the speed builds.", false,
-                Tutorial.InteractionType.NoSlowdown, "OnGoToRouteCheckpoints",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.SpeedFwd_kmh, Tutorial.ComparisonType.BiggerEqual, 40) }),
-            TutorialBox(tutorialGo.transform, "RotateBox", "Past take-off speed, pull back gently to lift off.", false,
-                Tutorial.InteractionType.NoSlowdown, "OnLiftOff",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.BiggerEqual, 3) }),
-            TutorialBox(tutorialGo.transform, "ClimbBox", "Positive climb: the gear is fixed, climb on to 30 m.", false,
-                Tutorial.InteractionType.NoSlowdown, "OnGearUp",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.BiggerEqual, 30) }),
-        };
-        EngineLoop.MarkPrefab(tutorialGo);
-
-        GameObject go = new GameObject("TaxiTakeoff");
-        go.AddComponent<ModTaxiTakeoffTraining>().PrefabTutorial = tutorialGo;
-        return go;
     }
     #endregion
 }

@@ -328,7 +328,10 @@ public class MissionJobsTests : EngineTest, System.IDisposable
         Assert.Contains("PITCH: pull back", ScreenPrinter.Print(ui));
 
         AircraftPhysics phys = (AircraftPhysics)input.PhysSystem;
-        Input.SetAxis("Pitch", 0.6f);
+        SetPitchAxis(-0.6f);
+        EngineLoop.Frames(5, Dt);
+        Assert.Equal(LimitedControl.NoYaw, input.Limited);
+        SetPitchAxis(0.6f);
         EngineLoop.Frames(5, Dt);
         Assert.Equal(LimitedControl.NoPitch, input.Limited);
         Assert.Contains("ROLL: bank the wings", ScreenPrinter.Print(ui));
