@@ -699,6 +699,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         }
 
         float crtEngineRPM;
+        // The gear starts down; in flight an animated gear is retracted on the first update.
+        GearDown = true;
         // A SetInFlight call before Start places the aircraft airborne with velocity along the
         // in-flight AoA axis.
         if (setInFlightSpeed > 0f)
@@ -711,7 +713,6 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         }
         else
         {
-            GearDown = true;
             crtEngineRPM = EnginesInitialRPM;
         }
 

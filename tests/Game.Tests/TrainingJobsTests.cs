@@ -59,6 +59,36 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
         return done();
     }
 
+    /// <summary>
+    /// The pilot glides at the touchdown point, wings level: the nose on the line to it, then, in
+    /// the last 6 m above the ground, a flare that holds a slow sink until the wheels touch.
+    /// </summary>
+    public static void Glide(AircraftPhysics phys, Vector3 touchdown)
+    {
+        Vector3 to = touchdown - phys.Position;
+        float path = Mathf.Atan2(to.y, new Vector2(to.x, to.z).magnitude);
+        float sink = phys.GetComponent<Rigidbody>().velocity.y;
+        float nose = phys.GroundDist < 6f ? Mathf.Clamp(0.2f * (-0.2f * phys.GroundDist - 0.3f - sink), -0.05f, 0.2f) : Mathf.Clamp(path * 2f, -0.15f, 0.05f);
+        SetPitchAxis(Mathf.Clamp(2f * (nose + phys.PitchAngle), -1f, 1f));
+        Input.SetAxis("Roll", Mathf.Clamp(-2f * phys.RollAngle, -1f, 1f));
+    }
+
+    // Banks (at most 0.3 rad) toward the target and pitches for its height (nose up, in rad).
+    private static void Steer(AircraftPhysics phys, Vector3 target)
+    {
+        Vector3 local = phys.transform.InverseTransformPoint(target);
+        float heading = Mathf.Atan2(local.x, local.z);
+        float climb = Mathf.Atan2(target.y - phys.transform.position.y, new Vector2(local.x, local.z).magnitude);
+        Input.SetAxis("Roll", Mathf.Clamp(2f * (Mathf.Clamp(heading * 2f, -0.3f, 0.3f) - phys.RollAngle), -1f, 1f));
+        SetPitchAxis(Mathf.Clamp(2f * (Mathf.Clamp(climb * 2f, -0.15f, 0.2f) + phys.PitchAngle), -1f, 1f));
+    }
+
+    // Where the runway strip lies now (the world moves with the floating origin).
+    private static Vector3 Runway(float z)
+    {
+        return GameObject.Find("Runway").transform.position + new Vector3(0f, 0f, z);
+    }
+
     // How straight the main camera looks at a point (1: dead ahead).
     private static float CameraAim(Vector3 point)
     {
@@ -143,7 +173,21 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
             Input.SetAxis("Pitch", Mathf.Clamp(3f * (-0.15f - phys.PitchAngle), -0.5f, 0.5f));
             return cams.CrtCamPivot.Flavo == CamPivot.Flavour.Forward_Attached;
         }, 40f), "no climb-out");
+        // Through the climb-out gates: passed, its reward paid and the stall training opened.
+        Assert.True(RunUntil(() =>
+        {
+            if (mng.MissionOver != 0)
+            {
+                return true;
+            }
+            Steer(phys, mission.FirstCrtCheckpoint.Position);
+            return false;
+        }, 60f), "not ended");
         output.WriteLine("at {0}, {1} gates", phys.transform.position, mng.NumCheckpointsReached);
+        Assert.Equal(1, mng.MissionOver);
+        Assert.Equal(4, mng.NumCheckpointsReached);
+        Assert.Equal(200 + 30, mng.GetCrtNumW());
+        Assert.Equal(LockState.Unlocked, mng.FindMission("TRAIN-STALL").LockStatus);
         errors.AssertNone();
     }
 
@@ -185,33 +229,107 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
         Assert.True(RunUntil(() => mng.MissionOver != 0, 10f), "not ended");
         Assert.Equal(1, mng.MissionOver);
         Assert.Equal(Checkpoint.Collected.Yes, mission.GetCheckpoint(3).IsCollected);
+        Assert.Equal(200 - 100 + 40, mng.GetCrtNumW());
+        errors.AssertNone();
+    }
+
+    // ---------- T-03: the landing training ----------
+
+    [Fact]
+    public void LandingTraining_TakesThePilotFromFinalToTheTouchdown_AndFinishEndsIt()
+    {
+        // T-03's unlock costs 150 of the 200 wings.
+        MissionsManager mng = StartTraining(prefsFile, "T-03", out UIManager ui);
+        Mission mission = mng.CrtMission;
+        AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
+        Assert.NotNull(mission.MissionObjects[1].GameObjReference.GetComponent<ModLandingTraining>());
+        EngineLoop.Frames(30, Dt);
+        Assert.Contains("throttle back to idle", ScreenPrinter.Print(ui));
+
+        // Throttled back: the module has the approach trigger done, the landing one is next.
+        Input.SetAxis("Throttle", -1f);
+        Assert.True(RunUntil(() => mission.GetCheckpoint(1).IsCollected == Checkpoint.Collected.Yes, 5f), "approach trigger not done");
+        Assert.Equal(2, mission.FirstCrtCheckpoint.Id);
+        Assert.Contains("pull back gently to flare", ScreenPrinter.Print(ui));
+
+        // Gliding down to the runway and flaring: on the wheels, FINISH ends the training.
+        Assert.True(RunUntil(() => { Glide(phys, Runway(-300f)); return ScreenPrinter.Print(ui).Contains("tap FINISH"); }, 60f), "no touchdown");
+        Assert.True(RunUntil(() => { Glide(phys, Runway(-300f)); return phys.IsGrounded; }, 10f), "not on the wheels");
+        Tap(ui, "FinishButton");
+        Assert.Equal(1, mng.MissionOver);
+        Assert.Equal(200 - 150 + 80, mng.GetCrtNumW());
+        Assert.Equal(LockState.CanGoNext, mission.LockStatus);
         errors.AssertNone();
     }
 
     // ---------- job 19: emergency landing ----------
 
     [Fact]
-    public void EmergencyLanding_ReportsTheFlatDistanceToTheLandingSiteAsTheMissionsProgress()
+    public void EngineFailure_LeavesNoThrust_AndALandingNearTheRunwayWinsTheReward()
     {
         MissionsManager mng = StartTraining(prefsFile, "TRAIN-EMERGENCY", out UIManager ui, "TRAIN-TAXI", "TRAIN-STALL");
         Mission mission = mng.CrtMission;
         AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
         Assert.Equal(Mission.TypeGameplay.EmergencyLanding, mission.TypeOfMission);
 
-        // Gliding north: the module's distance (height left out) shrinks with the aircraft's.
-        EngineLoop.Frames(5, Dt);
+        // The tank is empty: the engine stops, full throttle gives no thrust.
+        Input.SetAxis("Throttle", 1f);
+        Assert.True(RunUntil(() => { Glide(phys, Runway(-300f)); return phys.EnginesActiveRatio == 0f; }, 10f), "engine still running");
+        EngineLoop.Frames(100, Dt);
+        Assert.Equal(0f, phys.EnginesActiveRatio);
+        Assert.Equal(0f, phys.ThrustAcc, 3);
+
+        // The module's distance is the flat one to the landing site; the pause menu shows it.
         Vector3 site = mission.GetCheckpoint(1).Position;
         Assert.Equal(Useful.GetPlanarVector2D(site - phys.Position).magnitude, mng.Param01Mission, 0);
-        float before = mng.Param01Mission;
-        EngineLoop.Frames(100, Dt);
-        Assert.InRange(mng.Param01Mission, before - 200f, before - 50f);
-        Assert.Equal(Useful.GetPlanarVector2D(site - phys.Position).magnitude, mng.Param01Mission, 0);
-
-        // The pause menu shows it as the distance to the location.
         Tap(ui, "PauseButton");
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("DISTANCE TO LOCATION", screen);
         Assert.Contains(string.Format("{0:F0} m", mng.Param01Mission), screen);
+        Tap(ui, "PauseMenuResume");
+
+        // Glided down to the runway and braked to a stop within 500 m of the site: passed, rewarded.
+        Assert.True(RunUntil(() =>
+        {
+            Glide(phys, Runway(-300f));
+            if (phys.IsGrounded)
+            {
+                Input.ResetAll();
+                Input.SetAxis("Brakes", 1f);
+            }
+            return mng.MissionOver != 0;
+        }, 120f), "not landed at " + phys.Position);
+        output.WriteLine("landed {0:F0} m from the site", mng.Param01Mission);
+        Assert.Equal(1, mng.MissionOver);
+        Assert.True(mng.Param01Mission < 500f);
+        Assert.True(mission.Rewards[0].IsWon);
+        Assert.Equal(80, mng.GetCrtNumW());
+        errors.AssertNone();
+    }
+
+    // ---------- a training failed ----------
+
+    [Theory]
+    [InlineData("TRAIN-TAXI")]
+    [InlineData("T-03")]
+    [InlineData("TRAIN-STALL", "TRAIN-TAXI")]
+    [InlineData("TRAIN-EMERGENCY", "TRAIN-TAXI", "TRAIN-STALL")]
+    [InlineData("TRAIN-FOLLOW")]
+    [InlineData("TRAIN-SIGNAL", "TRAIN-FOLLOW")]
+    [InlineData("TRAIN-AIROUTE", "TRAIN-FOLLOW")]
+    public void TrainingAircraftWrecked_FailsTheTrainingWithNoReward(string code, params string[] skipped)
+    {
+        MissionsManager mng = StartTraining(prefsFile, code, out UIManager ui, skipped);
+        int wings = mng.GetCrtNumW();
+        EngineLoop.Frames(50, Dt);
+
+        // The debug damage panel's "Full Fuselage" button (second column, sixth row at 1280 x 720).
+        GUI.SetClick(new Vector2(440f, 590f));
+        EngineLoop.Frames(5, Dt);
+        Assert.Equal(-1, mng.MissionOver);
+        Assert.Contains("LEVEL FAILED", ScreenPrinter.Print(ui));
+        Assert.Equal(wings, mng.GetCrtNumW());
+        Assert.Equal(LockState.Unlocked, mng.CrtMission.LockStatus);
         errors.AssertNone();
     }
 }

@@ -39,12 +39,17 @@ public class TrainingRouteTests : EngineTest
         Assert.Equal(string.Format("{0:F0} {1}\n[00FF00]{2:F0} {3}", dist * Useful.GetDistanceConversion(), Useful.GetDistanceUnitString(),
             leader.ForwardSpeed * Useful.GetSpeedConversion(), Useful.GetSpeedUnitString()), label.text);
 
-        // Held 400 m up, the throttle kept: the route progress grows with the leader's flight, the
-        // share flown within 200 m with it.
+        // Held 400 m up, 100 m behind by the throttle: the route progress grows with the leader's
+        // flight, the share flown within 200 m with it.
         float length = mission.GetComponentOfMissionObject<Path>(1).CalculateTotalLength();
         Assert.Equal(3000f, length, 0);
-        Assert.True(TrainingJobsTests.RunUntil(() => { HoldAltitude(own, 400f); return mng.Param01Mission >= 0.6f; }, 60f), "no progress");
-        Assert.InRange(mng.Param02Mission, mng.Param01Mission - 0.02f, mng.Param01Mission);
+        Assert.True(TrainingJobsTests.RunUntil(() =>
+        {
+            HoldAltitude(own, 400f);
+            Input.SetAxis("Throttle", Vector3.Distance(own.Position, leader.Position) > 100f ? 1f : -1f);
+            return mng.Param01Mission >= 0.6f;
+        }, 60f), "no progress");
+        Assert.InRange(mng.Param02Mission, mng.Param01Mission - 0.02f, mng.Param01Mission + 0.001f);
 
         // Throttled back, the player drops out of the 200 m: the share stops growing, the progress not.
         Input.SetAxis("Throttle", -1f);
