@@ -83,6 +83,7 @@ public static partial class FreeFlightScene
         AddMiscButtons(ui.GamePanel.GetModule<ModuleMechanicalCommonUI>());
         FillAircraftMenu(ui.AircraftMenu);
         FillFreeFlightMenu(ui.FreeFlightMenu);
+        AddWeatherLiveriesAndColor(ui.FreeFlightMenu);
         ui.PauseMenu.Map = BuildMap(ui.PauseMenu.transform);
     }
 
@@ -500,10 +501,12 @@ public static partial class FreeFlightScene
         {
             menu.VehicleItems[i] = Controllable<MenuFreeFlight.VehicleItem>(t, m, VehicleNames[i], VehicleNames[i], true, "OnSelectVehicle", "");
         }
-        menu.VehicleInsideAircraft = UsageButton(t, m, "VehicleInsideButton", "IN THE AIRCRAFT", "OnVehicleUsage");
-        menu.VehicleParked = UsageButton(t, m, "VehicleParkedButton", "PARKED", "OnVehicleUsage");
+        // The vehicle's usage buttons belong to its parameters container (shown once one is chosen).
+        Transform vehicleParams = menu.ParamsContainers[1].Container.transform;
+        menu.VehicleInsideAircraft = UsageButton(vehicleParams, m, "VehicleInsideButton", "IN THE AIRCRAFT", "OnVehicleUsage");
+        menu.VehicleParked = UsageButton(vehicleParams, m, "VehicleParkedButton", "PARKED", "OnVehicleUsage");
         menu.VehicleParkedLabel = Label(menu.VehicleParked.transform, "ParkedLabel", "");
-        menu.VehicleNotUsed = UsageButton(t, m, "VehicleNotUsedButton", "NOT USED", "OnVehicleUsage");
+        menu.VehicleNotUsed = UsageButton(vehicleParams, m, "VehicleNotUsedButton", "NOT USED", "OnVehicleUsage");
 
         // Element 0 must be an island and element 1 an airfield (the default start); the value is
         // a heading for an island, a runway code for an airfield.

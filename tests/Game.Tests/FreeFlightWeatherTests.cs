@@ -1,0 +1,94 @@
+// Free flight's weather, livery and colour as a player chooses them in its menu, seen in the running world; the menu's vehicle buttons.
+using UnityEngine;
+using Xunit;
+using static TestGame;
+
+public class FreeFlightWeatherTests : EngineTest
+{
+    const float Dt = 1f / 50f;
+
+    /// <summary>
+    /// From the start (ads consented earlier): T-03 bought and landed, which opens free flight; a
+    /// rewarded ad for the licence; then the free-flight menu.
+    /// </summary>
+    private static UIManager OpenFreeFlightMenu(string prefsFile)
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        Tap(ui, "T-03");
+        Tap(ui, "StartButton");
+        EngineLoop.Frames(Program.FramesPerStep, Dt);
+        MissionsManager mng = ui.MissionsMng;
+        AircraftPhysics phys = (AircraftPhysics)mng.CrtMission.CrtControllable.PhysSystem;
+        Input.SetAxis("Throttle", -1f);
+        Vector3 touchdown = GameObject.Find("Runway").transform.position + new Vector3(0f, 0f, -300f);
+        Assert.True(TrainingJobsTests.RunUntil(() => { TrainingJobsTests.Glide(phys, touchdown); return phys.IsGrounded; }, 60f), "no touchdown");
+        Input.ResetAll();
+        Tap(ui, "FinishButton");
+        Tap(ui, "EndMenuBackToMenu");
+        EngineLoop.Frames(12 * 60);
+        Tap(ui, "CoinsTab");
+        Tap(ui, "WatchRewardedAdButton");
+        EngineLoop.Frames(4 * 60);
+        Assert.Equal(200 - 150 + 80 + AdsSystem.RewardedAdsNumWings, mng.GetCrtNumW());
+        Tap(ui, "FreeFlightTab");
+        return ui;
+    }
+
+    // Presses a drag widget, moves the mouse by dx pixels over a few frames and lets go.
+    private static void Drag(UIManager ui, string name, float dx)
+    {
+        UICamera.Press(Program.FindActive(ui, name));
+        Vector3 at = Input.mousePosition;
+        for (int i = 1; i <= 4; i++)
+        {
+            Input.SetMousePosition(at + new Vector3(dx * i / 4f, 0f, 0f));
+            EngineLoop.Frame(Dt);
+        }
+        UICamera.Release();
+        EngineLoop.Frame(Dt);
+    }
+
+    [Fact]
+    public void FreeFlight_StartsWithTheChosenWeatherLiveryAndColour()
+    {
+        using ScriptErrors errors = new ScriptErrors();
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+
+        // No vehicle chosen: its usage buttons are not offered.
+        Assert.Null(Program.FindActive(ui, "VehicleInsideButton"));
+
+        // The haze preset, its wind blown up and lightning added.
+        Tap(ui, "PRESET-HAZE");
+        Assert.Contains("[WindStrengthDrag] WIND", ScreenPrinter.Print(ui));
+        Drag(ui, "WindStrengthDrag", 128f);
+        Drag(ui, "LightningDrag", 64f);
+
+        // The aircraft in red, its colour edited (saturation half way).
+        Tap(ui, FreeFlightScene.HopperName);
+        Tap(ui, "HopperRed");
+        Tap(ui, "ModifyColorButton");
+        Tap(ui, "ColorSatSlider");
+        Tap(ui, "ColorBackButton");
+        Assert.Contains("[HopperRed] RED", ScreenPrinter.Print(ui));
+
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+        MissionsManager mng = ui.MissionsMng;
+        Assert.Equal(Mission.UniqueIdFreeFlight, mng.CrtMission.MissionCode);
+        AircraftPhysics aircraft = mng.CrtMission.CrtControllable.GetComponent<AircraftPhysics>();
+
+        // The haze's fog, its wind (from the same side) stronger, lightning on.
+        Assert.Equal(0.0006f, RenderSettings.fogDensity);
+        Assert.True(aircraft.WindForce.magnitude > 6f, "wind " + aircraft.WindForce);
+        Assert.True(Vector3.Angle(aircraft.WindForce, new Vector3(3f, 0f, 4f)) < 1f);
+        Assert.True(Useful.UseTimeWeatherMng.Lightning.gameObject.activeSelf);
+        // The red livery in the edited colour (the menu's hue and brightness, saturation 0.5).
+        Material livery = aircraft.GetComponent<MatIllumOcc>().GetLiveryMaterial();
+        Assert.Equal("HopperRed", livery.name);
+        Color expected = Useful.HSLToRGB(188f / 359f, 0.5f, 184f / 400f);
+        Assert.Equal(expected.r, livery.color.r, 2);
+        Assert.Equal(expected.g, livery.color.g, 2);
+        Assert.Equal(expected.b, livery.color.b, 2);
+        errors.AssertNone();
+    }
+}
