@@ -103,7 +103,6 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
     {
         UIManager ui = BootDecliningAdsConsent(prefsFile);
         string screen = ScreenPrinter.Print(ui);
-        output.WriteLine(screen);
         Assert.True(screen.IndexOf("[M-02]") < screen.IndexOf("[TRAIN-TAXI]"));
         Assert.Contains("[TRAIN-TAXI] TRAIN-TAXI | TAXI AND TAKE-OFF | +30", screen);
         Assert.Contains("[TRAIN-STALL] (off) TRAIN-STALL | STALL RECOVERY", screen);
@@ -264,8 +263,10 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
 
     // ---------- job 19: emergency landing ----------
 
-    [Fact]
-    public void EngineFailure_LeavesNoThrust_AndALandingNearTheRunwayWinsTheReward()
+    [Theory]
+    [InlineData(-1000f, true)]
+    [InlineData(600f, false)]
+    public void EngineFailure_LeavesNoThrust_AndOnlyALandingNearTheRunwayWinsTheReward(float brakeFromPastSite, bool won)
     {
         MissionsManager mng = StartTraining(prefsFile, "TRAIN-EMERGENCY", out UIManager ui, "TRAIN-TAXI", "TRAIN-STALL");
         Mission mission = mng.CrtMission;
@@ -288,22 +289,23 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
         Assert.Contains(string.Format("{0:F0} m", mng.Param01Mission), screen);
         Tap(ui, "PauseMenuResume");
 
-        // Glided down to the runway and braked to a stop within 500 m of the site: passed, rewarded.
+        // Glided down to the runway and braked to a stop (at once, or only 600 m past the site):
+        // passed, rewarded only when stopped within 500 m of the site.
         Assert.True(RunUntil(() =>
         {
             Glide(phys, Runway(-300f));
             if (phys.IsGrounded)
             {
                 Input.ResetAll();
-                Input.SetAxis("Brakes", 1f);
+                Input.SetAxis("Brakes", phys.Position.z - mission.GetCheckpoint(1).Position.z > brakeFromPastSite ? 1f : 0f);
             }
             return mng.MissionOver != 0;
-        }, 120f), "not landed at " + phys.Position);
+        }, 180f), "not landed at " + phys.Position);
         output.WriteLine("landed {0:F0} m from the site", mng.Param01Mission);
         Assert.Equal(1, mng.MissionOver);
-        Assert.True(mng.Param01Mission < 500f);
-        Assert.True(mission.Rewards[0].IsWon);
-        Assert.Equal(80, mng.GetCrtNumW());
+        Assert.Equal(won, mng.Param01Mission < 500f);
+        Assert.Equal(won, mission.Rewards[0].IsWon);
+        Assert.Equal(won ? 80 : 0, mng.GetCrtNumW());
         errors.AssertNone();
     }
 
