@@ -181,7 +181,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
         Assert.Equal(LockState.CanGoNext, ui.MissionsMng.FindMission("T-01").LockStatus);
         Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindMission("T-02").LockStatus);
         screen = ScreenPrinter.Print(ui);
-        Assert.Contains("ProgressLabel: 1 / 5", screen);
+        Assert.Contains("ProgressLabel: 1 / 11", screen);
         Assert.Contains("[T-02] T-02 | BASIC FLIGHT | +60", screen);
     }
 
@@ -328,7 +328,10 @@ public class MissionJobsTests : EngineTest, System.IDisposable
         Assert.Contains("PITCH: pull back", ScreenPrinter.Print(ui));
 
         AircraftPhysics phys = (AircraftPhysics)input.PhysSystem;
-        Input.SetAxis("Pitch", 0.6f);
+        SetPitchAxis(-0.6f);
+        EngineLoop.Frames(5, Dt);
+        Assert.Equal(LimitedControl.NoYaw, input.Limited);
+        SetPitchAxis(0.6f);
         EngineLoop.Frames(5, Dt);
         Assert.Equal(LimitedControl.NoPitch, input.Limited);
         Assert.Contains("ROLL: bank the wings", ScreenPrinter.Print(ui));
