@@ -83,6 +83,7 @@ public static partial class FreeFlightScene
         AddMiscButtons(ui.GamePanel.GetModule<ModuleMechanicalCommonUI>());
         FillAircraftMenu(ui.AircraftMenu);
         FillFreeFlightMenu(ui.FreeFlightMenu);
+        AddPersonAndTrailer(mng, ui.FreeFlightMenu);
         ui.PauseMenu.Map = BuildMap(ui.PauseMenu.transform);
     }
 
@@ -144,7 +145,7 @@ public static partial class FreeFlightScene
         terrain.layer = Useful.TerrainsLayer;
         terrain.AddComponent<MeshFilter>().sharedMesh = new Mesh();
         terrain.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Terrain")) { name = "HomeIsland" };
-        terrain.AddComponent<BoxCollider>().size = new Vector3(16000f, 1f, 16000f);
+        AddIslandGround(terrain);
         island.TerrainObjects = new[] { terrain };
 
         Airport home = BuildAirport(islandGo.transform, HomeAirportId, Vector3.zero, 0f, "36", "18", 1120f);
@@ -244,7 +245,7 @@ public static partial class FreeFlightScene
     /// <summary>
     /// The aircraft as the hangar and free flight use them: Prefabs' aircraft with a retractable
     /// gear (clip "GearRetract"), a cabin door (clip "DoorOpen"), liveries and an orbit view, and
-    /// the autopilot. The vehicles are Prefabs' 4x4 under each vehicle's name.
+    /// the autopilot. The vehicles are Prefabs' 4x4 under each vehicle's name (the APC amphibious).
     /// </summary>
     private static void BuildPrefabs(MissionsManager mng)
     {
@@ -279,7 +280,7 @@ public static partial class FreeFlightScene
         Resources.Add(DamageScreen, dmg);
         foreach (string name in VehicleNames)
         {
-            Resources.Add(name, Prefabs.BuildVehicle(name));
+            Resources.Add(name, name == "APC" ? Prefabs.BuildAmphibious(name) : Prefabs.BuildVehicle(name));
             prefabs.Add(new MissionsManager.PrefabData { Name = name, AssetName = name, TypePrefab = MissionsManager.PrefabType.Vehicle });
             preps.Add(new MissionsManager.VehiclePrepPrms
             {

@@ -27,6 +27,8 @@ public static partial class MainScene
             Briefing = "Pitch, roll and yaw, one at a time; then fly through the checkpoints ahead." },
         new MissionData { Code = "T-03", Title = "LANDING", Lock = LockState.Locked, UnlocksIds = new[] { "RUNWAY-SOUTH" }, Rewards = new[] { "80; FREE-FLIGHT" },
             Briefing = "Join the circuit, line up with the south runway and land." },
+        new MissionData { Code = InPersonCode, Title = "IN-PERSON", Lock = LockState.Unlocked, Rewards = new[] { "50" },
+            Briefing = "On foot: walk up to the aircraft and open its cabin door. Playing it opens the vehicles in free flight." },
         new MissionData { Code = "M-01", Title = "ISLAND HOPPER", Lock = LockState.Locked, UnlocksIds = new[] { "ISLAND-NORTH" }, Rewards = new[] { "120; M-02" }, Weather = 1,
             Briefing = "Carry the mail to the north island before the weather closes in." },
         new MissionData { Code = "M-02", Title = "NIGHT DELIVERY", Lock = LockState.LockedAway, Rewards = new[] { "150" }, TimeOfDay = 2,
@@ -92,6 +94,7 @@ public static partial class MainScene
 
         UIManager ui = BuildUI(missionsMng, ads);
         missionsMng.UIMng = ui;
+        AddPersonAndVehicleControls(ui);
         // The HUD markers follow the camera: a camera-position receiver, as the scene lists it.
         cams.AddEventReceiver(FollowCams.FollowCamEventType.MainMoved, ui.GamePanel.MarkDisplay.gameObject, "UpdateOnCameraMoved");
         FreeFlightScene.Build(world.GetComponent<WorldContainer>(), timeWeather, cams, paths.GetComponent<PathsManager>(), missionsMng, ui);
@@ -246,6 +249,7 @@ public static partial class MainScene
         }
         mng.Missions = missions.ToArray();
         RegisterMissionPrefabs(mng);
+        AddInPersonMission(mng);
         Fill(mng);
         return mng;
     }

@@ -85,7 +85,8 @@ public static partial class Prefabs
     }
 
     /// <summary>
-    /// A 4x4 truck (2500 kg, 2 m wide, 5 m long) with four driven wheels, the front pair steering.
+    /// A 4x4 truck (2500 kg, 2 m wide, 5 m long) with four driven wheels, the front pair steering. Its origin
+    /// is on the ground under it, as free flight places vehicles on the tarmac (the wheels rest on it).
     /// </summary>
     public static GameObject BuildVehicle(string name)
     {
@@ -95,7 +96,7 @@ public static partial class Prefabs
         rigid.angularDrag = 0.05f;
 
         GameObject colliders = Child(root.transform, "Colliders", Vector3.zero);
-        BoxCollider body = Child(colliders.transform, "Body", new Vector3(0f, 0.5f, 0f)).AddComponent<BoxCollider>();
+        BoxCollider body = Child(colliders.transform, "Body", new Vector3(0f, 1.35f, 0f)).AddComponent<BoxCollider>();
         body.size = new Vector3(2f, 1.4f, 5f);
 
         VehiclePhysics phys = root.AddComponent<VehiclePhysics>();
@@ -103,8 +104,8 @@ public static partial class Prefabs
         // One side back to front, then the other side back to front (VehiclePhysics works on halves).
         Vector3[] wheelPos =
         {
-            new Vector3(-0.85f, -0.3f, -1.5f), new Vector3(-0.85f, -0.3f, 1.6f),
-            new Vector3(0.85f, -0.3f, -1.5f), new Vector3(0.85f, -0.3f, 1.6f)
+            new Vector3(-0.85f, 0.55f, -1.5f), new Vector3(-0.85f, 0.55f, 1.6f),
+            new Vector3(0.85f, 0.55f, -1.5f), new Vector3(0.85f, 0.55f, 1.6f)
         };
         string[] wheelNames = { "WheelRL", "WheelFL", "WheelRR", "WheelFR" };
         phys.Wheels = new VehiclePhysics.WheelParams[4];
@@ -130,7 +131,7 @@ public static partial class Prefabs
         phys.InfoSpeed80PercentKMH = 112f;
         phys.SizeVehicle = new Vector3(2f, 2f, 5f);
         phys.GroundClearance = 0.3f;
-        phys.CenterOfMass = Child(root.transform, "CenterOfMass", new Vector3(0f, 0.1f, 0f)).transform;
+        phys.CenterOfMass = Child(root.transform, "CenterOfMass", new Vector3(0f, 0.95f, 0f)).transform;
         // Per unit mass (x pitch, y yaw, z roll) of a 2 x 1.8 x 5 m box.
         phys.InertiaTensor = new Vector3(2.4f, 2.4f, 0.6f);
         phys.EngineClip = AudioClip.Create("EngineTruck", 4410, 1, 44100, false);
@@ -144,10 +145,11 @@ public static partial class Prefabs
 
         VehicleUserInput input = root.AddComponent<VehicleUserInput>();
         input.InitializationOrder = 20;
-        input.CamRabbit = Child(root.transform, "CamRabbit", new Vector3(0f, 1.5f, 6f)).transform;
+        input.CamRabbit = Child(root.transform, "CamRabbit", new Vector3(0f, 2.35f, 6f)).transform;
 
-        AddCamViews(root, CamPivot.Grouping.VehicleBase, new Vector3(0f, 1.2f, 0.3f));
-        MeshObject(root.transform, "BodyMesh", new Vector3(2f, 1.4f, 5f), new Vector3(0f, 0.5f, 0f));
+        AddCamViews(root, CamPivot.Grouping.VehicleBase, new Vector3(0f, 2.05f, 0.3f));
+        MeshObject(root.transform, "BodyMesh", new Vector3(2f, 1.4f, 5f), new Vector3(0f, 1.35f, 0f));
+        AddVehicleParts(root);
         return root;
     }
 

@@ -1,7 +1,7 @@
 // Fuel tank and refuel receiver of a vehicle or aircraft: quantity, consumption, intake and refuel state.
 using UnityEngine;
 
-public abstract class FuelSystem : ExplicitInitBehaviour
+public class FuelSystem : ExplicitInitBehaviour
 {
     /// <summary>
     /// Ground states come before air states: suppliers treat states after GndConnected as a

@@ -1,0 +1,69 @@
+// Free flight's person, the platform trailer item and the home island's bay: what free flight gives a player on foot and in the vehicles.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using static Prefabs;
+
+public static partial class FreeFlightScene
+{
+    public const string PersonName = "Person";
+    public const string TrailerName = "PlatformTrailer";
+
+    // The person's spot: beside the home airfield's vehicle stand (100, -300, heading east), 3 m
+    // north of a vehicle parked there, facing its driver's door.
+    private static readonly Vector3 PersonSpot = new Vector3(100.5f, 0.05f, -297f);
+
+    /// <summary>
+    /// Free flight's second element, the person (the player's second controllable); the platform
+    /// trailer the 4x4 may bring (the custom item "PlatformTrailer", 20 m behind it).
+    /// </summary>
+    private static void AddPersonAndTrailer(MissionsManager mng, MenuFreeFlight menu)
+    {
+        List<MissionsManager.PrefabData> prefabs = new List<MissionsManager.PrefabData>(mng.Prefabs)
+        {
+            new MissionsManager.PrefabData { Name = PersonName, AssetName = PersonName, TypePrefab = MissionsManager.PrefabType.Person },
+            new MissionsManager.PrefabData { Name = TrailerName, AssetName = TrailerName, TypePrefab = MissionsManager.PrefabType.Misc },
+        };
+        mng.Prefabs = prefabs.ToArray();
+        Resources.Add(PersonName, Prefabs.BuildPerson(PersonName));
+        Resources.Add(TrailerName, Prefabs.BuildTrailer(TrailerName));
+
+        Mission freeFlight = Array.Find(mng.Missions, m => m.MissionCode == Mission.UniqueIdFreeFlight);
+        Mission.MsObj person = Object(mng, 1, PersonName, 1, Vector3.zero);
+        person.EncodeLocation(PersonSpot, new Vector3(0f, 180f, 0f));
+        freeFlight.MissionObjects.Insert(1, person);
+
+        GameObject b = Button(menu.transform, TrailerName, "PLATFORM TRAILER", menu.gameObject, "OnSelectCustomItem");
+        b.SetActive(false);
+        GameObject highlight = Child(b.transform, "Highlight", Vector3.zero);
+        highlight.SetActive(false);
+        List<MenuFreeFlight.CustomItem> custom = new List<MenuFreeFlight.CustomItem>(menu.CustomItems)
+        {
+            new MenuFreeFlight.CustomItem { Name = TrailerName, UnlockId = TrailerName, Button = b.GetComponent<UIButtonMessage>(), ItemType = FFParamType.ItemPlatformTrailer, Highlight = highlight },
+        };
+        menu.CustomItems = custom.ToArray();
+        MenuFreeFlight.VehicleItem truck = menu.VehicleItems[0];
+        truck.Params = new[] { truck.Params[0], new FFParam { PType = FFParamType.ItemPlatformTrailer } };
+    }
+
+    /// <summary>
+    /// The home island's ground, its top at the sea level: all of its 16 km square but a 200 m wide
+    /// bay from its south shore (x 400 to 600, z up to -200), open water 300 m ahead of a vehicle
+    /// on the home airfield's vehicle stand (heading east).
+    /// </summary>
+    private static void AddIslandGround(GameObject terrain)
+    {
+        (Vector3 centre, Vector3 size)[] parts =
+        {
+            (new Vector3(-3800f, 0f, 0f), new Vector3(8400f, 1f, 16000f)),
+            (new Vector3(4300f, 0f, 0f), new Vector3(7400f, 1f, 16000f)),
+            (new Vector3(500f, 0f, 3900f), new Vector3(200f, 1f, 8200f)),
+        };
+        foreach ((Vector3 centre, Vector3 size) in parts)
+        {
+            BoxCollider box = terrain.AddComponent<BoxCollider>();
+            box.center = centre;
+            box.size = size;
+        }
+    }
+}

@@ -1,0 +1,117 @@
+// The IN-PERSON mission, T-04 (a walk to the aircraft's door, the tilt-wing showcase beside it) and the game panel's person and vehicle controls.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class MainScene
+{
+    public const string InPersonCode = "T-04";
+
+    /// <summary>
+    /// The IN-PERSON mission's objects: the person (the player) 2.4 m left of the parked aircraft,
+    /// facing its cabin door; the aircraft (the player's second controllable); the training module
+    /// (the aircraft's id 1, mode 1: opening a door ends the walk-in); the tilt-wing showcase 10 m
+    /// to the person's right, its three spots ahead of the person's line (z 91, 88, 85). Two silent
+    /// triggers the module completes.
+    /// </summary>
+    private static void AddInPersonMission(MissionsManager mng)
+    {
+        Mission m = System.Array.Find(mng.Missions, x => x.MissionCode == InPersonCode);
+        m.MissionObjects.Add(TrainingObj(mng, 0, "Person", "Persons/Person", MissionsManager.PrefabType.Person, () => Prefabs.BuildPerson("Person"),
+            new Vector3(-18f, 0.05f, 101f), (Mission.MsTypeParam.UserControlled, "0")));
+        m.MissionObjects[0].EncodeLocation(new Vector3(-18f, 0.05f, 101f), new Vector3(0f, 90f, 0f));
+        m.MissionObjects.Add(TrainingObj(mng, 1, "DoorTrainer", "Aircraft/DoorTrainer", MissionsManager.PrefabType.Aircraft,
+            () => Prefabs.BuildDoorAircraft("DoorTrainer", TrainerDMGScreen), new Vector3(-15f, 1.325f, 100f), (Mission.MsTypeParam.UserControlled, "1")));
+        m.MissionObjects.Add(TrainingObj(mng, 2, "InPersonTraining", "Mods/InPersonTraining", MissionsManager.PrefabType.Mod, BuildInPersonTraining,
+            null, (Mission.MsTypeParam.ModMissionData, "1; 1")));
+        m.MissionObjects.Add(TrainingObj(mng, 3, "VTOLShowcase", "Misc/VTOLShowcase", MissionsManager.PrefabType.Misc, () => Prefabs.BuildVTOLShowcase("VTOLShowcase"),
+            new Vector3(-14.4f, 0f, 88f)));
+        Resources.Add("Missions/" + InPersonCode, TrainingRoute(InPersonCode, new[] { (1, 'T', Vector3.zero, 1f), (2, 'T', Vector3.zero, 1f) }));
+    }
+
+    /// <summary>
+    /// The in-person training's module: its tutorial's first box (the walk up) ends after two
+    /// seconds with the module's OnEnableInteraction; the second asks for the door.
+    /// </summary>
+    private static GameObject BuildInPersonTraining()
+    {
+        GameObject tutorialGo = new GameObject("InPersonTutorial");
+        Tutorial tutorial = tutorialGo.AddComponent<Tutorial>();
+        tutorial.ForMobiles = false;
+        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>
+        {
+            TutorialBox(tutorialGo.transform, "WalkBox", "Walk to the aircraft. The tilt-wing model to your right shows its wings and blades.", false,
+                Tutorial.InteractionType.NoSlowdown, "OnEnableInteraction",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 2000) }),
+            TutorialBox(tutorialGo.transform, "DoorBox", "Look at the cabin door and open it.", false,
+                Tutorial.InteractionType.NoSlowdown, "",
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 600000) }),
+        };
+        EngineLoop.MarkPrefab(tutorialGo);
+
+        GameObject go = new GameObject("InPersonTraining");
+        go.AddComponent<ModInPersonTraining>().PrefabTutorial = tutorialGo;
+        return go;
+    }
+
+    /// <summary>
+    /// The T-04 aircraft's icon; the person's and the vehicle's controls as the HUD prefab has them: each control module's
+    /// widgets in one container it shows only for its own kind of controllable, the hidden misc
+    /// buttons' parent hidden, the person's three interaction buttons ("InteractButton0".."2"),
+    /// the vehicle's buttons joined to their handlers and its "LeaveVehicleButton".
+    /// </summary>
+    private static void AddPersonAndVehicleControls(UIManager ui)
+    {
+        // The missions list shows T-04's aircraft by its icon.
+        Rect rect = new Rect(0f, 0f, 120f, 60f);
+        ui.MissionsMenu.transform.Find("IconsAtlas").GetComponent<UIAtlas>().spriteList.Add(new UIAtlas.Sprite { name = "IconDoorTrainer", outer = rect, inner = rect });
+
+        PanelGame panel = ui.GamePanel;
+        ModulePersonUI person = panel.GetModule<ModulePersonUI>();
+        person.InteractButtons = new ButtonGeneric[3];
+        for (int i = 0; i < person.InteractButtons.Length; i++)
+        {
+            GameObject go = Child(person.transform, "InteractButton" + i, false);
+            go.AddComponent<BoxCollider>();
+            ButtonGeneric button = go.AddComponent<ButtonGeneric>();
+            UISprite back = Child(go.transform, "Back").AddComponent<UISprite>();
+            back.transform.localScale = new Vector3(80f, 60f, 1f);
+            button.Sprites = new UIWidget[] { back, Child(go.transform, "Light").AddComponent<UISprite>() };
+            button.IdxFirstFrontSprite = 1;
+            button.Label = Label(go.transform, "Label", "");
+            button.BttnMessage = go.AddComponent<UIButtonMessage>();
+            button.BttnCollider = go.GetComponent<BoxCollider>();
+            person.InteractButtons[i] = button;
+        }
+        person.RotateJoystick.functionName = "ReceiveRotateInput";
+        person.MoveJoystick.functionName = "ReceiveMoveInput";
+        person.JumpButton.functionName = "ReceiveJumpInput";
+        person.ParachuteButton.functionName = "ReceiveParaInput";
+
+        ModuleVehicleUI vehicle = panel.GetModule<ModuleVehicleUI>();
+        vehicle.SteerJoystick.functionName = "ReceiveSteerInput";
+        vehicle.ThrottleJoystick.functionName = "ReceiveThrottleInput";
+        vehicle.BrakesButton.functionName = "ReceiveBrakesInput";
+        vehicle.BrakesButton.trigger = UIButtonMessage.Trigger.OnPress;
+        vehicle.AutoBrakesButton.functionName = "ReceiveAutoBrakesInput";
+        vehicle.ReverseButton.functionName = "ReceiveReverseInput";
+        vehicle.TrailerCouplingButton.target = vehicle.gameObject;
+        vehicle.TrailerCouplingButton.functionName = "OnReceiveCouplingOrder";
+        Button(vehicle.transform, "LeaveVehicleButton", "LEAVE", vehicle.gameObject, "OnSwitchVehicleToInPerson");
+
+        panel.GetModule<ModuleMechanicalCommonUI>().HiddenMiscButtonsParent.gameObject.SetActive(false);
+        foreach (ModuleGameUI module in new ModuleGameUI[] { panel.GetModule<ModuleMechanicalCommonUI>(), panel.GetModule<ModuleAircraftCtrlsUI>(), panel.GetModule<ModuleAircraftScreensUI>(), vehicle, person })
+        {
+            Transform controls = Child(module.transform, "Controls").transform;
+            foreach (Transform t in new List<Transform>(module.transform.GetComponentsInChildren<Transform>(true)))
+            {
+                if (t.parent == module.transform && t != controls)
+                {
+                    t.parent = controls;
+                }
+            }
+            module.UIContainers = new[] { controls.gameObject };
+        }
+    }
+}

@@ -1,0 +1,288 @@
+// Prefabs: the vehicles' common parts, the trailer, the amphibious vehicle, the person, the aircraft with a door and the tilt-wing showcase.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Prefabs
+{
+    /// <summary>
+    /// What every vehicle carries besides its physics: a 100 l tank, a cab with its needles, shifter
+    /// and hand brake, no doors to work, a headlight, a trailer coupling behind the rear bumper, and
+    /// its walk-around interactions: the driving controls at the driver's door (looked at within
+    /// 0.8 m, from outside) and an exit on each side (left first) facing the vehicle.
+    /// </summary>
+    static void AddVehicleParts(GameObject root)
+    {
+        FuelSystem fuel = Saved(root.AddComponent<FuelSystem>());
+        fuel.InitializationOrder = 30;
+        fuel.Capacity = 100f;
+        fuel.ConsumptionRateMin = 0.001f;
+        fuel.ConsumptionRateMax = 0.01f;
+        fuel.RefuelRateOnGnd = 5f;
+        fuel.Intake = Child(root.transform, "FuelIntake", new Vector3(1f, 1.2f, -1f)).transform;
+
+        Interior interior = Saved(root.AddComponent<Interior>());
+        VehicleCockpit cockpit = Saved(root.AddComponent<VehicleCockpit>());
+        cockpit.InitializationOrder = 40;
+        Transform cab = Child(root.transform, "Cab", new Vector3(-0.4f, 1.45f, 1f)).transform;
+        cockpit.CockpitTransform = cab;
+        cockpit.SteeringWheel = Child(cab, "SteeringWheel", new Vector3(0f, 0f, 0.4f)).transform;
+        cockpit.ThrottlePedal = Child(cab, "ThrottlePedal", new Vector3(0.15f, -0.6f, 0.7f)).transform;
+        cockpit.BrakesPedal = Child(cab, "BrakesPedal", new Vector3(-0.1f, -0.6f, 0.7f)).transform;
+        cockpit.GearShifterLever = Child(cab, "GearShifterLever", new Vector3(0.4f, -0.3f, 0.2f)).transform;
+        cockpit.HandBrakeLever = Child(cab, "HandBrakeLever", new Vector3(0.5f, -0.3f, 0f)).transform;
+        cockpit.RPMNeedle = Child(cab, "RPMNeedle", new Vector3(-0.1f, 0.1f, 0.6f)).transform;
+        cockpit.SpeedNeedle = Child(cab, "SpeedNeedle", new Vector3(0.1f, 0.1f, 0.6f)).transform;
+        cockpit.FuelNeedle = Child(cab, "FuelNeedle", new Vector3(0.25f, 0.1f, 0.6f)).transform;
+
+        ObjectLights lights = Saved(root.AddComponent<ObjectLights>());
+        lights.LightSource = Child(root.transform, "Headlight", new Vector3(0f, 1.25f, 2.5f)).AddComponent<Light>();
+        lights.DistToIntensity = new[] { new Vector2(0f, 0.5f), new Vector2(40f, 1f) };
+        lights.BulbsParticles = Child(root.transform, "Bulbs", Vector3.zero).AddComponent<ParticleSystem>();
+        lights.Bulbs = new[] { new ObjectLights.BulbLight { Location = new Vector3(0f, 1.25f, 2.5f) } };
+
+        TrailerCoupling coupling = root.AddComponent<TrailerCoupling>();
+        coupling.PivotCoupling = Child(root.transform, "PivotCoupling", new Vector3(0f, 1.05f, -2.8f)).transform;
+        coupling.Vehicle = root.GetComponent<VehiclePhysics>();
+        // The damage events reach the coupling, as the prefab lists it.
+        Useful.EventReceivers receiver = new Useful.EventReceivers();
+        receiver.SetObjectAndFunc(root, "OnApplyDamageEffect");
+        root.GetComponent<Damageable>().DamageEventReceivers = new[] { receiver };
+
+        PersonVehicleInteract interact = Saved(root.AddComponent<PersonVehicleInteract>());
+        interact.Interior = interior;
+        interact.Cockpit = cockpit;
+        Transform left = Child(root.transform, "ExitLeft", new Vector3(-2f, 0.05f, 0.5f)).transform;
+        left.localEulerAngles = new Vector3(0f, 90f, 0f);
+        Transform right = Child(root.transform, "ExitRight", new Vector3(2f, 0.05f, 0.5f)).transform;
+        right.localEulerAngles = new Vector3(0f, -90f, 0f);
+        interact.ExitLocations = new[] { left, right };
+        interact.Items = new[]
+        {
+            new PersonInteraction.InteractiveItem { Params = "DRIVING_CONTROLS", ItemType = PersonInteraction.TypeItem.VehicleControls, AreaType = PersonInteraction.TypeArea.Outside,
+                Container = Child(root.transform, "DriverDoor", new Vector3(-0.9f, 1.25f, 0.5f)).transform, Spheres = new[] { new Vector4(0f, 0f, 0f, 0.8f) } },
+        };
+    }
+
+    /// <summary>
+    /// A 1000 kg centre-axle platform trailer, its origin on the ground: its coupling pivot 2.6 m
+    /// ahead of the origin at the truck's pivot height, a body box behind it and a folding leg
+    /// whose foot steadies the front while unhitched.
+    /// </summary>
+    public static GameObject BuildTrailer(string name)
+    {
+        GameObject root = Root(name, Useful.VehiclesLayerName);
+        Rigidbody rigid = root.AddComponent<Rigidbody>();
+        rigid.mass = 1000f;
+        rigid.angularDrag = 0.05f;
+        TrailerPhysics trailer = Saved(root.AddComponent<TrailerPhysics>());
+        trailer.PivotCoupling = Child(root.transform, "PivotCoupling", new Vector3(0f, 1.05f, 2.6f)).transform;
+        Child(root.transform, "Body", new Vector3(0f, 1.35f, -0.5f)).AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 4f);
+        trailer.Legs = Child(root.transform, "Legs", new Vector3(0f, 0.85f, 1.9f)).transform;
+        BoxCollider foot = Child(trailer.Legs, "Foot", new Vector3(0f, -0.475f, 0f)).AddComponent<BoxCollider>();
+        foot.size = new Vector3(0.3f, 0.65f, 0.3f);
+        trailer.SupportColliders = new Collider[] { foot };
+        trailer.Wheels = new VehiclePhysics.WheelParams[2];
+        for (int i = 0; i < 2; i++)
+        {
+            Vector3 pos = new Vector3(i == 0 ? -0.85f : 0.85f, 0.55f, -1.5f);
+            WheelCollider wc = Child(root.transform, "WheelCollider" + i, pos).AddComponent<WheelCollider>();
+            wc.radius = 0.4f;
+            wc.suspensionDistance = 0.25f;
+            wc.mass = 40f;
+            wc.suspensionSpring = new JointSpring { spring = 30000f, damper = 3000f, targetPosition = 0.5f };
+            trailer.Wheels[i] = new VehiclePhysics.WheelParams { Model = Child(root.transform, "Wheel" + i, pos).transform, WCollider = wc };
+        }
+        trailer.SizeTrailer = new Vector3(2f, 1.5f, 5f);
+        trailer.CenterOfMass = Child(root.transform, "CenterOfMass", new Vector3(0f, 1.05f, -1.5f)).transform;
+        trailer.InertiaTensor = new Vector3(2.2f, 2.4f, 0.7f);
+        trailer.BulbsParticles = Child(root.transform, "Bulbs", Vector3.zero).AddComponent<ParticleSystem>();
+        trailer.Bulbs = new[]
+        {
+            new ObjectLights.BulbLight { Location = new Vector3(-0.9f, 1.45f, -2.5f), Size = 0.2f },
+            new ObjectLights.BulbLight { Location = new Vector3(0.9f, 1.45f, -2.5f), Size = 0.2f },
+        };
+        return root;
+    }
+
+    /// <summary>
+    /// The 4x4 made amphibious, its mass in tonnes (2.5) as Floatable's unit water density counts
+    /// it: one float box the size of its body (14 m3), a propeller and a rudder at the stern.
+    /// </summary>
+    public static GameObject BuildAmphibious(string name)
+    {
+        GameObject root = BuildVehicle(name);
+        // Tonnes: the mass, the wheels and their springs scaled by 1/1000 alike.
+        root.GetComponent<Rigidbody>().mass = 2.5f;
+        foreach (WheelCollider wc in root.GetComponentsInChildren<WheelCollider>(true))
+        {
+            wc.mass *= 0.001f;
+            JointSpring spring = wc.suspensionSpring;
+            spring.spring *= 0.001f;
+            spring.damper *= 0.001f;
+            wc.suspensionSpring = spring;
+        }
+        VehicleAmphibious amphibious = Saved(root.AddComponent<VehicleAmphibious>());
+        Transform floatBox = Child(root.transform, "Float", new Vector3(0f, 1.35f, 0f)).transform;
+        floatBox.localScale = new Vector3(2f, 1.4f, 5f);
+        amphibious.Floaters = new[] { new Floatable.Floater { Trans = floatBox, DamageType = Damageable.DamageType.Full } };
+        amphibious.ThrusterLocalPos = new Vector3(0f, 0.65f, -2.5f);
+        amphibious.WaterDevices = new[]
+        {
+            new Floatable.WaterDevice { DeviceType = Floatable.WaterDeviceType.Propeller, Trans = Child(root.transform, "Propeller", new Vector3(0f, 0.65f, -2.5f)).transform, Fraction = 1f, Param = 1f },
+            new Floatable.WaterDevice { DeviceType = Floatable.WaterDeviceType.Rudder, Trans = Child(root.transform, "Rudder", new Vector3(0f, 0.65f, -2.6f)).transform, Fraction = 10f },
+        };
+        amphibious.WaterMask = null;
+        amphibious.WaterlineMask = null;
+        return root;
+    }
+
+    /// <summary>
+    /// A person (80 kg, its origin at the feet): walking physics that stands clear of the ground,
+    /// structures, aircraft and vehicles, the player's input with its reserve parachute, its camera
+    /// pivot at eye height.
+    /// </summary>
+    public static GameObject BuildPerson(string name)
+    {
+        GameObject go = Root(name, Useful.PersonsLayerName);
+        Rigidbody body = go.AddComponent<Rigidbody>();
+        body.mass = 80f;
+        body.constraints = RigidbodyConstraints.FreezeRotation;
+        CapsuleCollider capsule = go.AddComponent<CapsuleCollider>();
+        capsule.center = new Vector3(0f, 0.9f, 0f);
+        capsule.height = 1.8f;
+        capsule.radius = PersonPhysics.HumanRadius;
+        PersonPhysics phys = Saved(go.AddComponent<PersonPhysics>());
+        phys.CheckMask = (1 << Useful.TerrainsLayer) | (1 << Useful.StructuresLayer) | (1 << Useful.AircraftLayer) | (1 << Useful.VehiclesLayer);
+        CamPivot pivot = Child(go.transform, "PivotPerson", new Vector3(0f, 1.7f, 0f)).AddComponent<CamPivot>();
+        pivot.Flavo = CamPivot.Flavour.Person_Attached;
+        Saved(go.AddComponent<CamViews>());
+        PersonUserInput input = Saved(go.AddComponent<PersonUserInput>());
+        Parachute chute = Saved(go.AddComponent<Parachute>());
+        chute.ParaContainer = Child(go.transform, "ParaContainer", new Vector3(0f, 2f, 0f)).transform;
+        chute.ParaContainer.gameObject.SetActive(false);
+        Animation anim = go.AddComponent<Animation>();
+        anim.AddClip(new AnimationClip("ParaDeploy", 0.5f), "ParaDeploy");
+        anim.AddClip(new AnimationClip("ParaDeflate", 0.5f), "ParaDeflate");
+        chute.Anim = anim;
+        chute.DeployClipName = "ParaDeploy";
+        chute.DeflateClipName = "ParaDeflate";
+        input.Parachute = chute;
+        return go;
+    }
+
+    /// <summary>
+    /// The aircraft with a cabin door on its left side (index 0, "CABIN DOOR", a 1 s clip), its
+    /// walk-around interactions (the door, looked at within 0.8 m of its middle) and a cockpit whose
+    /// damage screen is the given resource.
+    /// </summary>
+    public static GameObject BuildDoorAircraft(string name, string damageScreen)
+    {
+        GameObject root = BuildAircraft(name);
+        Animation anim = root.AddComponent<Animation>();
+        anim.AddClip(new AnimationClip("CabinDoorOpen", 1f), "CabinDoorOpen");
+        anim.clip = anim["CabinDoorOpen"].clip;
+        Interior interior = Saved(root.AddComponent<Interior>());
+        Transform door = Child(root.transform, "CabinDoor", new Vector3(-0.65f, 0.2f, 1f)).transform;
+        interior.DoorsOperations = new[]
+        {
+            new Interior.DoorOperation { TextLabel = "CABIN DOOR", AnimClipName = "CabinDoorOpen", Door = door, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
+        };
+
+        AircraftCockpit cockpit = Saved(root.AddComponent<AircraftCockpit>());
+        cockpit.CockpitTransform = Child(root.transform, "Cockpit", new Vector3(0f, 0.3f, 1.5f)).transform;
+        cockpit.Pedals = new[] { Child(cockpit.CockpitTransform, "Pedals", new Vector3(0f, -0.5f, 0.6f)).transform };
+        cockpit.Sticks = new[] { Child(cockpit.CockpitTransform, "Stick", new Vector3(0f, -0.3f, 0.3f)).transform };
+        cockpit.UIScreenDMGPrefabName = damageScreen;
+
+        PersonAircraftInteract interact = Saved(root.AddComponent<PersonAircraftInteract>());
+        interact.Interior = interior;
+        interact.Cockpit = cockpit;
+        interact.Items = new[]
+        {
+            new PersonInteraction.InteractiveItem { Params = "CABIN_DOOR 0", ItemType = PersonInteraction.TypeItem.Door, Container = door, Spheres = new[] { new Vector4(0f, 0f, 0f, 0.8f) } },
+        };
+        return root;
+    }
+
+    /// <summary>
+    /// The tilt-wing showcase model: a wing axle with two rotors (two blades each, extending along
+    /// their local X and pitching about it), and three spots a person looks at, 3 m apart along its
+    /// left side: the wings, the blades' length and their pitch.
+    /// </summary>
+    public static GameObject BuildVTOLShowcase(string name)
+    {
+        GameObject root = Root(name, Useful.AircraftLayerName);
+        Child(root.transform, "Body", new Vector3(0f, 1f, 0f)).AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 10f);
+        VTOLDemo demo = Saved(root.AddComponent<VTOLDemo>());
+        Transform axle = Child(root.transform, "WingAxle", new Vector3(0f, 2.2f, 0f)).transform;
+        demo.WingAxles = new[] { axle };
+        demo.BladesPositiveExt = new Transform[2];
+        demo.BladesNegativeExt = new Transform[2];
+        demo.Blades = new Transform[4];
+        for (int i = 0; i < 2; i++)
+        {
+            Transform hub = Child(axle, "Rotor" + i, new Vector3(i == 0 ? -4f : 4f, 0f, 1.2f)).transform;
+            demo.BladesPositiveExt[i] = Child(hub, "BladePos", Vector3.zero).transform;
+            demo.BladesNegativeExt[i] = Child(hub, "BladeNeg", Vector3.zero).transform;
+            demo.Blades[2 * i] = Child(demo.BladesPositiveExt[i], "Blade", Vector3.zero).transform;
+            demo.Blades[2 * i + 1] = Child(demo.BladesNegativeExt[i], "Blade", Vector3.zero).transform;
+        }
+        PersonVTOLInteract interact = Saved(root.AddComponent<PersonVTOLInteract>());
+        (string title, PersonInteraction.TypeItem type, float z)[] spots =
+        {
+            ("WINGS", PersonInteraction.TypeItem.Wings, 3f), ("BLADES_LENGTH", PersonInteraction.TypeItem.BladesLen, 0f), ("BLADES_PITCH", PersonInteraction.TypeItem.BladesAng, -3f),
+        };
+        interact.Items = Array.ConvertAll(spots, s => new PersonInteraction.InteractiveItem
+        {
+            Params = s.title, ItemType = s.type,
+            Container = Child(root.transform, s.title, new Vector3(-1.2f, 1.7f, s.z)).transform,
+            Spheres = new[] { new Vector4(0f, 0f, 0f, 0.8f) },
+        });
+        return root;
+    }
+
+    /// <summary>
+    /// A component as the engine's serializer leaves it: no saved array, list, string or
+    /// serializable class null.
+    /// </summary>
+    static T Saved<T>(T component) where T : Component
+    {
+        SavedFields(component, 0);
+        return component;
+    }
+
+    static void SavedFields(object obj, int depth)
+    {
+        for (Type t = obj.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                Type ft = f.FieldType;
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsInitOnly || f.GetValue(obj) != null)
+                {
+                    continue;
+                }
+                if (ft == typeof(string))
+                {
+                    f.SetValue(obj, "");
+                }
+                else if (ft.IsArray)
+                {
+                    f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
+                }
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    f.SetValue(obj, Activator.CreateInstance(ft));
+                }
+                else if (ft.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.IsSerializable && depth < 3 && ft.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    object inner = Activator.CreateInstance(ft);
+                    SavedFields(inner, depth + 1);
+                    f.SetValue(obj, inner);
+                }
+            }
+        }
+    }
+}
