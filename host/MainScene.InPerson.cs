@@ -10,7 +10,7 @@ public static partial class MainScene
     /// The IN-PERSON mission's objects: the person (the player) 2.4 m left of the parked aircraft,
     /// facing its cabin door; the aircraft (the player's second controllable); the training module
     /// (the aircraft's id 1, mode 1: opening a door ends the walk-in); the tilt-wing showcase 10 m
-    /// to the person's right, its three spots ahead of the person's line (z 91, 88, 85). Two silent
+    /// to the person's right, its three spots ahead of the person's line (z 91, 88, 85). Two
     /// triggers the module completes.
     /// </summary>
     private static void AddInPersonMission(MissionsManager mng)
@@ -25,7 +25,13 @@ public static partial class MainScene
             null, (Mission.MsTypeParam.ModMissionData, "1; 1")));
         m.MissionObjects.Add(TrainingObj(mng, 3, "VTOLShowcase", "Misc/VTOLShowcase", MissionsManager.PrefabType.Misc, () => Prefabs.BuildVTOLShowcase("VTOLShowcase"),
             new Vector3(-14.4f, 0f, 88f)));
-        Resources.Add("Missions/" + InPersonCode, TrainingRoute(InPersonCode, new[] { (1, 'T', Vector3.zero, 1f), (2, 'T', Vector3.zero, 1f) }));
+        GameObject route = TrainingRoute(InPersonCode, new[] { (1, 'T', Vector3.zero, 1f), (2, 'T', Vector3.zero, 1f) });
+        // Counted, as the walk's steps the mission is won by.
+        foreach (CheckpointTrigger trigger in route.GetComponentsInChildren<CheckpointTrigger>())
+        {
+            trigger.Visible = true;
+        }
+        Resources.Add("Missions/" + InPersonCode, route);
     }
 
     /// <summary>
