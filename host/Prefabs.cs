@@ -101,13 +101,14 @@ public static partial class Prefabs
 
         VehiclePhysics phys = root.AddComponent<VehiclePhysics>();
         phys.InitializationOrder = 10;
-        // One side back to front, then the other side back to front (VehiclePhysics works on halves).
+        // One side front to back, then the other side front to back (VehiclePhysics works on halves,
+        // steering each by its first wheel's angle).
         Vector3[] wheelPos =
         {
-            new Vector3(-0.85f, 0.55f, -1.5f), new Vector3(-0.85f, 0.55f, 1.6f),
-            new Vector3(0.85f, 0.55f, -1.5f), new Vector3(0.85f, 0.55f, 1.6f)
+            new Vector3(-0.85f, 0.55f, 1.6f), new Vector3(-0.85f, 0.55f, -1.5f),
+            new Vector3(0.85f, 0.55f, 1.6f), new Vector3(0.85f, 0.55f, -1.5f)
         };
-        string[] wheelNames = { "WheelRL", "WheelFL", "WheelRR", "WheelFR" };
+        string[] wheelNames = { "WheelFL", "WheelRL", "WheelFR", "WheelRR" };
         phys.Wheels = new VehiclePhysics.WheelParams[4];
         for (int i = 0; i < 4; i++)
         {

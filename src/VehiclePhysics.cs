@@ -552,8 +552,9 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver {
 			centerCircle = new Vector3(wheelBase / tanWheelSteerAngle, 0.0f, FixedAxleLocalZ);
 
 		// Wheels are processed in two halves of halfNumWheels each, and prevAngle/prevHeight
-		// restart per half, so the array must list one side's wheels back to front, then the other
-		// side's. An odd wheel count leaves the last entry unprocessed.
+		// restart per half, so the array must list one side's wheels front to back (the half's
+		// steering is its first wheel's angle), then the other side's. An odd wheel count leaves
+		// the last entry unprocessed.
 		for (int j = 0; j < Wheels.Length; ) {
 			float wheelSteerAngle;
 			if ( tanWheelSteerAngle != 0.0f ) {

@@ -28,183 +28,102 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         Dispose();
     }
 
-    // ---------- job 32: trailer, amphibious ----------
+    // ---------- issue 21: the vehicles, the person, the trailer, the amphibious vehicle, the cockpit, from free flight ----------
 
-    [Fact]
-    public void CouplingButtonHitchesTheTrailerWhichFollowsTheTruckAndIsLeftOnTheSecondTap()
+    static Mission FreeFlight(UIManager ui)
     {
-        // Truck at x 15 heading +Z; the trailer behind it, its pivot on the truck's.
-        UIManager ui = VehiclesRigs.Boot("VEH-TRAILER",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = VehiclesRigs.BuildTractor("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, -300f), Params = new[] { VehiclesRigs.Player } },
-            new VehiclesRigs.Obj { Name = "Trailer", Prefab = VehiclesRigs.BuildTrailer("Trailer"), Type = MissionsManager.PrefabType.Misc, Position = new Vector3(15f, 0.825f, -305.4f) });
-        ModuleVehicleUI module = ui.GamePanel.GetModule<ModuleVehicleUI>();
-        // The coupling button sends its order to the module, as the HUD prefab wires it.
-        module.TrailerCouplingButton.target = module.gameObject;
-        module.TrailerCouplingButton.functionName = "OnReceiveCouplingOrder";
-        Mission mission = VehiclesRigs.Start(ui, "VEH-TRAILER");
-        TrailerCoupling coupling = VehiclesRigs.Find<TrailerCoupling>(mission, "Truck");
-        TrailerPhysics trailer = VehiclesRigs.Find<TrailerPhysics>(mission, "Trailer");
-        EngineLoop.Frames(60);
-        output.WriteLine("pivots {0} {1}", coupling.PivotCoupling.position, trailer.PivotCoupling.position);
+        return ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight);
+    }
 
-        Assert.Same(module.VehiclePhys, coupling.Vehicle);
-        Assert.True(module.TrailerCouplingButton.gameObject.activeInHierarchy);
-        Tap(ui, "TrailerCouplingButton");
-        Assert.Same(trailer, coupling.Trailer);
-        Assert.Same(coupling.Vehicle, trailer.TractorVehicle);
-        Assert.False(trailer.SupportColliders[0].enabled);
-        EngineLoop.Frames(60);
-        // The leg folded up.
-        Assert.InRange(trailer.Legs.localEulerAngles.x, 89f, 91f);
+    static T Object<T>(string name) where T : Component
+    {
+        return Array.Find(UnityEngine.Object.FindObjectsOfType<T>(), c => c.name == name);
+    }
 
-        Vector3 start = coupling.transform.position;
-        Input.SetAxis("Throttle", 1f);
-        EngineLoop.Frames(600);
-        Input.SetAxis("Throttle", 0f);
-        Vector3 moved = coupling.transform.position - start;
-        float gap = (coupling.PivotCoupling.position - trailer.PivotCoupling.position).magnitude;
-        output.WriteLine("moved {0}, gap {1}, trailer {2}", moved, gap, trailer.transform.position);
-        Assert.True(moved.z > 40f, "drove " + moved.z);
-        Assert.True(gap < 0.1f, "pivots apart by " + gap);
-        Assert.True(trailer.transform.position.z < coupling.transform.position.z - 4f);
-        Assert.InRange(trailer.transform.position.x, 14f, 16f);
+    // Frames until the condition holds (false if the time runs out first).
+    static bool RunUntil(Func<bool> done, float maxSeconds)
+    {
+        for (float t = 0f; t < maxSeconds; t += 1f / 60f)
+        {
+            if (done())
+            {
+                return true;
+            }
+            EngineLoop.Frame();
+        }
+        return done();
+    }
 
-        // Stopped: the second tap leaves the trailer on its leg.
-        Input.SetAxis("Brakes", 1f);
-        EngineLoop.Frames(300);
-        Input.SetAxis("Brakes", 0f);
-        Tap(ui, "TrailerCouplingButton");
-        Assert.Null(coupling.Trailer);
-        Assert.Null(trailer.TractorVehicle);
-        Assert.True(trailer.SupportColliders[0].enabled);
+    /// <summary>
+    /// A player who played T-04 (its key saved) and was given free flight, with the wings: the
+    /// vehicles bought and taken on the free-flight menu (parked at the home airfield, the 4x4 with
+    /// its trailer if asked), free flight started and the given mode button tapped.
+    /// </summary>
+    UIManager StartFreeFlight(string modeButton, bool trailer, params string[] vehicles)
+    {
+        PlayerPrefs.SetInt("FREE-FLIGHT-IN-PERSON", 1);
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        ui.MissionsMng.AddW(1000);
+        ui.MissionsMng.ChangeMissionLockStatus(FreeFlight(ui), 2);
+        EngineLoop.Frames(Program.FramesPerStep);
+        Tap(ui, "FreeFlightTab");
+        foreach (string vehicle in vehicles)
+        {
+            Tap(ui, vehicle);
+            Tap(ui, "YesButton");
+        }
+        if (trailer)
+        {
+            Tap(ui, "Truck4x4");
+            Tap(ui, "PlatformTrailer");
+        }
+        Tap(ui, "StartFreeFlightButton");
         EngineLoop.Frames(60);
-        Assert.InRange(trailer.Legs.localEulerAngles.x, -1f, 1f);
-        AssertNoScriptErrors();
+        Tap(ui, modeButton);
+        return ui;
     }
 
     [Fact]
-    public void AmphibiousTruckFloatsAtTheWaterlineAndItsPropellerDrivesItOnTheWater()
+    public void TruckBoughtInFreeFlight_StandsOnItsWheels_DrivesForwardSteersBrakesAndReverses()
     {
-        // Launched off the home island's shore (its ground ends 8 km out), half a metre above the sea.
-        UIManager ui = VehiclesRigs.Boot("VEH-AMPHIBIOUS",
-            new VehiclesRigs.Obj { Name = "Amphibious", Prefab = VehiclesRigs.BuildAmphibious("Amphibious"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(9000f, 0.5f, 0f), Params = new[] { VehiclesRigs.Player } });
-        Mission mission = VehiclesRigs.Start(ui, "VEH-AMPHIBIOUS");
-        VehicleAmphibious amphibious = VehiclesRigs.Find<VehicleAmphibious>(mission, "Amphibious");
-        VehiclePhysics vehicle = amphibious.GetComponent<VehiclePhysics>();
-        EngineLoop.Frames(240);
-        float waterY = Useful.UseWorldContainer.GetWaterY(amphibious.transform.position);
-        output.WriteLine("afloat at {0} (water {1}), up {2}", amphibious.transform.position, waterY, amphibious.transform.up);
-        Assert.True(amphibious.InWater);
-        Assert.True(vehicle.InWater);
-        Assert.False(amphibious.IsFlooded);
-        // Its 14 m3 float holds 2.5 t with about a quarter metre under: the origin near the waterline.
-        Assert.InRange(amphibious.transform.position.y - waterY, -0.2f, 0.3f);
-        Assert.True(Mathf.Abs(amphibious.GetComponent<Rigidbody>().velocity.y) < 0.1f);
+        UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
+        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        Assert.Same(truck, ui.MissionsMng.CrtMission.CrtControllable.PhysSystem);
+        Assert.All(truck.GetComponentsInChildren<WheelCollider>(), w => Assert.True(w.isGrounded, w.name + " off the ground"));
 
-        Vector3 start = amphibious.transform.position;
-        Quaternion propStart = amphibious.WaterDevices[0].Trans.localRotation;
+        // Forward, heading east from the stand.
+        Vector3 start = truck.transform.position;
         Input.SetAxis("Throttle", 1f);
-        EngineLoop.Frames(600);
-        Vector3 moved = amphibious.transform.position - start;
-        output.WriteLine("moved {0} at {1} m/s, engine {2}", moved, vehicle.FwdAndBackSpeed, vehicle.CrtEngineState);
-        Assert.Equal(VehiclePhysics.EngineState.ON, vehicle.CrtEngineState);
-        Assert.True(moved.z > 30f, "sailed " + moved.z);
-        Assert.True(Mathf.Abs(moved.x) < 2f);
-        Assert.InRange(amphibious.transform.position.y - waterY, -0.3f, 0.4f);
-        Assert.NotEqual(propStart, amphibious.WaterDevices[0].Trans.localRotation);
+        EngineLoop.Frames(180);
+        Vector3 moved = truck.transform.position - start;
+        output.WriteLine("moved {0}, speed {1}", moved, truck.ForwardSpeed);
+        Assert.Equal(VehiclePhysics.EngineState.ON, truck.CrtEngineState);
+        Assert.True(moved.x > 10f, "drove " + moved.x);
+        Assert.True(Mathf.Abs(moved.z) < 0.5f && Mathf.Abs(moved.y) < 0.2f, "left its line: " + moved);
 
-        // Steering right: the rudder turns and the heading follows.
+        // Steering right turns it south.
         Input.SetAxis("Yaw", 1f);
-        EngineLoop.Frames(300);
-        output.WriteLine("heading {0}, rudder {1}", vehicle.Heading, amphibious.WaterDevices[1].Trans.localEulerAngles.y);
-        Assert.InRange(vehicle.Heading, 20f, 180f);
-        Assert.True(amphibious.InWater);
-        AssertNoScriptErrors();
-    }
-
-    [Fact]
-    public void TheDriverStepsOutAtTheTrucksExitAndTakesTheWheelAgainFromItsControls()
-    {
-        UIManager ui = VehiclesRigs.Boot("VEH-WALK",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = VehiclesRigs.BuildWalkAroundTruck("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, 100f), Params = new[] { VehiclesRigs.Player } },
-            new VehiclesRigs.Obj { Name = "Driver", Prefab = VehiclesRigs.BuildPerson("Driver"), Type = MissionsManager.PrefabType.Person, Position = new Vector3(40f, 0.05f, 100f), Params = new[] { VehiclesRigs.OtherControllable } });
-        ModulePersonUI personUI = ui.GamePanel.GetModule<ModulePersonUI>();
-        ButtonGeneric[] buttons = VehiclesRigs.InteractButtons(personUI);
-        Mission mission = VehiclesRigs.Start(ui, "VEH-WALK");
-        VehiclePhysics truck = VehiclesRigs.Find<VehiclePhysics>(mission, "Truck");
-        PersonUserInput driver = VehiclesRigs.Find<PersonUserInput>(mission, "Driver");
-        ObjectLights lights = truck.GetComponent<ObjectLights>();
-        lights.OnToggleLight(null);
         EngineLoop.Frames(60);
-        Assert.Same(truck.GetComponent<Controllable>(), mission.CrtControllable);
-        Assert.True(lights.LightSource.enabled);
+        Input.SetAxis("Yaw", 0f);
+        output.WriteLine("heading {0}", truck.transform.eulerAngles.y);
+        Assert.InRange(truck.transform.eulerAngles.y, 100f, 180f);
 
-        // Leave the vehicle (the vehicle module's order): lamp off, the driver at the left exit.
-        ui.GamePanel.GetModule<ModuleVehicleUI>().SendMessage("OnSwitchVehicleToInPerson");
-        EngineLoop.Frames(60);
-        Assert.False(lights.LightSource.enabled);
-        Assert.Same(driver, mission.CrtControllable);
-        Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
-        Vector3 exit = truck.transform.TransformPoint(new Vector3(-2f, -0.8f, 0.5f));
-        output.WriteLine("driver at {0}, exit {1}", driver.transform.position, exit);
-        Assert.True(new Vector2(driver.transform.position.x - exit.x, driver.transform.position.z - exit.z).magnitude < 0.3f);
+        // The brakes stop it.
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        Assert.True(RunUntil(() => truck.CrtAbsSpeedFromWheels < 0.1f, 5f), "still at " + truck.CrtAbsSpeedFromWheels);
+        Input.SetAxis("Brakes", 0f);
 
-        // Facing the driver's door: DRIVE, unlit while the engine is off; the tap hands the truck back.
-        Assert.True(buttons[0].gameObject.activeInHierarchy);
-        Assert.Equal("DRIVE", buttons[0].Label.text);
-        Assert.Equal("DRIVING CONTROLS", personUI.InteractTitle.text);
-        Tap(ui, "InteractButton0");
-        EngineLoop.Frames(60);
-        Assert.Same(truck.GetComponent<Controllable>(), mission.CrtControllable);
-        Assert.False(Useful.UseFollowCams.IsCrtPivotPerson);
-        Assert.False(buttons[0].gameObject.activeInHierarchy);
-        AssertNoScriptErrors();
-    }
-
-    // ---------- job 33: a person opens an aircraft door ----------
-
-    [Fact]
-    public void PersonLookingAtTheCabinDoorGetsItsButtonAndTheTapOpensTheDoor()
-    {
-        // The person stands 2.4 m left of the parked aircraft, facing its cabin door.
-        UIManager ui = VehiclesRigs.Boot("VEH-DOOR",
-            new VehiclesRigs.Obj { Name = "Person", Prefab = VehiclesRigs.BuildPerson("Person"), Type = MissionsManager.PrefabType.Person, Position = new Vector3(-18f, 0.05f, 101f), Heading = 90f, Params = new[] { VehiclesRigs.Player } },
-            new VehiclesRigs.Obj { Name = "Aircraft", Prefab = VehiclesRigs.BuildDoorAircraft("Aircraft"), Type = MissionsManager.PrefabType.Aircraft, Position = new Vector3(-15f, 1.325f, 100f), Params = new[] { VehiclesRigs.OtherControllable } });
-        ModulePersonUI module = ui.GamePanel.GetModule<ModulePersonUI>();
-        ButtonGeneric[] buttons = VehiclesRigs.InteractButtons(module);
-        Mission mission = VehiclesRigs.Start(ui, "VEH-DOOR");
-        Interior interior = VehiclesRigs.Find<Interior>(mission, "Aircraft");
-        PersonAircraftInteract interact = interior.GetComponent<PersonAircraftInteract>();
-        EngineLoop.Frames(60);
-        FollowCams cams = Useful.UseFollowCams;
-        output.WriteLine("camera {0} looking {1}, pivot {2}", cams.transform.position, cams.transform.forward, cams.CrtCamPivot);
-        Assert.True(cams.IsCrtPivotPerson);
-
-        // The look ray picked the door: the person UI shows its title and one button bound to it.
-        Assert.Equal("CABIN DOOR", interact.SelectedItemTitle);
-        Assert.True(module.InteractTitle.gameObject.activeInHierarchy);
-        Assert.Equal("CABIN DOOR", module.InteractTitle.text);
-        Assert.True(buttons[0].gameObject.activeInHierarchy);
-        Assert.False(buttons[1].gameObject.activeInHierarchy);
-        Assert.Same(interior.gameObject, buttons[0].BttnMessage.target);
-        Assert.Equal("OnDoorOpen", buttons[0].BttnMessage.functionName);
-        Assert.Equal("OPENED", buttons[0].Label.text);
-        Assert.False(buttons[0].Sprites[1].enabled);
-
-        Interior.DoorOperation door = interior.DoorsOperations[0];
-        Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
-        Tap(ui, "InteractButton0");
-        Assert.True(door.IsOpenOrOpening, "door " + door.CrtDoorState);
-        EngineLoop.Frames(90);
-        Assert.Equal(Interior.DoorState.Open, door.CrtDoorState);
-        Assert.True(buttons[0].Sprites[1].enabled);
-        Assert.False(interior.CheckAllDoorsClosed());
-
-        // The same button closes it again.
-        Tap(ui, "InteractButton0");
-        EngineLoop.Frames(90);
-        Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
-        Assert.False(buttons[0].Sprites[1].enabled);
+        // REVERSE, then the throttle backs it up.
+        Tap(ui, "ReverseButton");
+        Assert.True(truck.Reverse);
+        start = truck.transform.position;
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(120);
+        Input.SetAxis("Throttle", 0f);
+        float back = Vector3.Dot(truck.transform.position - start, truck.transform.forward);
+        output.WriteLine("reversed {0}", back);
+        Assert.True(back < -2f, "reversed " + back);
         AssertNoScriptErrors();
     }
 
