@@ -139,8 +139,8 @@ public static partial class Prefabs
     }
 
     /// <summary>
-    /// A person (80 kg, its origin at the feet): walking physics that stands clear of the ground,
-    /// structures, aircraft and vehicles, the player's input with its reserve parachute, its camera
+    /// A person (80 kg, its origin at the feet): walking physics that is let out of a vehicle only
+    /// clear of structures, aircraft and vehicles, the player's input with its reserve parachute, its camera
     /// pivot at eye height.
     /// </summary>
     public static GameObject BuildPerson(string name)
@@ -154,7 +154,7 @@ public static partial class Prefabs
         capsule.height = 1.8f;
         capsule.radius = PersonPhysics.HumanRadius;
         PersonPhysics phys = Saved(go.AddComponent<PersonPhysics>());
-        phys.CheckMask = (1 << Useful.TerrainsLayer) | (1 << Useful.StructuresLayer) | (1 << Useful.AircraftLayer) | (1 << Useful.VehiclesLayer);
+        phys.CheckMask = (1 << Useful.StructuresLayer) | (1 << Useful.AircraftLayer) | (1 << Useful.VehiclesLayer);
         CamPivot pivot = Child(go.transform, "PivotPerson", new Vector3(0f, 1.7f, 0f)).AddComponent<CamPivot>();
         pivot.Flavo = CamPivot.Flavour.Person_Attached;
         Saved(go.AddComponent<CamViews>());

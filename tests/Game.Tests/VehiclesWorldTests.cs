@@ -127,6 +127,55 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         AssertNoScriptErrors();
     }
 
+    [Fact]
+    public void ThePersonWalksGetsIntoTheTruckAtItsDoorDrivesItAndGetsOutOnItsFreeSide()
+    {
+        UIManager ui = StartFreeFlight("ModeButton2", false, "Truck4x4");
+        Mission mission = ui.MissionsMng.CrtMission;
+        PersonUserInput person = Object<PersonUserInput>("Person");
+        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        Assert.Same(person, mission.CrtControllable);
+        Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
+
+        // Facing the truck's driver's door: DRIVE. Stepping aside loses it, stepping back finds it again.
+        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 2f), "no DRIVE button");
+        Assert.Contains("[InteractButton0] DRIVE", ScreenPrinter.Print(ui));
+        Vector3 start = person.transform.position;
+        Input.SetAxis("Roll", 1f);
+        EngineLoop.Frames(40);
+        Input.SetAxis("Roll", 0f);
+        EngineLoop.Frames(10);
+        output.WriteLine("person {0} -> {1}", start, person.transform.position);
+        Assert.True(start.x - person.transform.position.x > 1.5f, "did not step aside");
+        Assert.Null(Program.FindActive(ui, "InteractButton0"));
+        Input.SetAxis("Roll", -1f);
+        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 3f), "no DRIVE button again");
+        Input.SetAxis("Roll", 0f);
+
+        // DRIVE: the truck is driven.
+        Tap(ui, "InteractButton0");
+        EngineLoop.Frames(30);
+        Assert.Same(truck, mission.CrtControllable.PhysSystem);
+        Assert.False(Useful.UseFollowCams.IsCrtPivotPerson);
+        start = truck.transform.position;
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(120);
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        Assert.True(RunUntil(() => truck.CrtAbsSpeedFromWheels < 0.1f, 5f));
+        Input.SetAxis("Brakes", 0f);
+        Assert.True(truck.transform.position.x - start.x > 5f);
+
+        // LEAVE: out on the left (free), beside the driver's door.
+        Tap(ui, "LeaveVehicleButton");
+        Assert.Same(person, mission.CrtControllable);
+        Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
+        Vector3 left = truck.transform.Find("ExitLeft").position;
+        output.WriteLine("person {0}, left exit {1}", person.transform.position, left);
+        Assert.True(new Vector2(person.transform.position.x - left.x, person.transform.position.z - left.z).magnitude < 0.3f);
+        AssertNoScriptErrors();
+    }
+
     // ---------- job 39: island streaming, exclusion zone, lights ----------
 
     // Moves the island so that the main camera sits at that point of the island's own space (the
