@@ -176,6 +176,73 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         AssertNoScriptErrors();
     }
 
+    [Fact]
+    public void TheTruckBacksUpToItsPlatformTrailer_CouplesIt_PullsIt_AndLeavesItOnTheSecondTap()
+    {
+        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        TrailerCoupling coupling = Object<TrailerCoupling>("Truck4x4");
+        TrailerPhysics trailer = Object<TrailerPhysics>("PlatformTrailer");
+        VehiclePhysics truck = coupling.Vehicle;
+        Assert.True(Program.FindActive(ui, "TrailerCouplingButton") != null);
+        Func<Vector3> gap = () => trailer.PivotCoupling.position - coupling.PivotCoupling.position;
+
+        // Too far: the first tap finds no trailer close enough.
+        Tap(ui, "TrailerCouplingButton");
+        Assert.Null(coupling.Trailer);
+
+        // Backing up until the pivots are near, then inching (back, or forward after an overshoot)
+        // with short pushes until they meet.
+        Tap(ui, "ReverseButton");
+        Input.SetAxis("Throttle", 0.5f);
+        Assert.True(RunUntil(() => gap().x > -5f, 30f));
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        EngineLoop.Frames(60);
+        Input.SetAxis("Brakes", 0f);
+        for (int i = 0; i < 60 && Mathf.Abs(gap().x) > 0.06f; i++)
+        {
+            if (truck.Reverse != gap().x < 0f)
+            {
+                Tap(ui, "ReverseButton");
+            }
+            Input.SetAxis("Throttle", 0.5f);
+            EngineLoop.Frames(Mathf.Abs(gap().x) > 1f ? 30 : Mathf.Abs(gap().x) > 0.3f ? 12 : 6);
+            Input.SetAxis("Throttle", 0f);
+            Input.SetAxis("Brakes", 1f);
+            EngineLoop.Frames(30);
+            Input.SetAxis("Brakes", 0f);
+        }
+
+        Tap(ui, "TrailerCouplingButton");
+        output.WriteLine("gap {0} trailer {1}", gap(), coupling.Trailer);
+        Assert.Same(trailer, coupling.Trailer);
+        Assert.Same(truck, trailer.TractorVehicle);
+        Assert.False(trailer.SupportColliders[0].enabled);
+
+        // Forward: the trailer follows, hitched at the pivot.
+        if (truck.Reverse)
+        {
+            Tap(ui, "ReverseButton");
+        }
+        Vector3 start = trailer.transform.position;
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(300);
+        Input.SetAxis("Throttle", 0f);
+        output.WriteLine("trailer moved {0}, gap {1}", trailer.transform.position - start, gap().magnitude);
+        Assert.True(trailer.transform.position.x - start.x > 20f);
+        Assert.True(gap().magnitude < 0.1f, "pivots apart by " + gap().magnitude);
+        Assert.True(trailer.transform.position.x < truck.transform.position.x - 4f);
+
+        // Stopped, the second tap leaves it on its leg.
+        Input.SetAxis("Brakes", 1f);
+        EngineLoop.Frames(300);
+        Input.SetAxis("Brakes", 0f);
+        Tap(ui, "TrailerCouplingButton");
+        Assert.Null(coupling.Trailer);
+        Assert.True(trailer.SupportColliders[0].enabled);
+        AssertNoScriptErrors();
+    }
+
     // ---------- job 39: island streaming, exclusion zone, lights ----------
 
     // Moves the island so that the main camera sits at that point of the island's own space (the
