@@ -47,12 +47,13 @@ public static partial class FreeFlightScene
     }
 
     /// <summary>
-    /// The home island's ground, its top at the sea level: all of its 16 km square but a 200 m wide
-    /// bay from its south shore (x 400 to 600, z up to -200), open water 300 m ahead of a vehicle
-    /// on the home airfield's vehicle stand (heading east).
+    /// The sea 1.5 m below the home island's ground; the island all of its 16 km square but a
+    /// 200 m wide bay from its south shore (x 400 to 600, z up to -200), open water 300 m ahead
+    /// of a vehicle on the home airfield's vehicle stand (heading east).
     /// </summary>
-    private static void AddIslandGround(GameObject terrain)
+    private static void AddIslandGround(WorldContainer world, GameObject terrain)
     {
+        world.WaterLevel = -1.5f;
         (Vector3 centre, Vector3 size)[] parts =
         {
             (new Vector3(-3800f, 0f, 0f), new Vector3(8400f, 1f, 16000f)),

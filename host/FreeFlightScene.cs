@@ -145,7 +145,7 @@ public static partial class FreeFlightScene
         terrain.layer = Useful.TerrainsLayer;
         terrain.AddComponent<MeshFilter>().sharedMesh = new Mesh();
         terrain.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Terrain")) { name = "HomeIsland" };
-        AddIslandGround(terrain);
+        AddIslandGround(world, terrain);
         island.TerrainObjects = new[] { terrain };
 
         Airport home = BuildAirport(islandGo.transform, HomeAirportId, Vector3.zero, 0f, "36", "18", 1120f);

@@ -243,6 +243,92 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         AssertNoScriptErrors();
     }
 
+    [Fact]
+    public void TheAmphibiousAPCDrivesIntoTheBay_FloatsAtTheWaterline_AndSailsAndSteersOnIt()
+    {
+        UIManager ui = StartFreeFlight("ModeButton3", false, "APC");
+        VehicleAmphibious apc = Object<VehicleAmphibious>("APC");
+        VehiclePhysics vehicle = apc.GetComponent<VehiclePhysics>();
+        float waterY = Useful.UseWorldContainer.GetWaterY(apc.transform.position);
+        Assert.False(apc.InWater);
+
+        // East from the stand, 300 m to the bay's shore: slowing down near it, then on into the water.
+        Input.SetAxis("Throttle", 1f);
+        Assert.True(RunUntil(() => apc.transform.position.x > 300f, 30f));
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        Assert.True(RunUntil(() => vehicle.CrtAbsSpeedFromWheels < 5f, 10f));
+        Input.SetAxis("Brakes", 0f);
+        Input.SetAxis("Throttle", 0.3f);
+        Assert.True(RunUntil(() => apc.InWater, 60f), "never reached the water, at " + apc.transform.position);
+        Input.SetAxis("Throttle", 0f);
+        EngineLoop.Frames(600);
+        output.WriteLine("afloat at {0} (water {1}), velocity {2}", apc.transform.position, waterY, apc.GetComponent<Rigidbody>().velocity);
+        Assert.True(apc.transform.position.x > 410f && apc.transform.position.x < 590f, "not in the bay: " + apc.transform.position);
+        Assert.True(vehicle.InWater);
+        Assert.False(apc.IsFlooded);
+        // Its 14 m3 float holds 2.5 t with about a quarter metre under: its bottom (0.65 up) that far below the water.
+        Assert.InRange(apc.transform.TransformPoint(0f, 0.65f, 0f).y - waterY, -0.45f, -0.05f);
+        Assert.True(Mathf.Abs(apc.GetComponent<Rigidbody>().velocity.y) < 0.1f);
+
+        // The propeller drives it on; steering right, the rudder turns it south.
+        Vector3 start = apc.transform.position;
+        Input.SetAxis("Throttle", 1f);
+        Input.SetAxis("Yaw", 1f);
+        EngineLoop.Frames(600);
+        output.WriteLine("sailed {0}, heading {1}", apc.transform.position - start, vehicle.Heading);
+        Assert.True((apc.transform.position - start).magnitude > 20f);
+        Assert.InRange(vehicle.Heading, 110f, 270f);
+        Assert.True(apc.InWater);
+        AssertNoScriptErrors();
+    }
+
+    [Fact]
+    public void TheTrucksCockpitNeedlesFollowItsSpeedRPMAndFuel_AndItsPanelShowsTheVehicleControls()
+    {
+        UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
+        VehicleCockpit cockpit = Object<VehicleCockpit>("Truck4x4");
+        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        FuelSystem fuel = truck.GetComponent<FuelSystem>();
+        string screen = ScreenPrinter.Print(ui);
+        foreach (string widget in new[] { "[BrakesButton]", "[AutoBrakesButton]", "[ReverseButton]", "[TrailerCouplingButton]", "[LeaveVehicleButton]" })
+        {
+            Assert.Contains(widget, screen);
+        }
+        foreach (string widget in new[] { "Engine1Button", "Engine2Button", "CABIN DOOR", "JumpButton", "AltTape" })
+        {
+            Assert.DoesNotContain(widget, screen);
+        }
+
+        // The camera button to the cab view: the cockpit shows.
+        Assert.True(RunUntil(() =>
+        {
+            Input.SetButtonDown("Camera");
+            EngineLoop.Frame();
+            return Useful.UseFollowCams.IsCrtPivotInside;
+        }, 1f));
+        Assert.True(cockpit.CockpitTransform.gameObject.activeSelf);
+        EngineLoop.Frames(10);
+        // Half a tank (free flight's vehicles): the fuel needle half way (0 deg); at rest, speed needle at zero.
+        Assert.Equal(0.5f, fuel.CrtQuantityNormalized, 2);
+        Assert.Equal(0f, Useful.ClampAngle180(cockpit.FuelNeedle.localEulerAngles.y), 0);
+        Assert.Equal(-144f, Useful.ClampAngle180(cockpit.SpeedNeedle.localEulerAngles.y), 0);
+        float rpmIdle = Useful.ClampAngle180(cockpit.RPMNeedle.localEulerAngles.y);
+
+        // Driving: the speed and RPM needles rise, the tank drains and its needle with it.
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(240);
+        float kmh = truck.CrtAbsSpeedFromWheels * 3.6f;
+        output.WriteLine("{0} km/h, speed needle {1}, rpm {2} needle {3}, fuel {4} needle {5}", kmh, cockpit.SpeedNeedle.localEulerAngles.y,
+            truck.CrtEngineRPM, cockpit.RPMNeedle.localEulerAngles.y, fuel.CrtQuantityNormalized, cockpit.FuelNeedle.localEulerAngles.y);
+        Assert.True(kmh > 30f);
+        Assert.Equal(Mathf.Lerp(-144f, 144f, kmh / 160f), Useful.ClampAngle180(cockpit.SpeedNeedle.localEulerAngles.y), 0);
+        Assert.True(Useful.ClampAngle180(cockpit.RPMNeedle.localEulerAngles.y) > rpmIdle + 20f);
+        Assert.True(fuel.CrtQuantityNormalized < 0.5f);
+        Assert.Equal(Mathf.Lerp(-72f, 72f, fuel.CrtQuantityNormalized), Useful.ClampAngle180(cockpit.FuelNeedle.localEulerAngles.y), 1);
+        AssertNoScriptErrors();
+    }
+
     // ---------- job 39: island streaming, exclusion zone, lights ----------
 
     // Moves the island so that the main camera sits at that point of the island's own space (the
