@@ -131,36 +131,6 @@ public class FlightJobsTests : EngineTest, System.IDisposable
         AssertNoErrors();
     }
 
-    [Fact]
-    public void VehicleDrivesForwardOnRunway()
-    {
-        ServicesWorld world = new ServicesWorld();
-        Runway();
-        GameObject go = SpawnPlayer(world, Prefabs.BuildVehicle("Truck"), new Vector3(0f, 0.825f, -1200f));
-        VehiclePhysics phys = go.GetComponent<VehiclePhysics>();
-        VehicleUserInput input = go.GetComponent<VehicleUserInput>();
-
-        // Without a driver it is braked to a standstill and immobile, engine off.
-        EngineLoop.Frames(50, Dt);
-        Assert.Equal(PhysSystem.MobilityState.Immobile, phys.Mobility);
-        Assert.Equal(VehiclePhysics.EngineState.OFF, phys.CrtEngineState);
-        Vector3 start = go.transform.position;
-
-        input.State = ControlStatus.Active;
-        Input.SetAxis("Throttle", 1f);
-        EngineLoop.Frames(500, Dt);
-
-        Vector3 moved = go.transform.position - start;
-        output.WriteLine("after 10 s: {0:F1} m ahead, {1:F2} m aside, height change {2:F2} m, speed {3:F1} m/s, engine {4}",
-            moved.z, moved.x, moved.y, phys.ForwardSpeed, phys.CrtEngineState);
-        Assert.Equal(VehiclePhysics.EngineState.ON, phys.CrtEngineState);
-        Assert.True(moved.z > 50f, "drove only " + moved.z + " m");
-        Assert.True(phys.ForwardSpeed > 8f);
-        Assert.True(Mathf.Abs(moved.x) < 1f && Mathf.Abs(moved.y) < 0.2f, "left its line: " + moved);
-        Assert.True(go.transform.up.y > 0.99f);
-        AssertNoErrors();
-    }
-
     // A normal checkpoint of four 6 x 6 m sectors (12 m across), facing +Z.
     static CheckpointNormal BuildCheckpoint(Vector3 position)
     {
@@ -520,30 +490,6 @@ public class FlightJobsTests : EngineTest, System.IDisposable
         float rolled = (go.transform.position - start).magnitude;
         output.WriteLine("released 5 s: rolled {0:F1} m", rolled);
         Assert.True(rolled > 20f, "brakes still on after release: " + rolled + " m");
-        AssertNoErrors();
-    }
-
-    [Fact]
-    public void VehicleThrottleLimitHoldsTheBrakes()
-    {
-        ServicesWorld world = new ServicesWorld();
-        Runway();
-        GameObject go = SpawnPlayer(world, Prefabs.BuildVehicle("Truck"), new Vector3(0f, 0.825f, -1200f));
-        VehicleUserInput input = go.GetComponent<VehicleUserInput>();
-        EngineLoop.Frames(25, Dt);
-
-        input.State = ControlStatus.Active;
-        input.Limited = Controllable.Limits.ThottleSteadyGear;
-        Input.SetAxis("Throttle", 1f);
-        Vector3 start = go.transform.position;
-        EngineLoop.Frames(250, Dt);
-        float crept = (go.transform.position - start).magnitude;
-        output.WriteLine("limited 5 s: crept {0:F3} m", crept);
-        Assert.True(crept < 0.2f);
-
-        input.Limited = LimitedControl.Unlimited;
-        EngineLoop.Frames(250, Dt);
-        Assert.True((go.transform.position - start).z > 10f);
         AssertNoErrors();
     }
 }

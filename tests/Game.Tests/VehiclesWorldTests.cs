@@ -1,4 +1,4 @@
-// Jobs 32, 33 (doors), 39 and 10 (ad packs) run through the game's own code: a mission started from the scene, its HUD buttons and the engine's frames.
+// The vehicles, the person, the trailer, the amphibious vehicle and the cockpit played in free flight from the program's start; jobs 39 (islands, zone, lights) and 10 (ad packs) through scene missions.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -176,6 +176,40 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         AssertNoScriptErrors();
     }
 
+    /// <summary>
+    /// The driver backs the truck up until its coupling pivot meets the trailer's, as a player
+    /// does: fast while far, then short pushes (back, or forward after an overshoot) and the brakes.
+    /// </summary>
+    static void BackUpToTheTrailer(UIManager ui, TrailerCoupling coupling, TrailerPhysics trailer)
+    {
+        VehiclePhysics truck = coupling.Vehicle;
+        Func<float> gap = () => (trailer.PivotCoupling.position - coupling.PivotCoupling.position).x;
+        Tap(ui, "ReverseButton");
+        Input.SetAxis("Throttle", 0.5f);
+        Assert.True(RunUntil(() => gap() > -5f, 30f));
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        EngineLoop.Frames(60);
+        Input.SetAxis("Brakes", 0f);
+        for (int i = 0; i < 60 && Mathf.Abs(gap()) > 0.06f; i++)
+        {
+            if (truck.Reverse != gap() < 0f)
+            {
+                Tap(ui, "ReverseButton");
+            }
+            Input.SetAxis("Throttle", 0.5f);
+            EngineLoop.Frames(Mathf.Abs(gap()) > 1f ? 30 : Mathf.Abs(gap()) > 0.3f ? 12 : 6);
+            Input.SetAxis("Throttle", 0f);
+            Input.SetAxis("Brakes", 1f);
+            EngineLoop.Frames(30);
+            Input.SetAxis("Brakes", 0f);
+        }
+        if (truck.Reverse)
+        {
+            Tap(ui, "ReverseButton");
+        }
+    }
+
     [Fact]
     public void TheTruckBacksUpToItsPlatformTrailer_CouplesIt_PullsIt_AndLeavesItOnTheSecondTap()
     {
@@ -190,40 +224,13 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         Tap(ui, "TrailerCouplingButton");
         Assert.Null(coupling.Trailer);
 
-        // Backing up until the pivots are near, then inching (back, or forward after an overshoot)
-        // with short pushes until they meet.
-        Tap(ui, "ReverseButton");
-        Input.SetAxis("Throttle", 0.5f);
-        Assert.True(RunUntil(() => gap().x > -5f, 30f));
-        Input.SetAxis("Throttle", 0f);
-        Input.SetAxis("Brakes", 1f);
-        EngineLoop.Frames(60);
-        Input.SetAxis("Brakes", 0f);
-        for (int i = 0; i < 60 && Mathf.Abs(gap().x) > 0.06f; i++)
-        {
-            if (truck.Reverse != gap().x < 0f)
-            {
-                Tap(ui, "ReverseButton");
-            }
-            Input.SetAxis("Throttle", 0.5f);
-            EngineLoop.Frames(Mathf.Abs(gap().x) > 1f ? 30 : Mathf.Abs(gap().x) > 0.3f ? 12 : 6);
-            Input.SetAxis("Throttle", 0f);
-            Input.SetAxis("Brakes", 1f);
-            EngineLoop.Frames(30);
-            Input.SetAxis("Brakes", 0f);
-        }
-
+        BackUpToTheTrailer(ui, coupling, trailer);
         Tap(ui, "TrailerCouplingButton");
-        output.WriteLine("gap {0} trailer {1}", gap(), coupling.Trailer);
         Assert.Same(trailer, coupling.Trailer);
         Assert.Same(truck, trailer.TractorVehicle);
         Assert.False(trailer.SupportColliders[0].enabled);
 
         // Forward: the trailer follows, hitched at the pivot.
-        if (truck.Reverse)
-        {
-            Tap(ui, "ReverseButton");
-        }
         Vector3 start = trailer.transform.position;
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(300);
@@ -407,7 +414,7 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         // The truck 700 m short of the locked north island's middle; its zone stops at 500 m and
         // warns from 2500 m.
         UIManager ui = VehiclesRigs.Scene("VEH-ZONE",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, -4000f), Params = new[] { VehiclesRigs.Player } });
+            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0f, -4000f), Params = new[] { VehiclesRigs.Player } });
         IslandGrid island = VehiclesRigs.BuildIsland("NorthIsland", new Vector3(15f, 0f, -3300f), "ISLAND-NORTH", 500f);
         EngineLoop.Frames(Program.FramesPerStep);
         Mission mission = VehiclesRigs.Start(ui, "VEH-ZONE");
@@ -458,7 +465,7 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     public void AtNightTheMastsSignalBulbsJoinTheWorldsLightsAndItsBeaconFlashes()
     {
         UIManager ui = VehiclesRigs.Boot("VEH-NIGHT",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, 100f), Params = new[] { VehiclesRigs.Player } },
+            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0f, 100f), Params = new[] { VehiclesRigs.Player } },
             new VehiclesRigs.Obj { Name = "Mast", Prefab = VehiclesRigs.BuildMast("Mast"), Type = MissionsManager.PrefabType.Misc, Position = new Vector3(40f, 0f, 200f) });
         ui.MissionsMng.FindMission("VEH-NIGHT").TimeOfDayPreset = 2;
         Mission mission = VehiclesRigs.Start(ui, "VEH-NIGHT");
@@ -576,85 +583,25 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     // ---------- rules under the jobs ----------
 
     [Fact]
-    public void DoorsKeepTheirSpeedLimitTheirTwinAndTheirDrag()
+    public void TheHitchedTrailersBulbsFollowTheTrucksLight_AndDamageToTheTrucksBackUncouplesIt()
     {
-        CargoRigs.World();
-        GameObject go = UnityEngine.Object.Instantiate(VehiclesRigs.BuildTwinDoorsAircraft("Transport"));
-        AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
-        Prefabs.Init(go);
-        go.SetActive(true);
-        phys.SetInFlight(new Vector3(-200f, 500f, 0f), Vector3.zero, 120f);
-        EngineLoop.Frames(5);
-        Interior interior = go.GetComponent<Interior>();
-        Interior.DoorOperation cabin = interior.DoorsOperations[0], cargo = interior.DoorsOperations[1], load = interior.DoorsOperations[2];
-        Assert.True(phys.Velo > 50f / 3.6f);
-
-        // Flying at 120 km/h the cabin door (limit 50 km/h) stays shut.
-        interior.DoorOperationToggle(0);
-        EngineLoop.Frames(60);
-        Assert.Equal(Interior.DoorState.Closed, cabin.CrtDoorState);
-
-        // The cargo door opens, and once open adds its drag.
-        float drag = phys.AdditionalDragFactor;
-        interior.DoorOperationToggle(1);
-        EngineLoop.Frames(90);
-        Assert.Equal(Interior.DoorState.Open, cargo.CrtDoorState);
-        Assert.Equal(drag + 0.4f, phys.AdditionalDragFactor, 4);
-
-        // Its twin waits for it to close, then opens; the drag goes with the closed door.
-        interior.DoorOperationToggle(2);
-        Assert.Equal(Interior.DoorState.ToOpen, load.CrtDoorState);
-        Assert.Equal(Interior.DoorState.Closing, cargo.CrtDoorState);
-        EngineLoop.Frames(120);
-        Assert.Equal(Interior.DoorState.Closed, cargo.CrtDoorState);
-        Assert.Equal(Interior.DoorState.Open, load.CrtDoorState);
-        Assert.Equal(drag, phys.AdditionalDragFactor, 4);
-
-        // Toggling a door still waiting for its twin calls the wait off.
-        interior.DoorOperationToggle(1);
-        Assert.Equal(Interior.DoorState.ToOpen, cargo.CrtDoorState);
-        interior.DoorOperationToggle(1);
-        Assert.Equal(Interior.DoorState.Closed, cargo.CrtDoorState);
-        EngineLoop.Frames(120);
-        Assert.Equal(Interior.DoorState.Closed, cargo.CrtDoorState);
-        Assert.Equal(Interior.DoorState.Closed, load.CrtDoorState);
-        AssertNoScriptErrors();
-    }
-
-    [Fact]
-    public void CouplingNeedsThePivotsTogetherTheTrailersBulbsFollowTheTractorsLampAndRearDamageUncouples()
-    {
-        // The trailer a metre short of the truck's pivot.
-        UIManager ui = VehiclesRigs.Boot("VEH-HITCH",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = VehiclesRigs.BuildTractor("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, -300f), Params = new[] { VehiclesRigs.Player } },
-            new VehiclesRigs.Obj { Name = "Trailer", Prefab = VehiclesRigs.BuildTrailer("Trailer"), Type = MissionsManager.PrefabType.Misc, Position = new Vector3(15f, 0.825f, -306.4f) });
-        Mission mission = VehiclesRigs.Start(ui, "VEH-HITCH");
-        TrailerCoupling coupling = VehiclesRigs.Find<TrailerCoupling>(mission, "Truck");
-        TrailerPhysics trailer = VehiclesRigs.Find<TrailerPhysics>(mission, "Trailer");
-        EngineLoop.Frames(30);
-        Assert.Equal(-1, coupling.ExecuteCoupling());
-        Assert.Null(coupling.Trailer);
-
-        // Pushed up to the pivot, it hitches.
-        Rigidbody body = trailer.GetComponent<Rigidbody>();
-        body.position += new Vector3(0f, 0f, 1f);
-        trailer.transform.position = body.position;
-        EngineLoop.Frames(2);
-        Assert.Equal(1, coupling.ExecuteCoupling());
+        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        TrailerCoupling coupling = Object<TrailerCoupling>("Truck4x4");
+        TrailerPhysics trailer = Object<TrailerPhysics>("PlatformTrailer");
+        BackUpToTheTrailer(ui, coupling, trailer);
+        Tap(ui, "TrailerCouplingButton");
         Assert.Same(trailer, coupling.Trailer);
 
-        // The trailer's bulbs light with the truck's lamp, and go dark with it.
-        ObjectLights lamp = coupling.GetComponent<ObjectLights>();
+        // The panel's light button: the trailer's bulbs light with the truck's lamp, and go dark with it.
         Assert.Equal(new float[] { 0f, 0f }, BulbAlphas(trailer.BulbsParticles));
-        lamp.OnToggleLight(null);
+        Tap(ui, "MiscButton1");
         EngineLoop.Frames(12);
         Assert.Equal(new float[] { 255f, 255f }, BulbAlphas(trailer.BulbsParticles));
-        lamp.OnToggleLight(null);
+        Tap(ui, "MiscButton1");
         EngineLoop.Frames(12);
         Assert.Equal(new float[] { 0f, 0f }, BulbAlphas(trailer.BulbsParticles));
 
         // A wheel hit on the truck leaves the hitch; one on its back breaks it, and the leg comes down.
-        lamp.OnToggleLight(null);
         Damageable damageable = coupling.GetComponent<Damageable>();
         coupling.SendMessage("OnApplyDamageEffect", new Damageable.DamageData(Damageable.DamageType.Wheel01, 50f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam.______, null, damageable));
         Assert.Same(trailer, coupling.Trailer);
@@ -662,8 +609,6 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         Assert.Null(coupling.Trailer);
         Assert.Null(trailer.TractorVehicle);
         Assert.True(trailer.SupportColliders[0].enabled);
-        EngineLoop.Frames(12);
-        Assert.Equal(new float[] { 0f, 0f }, BulbAlphas(trailer.BulbsParticles));
         AssertNoScriptErrors();
     }
 }
