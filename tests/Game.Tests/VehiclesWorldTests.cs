@@ -611,4 +611,25 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         Assert.True(trailer.SupportColliders[0].enabled);
         AssertNoScriptErrors();
     }
+
+    [Fact]
+    public void LeavingTheTruck_ThePersonGetsOutOnTheRightWhenTheLeftExitIsBlocked()
+    {
+        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        PersonUserInput person = Object<PersonUserInput>("Person");
+
+        // The unhitched trailer stands along the truck's left side, over its left exit.
+        Rigidbody trailer = Object<TrailerPhysics>("PlatformTrailer").GetComponent<Rigidbody>();
+        trailer.position = trailer.transform.position = truck.transform.TransformPoint(new Vector3(-3f, 0f, 0.5f));
+        trailer.rotation = trailer.transform.rotation = truck.transform.rotation;
+        EngineLoop.Frames(2);
+
+        Tap(ui, "LeaveVehicleButton");
+        Assert.Same(person, ui.MissionsMng.CrtMission.CrtControllable);
+        Vector3 right = truck.transform.Find("ExitRight").position;
+        output.WriteLine("person {0}, right exit {1}", person.transform.position, right);
+        Assert.True(new Vector2(person.transform.position.x - right.x, person.transform.position.z - right.z).magnitude < 0.3f);
+        AssertNoScriptErrors();
+    }
 }
