@@ -19,14 +19,18 @@ public static partial class FreeFlightScene
     /// </summary>
     private static void AddPersonAndTrailer(MissionsManager mng, MenuFreeFlight menu)
     {
+        // The person is the missions' one (T-04's) when they have it.
         List<MissionsManager.PrefabData> prefabs = new List<MissionsManager.PrefabData>(mng.Prefabs)
         {
-            new MissionsManager.PrefabData { Name = PersonName, AssetName = PersonName, TypePrefab = MissionsManager.PrefabType.Person },
             new MissionsManager.PrefabData { Name = TrailerName, AssetName = TrailerName, TypePrefab = MissionsManager.PrefabType.Misc },
         };
-        mng.Prefabs = prefabs.ToArray();
-        Resources.Add(PersonName, Prefabs.BuildPerson(PersonName));
         Resources.Add(TrailerName, Prefabs.BuildTrailer(TrailerName));
+        if (mng.FindPrefabIdx(PersonName) < 0)
+        {
+            prefabs.Add(new MissionsManager.PrefabData { Name = PersonName, AssetName = PersonName, TypePrefab = MissionsManager.PrefabType.Person });
+            Resources.Add(PersonName, Prefabs.BuildPerson(PersonName));
+        }
+        mng.Prefabs = prefabs.ToArray();
 
         Mission freeFlight = Array.Find(mng.Missions, m => m.MissionCode == Mission.UniqueIdFreeFlight);
         Mission.MsObj person = Object(mng, 1, PersonName, 1, Vector3.zero);

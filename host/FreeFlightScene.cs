@@ -286,7 +286,7 @@ public static partial class FreeFlightScene
             {
                 NamePrefabData = name,
                 Length = 5f,
-                PivotAboveGnd = 1f,
+                PivotAboveGnd = 0f,
                 SetInMotionParams = "",
                 Liveries = new string[0],
                 ScreensPresets = new Cockpit.ScreensPreset[0],

@@ -45,7 +45,7 @@ public class PersonTrainingTests : EngineTest, IDisposable
         return ui;
     }
 
-    static T Object<T>(UIManager ui, string name) where T : Component
+    static T Object<T>(string name) where T : Component
     {
         return Array.Find(UnityEngine.Object.FindObjectsOfType<T>(), c => c.name == name);
     }
@@ -73,7 +73,7 @@ public class PersonTrainingTests : EngineTest, IDisposable
         Assert.Contains("[InteractButton0] OPENED", screen);
 
         // The door opens through the person UI: both triggers are done, the training won.
-        Interior interior = Object<Interior>(ui, "DoorTrainer");
+        Interior interior = Object<Interior>("DoorTrainer");
         Tap(ui, "InteractButton0");
         Assert.True(RunUntil(() => interior.CheckAnyDoorOpen(), 2f));
         Assert.True(RunUntil(() => mng.MissionOver != 0, 3f), "not ended, " + mng.NumCheckpointsReached + " reached");
@@ -98,8 +98,8 @@ public class PersonTrainingTests : EngineTest, IDisposable
         UIManager ui = StartInPerson(prefsFile);
         Mission mission = ui.MissionsMng.CrtMission;
         PanelMainGame panel = (PanelMainGame)ui.GamePanel;
-        PersonUserInput person = Object<PersonUserInput>(ui, "Person");
-        AircraftUserInput aircraft = Object<AircraftUserInput>(ui, "DoorTrainer");
+        PersonUserInput person = Object<PersonUserInput>("Person");
+        AircraftUserInput aircraft = Object<AircraftUserInput>("DoorTrainer");
         FollowCams cams = Useful.UseFollowCams;
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("[ModeButton1] (x) Person", screen);
@@ -145,7 +145,7 @@ public class PersonTrainingTests : EngineTest, IDisposable
     {
         UIManager ui = StartInPerson(prefsFile);
         ModulePersonUI module = ui.GamePanel.GetModule<ModulePersonUI>();
-        VTOLDemo demo = Object<VTOLDemo>(ui, "VTOLShowcase");
+        VTOLDemo demo = Object<VTOLDemo>("VTOLShowcase");
         UISlider slider = module.InteractSlider;
 
         // Stepping sideways (to the right) along the model until a spot is ahead: its title, the slider at the model's value.
