@@ -92,6 +92,18 @@ public static partial class MainScene
         }
         person.RotateJoystick.functionName = "ReceiveRotateInput";
         person.MoveJoystick.functionName = "ReceiveMoveInput";
+        // The floating joysticks take the left (move) and right (rotate) halves of the screen, where
+        // the UI camera (its near plane before the UI) finds them; a drag of 1.5 units is full
+        // deflection; the arrow turns and stretches on its own pivot.
+        ui.GetComponentInChildren<UICamera>(true).GetComponent<Camera>().nearClipPlane = 0.01f;
+        foreach (AxFloatingJoystick joystick in new[] { person.MoveJoystick, person.RotateJoystick })
+        {
+            BoxCollider area = joystick.gameObject.AddComponent<BoxCollider>();
+            area.center = new Vector3(joystick == person.MoveJoystick ? -5f : 5f, 0f, 1f);
+            area.size = new Vector3(10f, 11f, 1f);
+            joystick.maxDisplacement = new Vector2(1.5f, 1.5f);
+            joystick.arrowSprite.parent = Child(joystick.transform, "Arrow").transform;
+        }
         person.JumpButton.functionName = "ReceiveJumpInput";
         person.ParachuteButton.functionName = "ReceiveParaInput";
 

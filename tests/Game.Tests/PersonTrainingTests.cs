@@ -93,6 +93,38 @@ public class PersonTrainingTests : EngineTest, IDisposable
     }
 
     [Fact]
+    public void InPerson_ThePersonTurnsByDraggingOnTheScreensRightHalf_AndWalksOnTheStick()
+    {
+        UIManager ui = StartInPerson(prefsFile);
+        PersonUserInput person = Object<PersonUserInput>("Person");
+        Assert.Equal(90f, person.transform.eulerAngles.y, 1);
+
+        // Pressing on the right half of the screen and dragging right (half way) turns the person
+        // right by about 85 degrees in half a second; letting go stops the turn.
+        UICamera.Press(new Vector3(1000f, 360f, 0f));
+        Input.SetMousePosition(new Vector3(1046f, 360f, 0f));
+        EngineLoop.Frames(30);
+        UICamera.Release();
+        EngineLoop.Frames(30);
+        output.WriteLine("heading {0}", person.transform.eulerAngles.y);
+        Assert.InRange(person.transform.eulerAngles.y, 170f, 185f);
+
+        // The stick forward for a second: about 5.6 m (20 km/h) south, the way the person now faces;
+        // released, the person stops.
+        Vector3 start = person.transform.position;
+        Input.SetAxis("Pitch", 1f);
+        EngineLoop.Frames(60);
+        Input.SetAxis("Pitch", 0f);
+        EngineLoop.Frames(30);
+        Vector3 walked = person.transform.position - start;
+        output.WriteLine("walked {0}", walked);
+        Assert.InRange(walked.z, -7f, -4f);
+        Assert.InRange(Mathf.Abs(walked.x), 0f, 0.5f);
+        Assert.True(person.PhysSystem.Velo < 0.2f, "still moving at " + person.PhysSystem.Velo);
+        errors.AssertNone();
+    }
+
+    [Fact]
     public void InPerson_ModeButtonsMoveTheInputCameraAndPanelBetweenThePersonAndTheAircraft()
     {
         UIManager ui = StartInPerson(prefsFile);
