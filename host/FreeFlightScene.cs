@@ -85,6 +85,7 @@ public static partial class FreeFlightScene
         FillFreeFlightMenu(ui.FreeFlightMenu);
         AddInFlightRefuelling(mng, ui.FreeFlightMenu);
         AddWeatherLiveriesAndColor(ui.FreeFlightMenu);
+        AddPersonAndTrailer(mng, ui.FreeFlightMenu);
         ui.PauseMenu.Map = BuildMap(ui.PauseMenu.transform);
     }
 
@@ -145,7 +146,7 @@ public static partial class FreeFlightScene
         terrain.layer = Useful.TerrainsLayer;
         terrain.AddComponent<MeshFilter>().sharedMesh = new Mesh();
         terrain.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Terrain")) { name = "HomeIsland" };
-        terrain.AddComponent<BoxCollider>().size = new Vector3(16000f, 1f, 16000f);
+        AddIslandGround(world, terrain);
         island.TerrainObjects = new[] { terrain };
         // The terrain is the island's grid object (one version, any distance); its materials per
         // season, 3 splats, with and without bump ("Materials/HomeIsland_<season>_3_Bump/_Diffuse").
@@ -256,7 +257,7 @@ public static partial class FreeFlightScene
     /// <summary>
     /// The aircraft as the hangar and free flight use them: Prefabs' aircraft with a retractable
     /// gear (clip "GearRetract"), a cabin door (clip "DoorOpen"), liveries and an orbit view, and
-    /// the autopilot. The vehicles are Prefabs' 4x4 under each vehicle's name.
+    /// the autopilot. The vehicles are Prefabs' 4x4 under each vehicle's name (the APC amphibious).
     /// </summary>
     private static void BuildPrefabs(MissionsManager mng)
     {
@@ -291,13 +292,13 @@ public static partial class FreeFlightScene
         Resources.Add(DamageScreen, dmg);
         foreach (string name in VehicleNames)
         {
-            Resources.Add(name, Prefabs.BuildVehicle(name));
+            Resources.Add(name, name == "APC" ? Prefabs.BuildAmphibious(name) : Prefabs.BuildVehicle(name));
             prefabs.Add(new MissionsManager.PrefabData { Name = name, AssetName = name, TypePrefab = MissionsManager.PrefabType.Vehicle });
             preps.Add(new MissionsManager.VehiclePrepPrms
             {
                 NamePrefabData = name,
                 Length = 5f,
-                PivotAboveGnd = 1f,
+                PivotAboveGnd = 0f,
                 SetInMotionParams = "",
                 Liveries = new string[0],
                 ScreensPresets = new Cockpit.ScreensPreset[0],

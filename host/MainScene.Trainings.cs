@@ -27,7 +27,7 @@ public static partial class MainScene
     // The scene's missions, the trainings last.
     private static IEnumerable<MissionData> AllMissionsData => MissionsData.Concat(TrainingsData);
 
-    // The prefabs the trainings name, registered after the missions' ones (MissionPrefabs).
+    // The prefabs the trainings and IN-PERSON name, registered after the missions' ones (MissionPrefabs).
     private static readonly (string Name, string Asset, MissionsManager.PrefabType Type, Func<GameObject> Build)[] TrainingPrefabs =
     {
         ("TaxiTrainer", "Aircraft/TaxiTrainer", MissionsManager.PrefabType.Aircraft, BuildTaxiTrainer),
@@ -40,6 +40,10 @@ public static partial class MainScene
         ("SignalDetector", "Mods/SignalDetector", MissionsManager.PrefabType.Mod, BuildSignalDetector),
         ("AIRoute", "Mods/AIRoute", MissionsManager.PrefabType.Mod, () => new GameObject("AIRoute").AddComponent<ModAIRoute>().gameObject),
         ("SignalSource", "Misc/SignalSource", MissionsManager.PrefabType.Misc, () => new GameObject("SignalSource")),
+        ("Person", "Persons/Person", MissionsManager.PrefabType.Person, () => Prefabs.BuildPerson("Person")),
+        ("DoorTrainer", "Aircraft/DoorTrainer", MissionsManager.PrefabType.Aircraft, () => Prefabs.BuildDoorAircraft("DoorTrainer", TrainerDMGScreen)),
+        ("InPersonTraining", "Mods/InPersonTraining", MissionsManager.PrefabType.Mod, BuildInPersonTraining),
+        ("VTOLShowcase", "Misc/VTOLShowcase", MissionsManager.PrefabType.Misc, () => Prefabs.BuildVTOLShowcase("VTOLShowcase")),
         ("FollowRoute", "Paths/FollowRoute", MissionsManager.PrefabType.Path, () => BuildTrainingPath("FollowRoute",
             new[] { new PathSegment.Param(PathSegment.ParamKind.Flight, "180"), new PathSegment.Param(PathSegment.ParamKind.ExtendPath, "1000") },
             new Vector3(0f, 400f, -600f), new Vector3(0f, 400f, 900f), new Vector3(0f, 400f, 2400f))),
@@ -164,6 +168,8 @@ public static partial class MainScene
             case "TRAIN-FOLLOW":
             case "TRAIN-SIGNAL":
                 return new[] { (1, 'T', Vector3.zero, 1f) };
+            case InPersonCode:
+                return new[] { (1, 'T', Vector3.zero, 1f), (2, 'T', Vector3.zero, 1f) };
             case "TRAIN-AIROUTE":
                 return new[] { (1, 'N', new Vector3(0f, 3f, -470f), 3f), (2, 'T', Vector3.zero, 1f) };
         }

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public abstract class FuelSystem : ExplicitInitBehaviour
+public class FuelSystem : ExplicitInitBehaviour
 {
     /// <summary>
     /// Ground states come before air states: suppliers treat states after GndConnected as a

@@ -107,7 +107,7 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
         Assert.Contains("[TRAIN-TAXI] TRAIN-TAXI | TAXI AND TAKE-OFF | +30", screen);
         Assert.Contains("[TRAIN-STALL] (off) TRAIN-STALL | STALL RECOVERY", screen);
         Assert.Contains("[TRAIN-FOLLOW] TRAIN-FOLLOW | FORMATION | +40", screen);
-        Assert.Contains("ProgressLabel: 0 / 11", screen);
+        Assert.Contains("ProgressLabel: 0 / 12", screen);
 
         // The taxi training passed (skipped for the fee here) opens the stall training.
         Tap(ui, "TRAIN-TAXI");

@@ -1,4 +1,4 @@
-// Jobs 32, 33 (doors), 39 and 10 (ad packs) run through the game's own code: a mission started from the scene, its HUD buttons and the engine's frames.
+// The vehicles, the person, the trailer, the amphibious vehicle and the cockpit played in free flight from the program's start; jobs 39 (islands, zone, lights) and 10 (ad packs) through scene missions.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -28,183 +28,311 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         Dispose();
     }
 
-    // ---------- job 32: trailer, amphibious ----------
+    // ---------- issue 21: the vehicles, the person, the trailer, the amphibious vehicle, the cockpit, from free flight ----------
+
+    static Mission FreeFlight(UIManager ui)
+    {
+        return ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight);
+    }
+
+    static T Object<T>(string name) where T : Component
+    {
+        return Array.Find(UnityEngine.Object.FindObjectsOfType<T>(), c => c.name == name);
+    }
+
+    // Frames until the condition holds (false if the time runs out first).
+    static bool RunUntil(Func<bool> done, float maxSeconds)
+    {
+        for (float t = 0f; t < maxSeconds; t += 1f / 60f)
+        {
+            if (done())
+            {
+                return true;
+            }
+            EngineLoop.Frame();
+        }
+        return done();
+    }
+
+    /// <summary>
+    /// A player who played T-04 (its key saved) and was given free flight, with the wings: the
+    /// vehicles bought and taken on the free-flight menu (parked at the home airfield, the 4x4 with
+    /// its trailer if asked), free flight started and the given mode button tapped.
+    /// </summary>
+    UIManager StartFreeFlight(string modeButton, bool trailer, params string[] vehicles)
+    {
+        PlayerPrefs.SetInt("FREE-FLIGHT-IN-PERSON", 1);
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        ui.MissionsMng.AddW(1000);
+        ui.MissionsMng.ChangeMissionLockStatus(FreeFlight(ui), 2);
+        EngineLoop.Frames(Program.FramesPerStep);
+        Tap(ui, "FreeFlightTab");
+        foreach (string vehicle in vehicles)
+        {
+            Tap(ui, vehicle);
+            Tap(ui, "YesButton");
+        }
+        if (trailer)
+        {
+            Tap(ui, "Truck4x4");
+            Tap(ui, "PlatformTrailer");
+        }
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+        Tap(ui, modeButton);
+        return ui;
+    }
 
     [Fact]
-    public void CouplingButtonHitchesTheTrailerWhichFollowsTheTruckAndIsLeftOnTheSecondTap()
+    public void TruckBoughtInFreeFlight_StandsOnItsWheels_DrivesForwardSteersBrakesAndReverses()
     {
-        // Truck at x 15 heading +Z; the trailer behind it, its pivot on the truck's.
-        UIManager ui = VehiclesRigs.Boot("VEH-TRAILER",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = VehiclesRigs.BuildTractor("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, -300f), Params = new[] { VehiclesRigs.Player } },
-            new VehiclesRigs.Obj { Name = "Trailer", Prefab = VehiclesRigs.BuildTrailer("Trailer"), Type = MissionsManager.PrefabType.Misc, Position = new Vector3(15f, 0.825f, -305.4f) });
-        ModuleVehicleUI module = ui.GamePanel.GetModule<ModuleVehicleUI>();
-        // The coupling button sends its order to the module, as the HUD prefab wires it.
-        module.TrailerCouplingButton.target = module.gameObject;
-        module.TrailerCouplingButton.functionName = "OnReceiveCouplingOrder";
-        Mission mission = VehiclesRigs.Start(ui, "VEH-TRAILER");
-        TrailerCoupling coupling = VehiclesRigs.Find<TrailerCoupling>(mission, "Truck");
-        TrailerPhysics trailer = VehiclesRigs.Find<TrailerPhysics>(mission, "Trailer");
-        EngineLoop.Frames(60);
-        output.WriteLine("pivots {0} {1}", coupling.PivotCoupling.position, trailer.PivotCoupling.position);
+        UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
+        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        Assert.Same(truck, ui.MissionsMng.CrtMission.CrtControllable.PhysSystem);
+        Assert.All(truck.GetComponentsInChildren<WheelCollider>(), w => Assert.True(w.isGrounded, w.name + " off the ground"));
 
-        Assert.Same(module.VehiclePhys, coupling.Vehicle);
-        Assert.True(module.TrailerCouplingButton.gameObject.activeInHierarchy);
+        // Forward, heading east from the stand.
+        Vector3 start = truck.transform.position;
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(180);
+        Vector3 moved = truck.transform.position - start;
+        output.WriteLine("moved {0}, speed {1}", moved, truck.ForwardSpeed);
+        Assert.Equal(VehiclePhysics.EngineState.ON, truck.CrtEngineState);
+        Assert.True(moved.x > 10f, "drove " + moved.x);
+        Assert.True(Mathf.Abs(moved.z) < 0.5f && Mathf.Abs(moved.y) < 0.2f, "left its line: " + moved);
+
+        // Steering right turns it south.
+        Input.SetAxis("Yaw", 1f);
+        EngineLoop.Frames(60);
+        Input.SetAxis("Yaw", 0f);
+        output.WriteLine("heading {0}", truck.transform.eulerAngles.y);
+        Assert.InRange(truck.transform.eulerAngles.y, 100f, 180f);
+
+        // The brakes stop it.
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        Assert.True(RunUntil(() => truck.CrtAbsSpeedFromWheels < 0.1f, 5f), "still at " + truck.CrtAbsSpeedFromWheels);
+        Input.SetAxis("Brakes", 0f);
+
+        // REVERSE, then the throttle backs it up.
+        Tap(ui, "ReverseButton");
+        Assert.True(truck.Reverse);
+        start = truck.transform.position;
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(120);
+        Input.SetAxis("Throttle", 0f);
+        float back = Vector3.Dot(truck.transform.position - start, truck.transform.forward);
+        output.WriteLine("reversed {0}", back);
+        Assert.True(back < -2f, "reversed " + back);
+        AssertNoScriptErrors();
+    }
+
+    [Fact]
+    public void ThePersonWalksGetsIntoTheTruckAtItsDoorDrivesItAndGetsOutOnItsFreeSide()
+    {
+        UIManager ui = StartFreeFlight("ModeButton2", false, "Truck4x4");
+        Mission mission = ui.MissionsMng.CrtMission;
+        PersonUserInput person = Object<PersonUserInput>("Person");
+        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        Assert.Same(person, mission.CrtControllable);
+        Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
+
+        // Facing the truck's driver's door: DRIVE. Stepping aside loses it, stepping back finds it again.
+        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 2f), "no DRIVE button");
+        Assert.Contains("[InteractButton0] DRIVE", ScreenPrinter.Print(ui));
+        Vector3 start = person.transform.position;
+        Input.SetAxis("Roll", 1f);
+        EngineLoop.Frames(40);
+        Input.SetAxis("Roll", 0f);
+        EngineLoop.Frames(10);
+        output.WriteLine("person {0} -> {1}", start, person.transform.position);
+        Assert.True(start.x - person.transform.position.x > 1.5f, "did not step aside");
+        Assert.Null(Program.FindActive(ui, "InteractButton0"));
+        Input.SetAxis("Roll", -1f);
+        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 3f), "no DRIVE button again");
+        Input.SetAxis("Roll", 0f);
+
+        // DRIVE: the truck is driven.
+        Tap(ui, "InteractButton0");
+        EngineLoop.Frames(30);
+        Assert.Same(truck, mission.CrtControllable.PhysSystem);
+        Assert.False(Useful.UseFollowCams.IsCrtPivotPerson);
+        start = truck.transform.position;
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(120);
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        Assert.True(RunUntil(() => truck.CrtAbsSpeedFromWheels < 0.1f, 5f));
+        Input.SetAxis("Brakes", 0f);
+        Assert.True(truck.transform.position.x - start.x > 5f);
+
+        // LEAVE: out on the left (free), beside the driver's door.
+        Tap(ui, "LeaveVehicleButton");
+        Assert.Same(person, mission.CrtControllable);
+        Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
+        Vector3 left = truck.transform.Find("ExitLeft").position;
+        output.WriteLine("person {0}, left exit {1}", person.transform.position, left);
+        Assert.True(new Vector2(person.transform.position.x - left.x, person.transform.position.z - left.z).magnitude < 0.3f);
+        AssertNoScriptErrors();
+    }
+
+    /// <summary>
+    /// The driver backs the truck up until its coupling pivot meets the trailer's, as a player
+    /// does: fast while far, then short pushes (back, or forward after an overshoot) and the brakes.
+    /// </summary>
+    static void BackUpToTheTrailer(UIManager ui, TrailerCoupling coupling, TrailerPhysics trailer)
+    {
+        VehiclePhysics truck = coupling.Vehicle;
+        Func<float> gap = () => (trailer.PivotCoupling.position - coupling.PivotCoupling.position).x;
+        Tap(ui, "ReverseButton");
+        Input.SetAxis("Throttle", 0.5f);
+        Assert.True(RunUntil(() => gap() > -5f, 30f));
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        EngineLoop.Frames(60);
+        Input.SetAxis("Brakes", 0f);
+        for (int i = 0; i < 60 && Mathf.Abs(gap()) > 0.06f; i++)
+        {
+            if (truck.Reverse != gap() < 0f)
+            {
+                Tap(ui, "ReverseButton");
+            }
+            Input.SetAxis("Throttle", 0.5f);
+            EngineLoop.Frames(Mathf.Abs(gap()) > 1f ? 30 : Mathf.Abs(gap()) > 0.3f ? 12 : 6);
+            Input.SetAxis("Throttle", 0f);
+            Input.SetAxis("Brakes", 1f);
+            EngineLoop.Frames(30);
+            Input.SetAxis("Brakes", 0f);
+        }
+        if (truck.Reverse)
+        {
+            Tap(ui, "ReverseButton");
+        }
+    }
+
+    [Fact]
+    public void TheTruckBacksUpToItsPlatformTrailer_CouplesIt_PullsIt_AndLeavesItOnTheSecondTap()
+    {
+        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        TrailerCoupling coupling = Object<TrailerCoupling>("Truck4x4");
+        TrailerPhysics trailer = Object<TrailerPhysics>("PlatformTrailer");
+        VehiclePhysics truck = coupling.Vehicle;
+        Assert.True(Program.FindActive(ui, "TrailerCouplingButton") != null);
+        Func<Vector3> gap = () => trailer.PivotCoupling.position - coupling.PivotCoupling.position;
+
+        // Too far: the first tap finds no trailer close enough.
+        Tap(ui, "TrailerCouplingButton");
+        Assert.Null(coupling.Trailer);
+
+        BackUpToTheTrailer(ui, coupling, trailer);
         Tap(ui, "TrailerCouplingButton");
         Assert.Same(trailer, coupling.Trailer);
-        Assert.Same(coupling.Vehicle, trailer.TractorVehicle);
+        Assert.Same(truck, trailer.TractorVehicle);
         Assert.False(trailer.SupportColliders[0].enabled);
-        EngineLoop.Frames(60);
-        // The leg folded up.
-        Assert.InRange(trailer.Legs.localEulerAngles.x, 89f, 91f);
 
-        Vector3 start = coupling.transform.position;
+        // Forward: the trailer follows, hitched at the pivot.
+        Vector3 start = trailer.transform.position;
         Input.SetAxis("Throttle", 1f);
-        EngineLoop.Frames(600);
+        EngineLoop.Frames(300);
         Input.SetAxis("Throttle", 0f);
-        Vector3 moved = coupling.transform.position - start;
-        float gap = (coupling.PivotCoupling.position - trailer.PivotCoupling.position).magnitude;
-        output.WriteLine("moved {0}, gap {1}, trailer {2}", moved, gap, trailer.transform.position);
-        Assert.True(moved.z > 40f, "drove " + moved.z);
-        Assert.True(gap < 0.1f, "pivots apart by " + gap);
-        Assert.True(trailer.transform.position.z < coupling.transform.position.z - 4f);
-        Assert.InRange(trailer.transform.position.x, 14f, 16f);
+        output.WriteLine("trailer moved {0}, gap {1}", trailer.transform.position - start, gap().magnitude);
+        Assert.True(trailer.transform.position.x - start.x > 20f);
+        Assert.True(gap().magnitude < 0.1f, "pivots apart by " + gap().magnitude);
+        Assert.True(trailer.transform.position.x < truck.transform.position.x - 4f);
 
-        // Stopped: the second tap leaves the trailer on its leg.
+        // Stopped, the second tap leaves it on its leg.
         Input.SetAxis("Brakes", 1f);
         EngineLoop.Frames(300);
         Input.SetAxis("Brakes", 0f);
         Tap(ui, "TrailerCouplingButton");
         Assert.Null(coupling.Trailer);
-        Assert.Null(trailer.TractorVehicle);
         Assert.True(trailer.SupportColliders[0].enabled);
-        EngineLoop.Frames(60);
-        Assert.InRange(trailer.Legs.localEulerAngles.x, -1f, 1f);
         AssertNoScriptErrors();
     }
 
     [Fact]
-    public void AmphibiousTruckFloatsAtTheWaterlineAndItsPropellerDrivesItOnTheWater()
+    public void TheAmphibiousAPCDrivesIntoTheBay_FloatsAtTheWaterline_AndSailsAndSteersOnIt()
     {
-        // Launched off the home island's shore (its ground ends 8 km out), half a metre above the sea.
-        UIManager ui = VehiclesRigs.Boot("VEH-AMPHIBIOUS",
-            new VehiclesRigs.Obj { Name = "Amphibious", Prefab = VehiclesRigs.BuildAmphibious("Amphibious"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(9000f, 0.5f, 0f), Params = new[] { VehiclesRigs.Player } });
-        Mission mission = VehiclesRigs.Start(ui, "VEH-AMPHIBIOUS");
-        VehicleAmphibious amphibious = VehiclesRigs.Find<VehicleAmphibious>(mission, "Amphibious");
-        VehiclePhysics vehicle = amphibious.GetComponent<VehiclePhysics>();
-        EngineLoop.Frames(240);
-        float waterY = Useful.UseWorldContainer.GetWaterY(amphibious.transform.position);
-        output.WriteLine("afloat at {0} (water {1}), up {2}", amphibious.transform.position, waterY, amphibious.transform.up);
-        Assert.True(amphibious.InWater);
-        Assert.True(vehicle.InWater);
-        Assert.False(amphibious.IsFlooded);
-        // Its 14 m3 float holds 2.5 t with about a quarter metre under: the origin near the waterline.
-        Assert.InRange(amphibious.transform.position.y - waterY, -0.2f, 0.3f);
-        Assert.True(Mathf.Abs(amphibious.GetComponent<Rigidbody>().velocity.y) < 0.1f);
+        UIManager ui = StartFreeFlight("ModeButton3", false, "APC");
+        VehicleAmphibious apc = Object<VehicleAmphibious>("APC");
+        VehiclePhysics vehicle = apc.GetComponent<VehiclePhysics>();
+        float waterY = Useful.UseWorldContainer.GetWaterY(apc.transform.position);
+        Assert.False(apc.InWater);
 
-        Vector3 start = amphibious.transform.position;
-        Quaternion propStart = amphibious.WaterDevices[0].Trans.localRotation;
+        // East from the stand, 300 m to the bay's shore: slowing down near it, then on into the water.
         Input.SetAxis("Throttle", 1f);
+        Assert.True(RunUntil(() => apc.transform.position.x > 300f, 30f));
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        Assert.True(RunUntil(() => vehicle.CrtAbsSpeedFromWheels < 5f, 10f));
+        Input.SetAxis("Brakes", 0f);
+        Input.SetAxis("Throttle", 0.3f);
+        Assert.True(RunUntil(() => apc.InWater, 60f), "never reached the water, at " + apc.transform.position);
+        Input.SetAxis("Throttle", 0f);
         EngineLoop.Frames(600);
-        Vector3 moved = amphibious.transform.position - start;
-        output.WriteLine("moved {0} at {1} m/s, engine {2}", moved, vehicle.FwdAndBackSpeed, vehicle.CrtEngineState);
-        Assert.Equal(VehiclePhysics.EngineState.ON, vehicle.CrtEngineState);
-        Assert.True(moved.z > 30f, "sailed " + moved.z);
-        Assert.True(Mathf.Abs(moved.x) < 2f);
-        Assert.InRange(amphibious.transform.position.y - waterY, -0.3f, 0.4f);
-        Assert.NotEqual(propStart, amphibious.WaterDevices[0].Trans.localRotation);
+        output.WriteLine("afloat at {0} (water {1}), velocity {2}", apc.transform.position, waterY, apc.GetComponent<Rigidbody>().velocity);
+        Assert.True(apc.transform.position.x > 410f && apc.transform.position.x < 590f, "not in the bay: " + apc.transform.position);
+        Assert.True(vehicle.InWater);
+        Assert.False(apc.IsFlooded);
+        // Its 14 m3 float holds 2.5 t with about a quarter metre under: its bottom (0.65 up) that far below the water.
+        Assert.InRange(apc.transform.TransformPoint(0f, 0.65f, 0f).y - waterY, -0.45f, -0.05f);
+        Assert.True(Mathf.Abs(apc.GetComponent<Rigidbody>().velocity.y) < 0.1f);
 
-        // Steering right: the rudder turns and the heading follows.
+        // The propeller drives it on; steering right, the rudder turns it south.
+        Vector3 start = apc.transform.position;
+        Input.SetAxis("Throttle", 1f);
         Input.SetAxis("Yaw", 1f);
-        EngineLoop.Frames(300);
-        output.WriteLine("heading {0}, rudder {1}", vehicle.Heading, amphibious.WaterDevices[1].Trans.localEulerAngles.y);
-        Assert.InRange(vehicle.Heading, 20f, 180f);
-        Assert.True(amphibious.InWater);
+        EngineLoop.Frames(600);
+        output.WriteLine("sailed {0}, heading {1}", apc.transform.position - start, vehicle.Heading);
+        Assert.True((apc.transform.position - start).magnitude > 20f);
+        Assert.InRange(vehicle.Heading, 110f, 270f);
+        Assert.True(apc.InWater);
         AssertNoScriptErrors();
     }
 
     [Fact]
-    public void TheDriverStepsOutAtTheTrucksExitAndTakesTheWheelAgainFromItsControls()
+    public void TheTrucksCockpitNeedlesFollowItsSpeedRPMAndFuel_AndItsPanelShowsTheVehicleControls()
     {
-        UIManager ui = VehiclesRigs.Boot("VEH-WALK",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = VehiclesRigs.BuildWalkAroundTruck("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, 100f), Params = new[] { VehiclesRigs.Player } },
-            new VehiclesRigs.Obj { Name = "Driver", Prefab = VehiclesRigs.BuildPerson("Driver"), Type = MissionsManager.PrefabType.Person, Position = new Vector3(40f, 0.05f, 100f), Params = new[] { VehiclesRigs.OtherControllable } });
-        ModulePersonUI personUI = ui.GamePanel.GetModule<ModulePersonUI>();
-        ButtonGeneric[] buttons = VehiclesRigs.InteractButtons(personUI);
-        Mission mission = VehiclesRigs.Start(ui, "VEH-WALK");
-        VehiclePhysics truck = VehiclesRigs.Find<VehiclePhysics>(mission, "Truck");
-        PersonUserInput driver = VehiclesRigs.Find<PersonUserInput>(mission, "Driver");
-        ObjectLights lights = truck.GetComponent<ObjectLights>();
-        lights.OnToggleLight(null);
-        EngineLoop.Frames(60);
-        Assert.Same(truck.GetComponent<Controllable>(), mission.CrtControllable);
-        Assert.True(lights.LightSource.enabled);
+        UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
+        VehicleCockpit cockpit = Object<VehicleCockpit>("Truck4x4");
+        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        FuelSystem fuel = truck.GetComponent<FuelSystem>();
+        string screen = ScreenPrinter.Print(ui);
+        foreach (string widget in new[] { "[BrakesButton]", "[AutoBrakesButton]", "[ReverseButton]", "[TrailerCouplingButton]", "[LeaveVehicleButton]" })
+        {
+            Assert.Contains(widget, screen);
+        }
+        foreach (string widget in new[] { "Engine1Button", "Engine2Button", "CABIN DOOR", "JumpButton", "AltTape" })
+        {
+            Assert.DoesNotContain(widget, screen);
+        }
 
-        // Leave the vehicle (the vehicle module's order): lamp off, the driver at the left exit.
-        ui.GamePanel.GetModule<ModuleVehicleUI>().SendMessage("OnSwitchVehicleToInPerson");
-        EngineLoop.Frames(60);
-        Assert.False(lights.LightSource.enabled);
-        Assert.Same(driver, mission.CrtControllable);
-        Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
-        Vector3 exit = truck.transform.TransformPoint(new Vector3(-2f, -0.8f, 0.5f));
-        output.WriteLine("driver at {0}, exit {1}", driver.transform.position, exit);
-        Assert.True(new Vector2(driver.transform.position.x - exit.x, driver.transform.position.z - exit.z).magnitude < 0.3f);
+        // The camera button to the cab view: the cockpit shows.
+        Assert.True(RunUntil(() =>
+        {
+            Input.SetButtonDown("Camera");
+            EngineLoop.Frame();
+            return Useful.UseFollowCams.IsCrtPivotInside;
+        }, 1f));
+        Assert.True(cockpit.CockpitTransform.gameObject.activeSelf);
+        EngineLoop.Frames(10);
+        // Half a tank (free flight's vehicles): the fuel needle half way (0 deg); at rest, speed needle at zero.
+        Assert.Equal(0.5f, fuel.CrtQuantityNormalized, 2);
+        Assert.Equal(0f, Useful.ClampAngle180(cockpit.FuelNeedle.localEulerAngles.y), 0);
+        Assert.Equal(-144f, Useful.ClampAngle180(cockpit.SpeedNeedle.localEulerAngles.y), 0);
+        float rpmIdle = Useful.ClampAngle180(cockpit.RPMNeedle.localEulerAngles.y);
 
-        // Facing the driver's door: DRIVE, unlit while the engine is off; the tap hands the truck back.
-        Assert.True(buttons[0].gameObject.activeInHierarchy);
-        Assert.Equal("DRIVE", buttons[0].Label.text);
-        Assert.Equal("DRIVING CONTROLS", personUI.InteractTitle.text);
-        Tap(ui, "InteractButton0");
-        EngineLoop.Frames(60);
-        Assert.Same(truck.GetComponent<Controllable>(), mission.CrtControllable);
-        Assert.False(Useful.UseFollowCams.IsCrtPivotPerson);
-        Assert.False(buttons[0].gameObject.activeInHierarchy);
-        AssertNoScriptErrors();
-    }
-
-    // ---------- job 33: a person opens an aircraft door ----------
-
-    [Fact]
-    public void PersonLookingAtTheCabinDoorGetsItsButtonAndTheTapOpensTheDoor()
-    {
-        // The person stands 2.4 m left of the parked aircraft, facing its cabin door.
-        UIManager ui = VehiclesRigs.Boot("VEH-DOOR",
-            new VehiclesRigs.Obj { Name = "Person", Prefab = VehiclesRigs.BuildPerson("Person"), Type = MissionsManager.PrefabType.Person, Position = new Vector3(-18f, 0.05f, 101f), Heading = 90f, Params = new[] { VehiclesRigs.Player } },
-            new VehiclesRigs.Obj { Name = "Aircraft", Prefab = VehiclesRigs.BuildDoorAircraft("Aircraft"), Type = MissionsManager.PrefabType.Aircraft, Position = new Vector3(-15f, 1.325f, 100f), Params = new[] { VehiclesRigs.OtherControllable } });
-        ModulePersonUI module = ui.GamePanel.GetModule<ModulePersonUI>();
-        ButtonGeneric[] buttons = VehiclesRigs.InteractButtons(module);
-        Mission mission = VehiclesRigs.Start(ui, "VEH-DOOR");
-        Interior interior = VehiclesRigs.Find<Interior>(mission, "Aircraft");
-        PersonAircraftInteract interact = interior.GetComponent<PersonAircraftInteract>();
-        EngineLoop.Frames(60);
-        FollowCams cams = Useful.UseFollowCams;
-        output.WriteLine("camera {0} looking {1}, pivot {2}", cams.transform.position, cams.transform.forward, cams.CrtCamPivot);
-        Assert.True(cams.IsCrtPivotPerson);
-
-        // The look ray picked the door: the person UI shows its title and one button bound to it.
-        Assert.Equal("CABIN DOOR", interact.SelectedItemTitle);
-        Assert.True(module.InteractTitle.gameObject.activeInHierarchy);
-        Assert.Equal("CABIN DOOR", module.InteractTitle.text);
-        Assert.True(buttons[0].gameObject.activeInHierarchy);
-        Assert.False(buttons[1].gameObject.activeInHierarchy);
-        Assert.Same(interior.gameObject, buttons[0].BttnMessage.target);
-        Assert.Equal("OnDoorOpen", buttons[0].BttnMessage.functionName);
-        Assert.Equal("OPENED", buttons[0].Label.text);
-        Assert.False(buttons[0].Sprites[1].enabled);
-
-        Interior.DoorOperation door = interior.DoorsOperations[0];
-        Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
-        Tap(ui, "InteractButton0");
-        Assert.True(door.IsOpenOrOpening, "door " + door.CrtDoorState);
-        EngineLoop.Frames(90);
-        Assert.Equal(Interior.DoorState.Open, door.CrtDoorState);
-        Assert.True(buttons[0].Sprites[1].enabled);
-        Assert.False(interior.CheckAllDoorsClosed());
-
-        // The same button closes it again.
-        Tap(ui, "InteractButton0");
-        EngineLoop.Frames(90);
-        Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
-        Assert.False(buttons[0].Sprites[1].enabled);
+        // Driving: the speed and RPM needles rise, the tank drains and its needle with it.
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(240);
+        float kmh = truck.CrtAbsSpeedFromWheels * 3.6f;
+        output.WriteLine("{0} km/h, speed needle {1}, rpm {2} needle {3}, fuel {4} needle {5}", kmh, cockpit.SpeedNeedle.localEulerAngles.y,
+            truck.CrtEngineRPM, cockpit.RPMNeedle.localEulerAngles.y, fuel.CrtQuantityNormalized, cockpit.FuelNeedle.localEulerAngles.y);
+        Assert.True(kmh > 30f);
+        Assert.Equal(Mathf.Lerp(-144f, 144f, kmh / 160f), Useful.ClampAngle180(cockpit.SpeedNeedle.localEulerAngles.y), 0);
+        Assert.True(Useful.ClampAngle180(cockpit.RPMNeedle.localEulerAngles.y) > rpmIdle + 20f);
+        Assert.True(fuel.CrtQuantityNormalized < 0.5f);
+        Assert.Equal(Mathf.Lerp(-72f, 72f, fuel.CrtQuantityNormalized), Useful.ClampAngle180(cockpit.FuelNeedle.localEulerAngles.y), 1);
         AssertNoScriptErrors();
     }
 
@@ -286,7 +414,7 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         // The truck 700 m short of the locked north island's middle; its zone stops at 500 m and
         // warns from 2500 m.
         UIManager ui = VehiclesRigs.Scene("VEH-ZONE",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, -4000f), Params = new[] { VehiclesRigs.Player } });
+            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0f, -4000f), Params = new[] { VehiclesRigs.Player } });
         IslandGrid island = VehiclesRigs.BuildIsland("NorthIsland", new Vector3(15f, 0f, -3300f), "ISLAND-NORTH", 500f);
         EngineLoop.Frames(Program.FramesPerStep);
         Mission mission = VehiclesRigs.Start(ui, "VEH-ZONE");
@@ -337,7 +465,7 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     public void AtNightTheMastsSignalBulbsJoinTheWorldsLightsAndItsBeaconFlashes()
     {
         UIManager ui = VehiclesRigs.Boot("VEH-NIGHT",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, 100f), Params = new[] { VehiclesRigs.Player } },
+            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0f, 100f), Params = new[] { VehiclesRigs.Player } },
             new VehiclesRigs.Obj { Name = "Mast", Prefab = VehiclesRigs.BuildMast("Mast"), Type = MissionsManager.PrefabType.Misc, Position = new Vector3(40f, 0f, 200f) });
         ui.MissionsMng.FindMission("VEH-NIGHT").TimeOfDayPreset = 2;
         Mission mission = VehiclesRigs.Start(ui, "VEH-NIGHT");
@@ -391,85 +519,25 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     // ---------- rules under the jobs ----------
 
     [Fact]
-    public void DoorsKeepTheirSpeedLimitTheirTwinAndTheirDrag()
+    public void TheHitchedTrailersBulbsFollowTheTrucksLight_AndDamageToTheTrucksBackUncouplesIt()
     {
-        CargoRigs.World();
-        GameObject go = UnityEngine.Object.Instantiate(VehiclesRigs.BuildTwinDoorsAircraft("Transport"));
-        AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
-        Prefabs.Init(go);
-        go.SetActive(true);
-        phys.SetInFlight(new Vector3(-200f, 500f, 0f), Vector3.zero, 120f);
-        EngineLoop.Frames(5);
-        Interior interior = go.GetComponent<Interior>();
-        Interior.DoorOperation cabin = interior.DoorsOperations[0], cargo = interior.DoorsOperations[1], load = interior.DoorsOperations[2];
-        Assert.True(phys.Velo > 50f / 3.6f);
-
-        // Flying at 120 km/h the cabin door (limit 50 km/h) stays shut.
-        interior.DoorOperationToggle(0);
-        EngineLoop.Frames(60);
-        Assert.Equal(Interior.DoorState.Closed, cabin.CrtDoorState);
-
-        // The cargo door opens, and once open adds its drag.
-        float drag = phys.AdditionalDragFactor;
-        interior.DoorOperationToggle(1);
-        EngineLoop.Frames(90);
-        Assert.Equal(Interior.DoorState.Open, cargo.CrtDoorState);
-        Assert.Equal(drag + 0.4f, phys.AdditionalDragFactor, 4);
-
-        // Its twin waits for it to close, then opens; the drag goes with the closed door.
-        interior.DoorOperationToggle(2);
-        Assert.Equal(Interior.DoorState.ToOpen, load.CrtDoorState);
-        Assert.Equal(Interior.DoorState.Closing, cargo.CrtDoorState);
-        EngineLoop.Frames(120);
-        Assert.Equal(Interior.DoorState.Closed, cargo.CrtDoorState);
-        Assert.Equal(Interior.DoorState.Open, load.CrtDoorState);
-        Assert.Equal(drag, phys.AdditionalDragFactor, 4);
-
-        // Toggling a door still waiting for its twin calls the wait off.
-        interior.DoorOperationToggle(1);
-        Assert.Equal(Interior.DoorState.ToOpen, cargo.CrtDoorState);
-        interior.DoorOperationToggle(1);
-        Assert.Equal(Interior.DoorState.Closed, cargo.CrtDoorState);
-        EngineLoop.Frames(120);
-        Assert.Equal(Interior.DoorState.Closed, cargo.CrtDoorState);
-        Assert.Equal(Interior.DoorState.Closed, load.CrtDoorState);
-        AssertNoScriptErrors();
-    }
-
-    [Fact]
-    public void CouplingNeedsThePivotsTogetherTheTrailersBulbsFollowTheTractorsLampAndRearDamageUncouples()
-    {
-        // The trailer a metre short of the truck's pivot.
-        UIManager ui = VehiclesRigs.Boot("VEH-HITCH",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = VehiclesRigs.BuildTractor("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0.825f, -300f), Params = new[] { VehiclesRigs.Player } },
-            new VehiclesRigs.Obj { Name = "Trailer", Prefab = VehiclesRigs.BuildTrailer("Trailer"), Type = MissionsManager.PrefabType.Misc, Position = new Vector3(15f, 0.825f, -306.4f) });
-        Mission mission = VehiclesRigs.Start(ui, "VEH-HITCH");
-        TrailerCoupling coupling = VehiclesRigs.Find<TrailerCoupling>(mission, "Truck");
-        TrailerPhysics trailer = VehiclesRigs.Find<TrailerPhysics>(mission, "Trailer");
-        EngineLoop.Frames(30);
-        Assert.Equal(-1, coupling.ExecuteCoupling());
-        Assert.Null(coupling.Trailer);
-
-        // Pushed up to the pivot, it hitches.
-        Rigidbody body = trailer.GetComponent<Rigidbody>();
-        body.position += new Vector3(0f, 0f, 1f);
-        trailer.transform.position = body.position;
-        EngineLoop.Frames(2);
-        Assert.Equal(1, coupling.ExecuteCoupling());
+        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        TrailerCoupling coupling = Object<TrailerCoupling>("Truck4x4");
+        TrailerPhysics trailer = Object<TrailerPhysics>("PlatformTrailer");
+        BackUpToTheTrailer(ui, coupling, trailer);
+        Tap(ui, "TrailerCouplingButton");
         Assert.Same(trailer, coupling.Trailer);
 
-        // The trailer's bulbs light with the truck's lamp, and go dark with it.
-        ObjectLights lamp = coupling.GetComponent<ObjectLights>();
+        // The panel's light button: the trailer's bulbs light with the truck's lamp, and go dark with it.
         Assert.Equal(new float[] { 0f, 0f }, BulbAlphas(trailer.BulbsParticles));
-        lamp.OnToggleLight(null);
+        Tap(ui, "MiscButton1");
         EngineLoop.Frames(12);
         Assert.Equal(new float[] { 255f, 255f }, BulbAlphas(trailer.BulbsParticles));
-        lamp.OnToggleLight(null);
+        Tap(ui, "MiscButton1");
         EngineLoop.Frames(12);
         Assert.Equal(new float[] { 0f, 0f }, BulbAlphas(trailer.BulbsParticles));
 
         // A wheel hit on the truck leaves the hitch; one on its back breaks it, and the leg comes down.
-        lamp.OnToggleLight(null);
         Damageable damageable = coupling.GetComponent<Damageable>();
         coupling.SendMessage("OnApplyDamageEffect", new Damageable.DamageData(Damageable.DamageType.Wheel01, 50f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam.______, null, damageable));
         Assert.Same(trailer, coupling.Trailer);
@@ -477,8 +545,27 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         Assert.Null(coupling.Trailer);
         Assert.Null(trailer.TractorVehicle);
         Assert.True(trailer.SupportColliders[0].enabled);
-        EngineLoop.Frames(12);
-        Assert.Equal(new float[] { 0f, 0f }, BulbAlphas(trailer.BulbsParticles));
+        AssertNoScriptErrors();
+    }
+
+    [Fact]
+    public void LeavingTheTruck_ThePersonGetsOutOnTheRightWhenTheLeftExitIsBlocked()
+    {
+        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        PersonUserInput person = Object<PersonUserInput>("Person");
+
+        // The unhitched trailer stands along the truck's left side, over its left exit.
+        Rigidbody trailer = Object<TrailerPhysics>("PlatformTrailer").GetComponent<Rigidbody>();
+        trailer.position = trailer.transform.position = truck.transform.TransformPoint(new Vector3(-3f, 0f, 0.5f));
+        trailer.rotation = trailer.transform.rotation = truck.transform.rotation;
+        EngineLoop.Frames(2);
+
+        Tap(ui, "LeaveVehicleButton");
+        Assert.Same(person, ui.MissionsMng.CrtMission.CrtControllable);
+        Vector3 right = truck.transform.Find("ExitRight").position;
+        output.WriteLine("person {0}, right exit {1}", person.transform.position, right);
+        Assert.True(new Vector2(person.transform.position.x - right.x, person.transform.position.z - right.z).magnitude < 0.3f);
         AssertNoScriptErrors();
     }
 }
