@@ -1,0 +1,185 @@
+// The main scene's cargo and weapons part: the rounds the ammo manager knows, the game panel's aim controls, and the gunship, cargo aircraft, hook tilt-wing and their loads and targets that the cargo and gunship missions fly.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class MainScene
+{
+    // The cargo and weapons prefabs under the asset names MissionPrefabs gives them.
+    private static void RegisterCargoWeaponsPrefabs()
+    {
+        Resources.Add("Aircraft/Gunship", BuildGunship());
+        Resources.Add("Vehicles/TargetTruck", BuildTargetTruck());
+    }
+
+    /// <summary>
+    /// M-04: the gunship cruising north 300 m up at 200 km/h, 900 m short of a truck parked on
+    /// the runway; then two gates beyond the runway.
+    /// </summary>
+    private static List<Mission.MsObj> CargoWeaponsObjectsOf(string code)
+    {
+        return new List<Mission.MsObj>
+        {
+            MsObj(0, "Gunship", new Vector3(0f, 300f, -900f), 0f, (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "200")),
+            MsObj(1, "TargetTruck", new Vector3(0f, 1f, 0f), 0f),
+        };
+    }
+
+    private static (int Id, char Kind, Vector3 Pos, float Scale)[] CargoWeaponsRouteOf(string code)
+    {
+        return new[] { (1, 'N', new Vector3(0f, 300f, 1000f), 5f), (2, 'N', new Vector3(0f, 300f, 2000f), 5f) };
+    }
+
+    /// <summary>
+    /// The ammo manager's round types (25 mm and 35 mm armour piercing, 120 mm explosive) and what
+    /// they hit: the ground, runways and water stop them, vehicles, aircraft and cargo are targets.
+    /// </summary>
+    private static void SetAmmoTypes(AmmoTargetsManager mng)
+    {
+        mng.AmmoTypes = new[]
+        {
+            Ammo(RoundType.Round25mmAPI, 10f, 0f, 0.5f, 2900f, 25f),
+            Ammo(RoundType.Round35mmAPI, 20f, 0f, 1f, 2800f, 35f),
+            Ammo(RoundType.Round120mmEX, 200f, 8f, 5f, 1800f, 120f),
+        };
+        mng.StationaryLayers = (1 << Useful.TerrainsLayer) | (1 << Useful.RunwayLayer) | (1 << Useful.WaterLayer);
+        mng.MovableLayers = (1 << Useful.VehiclesLayer) | (1 << Useful.AircraftLayer) | (1 << Useful.CargoItemsLayer);
+    }
+
+    // Speed in km/h, radius in mm (AmmoData.Init converts both).
+    private static AmmoData Ammo(RoundType type, float damage, float radius, float impulse, float speed, float calibre)
+    {
+        return new AmmoData
+        {
+            RoundType = type, Damage = damage, DamageRadius = radius, ImpartedBlastImpulse = impulse, Speed = speed,
+            Length = calibre * 0.04f, Radius = calibre, BlastEffectRadius = Mathf.Max(1f, radius), BlastEffectTime = 0.2f,
+        };
+    }
+
+    /// <summary>
+    /// The aim-weapons module as the game panel's prefab holds it: the aim and autopilot groups with
+    /// their switch, the zoom joystick (up zooms in), three fire buttons (held down to fire) with their
+    /// ammo counts, and the line and orbit buttons. LinkTo aims them, and the paning area's drags,
+    /// at the gunship's fire control.
+    /// </summary>
+    private static void BuildAimControls(PanelGame panel)
+    {
+        panel.PaningArea.Receiver.CallbackFunction = "OnPaning";
+        ModuleAimCtrlsUI module = panel.GetModule<ModuleAimCtrlsUI>();
+        GameObject container = Child(module.transform, "AimContainer");
+        module.UIContainers = new[] { container };
+        module.AimCtrlsContainer = Child(container.transform, "AimCtrls");
+        module.APCtrlsContainer = Child(container.transform, "APCtrls");
+        Button(container.transform, "AimCtrlsSwitchButton", "AIM / AP", module.gameObject, "OnSwitchAimCtrls");
+        Transform aim = module.AimCtrlsContainer.transform;
+        module.ZoomCamJoystick = Joystick(aim, "ZoomCam");
+        module.ZoomCamJoystick.xAxis = false;
+        module.ZoomCamJoystick.resetOnRelease = AxJoystick.ResetOnRelease.None;
+        module.ZoomCamJoystick.functionName = "ReceiveZoomInput";
+        module.FireButtons = new UIButtonMessage[3];
+        module.AmmoLabels = new UILabel[3];
+        for (int i = 0; i < 3; i++)
+        {
+            module.FireButtons[i] = Button(aim, "Fire0" + (i + 1), "FIRE " + (i + 1), null, "ReceiveFire0" + (i + 1) + "Input");
+            module.FireButtons[i].trigger = UIButtonMessage.Trigger.OnPress;
+            module.AmmoLabels[i] = Label(module.FireButtons[i].transform, "Ammo0" + (i + 1), "");
+        }
+        module.SetLinearButton = Button(aim, "SetLinearButton", "LINE", null, "ReceiveSetLinearInput");
+        module.SetOrbitButton = Button(aim, "SetOrbitButton", "ORBIT", null, "ReceiveSetOrbitInput");
+        module.InLineLight = Child(module.SetLinearButton.transform, "InLineLight").AddComponent<UISprite>();
+        module.InOrbitLight = Child(module.SetOrbitButton.transform, "InOrbitLight").AddComponent<UISprite>();
+    }
+
+    /// <summary>
+    /// The gunship: the trainer airframe with its autopilot, a gatling turret on the left side under
+    /// the fire control, and the aim camera under the fuselage (AirGunship views, the mode the
+    /// game panel's GUNSHIP sub-mode selects with GunshipAim): down 80 to 10 degrees, 60 either side.
+    /// </summary>
+    private static GameObject BuildGunship()
+    {
+        GameObject go = BuildTrainer();
+        go.name = "Gunship";
+        FreeFlightScene.AddAutoPilot(go);
+        Transform t = go.transform;
+        CamPivot aimCam = Prefabs.Child(t.Find("CamPivots"), "PivotWeaponTop", new Vector3(-1.5f, -1f, 0f)).AddComponent<CamPivot>();
+        aimCam.Flavo = CamPivot.Flavour.Weapon_Top;
+        aimCam.Categ = CamPivot.Category.Undefined;
+        aimCam.Group = CamPivot.Grouping.AirGunship;
+        aimCam.IsAttached = true;
+        aimCam.FieldOfView = 60f;
+
+        Turret turret = Prefabs.Child(t, "Turret", new Vector3(-2f, 0f, 0f)).AddComponent<Turret>();
+        turret.Base = Prefabs.Child(turret.transform, "Base", Vector3.zero).transform;
+        turret.Barrel = Prefabs.Child(turret.Base, "Barrel", Vector3.zero).transform;
+        turret.BaseMinTraverse = -90f;
+        turret.BaseMaxTraverse = 90f;
+        turret.BarrelMinElevation = -85f;
+        turret.BaseAngularSpeed = 120f;
+        turret.BarrelAngularSpeed = 120f;
+        Gatling gun = turret.Barrel.gameObject.AddComponent<Gatling>();
+        gun.Muzzle = Prefabs.Child(turret.Barrel, "Muzzle", new Vector3(0f, 0f, 1.5f)).transform;
+        gun.Barrels = Prefabs.Child(turret.Barrel, "Barrels", Vector3.zero).transform;
+        gun.RoundType = RoundType.Round25mmAPI;
+        gun.MaxRange = 3000f;
+        gun.RateOfFire = 20f;
+        gun.Dispersion = 1f;
+        gun.AmmoCount = 300;
+        gun.SpinSpeed = 300f;
+        gun.TimeBetweenSoundBursts = 0.5f;
+        turret.Guns = new Gun[] { gun };
+        Fill(gun);
+        // No ammo belt model: no trail curves to blend.
+        turret.AmmoCurves = new Turret.AmmoCurve[0];
+        turret.SectionVectorsBarrel = new Vector3[0];
+        turret.SectionVectorsPlatform = new Vector3[0];
+
+        GunshipFireCtrl ctrl = go.AddComponent<GunshipFireCtrl>();
+        ctrl.InitializationOrder = 50;
+        ctrl.AimModes = new[]
+        {
+            new AimController.AimModeParams
+            {
+                Group = CamPivot.Grouping.AirGunship, SelectedByGroup = CamPivot.Grouping.GunshipAim,
+                MinElevationAngle = -80f, MaxElevationAngle = -10f, DefaultElevationAngle = -30f,
+                MinTraverseAngle = -60f, MaxTraverseAngle = 60f, DefaultTraverseAngle = 0f,
+            },
+        };
+        ctrl.Turrets = new[] { turret };
+        ctrl.AimPoint = AimPointOf(t, "AimPoint", AimPoint.TypeAim.Center);
+        ctrl.TurretsAimPoints = new[] { AimPointOf(t, "GunAimPoint", AimPoint.TypeAim.Gun) };
+        ctrl.OrbitMarker = AimPointOf(t, "OrbitMarker", AimPoint.TypeAim.Orbit);
+        ctrl.OrbitParams = new APOrbitParams { InnerRadius = 600f, OuterRadius = 900f, GndDistMin = 300f, GndDistMax = 600f, SpeedLimit = 200f };
+        ctrl.GunFwdTransition = new GunshipFireCtrl.GunForwardTransition { TurretNormal = turret, TurretForward = turret };
+        Fill(ctrl);
+        return go;
+    }
+
+    private static AimPoint AimPointOf(Transform parent, string name, AimPoint.TypeAim type)
+    {
+        AimPoint point = Prefabs.Child(parent, name, Vector3.zero).AddComponent<AimPoint>();
+        point.TypeAimPoint = type;
+        Fill(point);
+        return point;
+    }
+
+    /// <summary>
+    /// A gunship target: the 4x4 truck, whose body is wrecked after 50 damage of rounds.
+    /// </summary>
+    private static GameObject BuildTargetTruck()
+    {
+        GameObject go = Prefabs.BuildVehicle("TargetTruck");
+        Damageable damageable = go.GetComponent<Damageable>();
+        Damageable.WreckDetails full = new Damageable.WreckDetails
+        {
+            DamageType = Damageable.DamageType.Full,
+            Damage = 100f,
+            ProjectileDamageCanTake = 50f,
+            ImpactMinSpeed = 30f,
+            ImpactColliders = damageable.ParentColliders.GetComponentsInChildren<Collider>(true),
+            PartMsgParam = Damageable.DamageMsgParam.the_body,
+        };
+        FillObject(full, go.transform, 1);
+        damageable.WreckTypes = new[] { full };
+        return go;
+    }
+}

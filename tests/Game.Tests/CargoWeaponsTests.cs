@@ -1,0 +1,108 @@
+// The cargo and gunship jobs as a player plays them from the start: the airdrop and sling-load missions, and the gunship's aim mode, zoom, fire and a target destroyed.
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+using static TestGame;
+
+public class CargoWeaponsTests : EngineTest, System.IDisposable
+{
+    readonly ITestOutputHelper output;
+    readonly ScriptErrors errors = new ScriptErrors();
+
+    public CargoWeaponsTests(ITestOutputHelper output)
+    {
+        this.output = output;
+    }
+
+    void System.IDisposable.Dispose()
+    {
+        errors.Dispose();
+        Input.ResetAll();
+        Dispose();
+    }
+
+    // The player's aim view: where the drags have turned it (elevation, traverse), from the mode's
+    // default, and the point's elevation a frame ago.
+    float aimElevation = -30f, aimTraverse = 0f, lastElevation = float.NaN;
+
+    // The player drags the aim view onto a point, on the paning area, by the angles still missing,
+    // leading it by the view's easing (it closes a tenth of the gap a frame) as the point moves down.
+    void AimAt(UIManager ui, Vector3 point)
+    {
+        CamPivot pivot = Useful.UseFollowCams.CrtCamPivot;
+        Vector3 local = pivot.transform.parent.InverseTransformDirection(point - pivot.Position);
+        float traverse = Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg;
+        float elevation = Mathf.Atan2(local.y, new Vector2(local.x, local.z).magnitude) * Mathf.Rad2Deg;
+        float lead = float.IsNaN(lastElevation) ? 0f : 9f * (elevation - lastElevation);
+        lastElevation = elevation;
+        elevation += lead;
+        float degPerUnit = Camera.main.fieldOfView;
+        ui.GamePanel.PaningArea.Receiver.SendMessage(new AxSimpleDrag.DragData(0f, 0f, (traverse - aimTraverse) / degPerUnit,
+            (elevation - aimElevation) / degPerUnit, AxSimpleDrag.DragFlag.Normal));
+        aimTraverse = traverse;
+        aimElevation = elevation;
+    }
+
+    // The gunship mission M-04 bought (180 of the 200 wings) and started from its briefing.
+    static UIManager StartGunship(string prefsFile, out GunshipFireCtrl gunship)
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Tap(ui, "M-04");
+        Tap(ui, "StartButton");
+        Assert.Equal("M-04", ui.MissionsMng.CrtMission.MissionCode);
+        gunship = Object.FindObjectOfType<GunshipFireCtrl>();
+        return ui;
+    }
+
+    // The markers display's marker of that aim point type (its prefab is MarkerTarget + the type).
+    static Transform AimMarker(UIManager ui, AimPoint.TypeAim type)
+    {
+        foreach (Transform marker in ui.GamePanel.MarkDisplay.ParentMarkers)
+        {
+            if (marker.name.StartsWith("MarkerTarget" + (int)type))
+                return marker;
+        }
+        return null;
+    }
+
+    // Issue 22.3: the game panel's GUNSHIP sub-mode switches the gunship to its aim view (the
+    // camera under the fuselage, the aim marker in the middle), the mouse wheel zooms it in, and
+    // with the view dragged onto the truck the fire key's rounds wreck it.
+    [Fact]
+    public void GunshipAimModeZoomsFiresAndDestroysTheTruck()
+    {
+        UIManager ui = StartGunship(prefsFile, out GunshipFireCtrl gunship);
+        Assert.Contains("[SubModeButton1] ( ) GUNSHIP", ScreenPrinter.Print(ui));
+        Tap(ui, "SubModeButton1");
+        FollowCams cams = Useful.UseFollowCams;
+        Assert.Same(gunship, ui.GamePanel.InAimMode);
+        Assert.Equal(CamPivot.Flavour.Weapon_Top, cams.CrtCamPivot.Flavo);
+        Assert.Equal(30f, Useful.ClampAngle180(cams.CrtCamPivot.transform.localEulerAngles.x), 1);
+        Transform marker = AimMarker(ui, AimPoint.TypeAim.Center);
+        Assert.True(new Vector2(marker.localPosition.x, marker.localPosition.y).magnitude < 2f, "aim marker at " + marker.localPosition);
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("[Fire01] FIRE 1 | 300", screen);
+
+        // Two notches of the wheel: two zoom levels, a quarter of the view's 60 degrees.
+        Input.SetAxis("Mouse ScrollWheel", 1f);
+        EngineLoop.Frames(2);
+        Input.SetAxis("Mouse ScrollWheel", 0f);
+        EngineLoop.Frames(60);
+        Assert.InRange(Camera.main.fieldOfView, 14f, 16f);
+
+        Damageable truck = GameObject.Find("TargetTruck").GetComponent<Damageable>();
+        Input.SetAxis("Fire", 1f);
+        for (int i = 0; i < 600 && !truck.IsFullyDestroyed; i++)
+        {
+            AimAt(ui, truck.transform.position);
+            EngineLoop.Frame();
+        }
+        Input.SetAxis("Fire", 0f);
+        Assert.True(truck.IsFullyDestroyed);
+        int ammo = gunship.Turrets[0].Guns[0].AmmoCount;
+        Assert.InRange(ammo, 1, 290);
+        EngineLoop.Frame();
+        Assert.Contains("[Fire01] FIRE 1 | " + ammo, ScreenPrinter.Print(ui));
+        errors.AssertNone();
+    }
+}
