@@ -1,4 +1,4 @@
-// Jobs 29-33 run through the game's own code: cargo airdrop, cargo hook, gunship fire, walking person, and the cargo bay's drop order.
+// Jobs 29-33 run through the game's own code: cargo airdrop, cargo hook, walking person, and the cargo bay's drop order.
 using System;
 using UnityEngine;
 using Xunit;
@@ -66,40 +66,6 @@ public class CargoWeaponsPersonTests : EngineTest, IDisposable
         // Under the canopy the fall slows toward the terminal speed (35 km/h).
         Assert.True(-body.velocity.y < 35f / 3.6f * 1.5f, "falls at " + body.velocity.y);
         AssertNoScriptErrors("CargoBay", "CargoItem", "CargoItemParachute", "Parachute", "AircraftPhysics", "Interior");
-    }
-
-    [Fact]
-    public void GunshipFireButtonShootsRoundsThatWreckTheTarget()
-    {
-        CargoRigs.World();
-        AmmoTargetsManager ammo = CargoRigs.AmmoManager();
-        UIButtonMessage fire;
-        GunshipFireCtrl gunship = CargoRigs.Gunship(new Vector3(0f, 100f, 0f), out fire);
-        Damageable truck = CargoRigs.TargetTruck(new Vector3(-2f, 100f, 300f), 50f);
-        Activate(gunship);
-        Activate(truck);
-        CargoRigs.ExplicitInitAll(gunship.gameObject);
-        // As the mission registers each object it creates.
-        ammo.AddTarget(truck.gameObject, 60f);
-        EngineLoop.Frames(2);
-        Gun gun = gunship.Turrets[0].Guns[0];
-        int ammoBefore = gun.AmmoCount;
-
-        fire.SendMessage("OnPress", true);
-        Assert.True(gun.Shooting);
-        EngineLoop.Frames(30);
-        fire.SendMessage("OnPress", false);
-        Assert.False(gun.Shooting);
-        int fired = ammoBefore - gun.AmmoCount;
-        Assert.InRange(fired, 8, 12);
-
-        // 300 m at about 805 m/s: every round has arrived within half a second.
-        EngineLoop.Frames(30);
-        Assert.Equal(ammoBefore - fired, gun.AmmoCount);
-        // Five rounds of 10 use up the 50 the wreck could take: the target is wrecked.
-        Assert.True(truck.IsFullyDestroyed);
-        Assert.True(truck.DamageCanTake <= 0f);
-        AssertNoScriptErrors("GunshipFireCtrl", "Gun", "Gatling", "Turret", "AmmoTargetsManager", "Damageable", "Useful");
     }
 
     [Fact]

@@ -105,4 +105,34 @@ public class CargoWeaponsTests : EngineTest, System.IDisposable
         Assert.Contains("[Fire01] FIRE 1 | " + ammo, ScreenPrinter.Print(ui));
         errors.AssertNone();
     }
+
+    // A drag on the aim view turns it no further than the mode's limits (60 degrees either side,
+    // 10 to 80 down). Back in the pilot's mode the aim mode ends: the aim markers go and the
+    // autopilot's forced orbit roll is released.
+    [Fact]
+    public void TheAimStopsAtTheModeLimitsAndEndsInThePilotsMode()
+    {
+        UIManager ui = StartGunship(prefsFile, out GunshipFireCtrl gunship);
+        Tap(ui, "SubModeButton1");
+        AircraftAIInput ai = gunship.GetComponent<AircraftAIInput>();
+        Assert.Equal(gunship.RollAngleInOrbit, ai.ForceRollAngle);
+        Transform pivot = Useful.UseFollowCams.CrtCamPivot.transform;
+        ui.GamePanel.PaningArea.Receiver.SendMessage(new AxSimpleDrag.DragData(0f, 0f, 10f, 10f, AxSimpleDrag.DragFlag.Normal));
+        EngineLoop.Frames(120);
+        Assert.Equal(60f, Useful.ClampAngle180(pivot.localEulerAngles.y), 1);
+        Assert.Equal(10f, Useful.ClampAngle180(pivot.localEulerAngles.x), 1);
+        ui.GamePanel.PaningArea.Receiver.SendMessage(new AxSimpleDrag.DragData(0f, 0f, -10f, -10f, AxSimpleDrag.DragFlag.Normal));
+        EngineLoop.Frames(120);
+        Assert.Equal(-60f, Useful.ClampAngle180(pivot.localEulerAngles.y), 1);
+        Assert.Equal(80f, Useful.ClampAngle180(pivot.localEulerAngles.x), 1);
+        Assert.NotNull(AimMarker(ui, AimPoint.TypeAim.Gun));
+
+        Tap(ui, "ModeButton1");
+        Assert.Null(ui.GamePanel.InAimMode);
+        Assert.NotEqual(CamPivot.Flavour.Weapon_Top, Useful.UseFollowCams.CrtCamPivot.Flavo);
+        Assert.Null(AimMarker(ui, AimPoint.TypeAim.Center));
+        Assert.Null(AimMarker(ui, AimPoint.TypeAim.Gun));
+        Assert.Equal(0f, ai.ForceRollAngle);
+        errors.AssertNone();
+    }
 }

@@ -1,4 +1,4 @@
-// Test rigs: the scene objects the camera, cockpit and aiming tests need, wired as the game's scene and prefabs wire them.
+// Test rigs: the scene objects the camera and cockpit tests need, wired as the game's scene and prefabs wire them.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -192,76 +192,6 @@ public static class Rigs
         phys.FlapsWarningSpeed = 1000f;
         phys.SideStiffnessSteerWheel = new Vector3(1f, 1f, 50f);
         return go;
-    }
-
-    /// <summary>
-    /// A gunship in flight at 600 m: its autopilot, a gun turret, the fire control with the orbit
-    /// aim mode (AirGunship, chosen by GunshipAim) and its views: floating, and the aim camera
-    /// under the fuselage (AirGunship). Needs World(); initialized as its mission does.
-    /// </summary>
-    public static GunshipFireCtrl Gunship(AimController.AimModeParams orbitMode)
-    {
-        AircraftPhysics phys;
-        GameObject go = AircraftBody("Gunship", out phys);
-        Transform t = go.transform;
-        CamViews views = CargoRigs.Add<CamViews>(go);
-        AddPivot(go, CamPivot.Flavour.Forward_Floating, CamPivot.Category.Floating, CamPivot.Grouping.AircraftDefault, Vector3.zero);
-        AddPivot(go, CamPivot.Flavour.Weapon_Top, CamPivot.Category.Undefined, CamPivot.Grouping.AirGunship, new Vector3(-1.5f, -1f, 0f), true);
-
-        AircraftAIInput ai = CargoRigs.Add<AircraftAIInput>(go);
-        ai.PathPivot = Part(t, "PathPivot", new Vector3(0f, -2f, 0f));
-        ai.SpeedDecel = new[] { new Vector2(0f, -5f), new Vector2(500f, -5f) };
-        ai.TurnRadSpeedDist = new[] { new Vector3(200f, 150f, 20f), new Vector3(1000f, 300f, 60f) };
-
-        Turret turret = CargoRigs.Add<Turret>(Part(t, "Turret", new Vector3(-2f, 0f, 0f)).gameObject);
-        turret.Base = Part(turret.transform, "Base", Vector3.zero);
-        turret.Barrel = Part(turret.Base, "Barrel", Vector3.zero);
-        Gun gun = CargoRigs.Add<Gun>(turret.Barrel.gameObject);
-        gun.Muzzle = Part(turret.Barrel, "Muzzle", new Vector3(0f, 0f, 1f));
-        turret.Guns = new[] { gun };
-
-        GunshipFireCtrl ctrl = CargoRigs.Add<GunshipFireCtrl>(go);
-        ctrl.AimModes = new[] { orbitMode };
-        ctrl.Turrets = new[] { turret };
-        ctrl.AimPoint = Part(t, "AimPoint", Vector3.zero).gameObject.AddComponent<AimPoint>();
-        AimPoint gunAim = Part(t, "GunAimPoint", Vector3.zero).gameObject.AddComponent<AimPoint>();
-        gunAim.TypeAimPoint = AimPoint.TypeAim.Gun;
-        ctrl.TurretsAimPoints = new[] { gunAim };
-        ctrl.OrbitMarker = Part(t, "OrbitMarker", Vector3.zero).gameObject.AddComponent<AimPoint>();
-        ctrl.OrbitMarker.TypeAimPoint = AimPoint.TypeAim.Orbit;
-        ctrl.GunFwdTransition.TurretNormal = turret;
-        ctrl.GunFwdTransition.TurretForward = turret;
-
-        go.SetActive(true);
-        phys.SetInFlight(new Vector3(0f, 600f, 0f), Vector3.zero, 200f);
-        CargoRigs.ExplicitInitAll(go);
-        return ctrl;
-    }
-
-    /// <summary>
-    /// The aim-weapons controls module of the game panel, with its lights, containers, zoom
-    /// joystick, fire buttons and ammo labels.
-    /// </summary>
-    public static ModuleAimCtrlsUI AimCtrlsModule()
-    {
-        GameObject go = new GameObject("Module Aim Ctrls");
-        ModuleAimCtrlsUI module = go.AddComponent<ModuleAimCtrlsUI>();
-        Transform t = go.transform;
-        module.AimCtrlsContainer = Part(t, "AimCtrls", Vector3.zero).gameObject;
-        module.APCtrlsContainer = Part(t, "APCtrls", Vector3.zero).gameObject;
-        module.UIContainers = new[] { module.AimCtrlsContainer };
-        module.AimCtrlsLight = Part(t, "AimLight", Vector3.zero).gameObject.AddComponent<UISprite>();
-        module.APCtrlsLight = Part(t, "APLight", Vector3.zero).gameObject.AddComponent<UISprite>();
-        module.InLineLight = Part(t, "InLineLight", Vector3.zero).gameObject.AddComponent<UISprite>();
-        module.InOrbitLight = Part(t, "InOrbitLight", Vector3.zero).gameObject.AddComponent<UISprite>();
-        module.ZoomCamJoystick = CargoRigs.Add<AxJoystick>(Part(t, "ZoomJoystick", Vector3.zero).gameObject);
-        module.ZoomCamJoystick.thumb = Part(module.ZoomCamJoystick.transform, "Thumb", Vector3.zero);
-        module.ZoomCamJoystick.thumb.gameObject.AddComponent<UISprite>();
-        module.FireButtons = new[] { Part(t, "Fire01", Vector3.zero).gameObject.AddComponent<UIButtonMessage>() };
-        module.AmmoLabels = new[] { Part(t, "Ammo01", Vector3.zero).gameObject.AddComponent<UILabel>() };
-        module.SetLinearButton = Part(t, "SetLinear", Vector3.zero).gameObject.AddComponent<UIButtonMessage>();
-        module.SetOrbitButton = Part(t, "SetOrbit", Vector3.zero).gameObject.AddComponent<UIButtonMessage>();
-        return module;
     }
 
     /// <summary>
