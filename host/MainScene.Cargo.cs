@@ -5,19 +5,42 @@ using UnityEngine;
 
 public static partial class MainScene
 {
-    // The cargo and weapons prefabs under the asset names MissionPrefabs gives them.
-    private static void RegisterCargoWeaponsPrefabs()
+    /// <summary>
+    /// The cargo and weapons prefabs under the asset names MissionPrefabs gives them, and the cargo
+    /// plane's entry in the vehicles' data (where its cargo bay's pivot is, for loads set in it).
+    /// </summary>
+    private static void RegisterCargoWeaponsPrefabs(MissionsManager mng)
     {
         Resources.Add("Aircraft/Gunship", BuildGunship());
         Resources.Add("Vehicles/TargetTruck", BuildTargetTruck());
+        Resources.Add("Aircraft/CargoPlane", BuildCargoPlane());
+        Resources.Add("Cargo/SupplyCrate", BuildSupplyCrate());
+        MissionsManager.VehiclePrepPrms prep = new MissionsManager.VehiclePrepPrms
+        {
+            NamePrefabData = "Aircraft/CargoPlane", Length = 8f, PivotAboveGnd = 1.325f, PivotCargoLocal = CargoPivot,
+            CargoMaxLongitude = 1.5f, CargoMinLongitude = -2.5f,
+        };
+        FillObject(prep, mng.transform, 1);
+        mng.VehiclesPrep = new[] { prep };
     }
 
     /// <summary>
-    /// M-04: the gunship cruising north 300 m up at 200 km/h, 900 m short of a truck parked on
-    /// the runway; then two gates beyond the runway.
+    /// M-03: the cargo plane cruising north 300 m up at 200 km/h with two supply crates in its bay,
+    /// 600 m short of the runway, where they are to be dropped; then two gates beyond it. M-04: the
+    /// gunship cruising north 300 m up at 200 km/h, 900 m short of a truck parked on the runway;
+    /// then the same gates.
     /// </summary>
     private static List<Mission.MsObj> CargoWeaponsObjectsOf(string code)
     {
+        if (code == "M-03")
+        {
+            return new List<Mission.MsObj>
+            {
+                MsObj(0, "CargoPlane", new Vector3(0f, 300f, -600f), 0f, (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "200")),
+                MsObj(1, "SupplyCrate", null, 0f, (Mission.MsTypeParam.SetInTransport, "0; 0.8; 0")),
+                MsObj(2, "SupplyCrate", null, 0f, (Mission.MsTypeParam.SetInTransport, "0; -0.6; 0")),
+            };
+        }
         return new List<Mission.MsObj>
         {
             MsObj(0, "Gunship", new Vector3(0f, 300f, -900f), 0f, (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.SetInFlight, "200")),
@@ -28,6 +51,76 @@ public static partial class MainScene
     private static (int Id, char Kind, Vector3 Pos, float Scale)[] CargoWeaponsRouteOf(string code)
     {
         return new[] { (1, 'N', new Vector3(0f, 300f, 1000f), 5f), (2, 'N', new Vector3(0f, 300f, 2000f), 5f) };
+    }
+
+    // The cargo bay's floor, in the plane: behind the wing, above the centre of mass.
+    private static readonly Vector3 CargoPivot = new Vector3(0f, -0.2f, -0.5f);
+
+    /// <summary>
+    /// The cargo plane: the trainer airframe, its gear retractable, with a cargo bay (1.5 m ahead of the pivot to 2.5 m
+    /// behind it, 1.2 m wide) that opens backward through its flat door ("FLAT DOOR", a misc
+    /// button, clip "FlatOpen"): loads go out the back over a 1 m sill.
+    /// </summary>
+    private static GameObject BuildCargoPlane()
+    {
+        GameObject go = BuildTrainer();
+        go.name = "CargoPlane";
+        // The flight model takes the object's animation for the gear's: the default clip is the gear's.
+        Animation anim = go.AddComponent<Animation>();
+        anim.AddClip(new AnimationClip("Gear", 1f), "Gear");
+        anim.clip = anim["Gear"].clip;
+        go.GetComponent<AircraftPhysics>().GearAnimClipName = "Gear";
+        anim.AddClip(new AnimationClip("FlatOpen", 1f), "FlatOpen");
+        Interior interior = go.AddComponent<Interior>();
+        interior.DoorsOperations = new[]
+        {
+            new Interior.DoorOperation
+            {
+                TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Prefabs.Child(go.transform, "FlatDoor", new Vector3(0f, -0.2f, -3.5f)).transform,
+                AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1,
+            },
+        };
+        Fill(interior);
+        CargoBay bay = go.AddComponent<CargoBay>();
+        bay.Pivot = Prefabs.Child(go.transform, "CargoBayPivot", CargoPivot).transform;
+        bay.DistFront = 1.5f;
+        bay.DistBack = 2.5f;
+        bay.LengthFlat = 1f;
+        bay.LengthRamp = 0f;
+        bay.Width = 1.2f;
+        bay.Entry = CargoBay.Entrance.Back;
+        bay.PhysSystem = go.GetComponent<AircraftPhysics>();
+        bay.Interior = interior;
+        Fill(bay);
+        return go;
+    }
+
+    /// <summary>
+    /// A supply crate (1 x 0.8 x 0.8 m, 150 kg) on a cargo parachute that opens as it leaves the
+    /// bay (canopy container, clips "ParaDeploy" and "ParaDeflate").
+    /// </summary>
+    private static GameObject BuildSupplyCrate()
+    {
+        GameObject go = Root("SupplyCrate");
+        go.layer = Useful.CargoItemsLayer;
+        go.AddComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 1f);
+        Parachute chute = go.AddComponent<Parachute>();
+        chute.ParaContainer = Prefabs.Child(go.transform, "ParaContainer", new Vector3(0f, 1f, 0f)).transform;
+        chute.ParaContainer.gameObject.SetActive(false);
+        chute.Anim = go.AddComponent<Animation>();
+        chute.Anim.AddClip(new AnimationClip("ParaDeploy", 0.5f), "ParaDeploy");
+        chute.Anim.AddClip(new AnimationClip("ParaDeflate", 0.5f), "ParaDeflate");
+        chute.DeployClipName = "ParaDeploy";
+        chute.DeflateClipName = "ParaDeflate";
+        chute.HeightApplyForce = 6f;
+        Fill(chute);
+        CargoItemParachute item = go.AddComponent<CargoItemParachute>();
+        item.Parachute = chute;
+        item.HalfLength = 0.5f;
+        item.HalfWidth = 0.4f;
+        item.CanBeAirdropped = true;
+        Fill(item);
+        return go;
     }
 
     /// <summary>
@@ -60,10 +153,17 @@ public static partial class MainScene
     /// The aim-weapons module as the game panel's prefab holds it: the aim and autopilot groups with
     /// their switch, the zoom joystick (up zooms in), three fire buttons (held down to fire) with their
     /// ammo counts, and the line and orbit buttons. LinkTo aims them, and the paning area's drags,
-    /// at the gunship's fire control.
+    /// at the gunship's fire control. The cargo block's buttons (drop, transfer, hook out and in,
+    /// hook on and off) go to the controllable with a cargo bay or hook.
     /// </summary>
-    private static void BuildAimControls(PanelGame panel)
+    private static void BuildCargoWeaponsControls(PanelGame panel)
     {
+        Transform cargo = panel.UIBlocks[(int)PanelGame.UIBlock.TransferCargo].transform;
+        Button(cargo, "CargoDropButton", "DROP", null, "OnReceiveCargoDropOrder");
+        Button(cargo, "TransferCargoButton", "TRANSFER", null, "OnReceiveCargoTransferOrder");
+        Button(cargo, "HookButton", "HOOK", null, "ExtendRetractHook");
+        Button(cargo, "HookAttachButton", "ATTACH", null, "AttachDetachHook");
+
         panel.PaningArea.Receiver.CallbackFunction = "OnPaning";
         ModuleAimCtrlsUI module = panel.GetModule<ModuleAimCtrlsUI>();
         GameObject container = Child(module.transform, "AimContainer");

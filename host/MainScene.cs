@@ -31,6 +31,8 @@ public static partial class MainScene
             Briefing = "Carry the mail to the north island before the weather closes in." },
         new MissionData { Code = "M-02", Title = "NIGHT DELIVERY", Lock = LockState.LockedAway, Rewards = new[] { "150" }, TimeOfDay = 2,
             Briefing = "Bring the spare parts to the airfield across the bay after dark." },
+        new MissionData { Code = "M-03", Title = "AIRDROP", Lock = LockState.Locked, UnlocksIds = new[] { "CARGO-LICENCE" }, Rewards = new[] { "160" },
+            Briefing = "Open the cargo plane's flat door and drop both supply crates over the runway." },
         new MissionData { Code = "M-04", Title = "GUNSHIP", Lock = LockState.Locked, UnlocksIds = new[] { "GUNSHIP-LICENCE" }, Rewards = new[] { "180" },
             Briefing = "Switch to the gunship's aim view, zoom in on the truck on the runway and destroy it." },
     };
@@ -46,6 +48,7 @@ public static partial class MainScene
     {
         ("RUNWAY-SOUTH", "South runway", 150),
         ("ISLAND-NORTH", "North island", 400),
+        ("CARGO-LICENCE", "Cargo flights", 150),
         ("GUNSHIP-LICENCE", "Gunship", 180),
     };
 
@@ -261,6 +264,8 @@ public static partial class MainScene
         ("BasicTraining", "Mods/BasicTraining", MissionsManager.PrefabType.Mod),
         ("Gunship", "Aircraft/Gunship", MissionsManager.PrefabType.Aircraft),
         ("TargetTruck", "Vehicles/TargetTruck", MissionsManager.PrefabType.Vehicle),
+        ("CargoPlane", "Aircraft/CargoPlane", MissionsManager.PrefabType.Aircraft),
+        ("SupplyCrate", "Cargo/SupplyCrate", MissionsManager.PrefabType.CargoItem),
     };
 
     /// <summary>
@@ -295,6 +300,7 @@ public static partial class MainScene
                 // Two series of checkpoints: two silent triggers, then the visible ones (one line each).
                 objs.Add(MsObj(1, "BasicTraining", null, 0f, (Mission.MsTypeParam.ModMissionData, "1; 2; 3; 4\r\n5; 6; 7; 8")));
                 break;
+            case "M-03":
             case "M-04":
                 objs.AddRange(CargoWeaponsObjectsOf(code));
                 break;
@@ -340,6 +346,7 @@ public static partial class MainScene
                     (1, 'T', Vector3.zero, 1f), (2, 'T', Vector3.zero, 1f), (3, 'N', new Vector3(0f, 400f, 0f), 3f), (4, 'N', new Vector3(0f, 400f, 400f), 3f),
                     (5, 'T', Vector3.zero, 1f), (6, 'T', Vector3.zero, 1f), (7, 'N', new Vector3(0f, 400f, 800f), 3f), (8, 'N', new Vector3(0f, 400f, 1200f), 3f),
                 };
+            case "M-03":
             case "M-04":
                 return CargoWeaponsRouteOf(code);
         }
@@ -361,7 +368,7 @@ public static partial class MainScene
         mng.Prefabs = prefabs.ToArray();
         Resources.Add("Aircraft/Trainer", BuildTrainer());
         Resources.Add("Mods/BasicTraining", BuildBasicTraining());
-        RegisterCargoWeaponsPrefabs();
+        RegisterCargoWeaponsPrefabs(mng);
         GameObject dmg = new GameObject("ScreenDMG");
         dmg.AddComponent<ScreenDMG>().ViewParts = new ScreenDMG.ViewDamagedPart[0];
         Resources.Add(TrainerDMGScreen, dmg);
@@ -976,7 +983,7 @@ public static partial class MainScene
             ctrls.ThrustJoysticks[i] = Joystick(ctrls.transform, "Thrust" + (i + 1), i + 1);
         }
         ctrls.ThrustAngleJoystick = Joystick(ctrls.transform, "ThrustAngle");
-        BuildAimControls(panel);
+        BuildCargoWeaponsControls(panel);
         // The engines drawer: a start button and ON/OFF lights per engine, 1 to 4.
         ModuleMechanicalCommonUI mech = (ModuleMechanicalCommonUI)panel.Modules[1];
         mech.EnginesButtons = new UIButtonMessage[4];

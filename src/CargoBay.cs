@@ -403,6 +403,13 @@ public class CargoBay : ExplicitInitBehaviour
 		return true;
 	}
 
+	void OnReceiveCargoDropOrder()
+	{
+		RefreshNumItemsCanDrop(int.MaxValue);
+		if (BeginCargoDrop())
+			Useful.PlayClickButtonSound();
+	}
+
 	/// <summary>
 	/// In CargoDirector mode the order is only latched; IsTransferOrdered reads and clears it once.
 	/// </summary>

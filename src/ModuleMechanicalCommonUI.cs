@@ -240,6 +240,11 @@ public class ModuleMechanicalCommonUI: ModuleGameUI
 		}
 
 		ToggleHUDButton.target = mechanicalElem;
+
+		GameObject cargoBlock = gamePanel.UIBlocks[(int)PanelGame.UIBlock.TransferCargo];
+		cargoBlock.SetActive(mechanicalElem != null && (mechanicalElem.GetComponent<CargoBay>() != null || mechanicalElem.GetComponent<CargoHook>() != null));
+		foreach(UIButtonMessage cargoButton in cargoBlock.GetComponentsInChildren<UIButtonMessage>(true))
+			cargoButton.target = mechanicalElem;
 	}
 
 	/// <summary>

@@ -1,4 +1,4 @@
-// Jobs 29-33 run through the game's own code: cargo airdrop, cargo hook, walking person, and the cargo bay's drop order.
+// Jobs 30 and 32 run through the game's own code: cargo hook and walking person.
 using System;
 using UnityEngine;
 using Xunit;
@@ -23,49 +23,6 @@ public class CargoWeaponsPersonTests : EngineTest, IDisposable
     static void Activate(Component c)
     {
         c.gameObject.SetActive(true);
-    }
-
-    [Fact]
-    public void CargoLoadedInTheBayIsAirdroppedAndItsParachuteOpens()
-    {
-        CargoRigs.World();
-        CargoRigs.Ground(0f);
-        CargoBay bay = CargoRigs.CargoAircraft(new Vector3(0f, 400f, 0f), 250f);
-        CargoItemParachute crate = CargoRigs.ParachuteCrate("Crate");
-        Activate(bay);
-        Activate(crate);
-        // As the mission loads a SetInTransport item.
-        bay.AddCargoItem(crate, 1f, 0f, -1f);
-        EngineLoop.Frames(2);
-        Assert.Same(bay, crate.InsideCargoBay);
-        Assert.Same(bay.Pivot, crate.transform.parent);
-
-        // Closed flat door: no drop.
-        Assert.False(bay.BeginCargoDrop(crate));
-        bay.Interior.DoorOperationToggle(0);
-        EngineLoop.Frames(90);
-        Assert.Equal(Interior.DoorState.Open, bay.GetFlatDoorStatus().CrtDoorState);
-
-        Assert.True(bay.BeginCargoDrop(crate));
-        Assert.True(crate.InDropOut);
-        EngineLoop.Frames(120);
-
-        Assert.Null(crate.InsideCargoBay);
-        Assert.Empty(bay.Items);
-        Assert.Same(Useful.UseTempMissionTransform, crate.transform.parent);
-        Rigidbody body = crate.GetComponent<Rigidbody>();
-        Assert.NotNull(body);
-        Assert.False(body.isKinematic);
-        Assert.True(crate.transform.position.y < 399f);
-
-        float y = crate.transform.position.y;
-        EngineLoop.Frames(240);
-        Assert.True(crate.Parachute.CrtState == Parachute.State.Gliding, "parachute " + crate.Parachute.CrtState);
-        Assert.True(crate.Parachute.ParaContainer.gameObject.activeInHierarchy);
-        Assert.True(crate.transform.position.y < y);
-        // Under the canopy the fall slows toward the terminal speed (35 km/h).
-        Assert.True(-body.velocity.y < 35f / 3.6f * 1.5f, "falls at " + body.velocity.y);
-        AssertNoScriptErrors("CargoBay", "CargoItem", "CargoItemParachute", "Parachute", "AircraftPhysics", "Interior");
     }
 
     [Fact]
@@ -153,40 +110,5 @@ public class CargoWeaponsPersonTests : EngineTest, IDisposable
         Assert.Null(UnityEngine.Object.FindObjectOfType<CharacterJoint>());
         Assert.Equal(1f, vtol.AdditionalDragFactor, 3);
         AssertNoScriptErrors("CargoHook", "CargoItem", "ProxyColliders", "AircraftPhysics", "VTOLPhysics");
-    }
-
-    [Fact]
-    public void ItemsBehindInTheRowGoOutFirstAndAFixedOneBlocksTheDrop()
-    {
-        CargoRigs.World();
-        CargoRigs.Ground(0f);
-        CargoBay bay = CargoRigs.CargoAircraft(new Vector3(0f, 400f, 0f), 250f);
-        CargoItemParachute front = CargoRigs.ParachuteCrate("Front");
-        CargoItemParachute rear = CargoRigs.ParachuteCrate("Rear");
-        CargoItemParachute side = CargoRigs.ParachuteCrate("Side");
-        foreach (Component c in new Component[] { bay, front, rear, side })
-            Activate(c);
-        bay.AddCargoItem(front, 3f, 0f, -1f);
-        bay.AddCargoItem(rear, -1f, 0f, -1f);
-        bay.AddCargoItem(side, -2f, -1.2f, -1f);
-        // Kept front to back by longitude.
-        Assert.Equal(new CargoItem[] { front, rear, side }, bay.Items.ToArray());
-        bay.Interior.DoorOperationToggle(0);
-        EngineLoop.Frames(90);
-
-        // A fixed item in the middle row (it spans both sides) blocks everything in front of it.
-        rear.CanBeAirdropped = false;
-        Assert.False(bay.BeginCargoDrop(front));
-        Assert.False(front.InDropOut);
-
-        // Droppable, the rear item and the one beside it go out first, the chosen one last.
-        rear.CanBeAirdropped = true;
-        Assert.True(bay.BeginCargoDrop(front));
-        Assert.True(rear.InDropOut && side.InDropOut && front.InDropOut);
-        EngineLoop.Frames(240);
-        Assert.Empty(bay.Items);
-        // Out in order: the first one out has fallen the furthest.
-        Assert.True(rear.transform.position.y < front.transform.position.y);
-        AssertNoScriptErrors("CargoBay", "CargoItem", "CargoItemParachute", "Parachute", "Interior");
     }
 }

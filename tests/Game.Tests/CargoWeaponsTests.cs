@@ -135,4 +135,83 @@ public class CargoWeaponsTests : EngineTest, System.IDisposable
         Assert.Equal(0f, ai.ForceRollAngle);
         errors.AssertNone();
     }
+
+    // The airdrop mission M-03 bought (150 of the 200 wings) and started from its briefing: the
+    // cargo plane with its two crates in the bay, front and rear.
+    static UIManager StartAirdrop(string prefsFile, out CargoBay bay)
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Tap(ui, "M-03");
+        Tap(ui, "StartButton");
+        Assert.Equal("M-03", ui.MissionsMng.CrtMission.MissionCode);
+        bay = Object.FindObjectOfType<CargoBay>();
+        Assert.Equal(2, bay.Items.Count);
+        return ui;
+    }
+
+    // Issue 22.2: the cargo plane flies the airdrop mission: DROP is refused while the flat door is
+    // shut; with it opened (the FLAT DOOR misc button) DROP sends both crates out the back, their
+    // parachutes open and bring them down slowly onto the runway, and the plane flies on through
+    // the gates to the mission's end.
+    [Fact]
+    public void CargoPlaneDropsItsCratesOnParachutesThatLandAndFliesTheMission()
+    {
+        UIManager ui = StartAirdrop(prefsFile, out CargoBay bay);
+        Assert.Contains("[MiscButton1] FLAT DOOR", ScreenPrinter.Print(ui));
+        Tap(ui, "CargoDropButton");
+        Assert.Contains("CAN'T DROP CARGO!", ScreenPrinter.Print(ui));
+        Assert.Equal(2, bay.Items.Count);
+
+        Tap(ui, "MiscButton1");
+        EngineLoop.Frames(60);
+        Tap(ui, "CargoDropButton");
+        CargoItemParachute[] crates = Object.FindObjectsOfType<CargoItemParachute>();
+        EngineLoop.Frames(180);
+        Assert.Empty(bay.Items);
+        foreach (CargoItemParachute crate in crates)
+        {
+            Assert.Equal(Parachute.State.Gliding, crate.Parachute.CrtState);
+            Assert.True(crate.Parachute.ParaContainer.gameObject.activeInHierarchy);
+            // Under the canopy it falls at about its terminal speed (35 km/h).
+            Assert.InRange(-crate.GetComponent<Rigidbody>().velocity.y, 3f, 35f / 3.6f * 1.5f);
+        }
+
+        for (int i = 0; i < 3000 && System.Array.Exists(crates, c => c.Parachute.CrtState != Parachute.State.Idle); i++)
+            EngineLoop.Frame();
+        foreach (CargoItemParachute crate in crates)
+        {
+            // Where it lies in the world (the origin floats with the camera).
+            Vector3 pos = Useful.UseWorldContainer.ConvertToWorldCont(crate.transform.position);
+            Assert.True(pos.y < 1f && Mathf.Abs(pos.x) < 20f && Mathf.Abs(pos.z) < 600f, "crate at " + pos);
+            Assert.Equal(Parachute.State.Idle, crate.Parachute.CrtState);
+        }
+        MissionsManager mng = ui.MissionsMng;
+        for (int i = 0; i < 1500 && mng.MissionOver == 0; i++)
+            EngineLoop.Frame();
+        Assert.Equal(1, mng.MissionOver);
+        errors.AssertNone();
+    }
+
+    // The drop takes the crates from the back: a crate that may not be dropped at the back blocks
+    // the one before it (a warning, nothing goes); once it may, the back one goes out first.
+    [Fact]
+    public void TheBackCrateGoesFirstAndAFixedOneBlocksTheDrop()
+    {
+        UIManager ui = StartAirdrop(prefsFile, out CargoBay bay);
+        CargoItem front = bay.Items[0], back = bay.Items[1];
+        Tap(ui, "MiscButton1");
+        EngineLoop.Frames(60);
+        back.CanBeAirdropped = false;
+        Tap(ui, "CargoDropButton");
+        Assert.Contains("CAN'T DROP CARGO!", ScreenPrinter.Print(ui));
+        Assert.False(front.InDropOut);
+
+        back.CanBeAirdropped = true;
+        Tap(ui, "CargoDropButton");
+        EngineLoop.Frames(120);
+        Assert.Empty(bay.Items);
+        // Out first, it was left further behind the plane flying north.
+        Assert.True(back.transform.position.z < front.transform.position.z - 5f, "back " + back.transform.position + " front " + front.transform.position);
+        errors.AssertNone();
+    }
 }
