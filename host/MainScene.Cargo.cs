@@ -15,6 +15,8 @@ public static partial class MainScene
         Resources.Add("Vehicles/TargetTruck", BuildTargetTruck());
         Resources.Add("Aircraft/CargoPlane", BuildCargoPlane());
         Resources.Add("Cargo/SupplyCrate", BuildSupplyCrate());
+        Resources.Add("Aircraft/HookTiltwing", BuildHookTiltwing());
+        Resources.Add("Cargo/SlingCrate", BuildSlingCrate());
         MissionsManager.VehiclePrepPrms prep = new MissionsManager.VehiclePrepPrms
         {
             NamePrefabData = "Aircraft/CargoPlane", Length = 8f, PivotAboveGnd = 1.325f, PivotCargoLocal = CargoPivot,
@@ -32,6 +34,14 @@ public static partial class MainScene
     /// </summary>
     private static List<Mission.MsObj> CargoWeaponsObjectsOf(string code)
     {
+        if (code == "M-05")
+        {
+            return new List<Mission.MsObj>
+            {
+                MsObj(0, "HookTiltwing", new Vector3(0f, 1.325f, -300f), 0f, (Mission.MsTypeParam.UserControlled, "0"), (Mission.MsTypeParam.VTOLInitialState, "1")),
+                MsObj(1, "SlingCrate", new Vector3(8f, 0f, -300f), 0f),
+            };
+        }
         if (code == "M-03")
         {
             return new List<Mission.MsObj>
@@ -51,6 +61,99 @@ public static partial class MainScene
     private static (int Id, char Kind, Vector3 Pos, float Scale)[] CargoWeaponsRouteOf(string code)
     {
         return new[] { (1, 'N', new Vector3(0f, 300f, 1000f), 5f), (2, 'N', new Vector3(0f, 300f, 2000f), 5f) };
+    }
+
+    /// <summary>
+    /// The hook tilt-wing: the tilt-wing with a plain cockpit, its proxy colliders (a resource, as the aircraft
+    /// loads them) and a cargo hook under the fuselage: drum, hook, rope (a prefab whose tip is its
+    /// first child) and the rope meshes.
+    /// </summary>
+    private static GameObject BuildHookTiltwing()
+    {
+        GameObject proxy = Root("ProxyHookTiltwing");
+        Rigidbody proxyBody = proxy.AddComponent<Rigidbody>();
+        proxyBody.isKinematic = true;
+        proxyBody.useGravity = false;
+        ProxyColliders proxyColliders = proxy.AddComponent<ProxyColliders>();
+        proxyColliders.NameMainLinkedTrans = "Colliders";
+        Fill(proxyColliders);
+        proxy.SetActive(true);
+        Resources.Add("Proxies/HookTiltwing", proxy);
+
+        GameObject rope = new GameObject("HookRope");
+        rope.AddComponent<Rigidbody>().mass = 20f;
+        Prefabs.Child(rope.transform, "RopeTip", new Vector3(0f, -1f, 0f));
+        EngineLoop.MarkPrefab(rope);
+
+        GameObject go = Prefabs.BuildTiltWing("HookTiltwing");
+        VTOLPhysics phys = go.GetComponent<VTOLPhysics>();
+        phys.ProxyCollidersName = "Proxies/HookTiltwing";
+        Transform t = go.transform;
+        // A plain cockpit with the damage screen the game panel shows.
+        AircraftCockpit cockpit = go.AddComponent<AircraftCockpit>();
+        cockpit.InitializationOrder = 40;
+        cockpit.CockpitTransform = Prefabs.Child(t, "Cockpit", new Vector3(0f, 0.6f, 1f)).transform;
+        cockpit.UIScreenDMGPrefabName = TrainerDMGScreen;
+        cockpit.ScreensPivots = new Transform[0];
+        cockpit.SlotsHUDs = new SlotHUD[0];
+        cockpit.Sticks = new[] { Prefabs.Child(cockpit.CockpitTransform, "Stick", Vector3.zero).transform };
+        cockpit.ThrustLevers = new[] { Prefabs.Child(cockpit.CockpitTransform, "ThrustLever", Vector3.zero).transform };
+        cockpit.Pedals = new[] { Prefabs.Child(cockpit.CockpitTransform, "PedalL", Vector3.zero).transform, Prefabs.Child(cockpit.CockpitTransform, "PedalR", Vector3.zero).transform };
+        cockpit.EngineButtonLevers = new[] { Prefabs.Child(cockpit.CockpitTransform, "EngineLever", Vector3.zero).transform };
+        Fill(cockpit);
+        CargoHook hook = go.AddComponent<CargoHook>();
+        hook.InitializationOrder = 50;
+        hook.VTOLPhys = phys;
+        hook.CamPivotHook = Prefabs.Child(t.Find("CamPivots"), "PivotHook", Vector3.zero).AddComponent<CamPivot>();
+        hook.HookDrum = Prefabs.Child(t, "HookDrum", new Vector3(0f, -0.7f, 0f)).transform;
+        hook.HookDrum.localEulerAngles = new Vector3(0f, 0f, -30f);
+        hook.Hook = Prefabs.Child(t, "Hook", new Vector3(0f, -0.8f, 0f)).transform;
+        hook.SectionProcRope = Prefabs.Child(t, "SectionProcRope", Vector3.zero).transform;
+        hook.ProceduralRope = Prefabs.Child(t, "ProceduralRope", Vector3.zero).AddComponent<MeshFilter>();
+        hook.ProceduralRope.gameObject.SetActive(false);
+        hook.ClampProceduralRope = new Vector3(0.5f, -1f, 0.5f);
+        hook.ProcRopesInHook = Prefabs.Child(hook.Hook, "RopesInHookMesh", Vector3.zero).AddComponent<MeshFilter>();
+        hook.RopesInHook = Prefabs.Child(hook.Hook, "RopesInHook", Vector3.zero);
+        hook.RopesInHook.SetActive(false);
+        hook.LocatorsRopesInHook = Locators(hook.Hook, 0.2f);
+        hook.RopePrefab = rope;
+        hook.RopeAtachementPos = new Vector3(0f, -1f, 0f);
+        hook.ExtendedHookYLocalPos = -2f;
+        hook.InertiaTensorHooked = new Vector3(200f, 200f, 200f);
+        Fill(hook);
+        return go;
+    }
+
+    // Four rope locators at the corners of a square of the given half side.
+    private static Transform[] Locators(Transform parent, float half)
+    {
+        Transform[] locators = new Transform[4];
+        for (int i = 0; i < 4; i++)
+        {
+            locators[i] = Prefabs.Child(parent, "RopeLocator" + i, new Vector3(i < 2 ? -half : half, 0f, i % 2 == 0 ? -half : half)).transform;
+        }
+        return locators;
+    }
+
+    /// <summary>
+    /// A sling load: a 1.5 m crate of 100 kg with the hook's locator above it and four rope
+    /// locators at its top corners.
+    /// </summary>
+    private static GameObject BuildSlingCrate()
+    {
+        GameObject go = Root("SlingCrate");
+        go.layer = Useful.CargoItemsLayer;
+        go.AddComponent<Rigidbody>().mass = 100f;
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.center = new Vector3(0f, 0.75f, 0f);
+        box.size = new Vector3(1.5f, 1.5f, 1.5f);
+        CargoItem item = go.AddComponent<CargoItem>();
+        item.HalfLength = 0.75f;
+        item.HalfWidth = 0.75f;
+        item.HookLocator = Prefabs.Child(go.transform, "HookLocator", new Vector3(0f, 2f, 0f)).transform;
+        item.RopeLocators = Locators(go.transform, 0.7f);
+        Fill(item);
+        return go;
     }
 
     // The cargo bay's floor, in the plane: behind the wing, above the centre of mass.
@@ -163,6 +266,16 @@ public static partial class MainScene
         Button(cargo, "TransferCargoButton", "TRANSFER", null, "OnReceiveCargoTransferOrder");
         Button(cargo, "HookButton", "HOOK", null, "ExtendRetractHook");
         Button(cargo, "HookAttachButton", "ATTACH", null, "AttachDetachHook");
+        // A VTOL's engines show as energy bars (the hook tilt-wing has two), one per engine up to 4.
+        ModuleAircraftCtrlsUI ctrls = panel.GetModule<ModuleAircraftCtrlsUI>();
+        if (ctrls.EngineBars == null)
+        {
+            ctrls.EngineBars = new Transform[4];
+            for (int i = 0; i < 4; i++)
+            {
+                ctrls.EngineBars[i] = Child(ctrls.transform, "EngineBar" + (i + 1)).transform;
+            }
+        }
 
         panel.PaningArea.Receiver.CallbackFunction = "OnPaning";
         ModuleAimCtrlsUI module = panel.GetModule<ModuleAimCtrlsUI>();

@@ -35,6 +35,8 @@ public static partial class MainScene
             Briefing = "Open the cargo plane's flat door and drop both supply crates over the runway." },
         new MissionData { Code = "M-04", Title = "GUNSHIP", Lock = LockState.Locked, UnlocksIds = new[] { "GUNSHIP-LICENCE" }, Rewards = new[] { "180" },
             Briefing = "Switch to the gunship's aim view, zoom in on the truck on the runway and destroy it." },
+        new MissionData { Code = "M-05", Title = "SLING LOAD", Lock = LockState.Locked, UnlocksIds = new[] { "CARGO-LICENCE" }, Rewards = new[] { "170" },
+            Briefing = "Hover the tilt-wing over the crate, lower the hook, hook the crate, lift it and set it down again." },
     };
 
     // The camera views the main camera offers, in the settings' order; Invalid separates the disabled ones.
@@ -266,6 +268,8 @@ public static partial class MainScene
         ("TargetTruck", "Vehicles/TargetTruck", MissionsManager.PrefabType.Vehicle),
         ("CargoPlane", "Aircraft/CargoPlane", MissionsManager.PrefabType.Aircraft),
         ("SupplyCrate", "Cargo/SupplyCrate", MissionsManager.PrefabType.CargoItem),
+        ("HookTiltwing", "Aircraft/HookTiltwing", MissionsManager.PrefabType.Aircraft),
+        ("SlingCrate", "Cargo/SlingCrate", MissionsManager.PrefabType.CargoItem),
     };
 
     /// <summary>
@@ -302,6 +306,7 @@ public static partial class MainScene
                 break;
             case "M-03":
             case "M-04":
+            case "M-05":
                 objs.AddRange(CargoWeaponsObjectsOf(code));
                 break;
         }
@@ -348,6 +353,7 @@ public static partial class MainScene
                 };
             case "M-03":
             case "M-04":
+            case "M-05":
                 return CargoWeaponsRouteOf(code);
         }
         return null;

@@ -1,4 +1,4 @@
-// Test rigs for the cargo, hook, weapon and person tests: objects made of the game's own classes, with the fields a saved prefab carries.
+// Test rigs for the person tests: objects made of the game's own classes, with the fields a saved prefab carries.
 using System;
 using System.Collections;
 using System.Reflection;
@@ -137,17 +137,6 @@ public static class CargoRigs
     }
 
     /// <summary>
-    /// Mission objects are what the mission made; tests that skip the mission start list theirs here.
-    /// </summary>
-    public static void AsMissionObject(GameObject go)
-    {
-        Mission mission = Useful.UseCrtMission;
-        Mission.MsObj mo = new Mission.MsObj(Mission.MsObj.NextUniqueId++, go.name);
-        mo.GameObjReference = go;
-        mission.MissionObjects.Add(mo);
-    }
-
-    /// <summary>
     /// As Mission.CreateMissionObject: the object's ExplicitInit scripts in initialization order.
     /// </summary>
     public static void ExplicitInitAll(GameObject go)
@@ -182,93 +171,5 @@ public static class CargoRigs
         Add<CamViews>(go);
         PersonUserInput input = Add<PersonUserInput>(go);
         return input;
-    }
-
-    /// <summary>
-    /// A VTOL with its proxy colliders (a resource prefab, as the aircraft loads it) and a cargo hook
-    /// (drum, hook, rope prefab, rope meshes), hovering at pos. Call Activate on it.
-    /// </summary>
-    public static CargoHook HookVTOL(Vector3 pos)
-    {
-        GameObject proxy = new GameObject("ProxyHookVTOL");
-        Rigidbody proxyBody = proxy.AddComponent<Rigidbody>();
-        proxyBody.isKinematic = true;
-        proxyBody.useGravity = false;
-        Add<ProxyColliders>(proxy).NameMainLinkedTrans = "Body";
-        Resources.Add("ProxyHookVTOL", proxy);
-
-        GameObject rope = new GameObject("HookRope");
-        rope.AddComponent<Rigidbody>().mass = 20f;
-        Child(rope.transform, "RopeTip", new Vector3(0f, -1f, 0f));
-        EngineLoop.MarkPrefab(rope);
-
-        GameObject go = Inactive("HookVTOL");
-        go.layer = Useful.AircraftLayer;
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.mass = 8000f;
-        body.useGravity = false;
-        Child(go.transform, "Body", Vector3.zero);
-        Add<Damageable>(go);
-        VTOLPhysics phys = Add<VTOLPhysics>(go);
-        phys.MaxSpeed = 500f;
-        phys.StallSpeed = 150f;
-        phys.EngineIdleRPM = 600f;
-        phys.EngineFullRPM = 1200f;
-        phys.SideStiffnessSteerWheel = new Vector3(1f, 1f, 50f);
-        phys.ProxyCollidersName = "ProxyHookVTOL";
-        Animation anim = Clips(go, ("Gear", 1f));
-        anim.clip = anim["Gear"].clip;
-
-        CargoHook hook = Add<CargoHook>(go);
-        hook.VTOLPhys = phys;
-        hook.CamPivotHook = Child(go.transform, "PivotHook", Vector3.zero).AddComponent<CamPivot>();
-        hook.HookDrum = Child(go.transform, "HookDrum", new Vector3(0f, -1f, 0f)).transform;
-        hook.HookDrum.localEulerAngles = new Vector3(0f, 0f, -30f);
-        hook.Hook = Child(go.transform, "Hook", new Vector3(0f, -1f, 0f)).transform;
-        hook.SectionProcRope = Child(go.transform, "SectionProcRope", Vector3.zero).transform;
-        hook.ProceduralRope = Child(go.transform, "ProceduralRope", Vector3.zero).AddComponent<MeshFilter>();
-        hook.ProceduralRope.gameObject.SetActive(false);
-        hook.ClampProceduralRope = new Vector3(0.5f, -1f, 0.5f);
-        hook.ProcRopesInHook = Child(hook.Hook, "RopesInHookMesh", Vector3.zero).AddComponent<MeshFilter>();
-        hook.RopesInHook = Child(hook.Hook, "RopesInHook", Vector3.zero);
-        hook.RopesInHook.SetActive(false);
-        hook.LocatorsRopesInHook = Locators(hook.Hook, 0.2f);
-        hook.RopePrefab = rope;
-        hook.RopeAtachementPos = new Vector3(0f, -1.5f, 0f);
-        hook.ExtendedHookYLocalPos = -2.5f;
-        hook.InertiaTensorHooked = new Vector3(200f, 200f, 200f);
-
-        phys.SetInFlight(pos, Vector3.zero, 1f);
-        return hook;
-    }
-
-    static Transform[] Locators(Transform parent, float half)
-    {
-        Transform[] locators = new Transform[4];
-        for (int i = 0; i < 4; i++)
-        {
-            locators[i] = Child(parent, "RopeLocator" + i, new Vector3(i < 2 ? -half : half, 0f, i % 2 == 0 ? -half : half)).transform;
-        }
-        return locators;
-    }
-
-    /// <summary>
-    /// A crate with a hook locator and four rope locators, resting on the ground at pos.
-    /// </summary>
-    public static CargoItem SlingCrate(Vector3 pos, float mass)
-    {
-        GameObject go = Inactive("SlingCrate");
-        go.layer = Useful.CargoItemsLayer;
-        go.transform.position = pos;
-        go.AddComponent<Rigidbody>().mass = mass;
-        BoxCollider box = go.AddComponent<BoxCollider>();
-        box.center = new Vector3(0f, 0.5f, 0f);
-        box.size = new Vector3(1.5f, 1f, 1.5f);
-        CargoItem item = Add<CargoItem>(go);
-        item.HalfLength = 0.75f;
-        item.HalfWidth = 0.75f;
-        item.HookLocator = Child(go.transform, "HookLocator", new Vector3(0f, 1.5f, 0f)).transform;
-        item.RopeLocators = Locators(go.transform, 0.7f);
-        return item;
     }
 }

@@ -1,4 +1,4 @@
-// Jobs 30 and 32 run through the game's own code: cargo hook and walking person.
+// Job 32 runs through the game's own code: the walking person.
 using System;
 using UnityEngine;
 using Xunit;
@@ -62,53 +62,5 @@ public class CargoWeaponsPersonTests : EngineTest, IDisposable
         EngineLoop.Frames(30);
         Assert.True(person.PhysSystem.Velo < 0.2f, "still moving at " + person.PhysSystem.Velo);
         AssertNoScriptErrors("PersonUserInput", "PersonPhysics", "Controllable");
-    }
-
-    [Fact]
-    public void CargoHookLowersItsRopeHooksTheCrateAndLetsItGoOnRetract()
-    {
-        CargoRigs.World();
-        CargoRigs.Ground(0f);
-        CargoHook hook = CargoRigs.HookVTOL(new Vector3(0f, 30f, 0f));
-        CargoItem crate = CargoRigs.SlingCrate(new Vector3(0f, 0f, 0f), 500f);
-        Activate(hook);
-        Activate(crate);
-        CargoRigs.ExplicitInitAll(hook.gameObject);
-        CargoRigs.AsMissionObject(crate.gameObject);
-        EngineLoop.Frames(5);
-        VTOLPhysics vtol = hook.VTOLPhys;
-        Assert.False(vtol.IsGrounded);
-        Assert.InRange(vtol.GroundDist, 25f, 31f);
-
-        // Extend: drum spins, hook goes down, then the rope is made and let out toward the ground.
-        Assert.True(hook.ExtendRetractHook());
-        EngineLoop.Frames(240);
-        Assert.Equal(2, hook.RopeExtendedState);
-        Assert.False(hook.HasHookedItem);
-
-        Assert.Equal(1.5f, vtol.AdditionalDragFactor, 3);
-
-        hook.AttachDetachHook();
-        Assert.True(hook.HasHookedItem);
-        EngineLoop.Frames(300);
-        // Hovering this low the rope keeps the hook at its standard height above the ground, so the
-        // crate stays down, joined to the rope tip (a joint to its body) and adds its drag.
-        CharacterJoint sling = UnityEngine.Object.FindObjectOfType<CharacterJoint>();
-        Assert.NotNull(sling);
-        Assert.Same(crate.GetComponent<Rigidbody>(), sling.connectedBody);
-        Vector3 tip = sling.transform.GetChild(0).position;
-        Assert.True((tip - crate.transform.position).magnitude < 4f, "rope tip " + tip + " crate " + crate.transform.position);
-        Assert.InRange(vtol.Position.y - tip.y, 20f, 30f);
-        Assert.Equal(9.5f, vtol.AdditionalDragFactor, 3);
-
-        // Retract: the crate is let go first and falls back.
-        Assert.True(hook.ExtendRetractHook());
-        Assert.False(hook.HasHookedItem);
-        EngineLoop.Frames(300);
-        Assert.InRange(crate.transform.position.y, -0.2f, 0.3f);
-        Assert.Equal(0, hook.RopeExtendedState);
-        Assert.Null(UnityEngine.Object.FindObjectOfType<CharacterJoint>());
-        Assert.Equal(1f, vtol.AdditionalDragFactor, 3);
-        AssertNoScriptErrors("CargoHook", "CargoItem", "ProxyColliders", "AircraftPhysics", "VTOLPhysics");
     }
 }

@@ -214,4 +214,71 @@ public class CargoWeaponsTests : EngineTest, System.IDisposable
         Assert.True(back.transform.position.z < front.transform.position.z - 5f, "back " + back.transform.position + " front " + front.transform.position);
         errors.AssertNone();
     }
+
+    // The sling-load mission M-05 bought (150 of the 200 wings) and started from its briefing: the
+    // hook tilt-wing on the runway, wings up, the crate 8 m to its right.
+    static UIManager StartSlingLoad(string prefsFile, out CargoHook hook, out CargoItem crate)
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Tap(ui, "M-05");
+        Tap(ui, "StartButton");
+        Assert.Equal("M-05", ui.MissionsMng.CrtMission.MissionCode);
+        hook = Object.FindObjectOfType<CargoHook>();
+        crate = GameObject.Find("SlingCrate").GetComponent<CargoItem>();
+        return ui;
+    }
+
+    // The pilot holds the tilt-wing at a height with the throttle keys (more or less thrust), at
+    // most 3 m/s up or down, for some frames.
+    static void Hover(CargoHook hook, float height, int frames)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            float climb = Mathf.Clamp(0.3f * (height - hook.VTOLPhys.Position.y), -3f, 3f);
+            Input.SetAxis("Throttle", Mathf.Clamp(0.3f * (climb - hook.VTOLPhys.Velocity.y), -1f, 1f));
+            EngineLoop.Frame();
+        }
+    }
+
+    // Issue 22.2: the tilt-wing lifts off beside the crate, HOOK lowers the rope, ATTACH hooks the
+    // crate, the tilt-wing lifts it off the runway and carries it along, ATTACH again lets it go
+    // and it falls back, and HOOK reels the rope in.
+    [Fact]
+    public void TiltWingHooksTheSlingLoadCarriesItAndLetsItGo()
+    {
+        UIManager ui = StartSlingLoad(prefsFile, out CargoHook hook, out CargoItem crate);
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("[HookButton] HOOK", screen);
+        Assert.Contains("[HookAttachButton] ATTACH", screen);
+
+        // Lift off with the throttle.
+        for (int i = 0; i < 40 && hook.VTOLPhys.GroundDist < 5f; i++)
+            Hover(hook, 12f, 15);
+        Assert.False(hook.VTOLPhys.IsGrounded);
+        Tap(ui, "HookButton");
+        for (int i = 0; i < 40 && hook.RopeExtendedState != 2; i++)
+            Hover(hook, 12f, 15);
+        Assert.Equal(2, hook.RopeExtendedState);
+        Tap(ui, "HookAttachButton");
+        Assert.True(hook.HasHookedItem);
+        Assert.Equal(9.5f, hook.VTOLPhys.AdditionalDragFactor, 3);
+
+        // Climbing away (drifting north), the rope holds the crate a few metres over the ground
+        // under the tilt-wing: it is carried along.
+        Vector3 start = crate.transform.position;
+        Hover(hook, 40f, 900);
+        Vector3 carried = crate.transform.position, vtol = hook.VTOLPhys.Position;
+        Assert.True(carried.y > 1.5f && (carried - start).magnitude > 50f, "crate from " + start + " to " + carried);
+        Assert.True(new Vector2(carried.x - vtol.x, carried.z - vtol.z).magnitude < 15f, "crate " + carried + " under " + vtol);
+
+        Tap(ui, "HookAttachButton");
+        Assert.False(hook.HasHookedItem);
+        Hover(hook, 60f, 600);
+        Assert.InRange(crate.transform.position.y, -0.2f, 0.5f);
+        Tap(ui, "HookButton");
+        Hover(hook, 60f, 600);
+        Assert.Equal(0, hook.RopeExtendedState);
+        Assert.Equal(1f, hook.VTOLPhys.AdditionalDragFactor, 3);
+        errors.AssertNone();
+    }
 }
