@@ -82,6 +82,7 @@ public class CargoWeaponsTests : EngineTest, System.IDisposable
         Assert.True(new Vector2(marker.localPosition.x, marker.localPosition.y).magnitude < 2f, "aim marker at " + marker.localPosition);
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("[Fire01] FIRE 1 | 300", screen);
+        Assert.DoesNotContain("[CargoDropButton]", screen);
 
         // Two notches of the wheel: two zoom levels, a quarter of the view's 60 degrees.
         Input.SetAxis("Mouse ScrollWheel", 1f);
@@ -192,15 +193,21 @@ public class CargoWeaponsTests : EngineTest, System.IDisposable
         errors.AssertNone();
     }
 
-    // The drop takes the crates from the back: a crate that may not be dropped at the back blocks
-    // the one before it (a warning, nothing goes); once it may, the back one goes out first.
+    // TRANSFER needs the flat door open and another cargo bay behind it. The drop takes the crates
+    // from the back: a crate that may not be dropped at the back blocks the one before it (a
+    // warning, nothing goes); once it may, the back one goes out first.
     [Fact]
-    public void TheBackCrateGoesFirstAndAFixedOneBlocksTheDrop()
+    public void TransferNeedsAnotherBayAndTheBackCrateGoesFirstUnlessItIsFixed()
     {
         UIManager ui = StartAirdrop(prefsFile, out CargoBay bay);
         CargoItem front = bay.Items[0], back = bay.Items[1];
+        Tap(ui, "TransferCargoButton");
+        Assert.Contains("CAN'T TRANSFER CARGO!", ScreenPrinter.Print(ui));
         Tap(ui, "MiscButton1");
         EngineLoop.Frames(60);
+        Tap(ui, "TransferCargoButton");
+        Assert.Contains("NO OTHER CARGO BAY", ScreenPrinter.Print(ui));
+        Assert.Equal(2, bay.Items.Count);
         back.CanBeAirdropped = false;
         Tap(ui, "CargoDropButton");
         Assert.Contains("CAN'T DROP CARGO!", ScreenPrinter.Print(ui));
@@ -279,6 +286,28 @@ public class CargoWeaponsTests : EngineTest, System.IDisposable
         Hover(hook, 60f, 600);
         Assert.Equal(0, hook.RopeExtendedState);
         Assert.Equal(1f, hook.VTOLPhys.AdditionalDragFactor, 3);
+        errors.AssertNone();
+    }
+
+    // HOOK is refused while the tilt-wing stands on the runway, and ATTACH does nothing without the
+    // rope out; with the rope out 60 m up, the crate is out of the hook's reach.
+    [Fact]
+    public void TheHookIsRefusedOnTheGroundAndReachesOnlyNearbyLoads()
+    {
+        UIManager ui = StartSlingLoad(prefsFile, out CargoHook hook, out CargoItem crate);
+        Tap(ui, "HookButton");
+        Assert.Contains("CAN'T DEPLOY HOOK WHILE LANDED!", ScreenPrinter.Print(ui));
+        Assert.Equal(0, hook.RopeExtendedState);
+        Tap(ui, "HookAttachButton");
+        Assert.False(hook.HasHookedItem);
+
+        Hover(hook, 60f, 1200);
+        Tap(ui, "HookButton");
+        Hover(hook, 60f, 300);
+        Assert.Equal(2, hook.RopeExtendedState);
+        Tap(ui, "HookAttachButton");
+        Assert.False(hook.HasHookedItem);
+        Assert.Contains("HOOK TOO FAR FROM ANY ITEM!", ScreenPrinter.Print(ui));
         errors.AssertNone();
     }
 }

@@ -181,7 +181,7 @@ public class MissionJobsTests : EngineTest, System.IDisposable
         Assert.Equal(LockState.CanGoNext, ui.MissionsMng.FindMission("T-01").LockStatus);
         Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindMission("T-02").LockStatus);
         screen = ScreenPrinter.Print(ui);
-        Assert.Contains("ProgressLabel: 1 / 5", screen);
+        Assert.Contains("ProgressLabel: 1 / 8", screen);
         Assert.Contains("[T-02] T-02 | BASIC FLIGHT | +60", screen);
     }
 
