@@ -107,16 +107,23 @@ public class CargoWeaponsTests : EngineTest, System.IDisposable
         errors.AssertNone();
     }
 
-    // A drag on the aim view turns it no further than the mode's limits (60 degrees either side,
-    // 10 to 80 down). Back in the pilot's mode the aim mode ends: the aim markers go and the
-    // autopilot's forced orbit roll is released.
+    // ORBIT circles the point the aim looks at (its marker shown), LINE flies on straight. A drag on
+    // the aim view turns it no further than the mode's limits (60 degrees either side, 10 to 80
+    // down). Back in the pilot's mode the aim mode ends: the aim markers go and the autopilot's
+    // forced orbit roll is released.
     [Fact]
-    public void TheAimStopsAtTheModeLimitsAndEndsInThePilotsMode()
+    public void OrbitAndLineTheAimStopsAtTheModeLimitsAndEndsInThePilotsMode()
     {
         UIManager ui = StartGunship(prefsFile, out GunshipFireCtrl gunship);
         Tap(ui, "SubModeButton1");
         AircraftAIInput ai = gunship.GetComponent<AircraftAIInput>();
         Assert.Equal(gunship.RollAngleInOrbit, ai.ForceRollAngle);
+        Tap(ui, "SetOrbitButton");
+        Assert.True(gunship.IsInOrbit);
+        Assert.NotNull(AimMarker(ui, AimPoint.TypeAim.Orbit));
+        Tap(ui, "SetLinearButton");
+        Assert.False(gunship.IsInOrbit);
+        Assert.Null(AimMarker(ui, AimPoint.TypeAim.Orbit));
         Transform pivot = Useful.UseFollowCams.CrtCamPivot.transform;
         ui.GamePanel.PaningArea.Receiver.SendMessage(new AxSimpleDrag.DragData(0f, 0f, 10f, 10f, AxSimpleDrag.DragFlag.Normal));
         EngineLoop.Frames(120);
