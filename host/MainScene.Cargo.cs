@@ -1,5 +1,4 @@
 // The main scene's cargo and weapons part: the rounds the ammo manager knows, the game panel's aim controls, and the gunship, cargo aircraft, hook tilt-wing and their loads and targets that the cargo and gunship missions fly.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,9 +27,9 @@ public static partial class MainScene
 
     /// <summary>
     /// M-03: the cargo plane cruising north 300 m up at 200 km/h with two supply crates in its bay,
-    /// 600 m short of the runway, where they are to be dropped; then two gates beyond it. M-04: the
-    /// gunship cruising north 300 m up at 200 km/h, 900 m short of a truck parked on the runway;
-    /// then the same gates.
+    /// 600 m short of the runway, where they are to be dropped. M-04: the gunship cruising north
+    /// 300 m up at 200 km/h, 900 m short of a truck parked on the runway. M-05: the hook tilt-wing
+    /// on the runway, wings up, the sling crate 8 m to its right.
     /// </summary>
     private static List<Mission.MsObj> CargoWeaponsObjectsOf(string code)
     {
@@ -58,15 +57,17 @@ public static partial class MainScene
         };
     }
 
+    // Their gates: two beyond the runway, 300 m up (40 m up for the tilt-wing, along it).
     private static (int Id, char Kind, Vector3 Pos, float Scale)[] CargoWeaponsRouteOf(string code)
     {
-        return new[] { (1, 'N', new Vector3(0f, 300f, 1000f), 5f), (2, 'N', new Vector3(0f, 300f, 2000f), 5f) };
+        float y = code == "M-05" ? 40f : 300f, z = code == "M-05" ? 0f : 1000f;
+        return new[] { (1, 'N', new Vector3(0f, y, z), 5f), (2, 'N', new Vector3(0f, y, 2f * z + 400f), 5f) };
     }
 
     /// <summary>
-    /// The hook tilt-wing: the tilt-wing with a plain cockpit, its proxy colliders (a resource, as the aircraft
-    /// loads them) and a cargo hook under the fuselage: drum, hook, rope (a prefab whose tip is its
-    /// first child) and the rope meshes.
+    /// The hook tilt-wing: the tilt-wing with a plain cockpit, its proxy colliders (a resource, as
+    /// the aircraft loads them) and a cargo hook under the fuselage: drum, hook, rope (a prefab whose
+    /// tip is its first child) and the rope meshes.
     /// </summary>
     private static GameObject BuildHookTiltwing()
     {
@@ -160,9 +161,9 @@ public static partial class MainScene
     private static readonly Vector3 CargoPivot = new Vector3(0f, -0.2f, -0.5f);
 
     /// <summary>
-    /// The cargo plane: the trainer airframe, its gear retractable, with a cargo bay (1.5 m ahead of the pivot to 2.5 m
-    /// behind it, 1.2 m wide) that opens backward through its flat door ("FLAT DOOR", a misc
-    /// button, clip "FlatOpen"): loads go out the back over a 1 m sill.
+    /// The cargo plane: the trainer airframe, its gear retractable, with a cargo bay (1.5 m ahead of
+    /// the pivot to 2.5 m behind it, 1.2 m wide) that opens backward through its flat door ("FLAT
+    /// DOOR", a misc button, clip "FlatOpen"): loads go out the back over a 1 m sill.
     /// </summary>
     private static GameObject BuildCargoPlane()
     {
@@ -199,7 +200,7 @@ public static partial class MainScene
     }
 
     /// <summary>
-    /// A supply crate (1 x 0.8 x 0.8 m, 150 kg) on a cargo parachute that opens as it leaves the
+    /// A supply crate (1 x 0.8 x 0.8 m) on a cargo parachute that opens as it leaves the
     /// bay (canopy container, clips "ParaDeploy" and "ParaDeflate").
     /// </summary>
     private static GameObject BuildSupplyCrate()
@@ -257,7 +258,8 @@ public static partial class MainScene
     /// their switch, the zoom joystick (up zooms in), three fire buttons (held down to fire) with their
     /// ammo counts, and the line and orbit buttons. LinkTo aims them, and the paning area's drags,
     /// at the gunship's fire control. The cargo block's buttons (drop, transfer, hook out and in,
-    /// hook on and off) go to the controllable with a cargo bay or hook.
+    /// hook on and off) go to the controllable with a cargo bay or hook; the aircraft controls get
+    /// a VTOL's engine bars.
     /// </summary>
     private static void BuildCargoWeaponsControls(PanelGame panel)
     {

@@ -1,18 +1,11 @@
 // The cargo and gunship jobs as a player plays them from the start: the airdrop and sling-load missions, and the gunship's aim mode, zoom, fire and a target destroyed.
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class CargoWeaponsTests : EngineTest, System.IDisposable
 {
-    readonly ITestOutputHelper output;
     readonly ScriptErrors errors = new ScriptErrors();
-
-    public CargoWeaponsTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
 
     void System.IDisposable.Dispose()
     {
