@@ -60,8 +60,8 @@ public static partial class MainScene
     // Their gates: two beyond the runway, 300 m up (40 m up for the tilt-wing, along it).
     private static (int Id, char Kind, Vector3 Pos, float Scale)[] CargoWeaponsRouteOf(string code)
     {
-        float y = code == "M-05" ? 40f : 300f, z = code == "M-05" ? 0f : 1000f;
-        return new[] { (1, 'N', new Vector3(0f, y, z), 5f), (2, 'N', new Vector3(0f, y, 2f * z + 400f), 5f) };
+        bool low = code == "M-05";
+        return new[] { (1, 'N', new Vector3(0f, low ? 40f : 300f, low ? 0f : 1000f), 5f), (2, 'N', new Vector3(0f, low ? 40f : 300f, low ? 400f : 2000f), 5f) };
     }
 
     /// <summary>
