@@ -22,7 +22,7 @@ public static partial class MainScene
             CargoMaxLongitude = 1.5f, CargoMinLongitude = -2.5f,
         };
         FillObject(prep, mng.transform, 1);
-        mng.VehiclesPrep = new[] { prep };
+        mng.VehiclesPrep = new List<MissionsManager.VehiclePrepPrms>(mng.VehiclesPrep ?? new MissionsManager.VehiclePrepPrms[0]) { prep }.ToArray();
     }
 
     /// <summary>
