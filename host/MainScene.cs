@@ -33,6 +33,12 @@ public static partial class MainScene
             Briefing = "Carry the mail to the north island before the weather closes in." },
         new MissionData { Code = "M-02", Title = "NIGHT DELIVERY", Lock = LockState.LockedAway, Rewards = new[] { "150" }, TimeOfDay = 2,
             Briefing = "Bring the spare parts to the airfield across the bay after dark." },
+        new MissionData { Code = "M-03", Title = "AIRDROP", Lock = LockState.Locked, UnlocksIds = new[] { "CARGO-LICENCE" }, Rewards = new[] { "160" },
+            Briefing = "Open the cargo plane's flat door and drop both supply crates over the runway." },
+        new MissionData { Code = "M-04", Title = "GUNSHIP", Lock = LockState.Locked, UnlocksIds = new[] { "GUNSHIP-LICENCE" }, Rewards = new[] { "180" },
+            Briefing = "Switch to the gunship's aim view, zoom in on the truck on the runway and destroy it." },
+        new MissionData { Code = "M-05", Title = "SLING LOAD", Lock = LockState.Locked, UnlocksIds = new[] { "CARGO-LICENCE" }, Rewards = new[] { "170" },
+            Briefing = "Hover the tilt-wing over the crate, lower the hook, hook the crate, lift it and set it down again." },
     };
 
     // The camera views the main camera offers, in the settings' order; Invalid separates the disabled ones.
@@ -46,6 +52,8 @@ public static partial class MainScene
     {
         ("RUNWAY-SOUTH", "South runway", 150),
         ("ISLAND-NORTH", "North island", 400),
+        ("CARGO-LICENCE", "Cargo flights", 150),
+        ("GUNSHIP-LICENCE", "Gunship", 180),
     };
 
     /// <summary>
@@ -72,6 +80,7 @@ public static partial class MainScene
         Fill(paths.AddComponent<PathsManager>());
         GameObject ammo = Root("AmmoTargetsManager");
         Fill(ammo.AddComponent<AmmoTargetsManager>());
+        SetAmmoTypes(ammo.GetComponent<AmmoTargetsManager>());
         GameObject damaged = Root("DamagedPartsManager");
         Fill(damaged.AddComponent<DamagedPartsManager>());
 
@@ -260,6 +269,12 @@ public static partial class MainScene
     {
         ("Trainer", "Aircraft/Trainer", MissionsManager.PrefabType.Aircraft),
         ("BasicTraining", "Mods/BasicTraining", MissionsManager.PrefabType.Mod),
+        ("Gunship", "Aircraft/Gunship", MissionsManager.PrefabType.Aircraft),
+        ("TargetTruck", "Vehicles/TargetTruck", MissionsManager.PrefabType.Vehicle),
+        ("CargoPlane", "Aircraft/CargoPlane", MissionsManager.PrefabType.Aircraft),
+        ("SupplyCrate", "Cargo/SupplyCrate", MissionsManager.PrefabType.CargoItem),
+        ("HookTiltwing", "Aircraft/HookTiltwing", MissionsManager.PrefabType.Aircraft),
+        ("SlingCrate", "Cargo/SlingCrate", MissionsManager.PrefabType.CargoItem),
     };
 
     /// <summary>
@@ -295,6 +310,11 @@ public static partial class MainScene
                     (Mission.MsTypeParam.SetInFlight, "200")));
                 // Two series of checkpoints: two silent triggers, then the visible ones (one line each).
                 objs.Add(MsObj(1, "BasicTraining", null, 0f, (Mission.MsTypeParam.ModMissionData, "1; 2; 3; 4\r\n5; 6; 7; 8")));
+                break;
+            case "M-03":
+            case "M-04":
+            case "M-05":
+                objs.AddRange(CargoWeaponsObjectsOf(code));
                 break;
         }
         return objs.Count > 0 ? objs : TrainingObjectsOf(code);
@@ -338,6 +358,10 @@ public static partial class MainScene
                     (1, 'T', Vector3.zero, 1f), (2, 'T', Vector3.zero, 1f), (3, 'N', new Vector3(0f, 400f, 0f), 3f), (4, 'N', new Vector3(0f, 400f, 400f), 3f),
                     (5, 'T', Vector3.zero, 1f), (6, 'T', Vector3.zero, 1f), (7, 'N', new Vector3(0f, 400f, 800f), 3f), (8, 'N', new Vector3(0f, 400f, 1200f), 3f),
                 };
+            case "M-03":
+            case "M-04":
+            case "M-05":
+                return CargoWeaponsRouteOf(code);
         }
         return TrainingRouteOf(code);
     }
@@ -358,6 +382,7 @@ public static partial class MainScene
         AddTrainingPrefabs(mng);
         Resources.Add("Aircraft/Trainer", BuildTrainer());
         Resources.Add("Mods/BasicTraining", BuildBasicTraining());
+        RegisterCargoWeaponsPrefabs(mng);
         GameObject dmg = new GameObject("ScreenDMG");
         dmg.AddComponent<ScreenDMG>().ViewParts = new ScreenDMG.ViewDamagedPart[0];
         Resources.Add(TrainerDMGScreen, dmg);
@@ -993,6 +1018,7 @@ public static partial class MainScene
             ctrls.ThrustJoysticks[i] = Joystick(ctrls.transform, "Thrust" + (i + 1), i + 1);
         }
         ctrls.ThrustAngleJoystick = Joystick(ctrls.transform, "ThrustAngle");
+        BuildCargoWeaponsControls(panel);
         // The engines drawer: a start button and ON/OFF lights per engine, 1 to 4.
         ModuleMechanicalCommonUI mech = (ModuleMechanicalCommonUI)panel.Modules[1];
         mech.EnginesButtons = new UIButtonMessage[4];

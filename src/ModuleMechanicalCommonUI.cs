@@ -246,6 +246,11 @@ public class ModuleMechanicalCommonUI: ModuleGameUI
 
 		ToggleHUDButton.target = mechanicalElem;
 		RefuelButton.target = mechanicalElem;
+
+		GameObject cargoBlock = gamePanel.UIBlocks[(int)PanelGame.UIBlock.TransferCargo];
+		cargoBlock.SetActive(mechanicalElem != null && (mechanicalElem.GetComponent<CargoBay>() != null || mechanicalElem.GetComponent<CargoHook>() != null));
+		foreach(UIButtonMessage cargoButton in cargoBlock.GetComponentsInChildren<UIButtonMessage>(true))
+			cargoButton.target = mechanicalElem;
 	}
 
 	/// <summary>
