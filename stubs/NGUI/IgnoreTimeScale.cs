@@ -6,11 +6,6 @@ public class IgnoreTimeScale : MonoBehaviour
     private float mLastRealTime;
     private float mRealTimeDelta;
 
-    /// <summary>
-    /// Real time that passed between the last two UpdateRealTimeDelta calls, not scaled by Time.timeScale.
-    /// </summary>
-    public float realTimeDelta { get { return mRealTimeDelta; } }
-
     protected virtual void OnEnable()
     {
         mLastRealTime = Time.realtimeSinceStartup;

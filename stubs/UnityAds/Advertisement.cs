@@ -45,15 +45,6 @@ namespace UnityEngine.Advertisements
         }
 
         /// <summary>
-        /// Stand-in only: the metadata last set for a category (e.g. "gdpr"), or null.
-        /// </summary>
-        public static MetaData GetMetaData(string category)
-        {
-            MetaData data;
-            return metaData.TryGetValue(category, out data) ? data : null;
-        }
-
-        /// <summary>
         /// Stand-in only: the next ad shown ends with this result (Skipped or Failed).
         /// </summary>
         public static void SetNextResult(ShowResult result)

@@ -104,11 +104,6 @@ namespace UnityEngine
             return transform.position + transform.rotation * (ViewDirection(position) * position.z);
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewport(position));
-        }
-
         // From the near plane through the point.
         public Ray ViewportPointToRay(Vector3 position)
         {

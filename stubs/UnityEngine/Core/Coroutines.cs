@@ -1,6 +1,5 @@
-// Stands in for the Unity engine's coroutines: YieldInstruction, Coroutine, WaitForSeconds (scaled time),
-// WaitForFixedUpdate, WaitForEndOfFrame, AsyncOperation, and the scheduler that resumes them at the
-// engine's points of the frame. A nested IEnumerator runs as a coroutine of its own that the outer one
+// Stands in for the Unity engine's coroutines: YieldInstruction, Coroutine, AsyncOperation, and the
+// scheduler that resumes them each frame. A nested IEnumerator runs as a coroutine of its own that the outer one
 // waits for; any other yielded value waits for the next frame.
 using System;
 using System.Collections;
@@ -12,36 +11,9 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-
-        public WaitForSeconds(float seconds)
-        {
-            m_Seconds = seconds;
-        }
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
     // Operations here finish at once.
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone
-        {
-            get { return true; }
-        }
-
-        public float progress
-        {
-            get { return 1f; }
-        }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -49,9 +21,6 @@ namespace UnityEngine
         internal enum Wait
         {
             NextFrame,
-            Seconds,
-            FixedUpdate,
-            EndOfFrame,
             Routine
         }
 
@@ -61,7 +30,6 @@ namespace UnityEngine
         internal Wait m_Wait;
         internal long m_Stamp;
         internal int m_Frame;
-        internal double m_Until;
         internal readonly List<Coroutine> m_Waiters = new List<Coroutine>();
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -82,11 +50,6 @@ namespace UnityEngine
             s_All.Add(c);
             Step(c);
             return c;
-        }
-
-        internal static void Stop(Coroutine c)
-        {
-            c.m_Done = true;
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -134,23 +97,9 @@ namespace UnityEngine
             object y = c.m_Routine.Current;
             c.m_Stamp = ++s_Stamp;
             c.m_Frame = Time.frameCount;
-            WaitForSeconds seconds = y as WaitForSeconds;
             Coroutine other = y as Coroutine;
             IEnumerator nested = y as IEnumerator;
-            if (seconds != null)
-            {
-                c.m_Wait = Coroutine.Wait.Seconds;
-                c.m_Until = Time.CurrentTime + seconds.m_Seconds;
-            }
-            else if (y is WaitForFixedUpdate)
-            {
-                c.m_Wait = Coroutine.Wait.FixedUpdate;
-            }
-            else if (y is WaitForEndOfFrame)
-            {
-                c.m_Wait = Coroutine.Wait.EndOfFrame;
-            }
-            else if (other != null && !other.m_Done)
+            if (other != null && !other.m_Done)
             {
                 c.m_Wait = Coroutine.Wait.Routine;
                 other.m_Waiters.Add(c);
@@ -183,30 +132,13 @@ namespace UnityEngine
             c.m_Waiters.Clear();
         }
 
-        // Resumes the routines waiting at this point of the frame (not those that yielded during it).
-        internal static void Resume(Coroutine.Wait point)
+        // Resumes the routines waiting for the next frame (not those that yielded during this one).
+        internal static void Resume()
         {
             long passStamp = s_Stamp;
             foreach (Coroutine c in s_All.ToArray())
             {
-                if (c.m_Done || c.m_Stamp > passStamp)
-                {
-                    continue;
-                }
-                bool ready;
-                switch (c.m_Wait)
-                {
-                    case Coroutine.Wait.NextFrame:
-                        ready = point == Coroutine.Wait.NextFrame && c.m_Frame < Time.frameCount;
-                        break;
-                    case Coroutine.Wait.Seconds:
-                        ready = point == Coroutine.Wait.NextFrame && c.m_Frame < Time.frameCount && Time.CurrentTime >= c.m_Until - 1e-6;
-                        break;
-                    default:
-                        ready = c.m_Wait == point;
-                        break;
-                }
-                if (ready)
+                if (!c.m_Done && c.m_Stamp <= passStamp && c.m_Wait == Coroutine.Wait.NextFrame && c.m_Frame < Time.frameCount)
                 {
                     Step(c);
                 }

@@ -1,8 +1,8 @@
 // Stands in for the Unity engine's player loop (a stand-in-only control, not in the real engine): the
 // start program and the tests step it frame by frame. It runs the script lifecycle in the engine's order:
 // Awake/OnEnable when a script comes alive in an active hierarchy, Start before the first update, fixed
-// steps (FixedUpdate, physics, WaitForFixedUpdate), Update, coroutines, animation/audio/particles,
-// LateUpdate, OnPreCull, OnGUI, end-of-frame coroutines, then deferred Destroy; OnDisable/OnDestroy.
+// steps (FixedUpdate, physics), Update, coroutines, animation/audio/particles,
+// LateUpdate, OnPreCull, OnGUI, then deferred Destroy; OnDisable/OnDestroy.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -38,7 +38,6 @@ namespace UnityEngine
                 {
                     RunPhase("FixedUpdate", true);
                     Physics.RunSimulation(Time.fixedDeltaTime);
-                    Coroutines.Resume(Coroutine.Wait.FixedUpdate);
                 }
                 finally
                 {
@@ -47,7 +46,7 @@ namespace UnityEngine
             }
 
             RunPhase("Update", true);
-            Coroutines.Resume(Coroutine.Wait.NextFrame);
+            Coroutines.Resume();
             foreach (Component c in s_Tickers.ToArray())
             {
                 if (!c.m_Destroyed)
@@ -66,7 +65,6 @@ namespace UnityEngine
             {
                 GUI.EndPass();
             }
-            Coroutines.Resume(Coroutine.Wait.EndOfFrame);
             ProcessDestroys();
         }
 

@@ -60,45 +60,14 @@ namespace UnityEngine
             return s_Axes.TryGetValue(axisName, out v) ? v : 0f;
         }
 
-        public static float GetAxisRaw(string axisName)
-        {
-            return GetAxis(axisName);
-        }
-
-        // Held while its axis is off zero or in the frame it was pressed.
-        public static bool GetButton(string buttonName)
-        {
-            return GetAxis(buttonName) != 0f || s_Buttons.Down.Contains(buttonName);
-        }
-
         public static bool GetButtonDown(string buttonName)
         {
             return s_Buttons.Down.Contains(buttonName);
         }
 
-        public static bool GetButtonUp(string buttonName)
-        {
-            return s_Buttons.Up.Contains(buttonName);
-        }
-
-        public static bool GetKey(KeyCode key)
-        {
-            return s_Keys.Down.Contains(key);
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
             return s_Keys.Down.Contains(key);
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return s_Keys.Up.Contains(key);
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return s_Mouse.Down.Contains(button);
         }
 
         public static bool GetMouseButtonDown(int button)

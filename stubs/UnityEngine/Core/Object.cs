@@ -29,11 +29,6 @@ namespace UnityEngine
 
         internal virtual void SetName(string value) { m_Name = value ?? ""; }
 
-        public int GetInstanceID()
-        {
-            return m_InstanceId;
-        }
-
         // Alive: not destroyed (Destroy takes effect at the end of the frame).
         internal bool IsAlive
         {

@@ -343,13 +343,6 @@ namespace UnityEngine
             set { SetTexture("_MainTex", value); }
         }
 
-        // A material holds a value for each property of its shader: those set on it.
-        public bool HasProperty(string name)
-        {
-            return m_Colors.ContainsKey(name) || m_Floats.ContainsKey(name) || m_Textures.ContainsKey(name) ||
-                m_Vectors.ContainsKey(name);
-        }
-
         public void SetColor(string name, Color value)
         {
             m_Colors[name] = value;

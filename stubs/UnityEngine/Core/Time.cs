@@ -51,11 +51,6 @@ namespace UnityEngine
             get { return s_UnscaledDeltaTime; }
         }
 
-        public static float unscaledTime
-        {
-            get { return (float)s_UnscaledTime; }
-        }
-
         public static float realtimeSinceStartup
         {
             get { return (float)s_UnscaledTime; }

@@ -297,16 +297,6 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
-        // The world scale with the world rotation taken out (approximate under skew, as in the engine).
-        public Vector3 lossyScale
-        {
-            get
-            {
-                Matrix4x4 m = Matrix4x4.Rotate(Quaternion.Inverse(rotation)) * localToWorldMatrix;
-                return new Vector3(m.m00, m.m11, m.m22);
-            }
-        }
-
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }

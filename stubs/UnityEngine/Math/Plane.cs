@@ -26,11 +26,6 @@ namespace UnityEngine
             return Vector3.Dot(m_Normal, point) + m_Distance;
         }
 
-        public bool GetSide(Vector3 point)
-        {
-            return GetDistanceToPoint(point) > 0f;
-        }
-
         // enter is the distance along the ray to the plane; false (with a negative enter) when the plane is behind.
         public bool Raycast(Ray ray, out float enter)
         {

@@ -150,11 +150,6 @@ namespace UnityEngine
             return onNormal * Dot(vector, onNormal) / sqrMag;
         }
 
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            return vector - Project(vector, planeNormal);
-        }
-
         // Rotates current towards target by at most maxRadiansDelta, its length by at most maxMagnitudeDelta.
         public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
         {

@@ -7,21 +7,18 @@ namespace UnityEngine
         internal Vector3 contactNormal;
         internal Collider contactThis;
         internal Collider contactOther;
-        internal float contactSeparation;
 
         public Vector3 point { get { return contactPoint; } }
         // Points from the other collider toward this one.
         public Vector3 normal { get { return contactNormal; } }
         public Collider thisCollider { get { return contactThis; } }
         public Collider otherCollider { get { return contactOther; } }
-        public float separation { get { return contactSeparation; } }
     }
 
     // Seen from the receiver: collider, rigidbody and gameObject are the other side's.
     public class Collision
     {
         internal Collider otherCollider;
-        internal Vector3 relative;
         internal ContactPoint[] contactPoints;
 
         public Collider collider { get { return otherCollider; } }
@@ -44,9 +41,6 @@ namespace UnityEngine
                 return t != null ? t.gameObject : null;
             }
         }
-
-        // The other side's velocity minus the receiver's at the first contact.
-        public Vector3 relativeVelocity { get { return relative; } }
         public ContactPoint[] contacts { get { return contactPoints; } }
     }
 }

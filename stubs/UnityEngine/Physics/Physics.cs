@@ -286,8 +286,6 @@ namespace UnityEngine
             public Collider B;
             public Vector3 Point;
             public Vector3 Normal;
-            public float Depth;
-            public Vector3 RelativeVelocity;
         }
 
         // An unordered pair of colliders compared by reference.
@@ -503,7 +501,7 @@ namespace UnityEngine
                     }
                     Vector3 vA = bodyA.velocity;
                     Vector3 vB = other != null ? other.velocity : Vector3.zero;
-                    Contact contact = new Contact { A = a, B = b, Point = point, Normal = normal, Depth = depth, RelativeVelocity = vB - vA };
+                    Contact contact = new Contact { A = a, B = b, Point = point, Normal = normal };
                     if (!collisions.ContainsKey(pair))
                     {
                         collisions.Add(pair, contact);
@@ -575,8 +573,8 @@ namespace UnityEngine
                 if (!collisions.ContainsKey(entry.Key) && StillThere(entry.Key))
                 {
                     Contact c = entry.Value;
-                    Collision toA = new Collision { otherCollider = c.B, relative = Vector3.zero, contactPoints = new ContactPoint[0] };
-                    Collision toB = new Collision { otherCollider = c.A, relative = Vector3.zero, contactPoints = new ContactPoint[0] };
+                    Collision toA = new Collision { otherCollider = c.B, contactPoints = new ContactPoint[0] };
+                    Collision toB = new Collision { otherCollider = c.A, contactPoints = new ContactPoint[0] };
                     SendBoth(c.A, c.B, "OnCollisionExit", toA, toB);
                 }
             }
@@ -595,13 +593,11 @@ namespace UnityEngine
                 contactPoint = c.Point,
                 contactNormal = flipped ? -c.Normal : c.Normal,
                 contactThis = self,
-                contactOther = other,
-                contactSeparation = -c.Depth
+                contactOther = other
             };
             return new Collision
             {
                 otherCollider = other,
-                relative = flipped ? -c.RelativeVelocity : c.RelativeVelocity,
                 contactPoints = new ContactPoint[] { point }
             };
         }

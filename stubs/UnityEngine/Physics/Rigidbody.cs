@@ -177,11 +177,6 @@ namespace UnityEngine
             return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
         }
 
-        public Vector3 GetRelativePointVelocity(Vector3 relativePoint)
-        {
-            return GetPointVelocity(transform.TransformPoint(relativePoint));
-        }
-
         internal bool IsLive
         {
             get { return this != null && gameObject.activeInHierarchy; }
