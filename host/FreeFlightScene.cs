@@ -50,6 +50,7 @@ public static partial class FreeFlightScene
         cams.RepositionObjects.Add(paths.transform);
         cams.RepositionObjects.Add(mng.transform);
         BuildWorld(world, cams);
+        AddApproaches(world, paths);
         timeWeather.WeatherPresets.Add(new TimeWeatherManager.WeatherPreset(FreeFlightWeatherId, "Free flight") { WindForce = new Vector3(0f, 0f, 1f) });
         mng.FreeFlightWeatherPresetId = FreeFlightWeatherId;
 
@@ -171,7 +172,8 @@ public static partial class FreeFlightScene
     /// <summary>
     /// An airfield with one runway (its path points 0.8 above the tarmac, as paths keep them):
     /// each direction runs threshold - touchdown point - far end, with an approach of two legs
-    /// joining at the touchdown point; two aircraft stands and a vehicle stand beside it.
+    /// joining at the touchdown point (the near leg flown at the small aircraft's approach speed, the
+    /// landing begun near its end); two aircraft stands and a vehicle stand beside it.
     /// </summary>
     private static Airport BuildAirport(Transform island, string id, Vector3 pos, float heading, string mainName, string backName, float length)
     {
@@ -192,7 +194,6 @@ public static partial class FreeFlightScene
         runway.HalfWidth = 20f;
         runway.MainName = mainName;
         runway.BackName = backName;
-        runway.Approaches = new Runway.Approach[0];
         runway.MainDir = BuildRunwayPath(rwGo.transform, "Path" + mainName, length, 1f);
         runway.BackDir = BuildRunwayPath(rwGo.transform, "Path" + backName, length, -1f);
         airport.Runways = new[] { runway };
@@ -216,7 +217,7 @@ public static partial class FreeFlightScene
         Segment(threshold, touchdown, runwayPrm);
         Segment(touchdown, end, runwayPrm);
         Segment(far, near, flightPrm);
-        Segment(near, touchdown, flightPrm);
+        Segment(near, touchdown, new PathSegment.Param(PathSegment.ParamKind.FinalApproach, "0.92"), new PathSegment.Param(PathSegment.ParamKind.Flight, "130"));
         path.FirstPoint = threshold;
         path.NumPoints = 5;
         path.NextPointId = 5;
@@ -238,14 +239,14 @@ public static partial class FreeFlightScene
     }
 
     // Straight segments; their geometry is computed when they wake with the world.
-    private static void Segment(PathPoint from, PathPoint to, PathSegment.Param prm)
+    private static void Segment(PathPoint from, PathPoint to, params PathSegment.Param[] prms)
     {
         GameObject go = Child(from.Path.transform, "Seg_" + from.name + "_" + to.name, Vector3.zero);
         PathSegment seg = go.AddComponent<PathSegment>();
         seg.PointStart = from;
         seg.PointEnd = to;
         seg.StartRelLength = seg.EndRelLength = PathSegment.DefaultStraightRelLengths;
-        seg.Params = new[] { prm };
+        seg.Params = prms;
         from.AddSegment(seg, false);
         to.AddSegment(seg, true);
     }

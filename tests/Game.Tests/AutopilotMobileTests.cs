@@ -127,6 +127,29 @@ public class AutopilotMobileTests : EngineTest
     }
 
     [Fact]
+    public void Autopilot_LandNear_FliesToTheNearestRunwayAndLandsOnIt()
+    {
+        UIManager ui = FreeFlight(prefsFile, "HighAbove");
+        AircraftPhysics aircraft = ui.MissionsMng.CrtMission.CrtControllable.GetComponent<AircraftPhysics>();
+        Tap(ui, "SubModeButton1");
+        Tap(ui, "APLandNearButton");
+        Assert.True(aircraft.GetComponent<AircraftAIInput>().IsLandingPath);
+        Assert.True(ui.GamePanel.GetModule<ModuleAutoPilotUI>().LandNearLightOn.enabled);
+
+        // Down from high above the home airfield, out to an approach, and along it onto runway 36/18.
+        for (int i = 0; i < 600 && !(aircraft.IsGrounded && aircraft.ForwardSpeed < 3f); i++)
+        {
+            EngineLoop.Frames(60);
+        }
+        Vector3 onRunway = GameObject.Find("Runway36").transform.InverseTransformPoint(aircraft.transform.position);
+        Assert.True(aircraft.IsGrounded && aircraft.ForwardSpeed < 3f, "at " + onRunway + ", " + aircraft.ForwardSpeed + " m/s");
+        Assert.InRange(onRunway.x, -20f, 20f);
+        Assert.InRange(onRunway.z, -560f, 560f);
+        Assert.True(aircraft.GearDown);
+        Assert.False(aircraft.IsMostlyDestroyed);
+    }
+
+    [Fact]
     public void Autopilot_Loiter_CirclesWhereItWasTapped_AndStabilizeLeavesTheCircle()
     {
         UIManager ui = FreeFlight(prefsFile, "HighAbove");
