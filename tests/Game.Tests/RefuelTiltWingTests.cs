@@ -182,8 +182,8 @@ public class RefuelTiltWingTests : EngineTest, System.IDisposable
         Assert.True(phys.ForwardSpeed < 0.1f * phys.StallSpeed);
 
         // The autopilot (the panel hands the aircraft to it) and its hover toggle hold the place and height.
-        ui.GamePanel.LinkToControllable(0, typeof(AircraftAIInput));
-        ui.GamePanel.GetModule<ModuleAutoPilotUI>().gameObject.SendMessage("OnAPToggleHover");
+        Tap(ui, "SubModeButton1");
+        Tap(ui, "APHoverButton");
         Assert.True(ai.IsInHoverFlightMode);
         Vector3 held = phys.Position;
         float maxOff = 0f, maxDh = 0f;
@@ -196,26 +196,29 @@ public class RefuelTiltWingTests : EngineTest, System.IDisposable
         output.WriteLine("autopilot hover: {0:F1} m off the place, {1:F1} m off the height", maxOff, maxDh);
         Assert.True(maxOff < 6f && maxDh < 3f);
 
-        // Back to the pilot (as the mode button does): the hover ends and the thrust turns forward;
-        // full power flies it on its wings.
-        ui.GamePanel.LinkToControllable(0);
+        // Back to the pilot: the hover ends and the thrust turns forward; full power flies it on its wings.
+        Tap(ui, "ModeButton1");
         Assert.Equal(0f, phys.NormalizedTgtThrustAng);
         Fly(phys, 30f, float.NaN, false, "forward flight");
         Assert.Equal(0f, phys.NormalizedCrtThrustAng);
         Assert.True(phys.ForwardSpeed > phys.TakeOffSpeed && phys.GroundDist > 50f);
 
-        // The thrust-angle joystick pushed down: upward thrust again, it slows to a hover and
+        // The thrust-angle lever pressed at its foot: upward thrust again, it slows to a hover and
         // comes down vertically.
-        phys.ReceiveThrustAngleInput(new Vector2(0f, -1f));
+        GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
+        Input.SetMousePosition(ui.GetComponentInChildren<Camera>().WorldToScreenPoint(lever.transform.TransformPoint(new Vector3(0f, -100f, 0f))));
+        Input.SetMouseButtonDown(0);
+        EngineLoop.Frames(3, Dt);
+        Assert.InRange(phys.NormalizedTgtThrustAng, 0.98f, 1f);
         Fly(phys, 40f, 0f, true, "back to hover");
-        Assert.Equal(1f, phys.NormalizedCrtThrustAng);
+        Assert.InRange(phys.NormalizedCrtThrustAng, 0.98f, 1f);
         Assert.True(phys.ForwardSpeed < 3f);
         Fly(phys, 120f, -3f, true, "vertical landing", () => phys.IsGrounded);
         Assert.True(phys.IsGrounded);
         Assert.True(Useful.GetPlanarVector(phys.Velocity).magnitude < 3f && phys.Velocity.y > -4f);
         Assert.False(phys.IsMostlyDestroyed);
         Assert.Equal(0, ui.MissionsMng.MissionOver);
-        errors.AssertNoneFrom("VTOLPhysics", "TiltWingPhysics", "AircraftPhysics", "VTOLAIInput", "AircraftAIInput", "ModuleAutoPilotUI");
+        errors.AssertNone();
     }
 
     [Fact]
