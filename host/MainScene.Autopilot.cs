@@ -46,6 +46,7 @@ public static partial class MainScene
         Button(box, "APSetRouteButton", "SET ROUTE", m, "OnAPSetRoute");
         ap.FollowRouteLightOn = Child(Button(box, "APFollowRouteButton", "FOLLOW ROUTE", m, "OnAPFollowRoute").transform, "FollowRouteLightOn").AddComponent<UISprite>();
         ap.LandNearLightOn = Child(Button(box, "APLandNearButton", "LAND NEAR", m, "OnAPLandNear").transform, "LandNearLightOn").AddComponent<UISprite>();
+        LayOutAutoPilot(ap);
     }
 
     // A dial: a drag area that sends its drags to the module.

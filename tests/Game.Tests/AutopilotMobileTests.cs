@@ -22,19 +22,18 @@ public class AutopilotMobileTests : EngineTest
         return ui;
     }
 
-    // A finger dragged over a dial by that many pixels in one move, as UICamera delivers it (its own
-    // presses go by screen point, and the placeholder widgets share one).
+    // A finger pressed on the middle of a dial (at its screen point, as the UI camera shows it) and
+    // moved that many pixels in ten steps, then lifted.
     private static void Drag(UIManager ui, string dial, Vector2 pixels)
     {
-        GameObject go = Program.FindActive(ui, dial);
-        UICamera.currentTouchID = 0;
-        UICamera.currentTouch = UICamera.GetTouch(0, true);
-        UICamera.currentTouch.pos = Vector2.zero;
-        go.SendMessage("OnPress", true);
-        UICamera.currentTouch.pos = pixels;
-        go.SendMessage("OnDrag", pixels);
-        go.SendMessage("OnPress", false);
-        UICamera.currentTouch = null;
+        Vector3 from = ui.GetComponentInChildren<Camera>().WorldToScreenPoint(Program.FindActive(ui, dial).transform.position);
+        UICamera.Press(from);
+        for (int i = 1; i <= 10; i++)
+        {
+            Input.SetMousePosition(from + (Vector3)pixels * i / 10f);
+            EngineLoop.Frame();
+        }
+        UICamera.Release();
         EngineLoop.Frames(Program.FramesPerStep);
     }
 
