@@ -415,6 +415,8 @@ public static partial class FreeFlightScene
             }
             cp.FocalTransform = Child(go.transform, "Focal", Vector3.zero).transform;
             mng.PrefabCheckpointLanding = EngineLoop.MarkPrefab(go);
+            // Active as the asset is (a prefab stays out of the scene), so its copies wake.
+            go.SetActive(true);
         }
         if (mng.PrefabCheckpointFree == null || mng.PrefabCheckpointFree.GetComponent<CheckpointFree>() == null)
         {

@@ -149,6 +149,32 @@ public class AutopilotMobileTests : EngineTest
     }
 
     [Fact]
+    public void Autopilot_ARouteEndingOnALandingRunway_LandsThere()
+    {
+        using ScriptErrors errors = new ScriptErrors();
+        UIManager ui = FreeFlight(prefsFile, "HighAbove");
+        Mission ff = ui.MissionsMng.CrtMission;
+        AircraftPhysics aircraft = ff.CrtControllable.GetComponent<AircraftPhysics>();
+        Tap(ui, "SubModeButton1");
+
+        // The map's landing runway: the runway end nearest the aircraft (the map's centre).
+        Tap(ui, "APSetRouteButton");
+        Tap(ui, "SetLandingRunwayButton");
+        Tap(ui, "MapArea");
+        Tap(ui, "PauseMenuResume");
+        Checkpoint landing = ff.GetCheckpointByType(Checkpoint.CheckType.Landing);
+        Tap(ui, "APFollowRouteButton");
+        Assert.True(aircraft.GetComponent<AircraftAIInput>().IsLandingPath);
+        for (int i = 0; i < 600 && !(aircraft.IsGrounded && aircraft.ForwardSpeed < 3f); i++)
+        {
+            EngineLoop.Frames(60);
+        }
+        Assert.True(aircraft.IsGrounded && aircraft.ForwardSpeed < 3f);
+        Assert.Equal(Checkpoint.Collected.Yes, landing.IsCollected);
+        errors.AssertNone();
+    }
+
+    [Fact]
     public void Autopilot_Loiter_CirclesWhereItWasTapped_AndStabilizeLeavesTheCircle()
     {
         UIManager ui = FreeFlight(prefsFile, "HighAbove");
