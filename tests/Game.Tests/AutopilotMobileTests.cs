@@ -22,19 +22,18 @@ public class AutopilotMobileTests : EngineTest
         return ui;
     }
 
-    // A finger dragged over a dial by that many pixels in one move, as UICamera delivers it (its own
-    // presses go by screen point, and the placeholder widgets share one).
+    // A finger pressed on the middle of a dial (at its screen point, as the UI camera shows it) and
+    // moved that many pixels in ten steps, then lifted.
     private static void Drag(UIManager ui, string dial, Vector2 pixels)
     {
-        GameObject go = Program.FindActive(ui, dial);
-        UICamera.currentTouchID = 0;
-        UICamera.currentTouch = UICamera.GetTouch(0, true);
-        UICamera.currentTouch.pos = Vector2.zero;
-        go.SendMessage("OnPress", true);
-        UICamera.currentTouch.pos = pixels;
-        go.SendMessage("OnDrag", pixels);
-        go.SendMessage("OnPress", false);
-        UICamera.currentTouch = null;
+        Vector3 from = ui.GetComponentInChildren<Camera>().WorldToScreenPoint(Program.FindActive(ui, dial).transform.position);
+        UICamera.Press(from);
+        for (int i = 1; i <= 10; i++)
+        {
+            Input.SetMousePosition(from + (Vector3)pixels * i / 10f);
+            EngineLoop.Frame();
+        }
+        UICamera.Release();
         EngineLoop.Frames(Program.FramesPerStep);
     }
 
@@ -124,6 +123,55 @@ public class AutopilotMobileTests : EngineTest
         Assert.True(point.IsCollected == Checkpoint.Collected.Yes, Vector3.Distance(point.Position, aircraft.transform.position) + " m to go");
         Assert.False(ai.IsCheckpointPath);
         Assert.True(ai.AutoPilotModeInUse);
+    }
+
+    [Fact]
+    public void Autopilot_LandNear_FliesToTheNearestRunwayAndLandsOnIt()
+    {
+        UIManager ui = FreeFlight(prefsFile, "HighAbove");
+        AircraftPhysics aircraft = ui.MissionsMng.CrtMission.CrtControllable.GetComponent<AircraftPhysics>();
+        Tap(ui, "SubModeButton1");
+        Tap(ui, "APLandNearButton");
+        Assert.True(aircraft.GetComponent<AircraftAIInput>().IsLandingPath);
+        Assert.True(ui.GamePanel.GetModule<ModuleAutoPilotUI>().LandNearLightOn.enabled);
+
+        // Down from high above the home airfield, out to an approach, and along it onto runway 36/18.
+        for (int i = 0; i < 600 && !(aircraft.IsGrounded && aircraft.ForwardSpeed < 3f); i++)
+        {
+            EngineLoop.Frames(60);
+        }
+        Vector3 onRunway = GameObject.Find("Runway36").transform.InverseTransformPoint(aircraft.transform.position);
+        Assert.True(aircraft.IsGrounded && aircraft.ForwardSpeed < 3f, "at " + onRunway + ", " + aircraft.ForwardSpeed + " m/s");
+        Assert.InRange(onRunway.x, -20f, 20f);
+        Assert.InRange(onRunway.z, -560f, 560f);
+        Assert.True(aircraft.GearDown);
+        Assert.False(aircraft.IsMostlyDestroyed);
+    }
+
+    [Fact]
+    public void Autopilot_ARouteEndingOnALandingRunway_LandsThere()
+    {
+        using ScriptErrors errors = new ScriptErrors();
+        UIManager ui = FreeFlight(prefsFile, "HighAbove");
+        Mission ff = ui.MissionsMng.CrtMission;
+        AircraftPhysics aircraft = ff.CrtControllable.GetComponent<AircraftPhysics>();
+        Tap(ui, "SubModeButton1");
+
+        // The map's landing runway: the runway end nearest the aircraft (the map's centre).
+        Tap(ui, "APSetRouteButton");
+        Tap(ui, "SetLandingRunwayButton");
+        Tap(ui, "MapArea");
+        Tap(ui, "PauseMenuResume");
+        Checkpoint landing = ff.GetCheckpointByType(Checkpoint.CheckType.Landing);
+        Tap(ui, "APFollowRouteButton");
+        Assert.True(aircraft.GetComponent<AircraftAIInput>().IsLandingPath);
+        for (int i = 0; i < 600 && !(aircraft.IsGrounded && aircraft.ForwardSpeed < 3f); i++)
+        {
+            EngineLoop.Frames(60);
+        }
+        Assert.True(aircraft.IsGrounded && aircraft.ForwardSpeed < 3f);
+        Assert.Equal(Checkpoint.Collected.Yes, landing.IsCollected);
+        errors.AssertNone();
     }
 
     [Fact]
