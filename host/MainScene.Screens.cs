@@ -1,21 +1,18 @@
-// The trainer's wing wrecks, which its damage panel and hits on the wing apply.
+// The trainer's ways to break: the whole airframe, and the wings its damage panel and hits on the wing apply.
 using UnityEngine;
 
 public static partial class MainScene
 {
-    /// <summary>
-    /// A wing torn off (half the airframe's health): only a direct hit on the wing or the damage
-    /// panel breaks it, never a ground impact (that is the whole airframe's).
-    /// </summary>
-    private static Damageable.WreckDetails WingWreck(Damageable.DamageType type, Damageable damageable)
+    // A way to break: its damage, the impact speed that causes it on the colliders named, the part it names.
+    private static Damageable.WreckDetails Wreck(Damageable.DamageType type, float damage, float impactMinSpeed, Collider[] colliders, Damageable.DamageMsgParam part)
     {
         return new Damageable.WreckDetails
         {
             DamageType = type,
-            Damage = 50f,
-            ImpactMinSpeed = 1000f,
-            ImpactColliders = new[] { damageable.ParentColliders.Find("Wing").GetComponent<Collider>() },
-            PartMsgParam = Damageable.DamageMsgParam.a_wing,
+            Damage = damage,
+            ImpactMinSpeed = impactMinSpeed,
+            ImpactColliders = colliders,
+            PartMsgParam = part,
             PartsChild = new Transform[0],
             PartsTear = new Transform[0],
             PartsHide = new Transform[0],

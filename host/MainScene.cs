@@ -446,28 +446,14 @@ public static partial class MainScene
             new Useful.EventReceivers { CallbackFunction = "_Reserved_PanelGame_" },
             new Useful.EventReceivers { CallbackFunction = "OnApplyDamageEffect" },
         };
-        // One way to break: the whole airframe, when its body (not a wheel) hits above 25 m/s.
+        // The whole airframe breaks when its body (not a wheel) hits above 25 m/s; a wing (half the
+        // airframe's health) only by a direct hit on it or the damage panel, never a ground impact.
+        Collider[] wing = { damageable.ParentColliders.Find("Wing").GetComponent<Collider>() };
         damageable.WreckTypes = new[]
         {
-            new Damageable.WreckDetails
-            {
-                DamageType = Damageable.DamageType.Full,
-                Damage = 100f,
-                ImpactMinSpeed = 25f,
-                ImpactColliders = damageable.ParentColliders.GetComponentsInChildren<Collider>(true),
-                PartMsgParam = Damageable.DamageMsgParam.the_fuselage,
-                PartsChild = new Transform[0],
-                PartsTear = new Transform[0],
-                PartsHide = new Transform[0],
-                PartsShow = new Transform[0],
-                CollidersDisable = new Collider[0],
-                ScriptsDisable = new MonoBehaviour[0],
-                MassTotal = 1000f,
-                DoorsRemovedIndices = "",
-                CrashSFXParams = "",
-            },
-            WingWreck(Damageable.DamageType.LeftWing, damageable),
-            WingWreck(Damageable.DamageType.RightWing, damageable),
+            Wreck(Damageable.DamageType.Full, 100f, 25f, damageable.ParentColliders.GetComponentsInChildren<Collider>(true), Damageable.DamageMsgParam.the_fuselage),
+            Wreck(Damageable.DamageType.LeftWing, 50f, 1000f, wing, Damageable.DamageMsgParam.a_wing),
+            Wreck(Damageable.DamageType.RightWing, 50f, 1000f, wing, Damageable.DamageMsgParam.a_wing),
         };
         AircraftCockpit cockpit = go.AddComponent<AircraftCockpit>();
         cockpit.InitializationOrder = 40;
