@@ -481,6 +481,7 @@ public static partial class MainScene
         cockpit.EngineButtonLevers = new[] { Child(c, "EngineLever").transform };
         cockpit.SlotsHUDs = new SlotHUD[0];
         Fill(cockpit);
+        AddTrainerHUDAndLevers(go, cockpit);
         return go;
     }
 
@@ -1030,6 +1031,7 @@ public static partial class MainScene
             mech.EnginesLightsON[i] = Child(mech.EnginesButtons[i].transform, "LightON").AddComponent<UISprite>();
             mech.EnginesLightsOFF[i] = Child(mech.EnginesButtons[i].transform, "LightOFF").AddComponent<UISprite>();
         }
+        AddToggleHUDButton(mech);
         // The warnings: four message lines with their frames, two alarm sounds (stall, overspeed).
         WarningsDisplay warn = panel.WarnDisplay;
         warn.MessageLabels = new UILabel[4];

@@ -49,7 +49,7 @@ public class ModuleAimCtrlsUI : ModuleGameUI {
 			// Positions the joystick thumb from the controller's zoom level so it does not jump on
 			// first touch.
 			ZoomCamJoystick.CalculateAndSetThumbPos(0f, aimCtrl.NextZoomLevel, false);
-			gamePanel.PaningArea.Receiver.ReceiverObject = receiver;
+			gamePanel.ResetCamViewsAfterSpecialCameraSet(receiver);
 		} else {
 			foreach(GameObject go in UIContainers) { go.SetActive(false); }
 		}

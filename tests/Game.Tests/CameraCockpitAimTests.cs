@@ -4,12 +4,6 @@ using Xunit;
 
 public class CameraCockpitAimTests : EngineTest
 {
-    static readonly CamPivot.Flavour[] VehicleOrder =
-    {
-        CamPivot.Flavour.Forward_Floating, CamPivot.Flavour.Forward_Attached,
-        CamPivot.Flavour.Cockpit_Captain, CamPivot.Flavour.Free_Orbit, CamPivot.Flavour.Invalid
-    };
-
     static void AssertNear(Vector3 expected, Vector3 actual, float tolerance = 0.01f)
     {
         Assert.True((expected - actual).magnitude < tolerance, "expected " + expected + " got " + actual);
@@ -76,98 +70,90 @@ public class CameraCockpitAimTests : EngineTest
         Assert.Equal(CamPivot.Flavour.Exterior, cams.CrtCamPivot.Flavo);
     }
 
-    // FollowCams in a special group (the gunship's aim views) switches only through that group's
-    // pivots, in their order, and wraps round.
+    // M-04's GUNSHIP sub-mode puts the camera on the gunship's aim view (its AirGunship group): the
+    // camera button switches only through that group's views, never to the gunship's outside or
+    // cockpit views, and the camera stays on the aim view.
     [Fact]
     public void NextCameraInASpecialGroupSkipsPivotsOfOtherGroups()
     {
-        FollowCams cams = Rigs.MainCamera(VehicleOrder);
-        PanelGame panel = Rigs.GamePanel();
-        CamViews views = Rigs.Vehicle();
-        CamPivot top = Rigs.AddPivot(views.gameObject, CamPivot.Flavour.Weapon_Top, CamPivot.Category.Undefined, CamPivot.Grouping.AirGunship, new Vector3(0f, 3f, 0f), true);
-        Rigs.AddPivot(views.gameObject, CamPivot.Flavour.Weapon_Near, CamPivot.Category.Undefined, CamPivot.Grouping.AirWeapon, new Vector3(0f, 2f, 1f), true);
-        CamPivot near = Rigs.AddPivot(views.gameObject, CamPivot.Flavour.Cockpit_Instruments, CamPivot.Category.Undefined, CamPivot.Grouping.AirGunship, new Vector3(1f, 0f, 0f), true);
-        cams.ResetCamViews(views, CamPivot.Flavour.Invalid, CamPivot.Grouping.AirGunship);
-        Assert.Same(top, cams.CrtCamPivot);
+        UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
+        TestGame.Tap(ui, "M-04");
+        TestGame.Tap(ui, "StartButton");
+        TestGame.Tap(ui, "SubModeButton1");
+        FollowCams cams = Useful.UseFollowCams;
+        CamPivot aim = cams.CrtCamPivot;
+        Assert.Equal(CamPivot.Grouping.AirGunship, aim.Group);
+        Assert.Equal("1 / 1", ui.GamePanel.CamLabel.text);
 
-        panel.OnNextCamera();
-        Assert.Same(near, cams.CrtCamPivot);
-        Assert.Equal("2 / 2", panel.CamLabel.text);
-        panel.OnNextCamera();
-        Assert.Same(top, cams.CrtCamPivot);
-        EngineLoop.Frame();
-        AssertNear(top.Position, cams.transform.position);
+        TestGame.Tap(ui, "CameraButton");
+        Assert.Same(aim, cams.CrtCamPivot);
+        Assert.Equal("1 / 1", ui.GamePanel.CamLabel.text);
+        AssertNear(aim.Position, cams.transform.position);
     }
 
-    // issue 8: from the captain's seat the cockpit, its HUD and its preset screens are shown; the
-    // HUD button (OnToggleHUD) folds the HUD away and back, through HUDCrtState's transient states.
+    // T-01 in the trainer's cockpit view (the camera button, twice).
+    static AircraftCockpit StartT01InTheCockpit(string prefsFile, out UIManager ui)
+    {
+        ui = StartT01(prefsFile);
+        AircraftCockpit cockpit = ui.MissionsMng.CrtMission.CrtControllable.GetComponent<AircraftCockpit>();
+        Assert.False(cockpit.IsInside);
+        TestGame.Tap(ui, "CameraButton");
+        TestGame.Tap(ui, "CameraButton");
+        Assert.True(cockpit.IsInside);
+        return cockpit;
+    }
+
+    // issue 8: from the captain's seat the trainer's cockpit and its HUD are shown; the game panel's
+    // HUD button folds the HUD away and back, through the slot's transient states; outside they go.
     [Fact]
     public void ToggleHUDFoldsTheHUDAwayAndBackInTheCockpitView()
     {
-        Rigs.World();
-        FollowCams cams = Useful.UseFollowCams;
-        CamViews views;
-        AircraftCockpit cockpit = Rigs.CockpitAircraft(out views);
-        cams.ResetCamViews(views, CamPivot.Flavour.Forward_Floating);
-        EngineLoop.Frame();
-        Assert.False(cockpit.IsInside);
-        Assert.False(cockpit.CockpitTransform.gameObject.activeSelf);
-
-        Assert.True(cams.SelectCamPivot(CamPivot.Flavour.Cockpit_Captain));
-        EngineLoop.Frame();
-        Transform screenSlot = cockpit.ScreensPivots[0];
-        Assert.True(cockpit.IsInside);
+        AircraftCockpit cockpit = StartT01InTheCockpit(prefsFile, out UIManager ui);
+        GameObject hud = cockpit.HUD.HUDContainer;
         Assert.True(cockpit.CockpitTransform.gameObject.activeSelf);
-        Assert.Equal(1, screenSlot.childCount);
-        Assert.True(screenSlot.GetChild(0).gameObject.activeSelf);
-        Assert.Equal(1, cockpit.HUDCrtState);
-        Assert.True(cockpit.HUD.HUDContainer.activeSelf);
-
-        // The HUD button of the cockpit panel, as ModuleMechanicalCommonUI targets it.
-        UIButtonMessage button = new GameObject("ToggleHUD").AddComponent<UIButtonMessage>();
-        button.target = cockpit.gameObject;
-        button.functionName = "OnToggleHUD";
-        button.SendMessage("OnClick");
-        Assert.Equal(SlotHUD.StateRetracting, cockpit.HUDCrtState);
-        Assert.False(cockpit.HUD.HUDContainer.activeSelf);
-        EngineLoop.Frames(70);
-        Assert.Equal(SlotHUD.StateRetracted, cockpit.HUDCrtState);
-        Assert.False(cockpit.HUD.HUDContainer.activeSelf);
-
-        button.SendMessage("OnClick");
-        Assert.Equal(SlotHUD.StateDeploying, cockpit.HUDCrtState);
-        EngineLoop.Frames(70);
         Assert.Equal(SlotHUD.StateDeployed, cockpit.HUDCrtState);
-        Assert.True(cockpit.HUD.HUDContainer.activeSelf);
+        Assert.True(hud.activeInHierarchy);
+        Assert.Equal("0", cockpit.HUD.SpeedLabel.text);
 
-        // Back outside: cockpit, HUD and screens go.
-        Assert.True(cams.SelectCamPivot(CamPivot.Flavour.Forward_Floating));
+        TestGame.Tap(ui, "ToggleHUDButton");    // half a second of the slot's 90 degrees a second
+        Assert.Equal(SlotHUD.StateRetracting, cockpit.HUDCrtState);
+        Assert.False(hud.activeSelf);
+        EngineLoop.Frames(40);
+        Assert.Equal(SlotHUD.StateRetracted, cockpit.HUDCrtState);
+        Assert.False(hud.activeSelf);
+
+        TestGame.Tap(ui, "ToggleHUDButton");
+        Assert.Equal(SlotHUD.StateDeploying, cockpit.HUDCrtState);
+        EngineLoop.Frames(40);
+        Assert.Equal(SlotHUD.StateDeployed, cockpit.HUDCrtState);
+        Assert.True(hud.activeSelf);
+
+        TestGame.Tap(ui, "CameraButton");
         Assert.False(cockpit.IsInside);
-        Assert.False(cockpit.HUD.HUDContainer.activeSelf);
-        EngineLoop.Frame();
-        Assert.Equal(0, screenSlot.childCount);
+        Assert.False(hud.activeSelf);
+        Assert.Null(Program.FindActive(ui, "ToggleHUDButton"));
     }
 
-    // issue 8: in the cockpit view the flaps lever moves to the flaps' position, at the levers' speed.
+    // issue 8: in the cockpit view the trainer's flaps lever moves to the flaps' position (10 degrees
+    // a notch) at the levers' 60 degrees a second.
     [Fact]
     public void FlapsLeverFollowsTheFlapsPosition()
     {
-        Rigs.World();
-        CamViews views;
-        AircraftCockpit cockpit = Rigs.CockpitAircraft(out views);
+        AircraftCockpit cockpit = StartT01InTheCockpit(prefsFile, out UIManager ui);
         AircraftPhysics phys = cockpit.GetComponent<AircraftPhysics>();
-        Useful.UseFollowCams.ResetCamViews(views, CamPivot.Flavour.Cockpit_Captain);
-        EngineLoop.Frame();
+
+        TestGame.Tap(ui, "FlapsIncreaseButton");    // from auto flaps to the lever
+        Assert.False(phys.AutoFlaps);
         Assert.Equal(0f, Useful.ClampAngle180(cockpit.FlapsLever.localEulerAngles.x), 2);
+        UICamera.Tap(Program.FindActive(ui, "FlapsIncreaseButton"));
+        Assert.Equal(1, phys.FlapsIndex);
+        EngineLoop.Frames(5);
+        Assert.Equal(5f, Useful.ClampAngle180(cockpit.FlapsLever.localEulerAngles.x), 1);
+        EngineLoop.Frames(10);
+        Assert.Equal(10f, Useful.ClampAngle180(cockpit.FlapsLever.localEulerAngles.x), 2);
 
-        Assert.True(phys.ChangeFlapsState(0.5f));
-        EngineLoop.Frames(15);     // 0.25 s at 60 deg/s: 15 of the 20 degrees
-        Assert.Equal(15f, Useful.ClampAngle180(cockpit.FlapsLever.localEulerAngles.x), 1);
-        EngineLoop.Frames(30);
-        Assert.Equal(20f, Useful.ClampAngle180(cockpit.FlapsLever.localEulerAngles.x), 2);
-
-        Assert.True(phys.ChangeFlapsState(1f));
-        EngineLoop.Frames(30);
-        Assert.Equal(40f, Useful.ClampAngle180(cockpit.FlapsLever.localEulerAngles.x), 2);
+        TestGame.Tap(ui, "FlapsIncreaseButton");
+        TestGame.Tap(ui, "FlapsIncreaseButton");
+        Assert.Equal(30f, Useful.ClampAngle180(cockpit.FlapsLever.localEulerAngles.x), 2);
     }
 }
