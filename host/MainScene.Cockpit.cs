@@ -1,4 +1,4 @@
-// The trainer's cockpit HUD on its folding slot and its flaps lever's travel, and the game panel's HUD button.
+// The trainer's cockpit HUD on its folding slot, its flaps lever's travel, its lights and the wing its wreck tears off, and the game panel's HUD button.
 using UnityEngine;
 
 public static partial class MainScene
@@ -27,5 +27,29 @@ public static partial class MainScene
     {
         mech.ToggleHUDButton = Button(mech.transform, "ToggleHUDButton", "HUD", null, "OnToggleHUD");
         mech.ToggleHUDLight = Child(mech.ToggleHUDButton.transform, "ToggleHUDLight").AddComponent<UISprite>();
+    }
+
+    /// <summary>
+    /// The missions' trainer: a landing light on the nose (the bulb that follows it) and the
+    /// navigation lights, red and green at the wing tips and white on the tail, which the damage
+    /// events break; a full wreck tears the wing off.
+    /// </summary>
+    private static GameObject AddTrainerLightsAndWreck(GameObject go)
+    {
+        ObjectLights lights = go.AddComponent<ObjectLights>();
+        lights.LightSource = Child(go.transform, "LandingLight").AddComponent<Light>();
+        lights.LightSource.transform.localPosition = new Vector3(0f, 0f, 4.1f);
+        lights.DistToIntensity = new[] { new Vector2(0f, 0.5f), new Vector2(100f, 1f) };
+        lights.BulbsParticles = Child(go.transform, "Bulbs").AddComponent<ParticleSystem>();
+        lights.Bulbs = new[]
+        {
+            new ObjectLights.BulbLight { Location = new Vector3(0f, 0f, 4.1f), Color = Color.white },
+            new ObjectLights.BulbLight { Placement = Damageable.DamageType.LeftWingTip, Location = new Vector3(-5f, 0.8f, 0.3f), Color = Color.red },
+            new ObjectLights.BulbLight { Placement = Damageable.DamageType.RightWingTip, Location = new Vector3(5f, 0.8f, 0.3f), Color = Color.green },
+            new ObjectLights.BulbLight { Placement = Damageable.DamageType.Tail, Location = new Vector3(0f, 1.2f, -4.1f), Color = Color.white },
+        };
+        Fill(lights);
+        go.GetComponent<Damageable>().WreckTypes[0].PartsTear = new[] { go.transform.Find("WingMesh") };
+        return go;
     }
 }

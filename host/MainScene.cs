@@ -380,7 +380,7 @@ public static partial class MainScene
         }
         mng.Prefabs = prefabs.ToArray();
         AddTrainingPrefabs(mng);
-        Resources.Add("Aircraft/Trainer", BuildTrainer());
+        Resources.Add("Aircraft/Trainer", AddTrainerLightsAndWreck(BuildTrainer()));
         Resources.Add("Mods/BasicTraining", BuildBasicTraining());
         RegisterCargoWeaponsPrefabs(mng);
         GameObject dmg = new GameObject("ScreenDMG");

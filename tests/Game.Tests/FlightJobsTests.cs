@@ -1,6 +1,4 @@
 // Tests of the flying, driving and input jobs: the game's own scripts on the code-built prefabs, stepped by EngineLoop frames.
-using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -29,30 +27,6 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     {
         errors.Dispose();
         Dispose();
-    }
-
-    // ---------- the scene around the tests ----------
-
-    // A 3 km concrete strip on the runway layer, its top at y = 0.
-    static GameObject Runway()
-    {
-        GameObject go = new GameObject("Runway");
-        go.layer = LayerMask.NameToLayer(Useful.RunwayLayerName);
-        go.transform.position = new Vector3(0f, -0.5f, 0f);
-        go.AddComponent<BoxCollider>().size = new Vector3(60f, 1f, 3000f);
-        return go;
-    }
-
-    // An instance made as Mission makes one from its (inactive) prefab: copied, placed, initialized while
-    // still inactive, registered as the player's, switched on.
-    static GameObject SpawnPlayer(ServicesWorld world, GameObject prefab, Vector3 position)
-    {
-        GameObject go = Object.Instantiate(prefab);
-        go.transform.position = position;
-        Prefabs.Init(go);
-        world.SetPlayer(go);
-        go.SetActive(true);
-        return go;
     }
 
     // ---------- issue 15: flying, driving, checkpoints ----------

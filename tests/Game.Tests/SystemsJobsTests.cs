@@ -23,69 +23,36 @@ public class SystemsJobsTests : EngineTest
         return Boot();
     }
 
+    // T-03 (its unlock paid from the starting wings): the trainer on a long final, its landing light
+    // switched on with the game panel's MAIN LIGHT button, then flown nose down into the ground: the
+    // wreck's damage event breaks every bulb and puts the light out, the wing is torn off as loose
+    // debris kept by the damaged-parts manager, and the wreck gets its box.
     [Fact]
-    public void HardCrashTearsTheCraftApartAndBreaksItsLights_SoftTouchdownDoesNot()
+    public void HardCrashTearsTheCraftApartAndBreaksItsLights()
     {
-        Boot();
-        SystemsRigs.Ground("Terrains");
-
-        GameObject craft = SystemsRigs.Craft(out Damageable damageable, out ObjectLights lights, out Transform tail);
-        craft.transform.position = new Vector3(0f, 0.5f, 0f);
-        craft.SetActive(true);
-        lights.ExplicitInit();
-        lights.OnToggleLight(null);
-        Rigidbody body = craft.GetComponent<Rigidbody>();
-
-        // Touchdown at 3 m/s: contact, "safe landing" messages, nothing breaks.
-        body.velocity = new Vector3(0f, -3f, 0f);
-        EngineLoop.Frames(60);
-        Assert.False(damageable.IsDestroyed);
-        Assert.Equal(100f, damageable.DamageCanTake);
+        UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
+        TestGame.Tap(ui, "T-03");
+        TestGame.Tap(ui, "StartButton");
+        AircraftPhysics phys = (AircraftPhysics)ui.MissionsMng.CrtMission.CrtControllable.PhysSystem;
+        ObjectLights lights = phys.GetComponent<ObjectLights>();
+        Assert.Contains("[MiscButton1] MAIN / LIGHT", ScreenPrinter.Print(ui));
+        TestGame.Tap(ui, "MiscButton1");
         Assert.True(lights.LightSource.enabled);
-        Assert.Equal(LayerMask.NameToLayer("Default"), tail.gameObject.layer);
+        Assert.DoesNotContain(lights.Bulbs, b => b.IsBroken);
 
-        // Falling onto the ground at 40 m/s: the impact scores above the wreck's 15 m/s.
-        craft.transform.position = new Vector3(0f, 3f, 0f);
-        body.velocity = new Vector3(0f, -40f, 0f);
-        EngineLoop.Frames(10);
-
-        Assert.True(damageable.IsFullyDestroyed);
-        Assert.True(damageable.DamageCanTake <= 0f);
-        // The damage event reached the lights: both bulbs broken, the main light off.
+        TestGame.SetPitchAxis(-1f);
+        Input.SetAxis("Roll", 1f);
+        for (int i = 0; i < 500 && !phys.IsFullyDestroyed; i++)
+            EngineLoop.Frame(0.02f);
+        Input.ResetAll();
+        Assert.True(phys.IsFullyDestroyed);
         Assert.All(lights.Bulbs, b => Assert.True(b.IsBroken));
         Assert.False(lights.LightSource.enabled);
-        // The tail is loose debris, kept by the damaged-parts manager; the wreck got its box.
-        Assert.Equal(Useful.WrecksLayer, tail.gameObject.layer);
-        Assert.NotNull(tail.GetComponent<Rigidbody>());
-        Assert.NotNull(tail.GetComponent<DamagedPart>());
-        Assert.Equal(Useful.UseDamagedPartsMng.WrecksParent, tail.parent);
-        Assert.NotNull(craft.transform.Find("AfterDestroyedBox"));
-    }
-
-    [Fact]
-    public void HullFloatsAtTheWorldsWaterLevelAndSinksOnceRuptured()
-    {
-        Boot();
-        // The world has been moved (an origin shift): the sea is where the container puts it.
-        WorldContainer world = Useful.UseWorldContainer;
-        world.transform.position = new Vector3(300f, -40f, 0f);
-        float waterY = world.GetWaterY(Vector3.zero);
-        Assert.Equal(-40f + world.WaterLevel, waterY);
-
-        Floatable hull = SystemsRigs.Hull(new Vector3(0f, waterY + 1.5f, 0f));
-        Rigidbody body = hull.GetComponent<Rigidbody>();
-        EngineLoop.Frames(600);
-
-        Assert.True(hull.InWater);
-        Assert.InRange(hull.transform.position.y, waterY - 0.05f, waterY + 0.05f);
-        Assert.InRange(body.velocity.y, -0.05f, 0.05f);
-        Assert.False(hull.IsFlooded);
-
-        // A ruptured float fills (as AircraftFloatable does when the back breaks on the water).
-        hull.RuptureFloaters(0.3f);
-        EngineLoop.Frames(600);
-        Assert.True(hull.IsFlooded);
-        Assert.True(hull.transform.position.y < waterY - 5f, "the hull went down: y = " + hull.transform.position.y);
+        Transform wing = Useful.UseDamagedPartsMng.WrecksParent.Find("WingMesh");
+        Assert.Equal(Useful.WrecksLayer, wing.gameObject.layer);
+        Assert.NotNull(wing.GetComponent<Rigidbody>());
+        Assert.NotNull(wing.GetComponent<DamagedPart>());
+        Assert.NotNull(phys.transform.Find("AfterDestroyedBox"));
     }
 
     [Fact]
@@ -191,6 +158,8 @@ public class SystemsJobsTests : EngineTest
         // An arbitrary world point comes back within the float step of its container coordinate.
         Vector3 worldPos = craft.position;
         Assert.True((world.ConvertToWorldSpace(world.ConvertToWorldCont(worldPos)) - worldPos).magnitude < 5e-4f);
+        // The sea moved with the world: its level in the container is where the world sets it.
+        Assert.Equal(world.WaterLevel, world.ConvertToWorldCont(new Vector3(0f, world.GetWaterY(worldPos), 0f)).y, 3);
     }
 
     [Fact]

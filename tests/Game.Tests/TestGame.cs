@@ -1,7 +1,6 @@
-// Shared test helpers: the program started, restarted and tapped as a player does, the pilot's pitch axis, the scripts' logged exceptions, and the scene services the flying code reaches through Useful.
+// Shared test helpers: the program started, restarted and tapped as a player does, the pilot's pitch axis and the scripts' logged exceptions.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -106,67 +105,5 @@ public sealed class ScriptErrors : IDisposable
     public void Dispose()
     {
         Application.logMessageReceived -= OnLog;
-    }
-}
-
-/// <summary>
-/// The scene services the flying code reaches through Useful. Those whose Awake only registers them
-/// come alive; the heavy ones (cameras, missions) stay inactive with just the fields the flying jobs
-/// read, and a mission lists the objects.
-/// </summary>
-public sealed class ServicesWorld
-{
-    public readonly Mission Mission;
-    public readonly MissionsManager Manager;
-
-    public ServicesWorld()
-    {
-        new GameObject("WorldContainer").AddComponent<WorldContainer>();
-        new GameObject("DamagedPartsManager").AddComponent<DamagedPartsManager>();
-        GameObject hose = new GameObject("HoseSegment");
-        hose.SetActive(false);
-        GameObject fueling = new GameObject("FuelingManager");
-        fueling.SetActive(false);
-        fueling.AddComponent<FuelingManager>().HoseSegmentPrefab = hose;
-        fueling.SetActive(true);
-
-        GameObject sfx = new GameObject("CommonSFXManager");
-        sfx.SetActive(false);
-        Useful.UseSFXManager = sfx.AddComponent<CommonSFXManager>();
-
-        GameObject cam = new GameObject("Main Camera");
-        cam.SetActive(false);
-        FollowCams cams = cam.AddComponent<FollowCams>();
-        cams.CamPosReceivers = new List<Useful.EventReceivers>();
-        cams.RepositionReceivers = new List<Useful.EventReceivers>();
-        cams.RepositionObjects = new List<Transform>();
-        cams.RepositionParticles = new List<ParticleSystem>();
-        Useful.UseFollowCams = cams;
-
-        GameObject mng = new GameObject("MissionsManager");
-        mng.SetActive(false);
-        Manager = mng.AddComponent<MissionsManager>();
-        Manager.CpHighlight = new GameObject("CpHighlight");
-        Manager.CpHighlight.transform.parent = mng.transform;
-        Mission = new GameObject("Mission").AddComponent<Mission>();
-        Mission.transform.parent = mng.transform;
-        Mission.MissionObjects = new List<Mission.MsObj>();
-        Manager.CrtMission = Mission;
-        Useful.UseMissionsMng = Manager;
-    }
-
-    public void AddMissionObject(GameObject go)
-    {
-        Mission.MsObj mo = new Mission.MsObj(Mission.MissionObjects.Count + 1, go.name);
-        mo.GameObjReference = go;
-        Mission.MissionObjects.Add(mo);
-    }
-
-    // The player's controllable, as Mission sets it for a UserControlled 0 object.
-    public void SetPlayer(GameObject go)
-    {
-        AddMissionObject(go);
-        typeof(Mission).GetField("crtControllable", BindingFlags.Instance | BindingFlags.NonPublic)
-            .SetValue(Mission, go.GetComponent<Controllable>());
     }
 }
