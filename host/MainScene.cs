@@ -380,7 +380,7 @@ public static partial class MainScene
         }
         mng.Prefabs = prefabs.ToArray();
         AddTrainingPrefabs(mng);
-        Resources.Add("Aircraft/Trainer", BuildTrainer());
+        Resources.Add("Aircraft/Trainer", AddTrainerLightsAndWreck(BuildTrainer()));
         Resources.Add("Mods/BasicTraining", BuildBasicTraining());
         RegisterCargoWeaponsPrefabs(mng);
         GameObject dmg = new GameObject("ScreenDMG");
@@ -467,6 +467,7 @@ public static partial class MainScene
         cockpit.EngineButtonLevers = new[] { Child(c, "EngineLever").transform };
         cockpit.SlotsHUDs = new SlotHUD[0];
         Fill(cockpit);
+        AddTrainerHUDAndLevers(go, cockpit);
         return go;
     }
 
@@ -1016,6 +1017,7 @@ public static partial class MainScene
             mech.EnginesLightsON[i] = Child(mech.EnginesButtons[i].transform, "LightON").AddComponent<UISprite>();
             mech.EnginesLightsOFF[i] = Child(mech.EnginesButtons[i].transform, "LightOFF").AddComponent<UISprite>();
         }
+        AddToggleHUDButton(mech);
         // The warnings: four message lines with their frames, two alarm sounds (stall, overspeed).
         WarningsDisplay warn = panel.WarnDisplay;
         warn.MessageLabels = new UILabel[4];
