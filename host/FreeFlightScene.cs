@@ -164,6 +164,7 @@ public static partial class FreeFlightScene
         Airport east = BuildAirport(islandGo.transform, EastAirportId, new Vector3(5000f, 0f, 0f), 90f, "09", "27", 900f);
         world.Islands = Append(world.Islands, island);
         world.Airports = Append(world.Airports, home, east);
+        AddNorthIsland(world, cams);
 
         GameObject stand = Child(world.transform, "HangarFloor", StandCentre + new Vector3(0f, -0.5f, 0f));
         stand.layer = LayerMask.NameToLayer(Useful.ProxyCollPersOnlyLayerName);

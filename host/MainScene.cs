@@ -259,6 +259,7 @@ public static partial class MainScene
         mng.Missions = missions.ToArray();
         RegisterMissionPrefabs(mng);
         AddFuelStation(mng);
+        AddSignalMast(mng);
         AddInPersonMission(mng);
         Fill(mng);
         return mng;

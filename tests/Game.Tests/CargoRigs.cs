@@ -1,44 +1,10 @@
-// Test rigs for the person tests: objects made of the game's own classes, with the fields a saved prefab carries.
+// Test rigs: objects made of the game's own classes, with the fields a saved prefab carries.
 using System;
-using System.Collections;
 using System.Reflection;
 using UnityEngine;
 
 public static class CargoRigs
 {
-    /// <summary>
-    /// The main scene (world services, cameras, missions, UI), alive and started, with the warning lines.
-    /// </summary>
-    public static UIManager World()
-    {
-        UIManager ui = Rigs.World();
-        WarningLines(Useful.UseGamePanel.WarnDisplay);
-        return ui;
-    }
-
-    /// <summary>
-    /// The in-game panel's warnings display as its prefab has it: two message lines with frames and
-    /// the two alarms (general, stall) the warnings use.
-    /// </summary>
-    static void WarningLines(WarningsDisplay warn)
-    {
-        if (warn.AlarmsClips.Length >= 2 && warn.MessageLabels.Length > 0)
-        {
-            return;
-        }
-        warn.MessageLabels = new UILabel[2];
-        warn.FrameSprites = new UISprite[2];
-        for (int i = 0; i < 2; i++)
-        {
-            warn.MessageLabels[i] = Child(warn.transform, "Message" + i, Vector3.zero).AddComponent<UILabel>();
-            warn.FrameSprites[i] = Child(warn.transform, "Frame" + i, Vector3.zero).AddComponent<UISprite>();
-        }
-        warn.AlarmsClips = new[] { new AudioClip(), new AudioClip() };
-        warn.AlarmsVolumes = new[] { 1f, 1f };
-        warn.AlarmsPitches = new[] { 1f, 1.2f };
-        warn.OneTimeInit();
-    }
-
     /// <summary>
     /// An object that stays inactive until Activate, so its scripts wake with their fields set.
     /// </summary>
@@ -109,67 +75,5 @@ public static class CargoRigs
                 }
             }
         }
-    }
-
-    /// <summary>
-    /// A legacy Animation holding clips of the given names and lengths.
-    /// </summary>
-    public static Animation Clips(GameObject go, params (string Name, float Length)[] clips)
-    {
-        Animation anim = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
-        foreach ((string name, float length) in clips)
-        {
-            anim.AddClip(new AnimationClip(name, length), name);
-        }
-        return anim;
-    }
-
-    /// <summary>
-    /// A flat box of terrain at height y.
-    /// </summary>
-    public static GameObject Ground(float y)
-    {
-        GameObject ground = new GameObject("Terrain");
-        ground.layer = Useful.TerrainsLayer;
-        ground.transform.position = new Vector3(0f, y - 5f, 0f);
-        ground.AddComponent<BoxCollider>().size = new Vector3(4000f, 10f, 4000f);
-        return ground;
-    }
-
-    /// <summary>
-    /// As Mission.CreateMissionObject: the object's ExplicitInit scripts in initialization order.
-    /// </summary>
-    public static void ExplicitInitAll(GameObject go)
-    {
-        ExplicitInitBehaviour[] all = go.GetComponentsInChildren<ExplicitInitBehaviour>(true);
-        Array.Sort(all, ExplicitInitBehaviour.ComparisonFunc);
-        foreach (ExplicitInitBehaviour behaviour in all)
-        {
-            behaviour.ExplicitInit();
-        }
-    }
-
-    /// <summary>
-    /// A person standing at pos: upright body, capsule, walking physics, the player's input and its
-    /// attached camera pivot at eye height.
-    /// </summary>
-    public static PersonUserInput Person(Vector3 pos)
-    {
-        GameObject go = Inactive("Person");
-        go.layer = Useful.PersonsLayer;
-        go.transform.position = pos;
-        Rigidbody body = go.AddComponent<Rigidbody>();
-        body.mass = 80f;
-        body.constraints = RigidbodyConstraints.FreezeRotation;
-        CapsuleCollider capsule = go.AddComponent<CapsuleCollider>();
-        capsule.center = new Vector3(0f, 0.9f, 0f);
-        capsule.height = 1.8f;
-        capsule.radius = PersonPhysics.HumanRadius;
-        Add<PersonPhysics>(go);
-        CamPivot pivot = Child(go.transform, "PivotPerson", new Vector3(0f, 1.7f, 0f)).AddComponent<CamPivot>();
-        pivot.Flavo = CamPivot.Flavour.Person_Attached;
-        Add<CamViews>(go);
-        PersonUserInput input = Add<PersonUserInput>(go);
-        return input;
     }
 }

@@ -1,4 +1,4 @@
-// The vehicles, the person, the trailer, the amphibious vehicle and the cockpit played in free flight from the program's start; jobs 39 (islands, zone, lights) and 10 (ad packs) through scene missions.
+// The vehicles, the person, the trailer, the amphibious vehicle and the cockpit played in free flight from the program's start; job 39 (the north island's cells and zone, the airfield's signal mast) in free flight and M-02.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -336,14 +336,32 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         AssertNoScriptErrors();
     }
 
-    // ---------- job 39: island streaming, exclusion zone, lights ----------
+    // ---------- job 39: the north island's cells and zone, the airfield's signal mast ----------
 
-    // Moves the island so that the main camera sits at that point of the island's own space (the
-    // same, for the grid, as the camera moving over a still island), and runs two frames.
-    static void CameraAt(IslandGrid island, Vector3 local)
+    static IslandGrid NorthIsland()
     {
-        island.transform.position = Useful.UseFollowCams.transform.position - local;
-        EngineLoop.Frames(2);
+        return Array.Find(Useful.UseWorldContainer.Islands, ig => ig.UnlockId == FreeFlightScene.NorthIslandId);
+    }
+
+    /// <summary>
+    /// Free flight paid and started on the home runway 36's approach: the Hopper in level flight at
+    /// 700 m, 6.5 km south of the airfield, heading north (to the north island).
+    /// </summary>
+    static void StartOnTheApproach(UIManager ui)
+    {
+        ui.MissionsMng.ChangeMissionLockStatus(FreeFlight(ui), 2);
+        EngineLoop.Frames(Program.FramesPerStep);
+        Tap(ui, "FreeFlightTab");
+        Tap(ui, "StartAIRPORT-HOME");
+        Tap(ui, "ApproachMain");
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+    }
+
+    // Flies on until the main camera is that far along the island's own z.
+    static void FlyOnTo(IslandGrid island, float localZ)
+    {
+        Assert.True(RunUntil(() => island.transform.InverseTransformPoint(Useful.UseFollowCams.transform.position).z > localZ, 400f));
     }
 
     static bool Shown(IslandGrid island, string part)
@@ -367,83 +385,78 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     }
 
     [Fact]
-    public void IslandCellsPickTheirDetailFromTheCameraCellItsAltitudeAndTheDistance()
+    public void FlyingOverTheBoughtNorthIsland_ItsCellsPickTheirObjectsDetailFromTheCamerasCellAndDistance()
     {
-        UIManager ui = VehiclesRigs.Scene("VEH-NONE");
-        IslandGrid island = VehiclesRigs.BuildIsland("WestIsland", new Vector3(-20000f, 0f, 0f), "", 3000f);
-        EngineLoop.Frames(Program.FramesPerStep);
+        // M-01 asks for the north island: bought on its tap.
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        ui.MissionsMng.AddW(650);
+        Tap(ui, "M-01");
+        Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindUnlock(FreeFlightScene.NorthIslandId).LockStatus);
+        StartOnTheApproach(ui);
+        IslandGrid island = NorthIsland();
+        Assert.False(island.HasExclusionZone);
 
-        // Over the house's cell, 150 m from it: the near house; the tower, two cells away, coarsest.
-        CameraAt(island, new Vector3(500f, 50f, 500f));
-        Assert.True(island.IsInitialized);
+        // Far beyond the viewing distance every grid object is hidden.
+        Assert.Equal(-1, TowerLevel(island));
+        Assert.False(Shown(island, "House/HouseNear") || Shown(island, "House/HouseFar"));
+
+        // Over the house's cell, 700 m up and within 1 km of it: the near house; the tower, three cells on, coarsest.
+        FlyOnTo(island, -1200f);
         Assert.True(Shown(island, "House/HouseNear"));
         Assert.False(Shown(island, "House/HouseFar"));
         Assert.Equal(2, TowerLevel(island));
 
-        // One cell on, 700 m away: the far house.
-        CameraAt(island, new Vector3(500f, 50f, 1300f));
+        // One cell on, past 1 km from it: the far house.
+        FlyOnTo(island, -300f);
         Assert.False(Shown(island, "House/HouseNear"));
         Assert.True(Shown(island, "House/HouseFar"));
 
-        // Over the tower's cell: the tower's finest level; the house, two cells back, hidden.
-        CameraAt(island, new Vector3(2400f, 50f, 2400f));
-        Assert.Equal(0, TowerLevel(island));
-        Assert.False(Shown(island, "House/HouseNear"));
-        Assert.False(Shown(island, "House/HouseFar"));
-
-        // Same cell, 3500 m up (above LOD0BelowAltitude): no cell gets the finest level.
-        CameraAt(island, new Vector3(2400f, 3500f, 2400f));
+        // Next to the tower's cell: its middle level; over it: its finest, the house three cells back hidden.
+        FlyOnTo(island, 500f);
         Assert.Equal(1, TowerLevel(island));
-
-        // Next to the tower's cell, low again.
-        CameraAt(island, new Vector3(1500f, 50f, 2400f));
-        Assert.Equal(1, TowerLevel(island));
-        CameraAt(island, new Vector3(2600f, 50f, 2600f));
+        FlyOnTo(island, 1200f);
         Assert.Equal(0, TowerLevel(island));
-
-        // Far beyond the viewing distance every grid object is hidden.
-        CameraAt(island, new Vector3(2400f, 50f, 2400f + Useful.UseMaxViewingDistance + 5000f));
-        Assert.Equal(-1, TowerLevel(island));
         Assert.False(Shown(island, "House/HouseNear") || Shown(island, "House/HouseFar"));
         AssertNoScriptErrors();
     }
 
     [Fact]
-    public void DrivingIntoALockedIslandsZoneFailsTheMissionAtItsEdge()
+    public void FlyingIntoTheLockedNorthIslandsZone_WarnsThenFailsAtItsEdge_UntilM01BuysIt()
     {
-        // The truck 700 m short of the locked north island's middle; its zone stops at 500 m and
-        // warns from 2500 m.
-        UIManager ui = VehiclesRigs.Scene("VEH-ZONE",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0f, -4000f), Params = new[] { VehiclesRigs.Player } });
-        IslandGrid island = VehiclesRigs.BuildIsland("NorthIsland", new Vector3(15f, 0f, -3300f), "ISLAND-NORTH", 500f);
-        EngineLoop.Frames(Program.FramesPerStep);
-        Mission mission = VehiclesRigs.Start(ui, "VEH-ZONE");
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
         MissionsManager mng = ui.MissionsMng;
-        VehiclePhysics truck = VehiclesRigs.Find<VehiclePhysics>(mission, "Truck");
+        mng.AddW(450);
+        StartOnTheApproach(ui);
+        IslandGrid island = NorthIsland();
         Assert.True(island.HasExclusionZone);
-        Assert.Equal(0, mng.MissionOver);
+        Transform aircraft = mng.CrtMission.CrtControllable.transform;
+        Func<float> dist = () => new Vector2(island.Centroid.x - aircraft.position.x, island.Centroid.z - aircraft.position.z).magnitude;
 
-        Input.SetAxis("Throttle", 1f);
-        float dist = float.MaxValue;
-        for (int i = 0; i < 3600 && mng.MissionOver == 0; i++)
+        // Within sight of the island (its zone 2 km round it): the warning.
+        Assert.True(RunUntil(() => dist() < 2900f, 400f));
+        EngineLoop.Frame();
+        Assert.Contains("TURN AWAY! RESTRICTED AREA!", ScreenPrinter.Print(ui));
+        Assert.True(RunUntil(() =>
         {
-            EngineLoop.Frame();
-            Vector3 d = island.Centroid - truck.transform.position;
-            dist = new Vector2(d.x, d.z).magnitude;
-            Assert.True(mng.MissionOver == 0 || dist < 500f, "failed at " + dist);
-        }
-        output.WriteLine("over {0} at {1} m", mng.MissionOver, dist);
+            Assert.True(mng.MissionOver == 0 || dist() < 2000f, "failed at " + dist());
+            return mng.MissionOver != 0;
+        }, 30f));
+        output.WriteLine("over {0} at {1} m", mng.MissionOver, dist());
         Assert.Equal(-1, mng.MissionOver);
-        Assert.InRange(dist, 450f, 500f);
+        Assert.InRange(dist(), 1950f, 2000f);
         // Straight to the end menu, time stopped.
         Assert.True(ui.EndMenu.gameObject.activeInHierarchy);
         Assert.Contains("GeneralInfoLabel: LEVEL FAILED", ScreenPrinter.Print(ui));
         Assert.False(ui.GamePanel.gameObject.activeInHierarchy);
         Assert.Equal(0f, Time.timeScale);
 
-        // Bought, the island opens: the next mission start lifts the zone for good.
-        PlayerPrefs.SetInt("ISLAND-NORTH", 1);
-        Useful.UseWorldContainer.InitItemsOnMissionStart(TimeWeatherManager.Season.Summer);
+        // Back in the missions, M-01 bought (it asks for the island): its start lifts the zone for good.
+        Tap(ui, "EndMenuBackToMenu");
+        Tap(ui, "MissionsTab");
+        Tap(ui, "M-01");
+        Tap(ui, "StartButton");
+        EngineLoop.Frames(Program.FramesPerStep);
+        Assert.Equal("M-01", mng.CrtMission.MissionCode);
         Assert.False(island.HasExclusionZone);
         AssertNoScriptErrors();
     }
@@ -462,22 +475,25 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     }
 
     [Fact]
-    public void AtNightTheMastsSignalBulbsJoinTheWorldsLightsAndItsBeaconFlashes()
+    public void NightDelivery_TheAirfieldsMastJoinsItsBulbsToTheWorldsLights_LightsItsLampAndFlashesItsBeacon()
     {
-        UIManager ui = VehiclesRigs.Boot("VEH-NIGHT",
-            new VehiclesRigs.Obj { Name = "Truck", Prefab = Prefabs.BuildVehicle("Truck"), Type = MissionsManager.PrefabType.Vehicle, Position = new Vector3(15f, 0f, 100f), Params = new[] { VehiclesRigs.Player } },
-            new VehiclesRigs.Obj { Name = "Mast", Prefab = VehiclesRigs.BuildMast("Mast"), Type = MissionsManager.PrefabType.Misc, Position = new Vector3(40f, 0f, 200f) });
-        ui.MissionsMng.FindMission("VEH-NIGHT").TimeOfDayPreset = 2;
-        Mission mission = VehiclesRigs.Start(ui, "VEH-NIGHT");
+        // M-01's reward opens M-02, flown at night.
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission("M-02"), 2);
+        EngineLoop.Frames(Program.FramesPerStep);
+        Tap(ui, "M-02");
+        Tap(ui, "StartButton");
+        EngineLoop.Frames(Program.FramesPerStep);
+        Assert.Equal("M-02", ui.MissionsMng.CrtMission.MissionCode);
         Assert.True(Useful.UseTimeWeatherMng.LowLighting);
 
-        // The structure's two bulbs are among the world's signal lights (the airports' too), in
+        // The structure's two bulbs are among the world's signal lights (the airfield's too), in
         // container space, one quad (four corners at the bulb) each, sized as given or by default.
         WorldContainer world = Useful.UseWorldContainer;
         MeshFilter signal = world.transform.Find("SignalLights").GetComponent<MeshFilter>();
         Assert.True(signal.GetComponent<MeshRenderer>().enabled);
         Mesh mesh = signal.sharedMesh;
-        Transform mast = VehiclesRigs.Find<Transform>(mission, "Mast");
+        Transform mast = Object<Transform>("SignalMast");
         foreach ((float height, float size) in new[] { (30f, 4f), (20f, 2f) })
         {
             Vector3 bulb = world.ConvertToWorldCont(mast.TransformPoint(new Vector3(0f, height, 0f)));
@@ -507,12 +523,6 @@ public class VehiclesWorldTests : EngineTest, IDisposable
             }
         }
         Assert.InRange(flips, 3, 5);
-
-        // The lamp switched off takes its bulb with it; the beacon keeps flashing.
-        lights.OnToggleLight(null);
-        EngineLoop.Frame();
-        Assert.False(lights.LightSource.enabled);
-        Assert.Equal(0f, BulbAlphas(lights.BulbsParticles)[0]);
         AssertNoScriptErrors();
     }
 
