@@ -21,7 +21,7 @@ public class FreeFlightWeatherTests : EngineTest
         AircraftPhysics phys = (AircraftPhysics)mng.CrtMission.CrtControllable.PhysSystem;
         Input.SetAxis("Throttle", -1f);
         Vector3 touchdown = GameObject.Find("Runway").transform.position + new Vector3(0f, 0f, -300f);
-        Assert.True(TrainingJobsTests.RunUntil(() => { TrainingJobsTests.Glide(phys, touchdown); return phys.IsGrounded; }, 60f), "no touchdown");
+        Assert.True(RunUntil(() => { TrainingJobsTests.Glide(phys, touchdown); return phys.IsGrounded; }, 60f), "no touchdown");
         Input.ResetAll();
         Tap(ui, "FinishButton");
         Tap(ui, "EndMenuBackToMenu");

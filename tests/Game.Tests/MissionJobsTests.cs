@@ -80,16 +80,6 @@ public class MissionJobsTests : EngineTest, System.IDisposable
         Input.ResetAll();
     }
 
-    // Banks (at most 0.3 rad) toward the target and pitches for its height (nose up, in rad).
-    private static void Steer(AircraftPhysics phys, Vector3 target)
-    {
-        Vector3 local = phys.transform.InverseTransformPoint(target);
-        float heading = Mathf.Atan2(local.x, local.z);
-        float climb = Mathf.Atan2(target.y - phys.transform.position.y, new Vector2(local.x, local.z).magnitude);
-        Input.SetAxis("Roll", Mathf.Clamp(2f * (Mathf.Clamp(heading * 2f, -0.3f, 0.3f) - phys.RollAngle), -1f, 1f));
-        SetPitchAxis(Mathf.Clamp(2f * (Mathf.Clamp(climb * 2f, -0.15f, 0.2f) + phys.PitchAngle), -1f, 1f));
-    }
-
     /// <summary>
     /// The trainer sinks in level flight, so for checkpoints up high the aircraft is moved between
     /// frames to 100 m before the mission's current normal checkpoint, along its direction at the

@@ -22,20 +22,6 @@ public class PersonTrainingTests : EngineTest, IDisposable
         Dispose();
     }
 
-    // Frames until the condition holds (false if the time runs out first).
-    static bool RunUntil(Func<bool> done, float maxSeconds)
-    {
-        for (float t = 0f; t < maxSeconds; t += 1f / 60f)
-        {
-            if (done())
-            {
-                return true;
-            }
-            EngineLoop.Frame();
-        }
-        return done();
-    }
-
     // T-04 started from its briefing.
     static UIManager StartInPerson(string prefsFile)
     {
@@ -43,11 +29,6 @@ public class PersonTrainingTests : EngineTest, IDisposable
         Tap(ui, "T-04");
         Tap(ui, "StartButton");
         return ui;
-    }
-
-    static T Object<T>(string name) where T : Component
-    {
-        return Array.Find(UnityEngine.Object.FindObjectsOfType<T>(), c => c.name == name);
     }
 
     [Fact]
@@ -73,7 +54,7 @@ public class PersonTrainingTests : EngineTest, IDisposable
         Assert.Contains("[InteractButton0] OPENED", screen);
 
         // The door opens through the person UI: both triggers are done, the training won.
-        Interior interior = Object<Interior>("DoorTrainer");
+        Interior interior = FindNamed<Interior>("DoorTrainer");
         Tap(ui, "InteractButton0");
         Assert.True(RunUntil(() => interior.CheckAnyDoorOpen(), 2f));
         Assert.True(RunUntil(() => mng.MissionOver != 0, 3f), "not ended, " + mng.NumCheckpointsReached + " reached");
@@ -96,7 +77,7 @@ public class PersonTrainingTests : EngineTest, IDisposable
     public void InPerson_ThePersonTurnsByDraggingOnTheScreensRightHalf_AndWalksOnTheStick()
     {
         UIManager ui = StartInPerson(prefsFile);
-        PersonUserInput person = Object<PersonUserInput>("Person");
+        PersonUserInput person = FindNamed<PersonUserInput>("Person");
         Assert.Equal(90f, person.transform.eulerAngles.y, 1);
 
         // Pressing on the right half of the screen and dragging right (half way) turns the person
@@ -130,8 +111,8 @@ public class PersonTrainingTests : EngineTest, IDisposable
         UIManager ui = StartInPerson(prefsFile);
         Mission mission = ui.MissionsMng.CrtMission;
         PanelMainGame panel = (PanelMainGame)ui.GamePanel;
-        PersonUserInput person = Object<PersonUserInput>("Person");
-        AircraftUserInput aircraft = Object<AircraftUserInput>("DoorTrainer");
+        PersonUserInput person = FindNamed<PersonUserInput>("Person");
+        AircraftUserInput aircraft = FindNamed<AircraftUserInput>("DoorTrainer");
         FollowCams cams = Useful.UseFollowCams;
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("[ModeButton1] (x) Person", screen);
@@ -177,7 +158,7 @@ public class PersonTrainingTests : EngineTest, IDisposable
     {
         UIManager ui = StartInPerson(prefsFile);
         ModulePersonUI module = ui.GamePanel.GetModule<ModulePersonUI>();
-        VTOLDemo demo = Object<VTOLDemo>("VTOLShowcase");
+        VTOLDemo demo = FindNamed<VTOLDemo>("VTOLShowcase");
         UISlider slider = module.InteractSlider;
 
         // Stepping sideways (to the right) along the model until a spot is ahead: its title, the slider at the model's value.

@@ -1,4 +1,4 @@
-// Shared test helpers: the program started, restarted and tapped as a player does, the pilot's pitch axis and the scripts' logged exceptions.
+// Shared test helpers: the program started, restarted and tapped as a player does, frames run until a condition, a named object found, the pilot's stick and pitch axis, and the scripts' logged exceptions.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -50,6 +50,36 @@ public static class TestGame
     public static void Tap(UIManager ui, string name)
     {
         Assert.True(Program.Tap(ui, name), "no active widget " + name);
+    }
+
+    // Frames of one fixed step each until the condition holds (false if the time runs out first).
+    public static bool RunUntil(Func<bool> done, float maxSeconds)
+    {
+        for (float t = 0f; t < maxSeconds; t += 1f / 50f)
+        {
+            if (done())
+            {
+                return true;
+            }
+            EngineLoop.Frame(1f / 50f);
+        }
+        return done();
+    }
+
+    // The live component of that type on the object of that name.
+    public static T FindNamed<T>(string name) where T : Component
+    {
+        return Array.Find(UnityEngine.Object.FindObjectsOfType<T>(), c => c.name == name);
+    }
+
+    // Banks (at most 0.3 rad) toward the target and pitches for its height (nose up, in rad).
+    public static void Steer(AircraftPhysics phys, Vector3 target)
+    {
+        Vector3 local = phys.transform.InverseTransformPoint(target);
+        float heading = Mathf.Atan2(local.x, local.z);
+        float climb = Mathf.Atan2(target.y - phys.transform.position.y, new Vector2(local.x, local.z).magnitude);
+        Input.SetAxis("Roll", Mathf.Clamp(2f * (Mathf.Clamp(heading * 2f, -0.3f, 0.3f) - phys.RollAngle), -1f, 1f));
+        SetPitchAxis(Mathf.Clamp(2f * (Mathf.Clamp(climb * 2f, -0.15f, 0.2f) + phys.PitchAngle), -1f, 1f));
     }
 
     /// <summary>

@@ -45,20 +45,6 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
         return mng;
     }
 
-    // Frames until the condition holds (false if the time runs out first).
-    public static bool RunUntil(System.Func<bool> done, float maxSeconds)
-    {
-        for (float t = 0f; t < maxSeconds; t += Dt)
-        {
-            if (done())
-            {
-                return true;
-            }
-            EngineLoop.Frame(Dt);
-        }
-        return done();
-    }
-
     /// <summary>
     /// The pilot glides at the touchdown point, wings level: the nose on the line to it, then, in
     /// the last 6 m above the ground, a flare that holds a slow sink until the wheels touch.
@@ -71,16 +57,6 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
         float nose = phys.GroundDist < 6f ? Mathf.Clamp(0.2f * (-0.2f * phys.GroundDist - 0.3f - sink), -0.05f, 0.2f) : Mathf.Clamp(path * 2f, -0.15f, 0.05f);
         SetPitchAxis(Mathf.Clamp(2f * (nose + phys.PitchAngle), -1f, 1f));
         Input.SetAxis("Roll", Mathf.Clamp(-2f * phys.RollAngle, -1f, 1f));
-    }
-
-    // Banks (at most 0.3 rad) toward the target and pitches for its height (nose up, in rad).
-    private static void Steer(AircraftPhysics phys, Vector3 target)
-    {
-        Vector3 local = phys.transform.InverseTransformPoint(target);
-        float heading = Mathf.Atan2(local.x, local.z);
-        float climb = Mathf.Atan2(target.y - phys.transform.position.y, new Vector2(local.x, local.z).magnitude);
-        Input.SetAxis("Roll", Mathf.Clamp(2f * (Mathf.Clamp(heading * 2f, -0.3f, 0.3f) - phys.RollAngle), -1f, 1f));
-        SetPitchAxis(Mathf.Clamp(2f * (Mathf.Clamp(climb * 2f, -0.15f, 0.2f) + phys.PitchAngle), -1f, 1f));
     }
 
     // Where the runway strip lies now (the world moves with the floating origin).

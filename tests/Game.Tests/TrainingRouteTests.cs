@@ -1,6 +1,7 @@
 // The formation, signal detector and AI route trainings of the missions list, started from their briefings and flown through their modules' own code.
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class TrainingRouteTests : EngineTest
 {
@@ -43,7 +44,7 @@ public class TrainingRouteTests : EngineTest
         // flight, the share flown within 200 m with it.
         float length = mission.GetComponentOfMissionObject<Path>(1).CalculateTotalLength();
         Assert.Equal(3000f, length, 0);
-        Assert.True(TrainingJobsTests.RunUntil(() =>
+        Assert.True(RunUntil(() =>
         {
             HoldAltitude(own, 400f);
             Input.SetAxis("Throttle", Vector3.Distance(own.Position, leader.Position) > 100f ? 1f : -1f);
@@ -53,11 +54,11 @@ public class TrainingRouteTests : EngineTest
 
         // Throttled back, the player drops out of the 200 m: the share stops growing, the progress not.
         Input.SetAxis("Throttle", -1f);
-        Assert.True(TrainingJobsTests.RunUntil(() => { HoldAltitude(own, 400f); return own.Throttle < 0.02f; }, 10f));
+        Assert.True(RunUntil(() => { HoldAltitude(own, 400f); return own.Throttle < 0.02f; }, 10f));
         Input.SetAxis("Throttle", 0f);
-        Assert.True(TrainingJobsTests.RunUntil(() => { HoldAltitude(own, 400f); return Vector3.Distance(own.Position, leader.Position) > 200f; }, 30f), "still close");
+        Assert.True(RunUntil(() => { HoldAltitude(own, 400f); return Vector3.Distance(own.Position, leader.Position) > 200f; }, 30f), "still close");
         float share = mng.Param02Mission;
-        Assert.True(TrainingJobsTests.RunUntil(() => { HoldAltitude(own, 400f); return mng.MissionOver != 0; }, 60f), "not ended");
+        Assert.True(RunUntil(() => { HoldAltitude(own, 400f); return mng.MissionOver != 0; }, 60f), "not ended");
 
         // The route flown, some 80 % of it close: at least the 60 % asked for, a success.
         Assert.Equal(1f, mng.Param01Mission);
@@ -84,17 +85,17 @@ public class TrainingRouteTests : EngineTest
         UILabel range = ui.GamePanel.SubPanel.transform.Find("DetectorUI(Clone)/RangeLabel").GetComponent<UILabel>();
 
         // Flying towards the source: the detector says so and beeps a step higher.
-        Assert.True(TrainingJobsTests.RunUntil(() => { HoldAltitude(own, 400f); return range.text != ""; }, 5f), "no detector reading");
+        Assert.True(RunUntil(() => { HoldAltitude(own, 400f); return range.text != ""; }, 5f), "no detector reading");
         Assert.Equal("GETTING CLOSER", range.text);
         Assert.Equal(1f + mod.BeepPitchVariation, beep.pitch, 3);
 
         // Over it (within 800 m): found, the camera turns to the source; 3 s later the mission is won
         // and the aircraft kept powered.
-        Assert.True(TrainingJobsTests.RunUntil(() => { HoldAltitude(own, 400f); return range.text == "FOUND!"; }, 60f), "not found");
+        Assert.True(RunUntil(() => { HoldAltitude(own, 400f); return range.text == "FOUND!"; }, 60f), "not found");
         Assert.True(Useful.GetPlanarVector2D(own.Position - source.position).magnitude < mod.FoundRange);
         Assert.Equal(CamPivot.Flavour.Forward_Floating, ui.GamePanel.Cams.CrtCamPivot.Flavo);
         Assert.True(ui.GamePanel.Cams.IsTrackOtherThis(source));
-        Assert.True(TrainingJobsTests.RunUntil(() => mng.MissionOver != 0, 5f), "not ended");
+        Assert.True(RunUntil(() => mng.MissionOver != 0, 5f), "not ended");
         Assert.Equal(1, mng.MissionOver);
         Assert.Equal(LimitedControl.FlyByWire, input.Limited);
         errors.AssertNone();
@@ -116,7 +117,7 @@ public class TrainingRouteTests : EngineTest
         Assert.False(ai.Active);
 
         // Taxiing through the gate (throttle pushed while slower than 8 m/s): the AI takes over.
-        Assert.True(TrainingJobsTests.RunUntil(() =>
+        Assert.True(RunUntil(() =>
         {
             Input.SetAxis("Throttle", phys.ForwardSpeed < 8f ? 1f : -1f);
             return mng.NumCheckpointsReached == 1;
@@ -130,10 +131,10 @@ public class TrainingRouteTests : EngineTest
 
         // The autopilot taxis on (the end trigger waits while it rolls), to the route's end, and
         // stops there: the end trigger is done, the mission won.
-        Assert.True(TrainingJobsTests.RunUntil(() => phys.Position.z > -300f, 60f), "not taxiing");
+        Assert.True(RunUntil(() => phys.Position.z > -300f, 60f), "not taxiing");
         Assert.True(phys.ForwardSpeed > 1f);
         Assert.Equal(Checkpoint.Collected.TBD, mission.GetCheckpoint(2).IsCollected);
-        Assert.True(TrainingJobsTests.RunUntil(() => mng.MissionOver != 0, 90f), "not ended at " + phys.Position + ", " + phys.ForwardSpeed);
+        Assert.True(RunUntil(() => mng.MissionOver != 0, 90f), "not ended at " + phys.Position + ", " + phys.ForwardSpeed);
         Assert.Equal(1, mng.MissionOver);
         Assert.Equal(Checkpoint.Collected.Yes, mission.GetCheckpoint(2).IsCollected);
         Assert.True(phys.ForwardSpeed < 0.1f);

@@ -35,25 +35,6 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         return ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight);
     }
 
-    static T Object<T>(string name) where T : Component
-    {
-        return Array.Find(UnityEngine.Object.FindObjectsOfType<T>(), c => c.name == name);
-    }
-
-    // Frames until the condition holds (false if the time runs out first).
-    static bool RunUntil(Func<bool> done, float maxSeconds)
-    {
-        for (float t = 0f; t < maxSeconds; t += 1f / 60f)
-        {
-            if (done())
-            {
-                return true;
-            }
-            EngineLoop.Frame();
-        }
-        return done();
-    }
-
     /// <summary>
     /// A player who played T-04 (its key saved) and was given free flight, with the wings: the
     /// vehicles bought and taken on the free-flight menu (parked at the home airfield, the 4x4 with
@@ -87,7 +68,7 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     public void TruckBoughtInFreeFlight_StandsOnItsWheels_DrivesForwardSteersBrakesAndReverses()
     {
         UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
-        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
         Assert.Same(truck, ui.MissionsMng.CrtMission.CrtControllable.PhysSystem);
         Assert.All(truck.GetComponentsInChildren<WheelCollider>(), w => Assert.True(w.isGrounded, w.name + " off the ground"));
 
@@ -132,8 +113,8 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     {
         UIManager ui = StartFreeFlight("ModeButton2", false, "Truck4x4");
         Mission mission = ui.MissionsMng.CrtMission;
-        PersonUserInput person = Object<PersonUserInput>("Person");
-        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        PersonUserInput person = FindNamed<PersonUserInput>("Person");
+        VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
         Assert.Same(person, mission.CrtControllable);
         Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
 
@@ -214,8 +195,8 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     public void TheTruckBacksUpToItsPlatformTrailer_CouplesIt_PullsIt_AndLeavesItOnTheSecondTap()
     {
         UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
-        TrailerCoupling coupling = Object<TrailerCoupling>("Truck4x4");
-        TrailerPhysics trailer = Object<TrailerPhysics>("PlatformTrailer");
+        TrailerCoupling coupling = FindNamed<TrailerCoupling>("Truck4x4");
+        TrailerPhysics trailer = FindNamed<TrailerPhysics>("PlatformTrailer");
         VehiclePhysics truck = coupling.Vehicle;
         Assert.True(Program.FindActive(ui, "TrailerCouplingButton") != null);
         Func<Vector3> gap = () => trailer.PivotCoupling.position - coupling.PivotCoupling.position;
@@ -254,7 +235,7 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     public void TheAmphibiousAPCDrivesIntoTheBay_FloatsAtTheWaterline_AndSailsAndSteersOnIt()
     {
         UIManager ui = StartFreeFlight("ModeButton3", false, "APC");
-        VehicleAmphibious apc = Object<VehicleAmphibious>("APC");
+        VehicleAmphibious apc = FindNamed<VehicleAmphibious>("APC");
         VehiclePhysics vehicle = apc.GetComponent<VehiclePhysics>();
         float waterY = Useful.UseWorldContainer.GetWaterY(apc.transform.position);
         Assert.False(apc.InWater);
@@ -294,8 +275,8 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     public void TheTrucksCockpitNeedlesFollowItsSpeedRPMAndFuel_AndItsPanelShowsTheVehicleControls()
     {
         UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
-        VehicleCockpit cockpit = Object<VehicleCockpit>("Truck4x4");
-        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
+        VehicleCockpit cockpit = FindNamed<VehicleCockpit>("Truck4x4");
+        VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
         FuelSystem fuel = truck.GetComponent<FuelSystem>();
         string screen = ScreenPrinter.Print(ui);
         foreach (string widget in new[] { "[BrakesButton]", "[AutoBrakesButton]", "[ReverseButton]", "[TrailerCouplingButton]", "[LeaveVehicleButton]" })
@@ -493,7 +474,7 @@ public class VehiclesWorldTests : EngineTest, IDisposable
         MeshFilter signal = world.transform.Find("SignalLights").GetComponent<MeshFilter>();
         Assert.True(signal.GetComponent<MeshRenderer>().enabled);
         Mesh mesh = signal.sharedMesh;
-        Transform mast = Object<Transform>("SignalMast");
+        Transform mast = FindNamed<Transform>("SignalMast");
         foreach ((float height, float size) in new[] { (30f, 4f), (20f, 2f) })
         {
             Vector3 bulb = world.ConvertToWorldCont(mast.TransformPoint(new Vector3(0f, height, 0f)));
@@ -532,8 +513,8 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     public void TheHitchedTrailersBulbsFollowTheTrucksLight_AndDamageToTheTrucksBackUncouplesIt()
     {
         UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
-        TrailerCoupling coupling = Object<TrailerCoupling>("Truck4x4");
-        TrailerPhysics trailer = Object<TrailerPhysics>("PlatformTrailer");
+        TrailerCoupling coupling = FindNamed<TrailerCoupling>("Truck4x4");
+        TrailerPhysics trailer = FindNamed<TrailerPhysics>("PlatformTrailer");
         BackUpToTheTrailer(ui, coupling, trailer);
         Tap(ui, "TrailerCouplingButton");
         Assert.Same(trailer, coupling.Trailer);
@@ -562,11 +543,11 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     public void LeavingTheTruck_ThePersonGetsOutOnTheRightWhenTheLeftExitIsBlocked()
     {
         UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
-        VehiclePhysics truck = Object<VehiclePhysics>("Truck4x4");
-        PersonUserInput person = Object<PersonUserInput>("Person");
+        VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
+        PersonUserInput person = FindNamed<PersonUserInput>("Person");
 
         // The unhitched trailer stands along the truck's left side, over its left exit.
-        Rigidbody trailer = Object<TrailerPhysics>("PlatformTrailer").GetComponent<Rigidbody>();
+        Rigidbody trailer = FindNamed<TrailerPhysics>("PlatformTrailer").GetComponent<Rigidbody>();
         trailer.position = trailer.transform.position = truck.transform.TransformPoint(new Vector3(-3f, 0f, 0.5f));
         trailer.rotation = trailer.transform.rotation = truck.transform.rotation;
         EngineLoop.Frames(2);
