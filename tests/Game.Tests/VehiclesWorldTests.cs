@@ -36,14 +36,19 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     }
 
     /// <summary>
-    /// A player who played T-04 (its key saved) and was given free flight, with the wings: the
+    /// A player who played T-04 up to its door and was given free flight, with the wings: the
     /// vehicles bought and taken on the free-flight menu (parked at the home airfield, the 4x4 with
     /// its trailer if asked), free flight started and the given mode button tapped.
     /// </summary>
     UIManager StartFreeFlight(string modeButton, bool trailer, params string[] vehicles)
     {
-        PlayerPrefs.SetInt("FREE-FLIGHT-IN-PERSON", 1);
         UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        // IN-PERSON played up to its door: the vehicles' lock is lifted.
+        Tap(ui, "T-04");
+        Tap(ui, "StartButton");
+        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "IN-PERSON not walked");
+        Tap(ui, "PauseButton");
+        Tap(ui, "PauseMenuBackToMenu");
         ui.MissionsMng.AddW(1000);
         ui.MissionsMng.ChangeMissionLockStatus(FreeFlight(ui), 2);
         EngineLoop.Frames(Program.FramesPerStep);
