@@ -3,16 +3,8 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-public class CargoWeaponsTests : EngineTest, System.IDisposable
+public class CargoWeaponsTests : EngineTest
 {
-    readonly ScriptErrors errors = new ScriptErrors();
-
-    void System.IDisposable.Dispose()
-    {
-        errors.Dispose();
-        Input.ResetAll();
-        Dispose();
-    }
 
     // The player's aim view: where the drags have turned it (elevation, traverse), from the mode's
     // default, and the point's elevation a frame ago.

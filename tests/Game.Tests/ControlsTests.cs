@@ -5,33 +5,6 @@ using static TestGame;
 
 public class ControlsTests : EngineTest
 {
-    // The screen point of a point of a widget (in its own pixels), as the UI camera shows it.
-    static Vector3 ScreenOf(UIManager ui, GameObject widget, Vector3 local = default)
-    {
-        return ui.GetComponentInChildren<Camera>().WorldToScreenPoint(widget.transform.TransformPoint(local));
-    }
-
-    // A click of the left mouse button at a screen point: down in one frame, up in the next.
-    static void Click(Vector3 screen)
-    {
-        Input.SetMousePosition(screen);
-        Input.SetMouseButtonDown(0);
-        EngineLoop.Frames(3);
-    }
-
-    // The mouse pressed at a screen point, moved in steps by the offset, then released.
-    static void Drag(Vector3 from, Vector3 by, int steps = 10)
-    {
-        UICamera.Press(from);
-        for (int i = 1; i <= steps; i++)
-        {
-            Input.SetMousePosition(from + by * i / steps);
-            EngineLoop.Frame();
-        }
-        UICamera.Release();
-        EngineLoop.Frame();
-    }
-
     static T Widget<T>(UIManager ui, string name) where T : Component
     {
         return Program.FindActive(ui, name).GetComponent<T>();

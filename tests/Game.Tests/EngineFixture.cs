@@ -18,6 +18,9 @@ public abstract class EngineTest : IDisposable
         .Where(f => !f.IsLiteral && !f.IsInitOnly)
         .ToDictionary(f => f, f => f.GetValue(null));
 
+    // The scripts' logged exceptions and errors during the test.
+    protected readonly ScriptErrors errors = new ScriptErrors();
+
     protected readonly string prefsFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".prefs");
 
     protected EngineTest()
@@ -37,6 +40,7 @@ public abstract class EngineTest : IDisposable
 
     public void Dispose()
     {
+        errors.Dispose();
         EngineLoop.Reset();
         if (File.Exists(prefsFile))
             File.Delete(prefsFile);

@@ -3,12 +3,11 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-public class FlightJobsTests : EngineTest, System.IDisposable
+public class FlightJobsTests : EngineTest
 {
     const float Dt = 0.02f; // one frame, one fixed step
 
     readonly ITestOutputHelper output;
-    readonly ScriptErrors errors = new ScriptErrors();
 
     public FlightJobsTests(ITestOutputHelper output)
     {
@@ -21,12 +20,6 @@ public class FlightJobsTests : EngineTest, System.IDisposable
     void AssertNoErrors()
     {
         errors.AssertNone();
-    }
-
-    void System.IDisposable.Dispose()
-    {
-        errors.Dispose();
-        Dispose();
     }
 
     // ---------- issue 15: flying, driving, checkpoints ----------

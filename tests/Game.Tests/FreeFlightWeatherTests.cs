@@ -7,34 +7,6 @@ public class FreeFlightWeatherTests : EngineTest
 {
     const float Dt = 1f / 50f;
 
-    /// <summary>
-    /// From the start (ads consented earlier): T-03 bought and landed, which opens free flight; a
-    /// rewarded ad for the licence; then the free-flight menu.
-    /// </summary>
-    private static UIManager OpenFreeFlightMenu(string prefsFile)
-    {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        Tap(ui, "T-03");
-        Tap(ui, "StartButton");
-        EngineLoop.Frames(Program.FramesPerStep, Dt);
-        MissionsManager mng = ui.MissionsMng;
-        AircraftPhysics phys = (AircraftPhysics)mng.CrtMission.CrtControllable.PhysSystem;
-        Input.SetAxis("Throttle", -1f);
-        Vector3 touchdown = GameObject.Find("Runway").transform.position + new Vector3(0f, 0f, -300f);
-        Assert.True(RunUntil(() => { TrainingJobsTests.Glide(phys, touchdown); return phys.IsGrounded; }, 60f), "no touchdown");
-        Input.ResetAll();
-        Tap(ui, "FinishButton");
-        Tap(ui, "EndMenuBackToMenu");
-        EngineLoop.Frames(12 * 60);
-        Tap(ui, "CoinsTab");
-        Tap(ui, "WatchRewardedAdButton");
-        EngineLoop.Frames(4 * 60);
-        // With consent, the switch into T-03 showed a regular video ad.
-        Assert.Equal(200 - 150 + AdsSystem.RegularNumWings + 80 + AdsSystem.RewardedAdsNumWings, mng.GetCrtNumW());
-        Tap(ui, "FreeFlightTab");
-        return ui;
-    }
-
     // Presses a drag widget, moves the mouse by dx pixels over a few frames and lets go.
     private static void Drag(UIManager ui, string name, float dx)
     {

@@ -6,12 +6,11 @@ using Xunit;
 using Xunit.Abstractions;
 using static TestGame;
 
-public class InstrumentsRefuelTests : EngineTest, System.IDisposable
+public class InstrumentsRefuelTests : EngineTest
 {
     const float Dt = 1f / 50f;
 
     readonly ITestOutputHelper output;
-    readonly ScriptErrors errors = new ScriptErrors();
 
     public InstrumentsRefuelTests(ITestOutputHelper output)
     {
@@ -22,12 +21,6 @@ public class InstrumentsRefuelTests : EngineTest, System.IDisposable
     void AssertNoErrors()
     {
         errors.AssertNone();
-    }
-
-    void System.IDisposable.Dispose()
-    {
-        errors.Dispose();
-        Dispose();
     }
 
     // ---------- job 26: cockpit instruments, HUD, warnings, markers, messages ----------

@@ -5,12 +5,11 @@ using Xunit;
 using Xunit.Abstractions;
 using static TestGame;
 
-public class MissionJobsTests : EngineTest, System.IDisposable
+public class MissionJobsTests : EngineTest
 {
     const float Dt = 1f / 50f;
 
     readonly ITestOutputHelper output;
-    readonly ScriptErrors errors = new ScriptErrors();
 
     public MissionJobsTests(ITestOutputHelper output)
     {
@@ -21,13 +20,6 @@ public class MissionJobsTests : EngineTest, System.IDisposable
     void AssertNoErrors()
     {
         errors.AssertNone();
-    }
-
-    void System.IDisposable.Dispose()
-    {
-        errors.Dispose();
-        Input.ResetAll();
-        Dispose();
     }
 
     // From the missions menu: the mission's button, then START in its briefing.

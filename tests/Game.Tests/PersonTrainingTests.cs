@@ -5,21 +5,13 @@ using Xunit;
 using Xunit.Abstractions;
 using static TestGame;
 
-public class PersonTrainingTests : EngineTest, IDisposable
+public class PersonTrainingTests : EngineTest
 {
     readonly ITestOutputHelper output;
-    readonly ScriptErrors errors = new ScriptErrors();
 
     public PersonTrainingTests(ITestOutputHelper output)
     {
         this.output = output;
-    }
-
-    void IDisposable.Dispose()
-    {
-        errors.Dispose();
-        Input.ResetAll();
-        Dispose();
     }
 
     // T-04 started from its briefing.

@@ -6,22 +6,15 @@ using Xunit;
 using Xunit.Abstractions;
 using static TestGame;
 
-public class RefuelTiltWingTests : EngineTest, System.IDisposable
+public class RefuelTiltWingTests : EngineTest
 {
     const float Dt = 1f / 50f;
 
     readonly ITestOutputHelper output;
-    readonly ScriptErrors errors = new ScriptErrors();
 
     public RefuelTiltWingTests(ITestOutputHelper output)
     {
         this.output = output;
-    }
-
-    void System.IDisposable.Dispose()
-    {
-        errors.Dispose();
-        Dispose();
     }
 
     static FuelSystem.RefuelState RefuelStateOf(FuelSystem fuel)

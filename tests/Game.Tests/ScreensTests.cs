@@ -5,23 +5,15 @@ using Xunit;
 using Xunit.Abstractions;
 using static TestGame;
 
-public class ScreensTests : EngineTest, System.IDisposable
+public class ScreensTests : EngineTest
 {
     const float Dt = 1f / 50f;
 
     readonly ITestOutputHelper output;
-    readonly ScriptErrors errors = new ScriptErrors();
 
     public ScreensTests(ITestOutputHelper output)
     {
         this.output = output;
-    }
-
-    void System.IDisposable.Dispose()
-    {
-        errors.Dispose();
-        Input.ResetAll();
-        Dispose();
     }
 
     // T-03 (its unlock paid from the starting wings): the trainer on a long final, 60 m up at 150 km/h.

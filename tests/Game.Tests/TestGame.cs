@@ -1,4 +1,4 @@
-// Shared test helpers: the program started, restarted and tapped as a player does, frames run until a condition, a named object found, the pilot's stick and pitch axis, and the scripts' logged exceptions.
+// Shared test helpers: the program started, restarted and tapped as a player does, clicks and drags at screen points, free flight earned, frames run until a condition, a named object found, the pilot's stick and pitch axis, and the scripts' logged exceptions.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -70,6 +70,75 @@ public static class TestGame
     public static T FindNamed<T>(string name) where T : Component
     {
         return Array.Find(UnityEngine.Object.FindObjectsOfType<T>(), c => c.name == name);
+    }
+
+    // The screen point of a point of a widget (in its own pixels), as the UI camera shows it.
+    public static Vector3 ScreenOf(UIManager ui, GameObject widget, Vector3 local = default)
+    {
+        return ui.GetComponentInChildren<Camera>().WorldToScreenPoint(widget.transform.TransformPoint(local));
+    }
+
+    // A click of the left mouse button at a screen point: down in one frame, up in the next.
+    public static void Click(Vector3 screen)
+    {
+        Input.SetMousePosition(screen);
+        Input.SetMouseButtonDown(0);
+        EngineLoop.Frames(3);
+    }
+
+    // The mouse pressed at a screen point, moved in steps by the offset, then released.
+    public static void Drag(Vector3 from, Vector3 by, int steps = 10)
+    {
+        UICamera.Press(from);
+        for (int i = 1; i <= steps; i++)
+        {
+            Input.SetMousePosition(from + by * i / steps);
+            EngineLoop.Frame();
+        }
+        UICamera.Release();
+        EngineLoop.Frame();
+    }
+
+    /// <summary>
+    /// From the start (ads consented earlier): T-03 bought and landed, which opens free flight; a
+    /// rewarded ad for the licence; then the free-flight menu.
+    /// </summary>
+    public static UIManager OpenFreeFlightMenu(string prefsFile)
+    {
+        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        Tap(ui, "T-03");
+        Tap(ui, "StartButton");
+        EngineLoop.Frames(Program.FramesPerStep, 1f / 50f);
+        MissionsManager mng = ui.MissionsMng;
+        AircraftPhysics phys = (AircraftPhysics)mng.CrtMission.CrtControllable.PhysSystem;
+        Input.SetAxis("Throttle", -1f);
+        Vector3 touchdown = GameObject.Find("Runway").transform.position + new Vector3(0f, 0f, -300f);
+        Assert.True(RunUntil(() => { Glide(phys, touchdown); return phys.IsGrounded; }, 60f), "no touchdown");
+        Input.ResetAll();
+        Tap(ui, "FinishButton");
+        Tap(ui, "EndMenuBackToMenu");
+        EngineLoop.Frames(12 * 60);
+        Tap(ui, "CoinsTab");
+        Tap(ui, "WatchRewardedAdButton");
+        EngineLoop.Frames(4 * 60);
+        // With consent, the switch into T-03 showed a regular video ad.
+        Assert.Equal(200 - 150 + AdsSystem.RegularNumWings + 80 + AdsSystem.RewardedAdsNumWings, mng.GetCrtNumW());
+        Tap(ui, "FreeFlightTab");
+        return ui;
+    }
+
+    /// <summary>
+    /// The pilot glides at the touchdown point, wings level: the nose on the line to it, then, in
+    /// the last 6 m above the ground, a flare that holds a slow sink until the wheels touch.
+    /// </summary>
+    public static void Glide(AircraftPhysics phys, Vector3 touchdown)
+    {
+        Vector3 to = touchdown - phys.Position;
+        float path = Mathf.Atan2(to.y, new Vector2(to.x, to.z).magnitude);
+        float sink = phys.GetComponent<Rigidbody>().velocity.y;
+        float nose = phys.GroundDist < 6f ? Mathf.Clamp(0.2f * (-0.2f * phys.GroundDist - 0.3f - sink), -0.05f, 0.2f) : Mathf.Clamp(path * 2f, -0.15f, 0.05f);
+        SetPitchAxis(Mathf.Clamp(2f * (nose + phys.PitchAngle), -1f, 1f));
+        Input.SetAxis("Roll", Mathf.Clamp(-2f * phys.RollAngle, -1f, 1f));
     }
 
     // Banks (at most 0.3 rad) toward the target and pitches for its height (nose up, in rad).

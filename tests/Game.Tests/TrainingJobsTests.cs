@@ -4,23 +4,15 @@ using Xunit;
 using Xunit.Abstractions;
 using static TestGame;
 
-public class TrainingJobsTests : EngineTest, System.IDisposable
+public class TrainingJobsTests : EngineTest
 {
     const float Dt = 1f / 50f;
 
     readonly ITestOutputHelper output;
-    readonly ScriptErrors errors = new ScriptErrors();
 
     public TrainingJobsTests(ITestOutputHelper output)
     {
         this.output = output;
-    }
-
-    void System.IDisposable.Dispose()
-    {
-        errors.Dispose();
-        Input.ResetAll();
-        Dispose();
     }
 
     /// <summary>
@@ -43,20 +35,6 @@ public class TrainingJobsTests : EngineTest, System.IDisposable
         Assert.Equal(code, mng.CrtMission.MissionCode);
         Assert.True(ui.GamePanel.gameObject.activeInHierarchy);
         return mng;
-    }
-
-    /// <summary>
-    /// The pilot glides at the touchdown point, wings level: the nose on the line to it, then, in
-    /// the last 6 m above the ground, a flare that holds a slow sink until the wheels touch.
-    /// </summary>
-    public static void Glide(AircraftPhysics phys, Vector3 touchdown)
-    {
-        Vector3 to = touchdown - phys.Position;
-        float path = Mathf.Atan2(to.y, new Vector2(to.x, to.z).magnitude);
-        float sink = phys.GetComponent<Rigidbody>().velocity.y;
-        float nose = phys.GroundDist < 6f ? Mathf.Clamp(0.2f * (-0.2f * phys.GroundDist - 0.3f - sink), -0.05f, 0.2f) : Mathf.Clamp(path * 2f, -0.15f, 0.05f);
-        SetPitchAxis(Mathf.Clamp(2f * (nose + phys.PitchAngle), -1f, 1f));
-        Input.SetAxis("Roll", Mathf.Clamp(-2f * phys.RollAngle, -1f, 1f));
     }
 
     // Where the runway strip lies now (the world moves with the floating origin).

@@ -6,10 +6,9 @@ using Xunit;
 using Xunit.Abstractions;
 using static TestGame;
 
-public class VehiclesWorldTests : EngineTest, IDisposable
+public class VehiclesWorldTests : EngineTest
 {
     readonly ITestOutputHelper output;
-    readonly ScriptErrors errors = new ScriptErrors();
 
     public VehiclesWorldTests(ITestOutputHelper output)
     {
@@ -20,12 +19,6 @@ public class VehiclesWorldTests : EngineTest, IDisposable
     void AssertNoScriptErrors()
     {
         errors.AssertNone();
-    }
-
-    void IDisposable.Dispose()
-    {
-        errors.Dispose();
-        Dispose();
     }
 
     // ---------- issue 21: the vehicles, the person, the trailer, the amphibious vehicle, the cockpit, from free flight ----------
