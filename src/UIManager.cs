@@ -383,7 +383,10 @@ public class UIManager : MonoBehaviour
                 OpenCoinsNotEnoughFunds();
                 return false;
             }
-            MissionsMenu.RefreshMissionStatusInfo(mission);
+            foreach (Mission m in MissionsMng.Missions)
+            {
+                MissionsMenu.RefreshMissionStatusInfo(m);
+            }
         }
         return mission.LockStatus >= LockState.Unlocked;
     }
