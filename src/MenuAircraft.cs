@@ -279,6 +279,7 @@ public class MenuAircraft : MenuBaseMain
 		}
 		// Switching aircraft always leaves the interior view off.
 		Buttons[2].EnableDisableFrontSprites(enable: false);
+		manager.Cams.EnableDisableNearCamera(enable: false);
 	}
 
 	private void SetVariableInfo(AircraftPhysics aircraft, bool refreshLndGearLabel = true)
