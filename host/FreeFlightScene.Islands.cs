@@ -27,6 +27,7 @@ public static partial class FreeFlightScene
         terrain.AddComponent<BoxCollider>().size = new Vector3(4000f, 1f, 4000f);
         terrain.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Terrain")) { name = "NorthIsland" };
         island.TerrainObjects = new[] { terrain };
+        AddTerrainMaterials(island.NameBaseTerrainMaterial);
 
         Vector3 housePos = new Vector3(300f, 0f, -1500f);
         GameObject house = Child(go.transform, "House", housePos);

@@ -149,17 +149,9 @@ public static partial class FreeFlightScene
         terrain.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Terrain")) { name = "HomeIsland" };
         AddIslandGround(world, terrain);
         island.TerrainObjects = new[] { terrain };
-        // The terrain is the island's grid object (one version, any distance); its materials per
-        // season, 3 splats, with and without bump ("Materials/HomeIsland_<season>_3_Bump/_Diffuse").
+        // The terrain is the island's grid object (one version, any distance), with its materials.
         island.GridObjects = new[] { new IslandGrid.GridObject { Params = "Terrain", LODVersions = new[] { terrain } } };
-        foreach (int season in Enum.GetValues(typeof(TimeWeatherManager.Season)))
-        {
-            foreach (string detail in new[] { "Bump", "Diffuse" })
-            {
-                string mat = "HomeIsland_" + season + "_3_" + detail;
-                Resources.Add("Materials/" + mat, new Material(Shader.Find("Terrain")) { name = mat });
-            }
-        }
+        AddTerrainMaterials(island.NameBaseTerrainMaterial);
 
         Airport home = BuildAirport(islandGo.transform, HomeAirportId, Vector3.zero, 0f, "36", "18", 1120f);
         Airport east = BuildAirport(islandGo.transform, EastAirportId, new Vector3(5000f, 0f, 0f), 90f, "09", "27", 900f);
@@ -471,6 +463,19 @@ public static partial class FreeFlightScene
         return new MenuAircraft.AircraftData { Name = name, Description = description, Button = bg };
     }
 
+    // An island's terrain materials per season, 3 splats, with and without bump ("Materials/<base>_<season>_3_Bump/_Diffuse").
+    private static void AddTerrainMaterials(string baseName)
+    {
+        foreach (int season in Enum.GetValues(typeof(TimeWeatherManager.Season)))
+        {
+            foreach (string detail in new[] { "Bump", "Diffuse" })
+            {
+                string mat = baseName + "_" + season + "_3_" + detail;
+                Resources.Add("Materials/" + mat, new Material(Shader.Find("Terrain")) { name = mat });
+            }
+        }
+    }
+
     /// <summary>
     /// The free-flight menu's items: two aircraft (the tilt-wing bought), the five vehicles (bought
     /// once the in-person mission opened them), three start locations (the home island by heading,
@@ -506,7 +511,7 @@ public static partial class FreeFlightScene
         menu.VehicleItems = new MenuFreeFlight.VehicleItem[VehicleNames.Length];
         for (int i = 0; i < VehicleNames.Length; i++)
         {
-            menu.VehicleItems[i] = Controllable<MenuFreeFlight.VehicleItem>(t, m, VehicleNames[i], VehicleNames[i], true, "OnSelectVehicle", "");
+            menu.VehicleItems[i] = Controllable<MenuFreeFlight.VehicleItem>(t, m, VehicleNames[i], VehicleNames[i], true, "OnSelectVehicle", "Top speed: 140 km/h\nMass: 2.5 t");
         }
         // The vehicle's usage buttons belong to its parameters container (shown once one is chosen).
         Transform vehicleParams = menu.ParamsContainers[1].Container.transform;
