@@ -75,13 +75,19 @@ public static partial class FreeFlightScene
             (menu.ColorHueSlider, "OnColorHueChange"), (menu.ColorSatSlider, "OnColorSatChange"),
             (menu.ColorBrightSlider, "OnColorBrightChange"), (menu.ColorGlossSlider, "OnColorGlossChange"),
         };
-        foreach ((UISlider slider, string handler) in sliders)
+        // As the settings' sliders: 100 x 10 pixels, the bar from the left edge; one under the other in the editor's container.
+        Transform colorParams = menu.ParamsContainers[4].Container.transform;
+        for (int i = 0; i < sliders.Length; i++)
         {
-            slider.gameObject.AddComponent<BoxCollider>();
+            UISlider slider = sliders[i].slider;
+            slider.transform.parent = colorParams;
+            slider.transform.localPosition = new Vector3(0f, 100f - 40f * i, 0f);
+            slider.gameObject.AddComponent<BoxCollider>().size = new Vector3(100f, 10f, 1f);
             slider.foreground = Child(slider.transform, "Foreground", new Vector3(-50f, 0f, 0f)).transform;
+            slider.foreground.localScale = new Vector3(100f, 10f, 1f);
             slider.fullSize = new Vector2(100f, 10f);
             slider.eventReceiver = m;
-            slider.functionName = handler;
+            slider.functionName = sliders[i].handler;
         }
         UIButtonMessage back = menu.ColorItem.Button;
         back.name = "ColorBackButton";
