@@ -79,6 +79,16 @@ public static partial class MainScene
             button.BttnCollider = go.GetComponent<BoxCollider>();
             person.InteractButtons[i] = button;
         }
+        // The interaction's slider as the settings' sliders, its bar from its place (the module packs
+        // it from the left), in front of the joysticks' areas so a press reaches it.
+        UISlider slider = person.InteractSlider;
+        slider.transform.localPosition = new Vector3(0f, 0f, -1f);
+        BoxCollider bar = slider.gameObject.AddComponent<BoxCollider>();
+        bar.center = new Vector3(50f, 0f, 0f);
+        bar.size = new Vector3(100f, 10f, 1f);
+        slider.foreground = Child(slider.transform, "Foreground").transform;
+        slider.foreground.localScale = new Vector3(100f, 10f, 1f);
+        slider.fullSize = new Vector2(100f, 10f);
         person.RotateJoystick.functionName = "ReceiveRotateInput";
         person.MoveJoystick.functionName = "ReceiveMoveInput";
         // The floating joysticks take the left (move) and right (rotate) halves of the screen; a drag
