@@ -56,6 +56,9 @@ public static partial class Prefabs
         phys.ThrustAngleSpeed = 20f;
         phys.ResponsiveAboveThrustAcc = 4f;
         phys.PropsInterlinked = true;
+        // The span to the blade tips at full extension; the height with the wings up.
+        phys.InfoWidth = 10.4f;
+        phys.InfoHeight = 4.5f;
 
         // The wings (with the rotors on them) turn about a spanwise axle over the fuselage.
         Transform axle = Child(root.transform, "WingAxle", new Vector3(0f, 0.8f, 0.3f)).transform;
