@@ -1,4 +1,5 @@
 // The game panel's controls as their prefabs join them (buttons, joysticks, camera button, panning area) and the settings' rows.
+using System.Linq;
 using UnityEngine;
 
 public static partial class MainScene
@@ -24,7 +25,9 @@ public static partial class MainScene
     /// <summary>
     /// The aircraft controls' buttons in a column at the right, shown with an aircraft, each sending
     /// its handler to the aircraft (the module sets the target); the hide/show joystick button holding
-    /// its label; the thrust-angle lever's and the throttle joysticks' messages; a bar per engine.
+    /// its label; the stick (roll and pitch, in the object that button shows) and the pedals (yaw)
+    /// springing back when let go; the throttle levers at the left, staying where left; the
+    /// thrust-angle lever; a bar per engine.
     /// </summary>
     private static void AddAircraftControls(ModuleAircraftCtrlsUI ctrls)
     {
@@ -46,18 +49,28 @@ public static partial class MainScene
         ctrls.ReversersButton = PanelButton(t, "ReversersButton", "REVERSE", "ReceiveReverserInput", 6);
         ctrls.HideShowRollPitchLabel = Label(Button(ctrls.transform, "HideShowJoystickButton", null, ctrls.gameObject, "OnHideShowJoystick").transform, "HideShowRollPitchLabel", "");
 
-        for (int i = 0; i < 4; i++)
+        ctrls.HideShowRollPitchObj = Child(ctrls.transform, "HideShowRollPitchObj");
+        ctrls.RollPitchJoystick = Joystick(ctrls.HideShowRollPitchObj.transform, "RollPitch");
+        ctrls.RollPitchJoystick.functionName = "ReceiveRollPitchInput";
+        PlaceJoystick(ctrls.RollPitchJoystick, -130f, -190f, 220f, 220f);
+        ctrls.YawJoystick = Joystick(ctrls.transform, "Yaw");
+        ctrls.YawJoystick.functionName = "ReceiveYawInput";
+        ctrls.YawJoystick.yAxis = false;
+        PlaceJoystick(ctrls.YawJoystick, 150f, -300f, 240f, 60f);
+        foreach (AxJoystick throttle in ctrls.ThrottleJoysticks.Concat(ctrls.ThrustJoysticks))
         {
-            ctrls.ThrottleJoysticks[i].functionName = ctrls.ThrustJoysticks[i].functionName = "ReceiveThrottleInput";
+            throttle.functionName = "ReceiveThrottleInput";
+            throttle.resetOnRelease = AxJoystick.ResetOnRelease.None;
+            throttle.xAxis = false;
+            throttle.thumb.localPosition = new Vector3(0f, -140f, 0f);
+            PlaceJoystick(throttle, -560f, -160f, 80f, 280f);
         }
         // The thrust-angle lever stays where it is left; down asks for the VTOL angle.
         AxJoystick lever = ctrls.ThrustAngleJoystick;
         lever.functionName = "ReceiveThrustAngleInput";
         lever.resetOnRelease = AxJoystick.ResetOnRelease.None;
         lever.xAxis = false;
-        lever.transform.parent.localPosition = new Vector3(ctrls.ThrustAngleTransNormalPosX, -200f, 0f);
-        Child(lever.transform, "Background").AddComponent<UISprite>().transform.localScale = new Vector3(60f, 200f, 1f);
-        lever.gameObject.AddComponent<BoxCollider>().size = new Vector3(60f, 200f, 1f);
+        PlaceJoystick(lever, ctrls.ThrustAngleTransNormalPosX, -200f, 60f, 200f);
 
         ctrls.EngineBars = new Transform[4];
         for (int i = 0; i < 4; i++)
@@ -67,10 +80,17 @@ public static partial class MainScene
     }
 
     /// <summary>
-    /// The vehicle controls' buttons with the handlers the vehicle's input has, shown with a vehicle.
+    /// The vehicle controls' buttons with the handlers the vehicle's input has, shown with a vehicle;
+    /// its steering joystick where the aircraft's stick is and its throttle where the aircraft's
+    /// throttle is, both springing back when let go.
     /// </summary>
     private static void AddVehicleControls(ModuleVehicleUI vehicle)
     {
+        vehicle.SteerJoystick = Joystick(vehicle.transform, "Steer");
+        PlaceJoystick(vehicle.SteerJoystick, -130f, -190f, 220f, 220f);
+        vehicle.ThrottleJoystick = Joystick(vehicle.transform, "Throttle");
+        vehicle.ThrottleJoystick.xAxis = false;
+        PlaceJoystick(vehicle.ThrottleJoystick, -560f, -160f, 80f, 280f);
         Transform t = Child(vehicle.transform, "VehicleButtons").transform;
         vehicle.UIContainers = new[] { t.gameObject };
         vehicle.BrakesButton = PanelButton(t, "BrakesButton", "BRAKES", "ReceiveBrakesInput", 3);
@@ -93,6 +113,15 @@ public static partial class MainScene
         panel.PaningArea.transform.localPosition = new Vector3(0f, 0f, 1f);
         panel.PaningArea.gameObject.AddComponent<BoxCollider>().size = new Vector3(4000f, 4000f, 1f);
         panel.PaningArea.Receiver = new Useful.EventReceivers { CallbackFunction = "OnPaning" };
+    }
+
+    // A joystick's place on the screen (its container's), its background sprite of that size (its thumb's
+    // travel) and a collider of the same size.
+    private static void PlaceJoystick(AxJoystick joystick, float x, float y, float width, float height)
+    {
+        joystick.transform.parent.localPosition = new Vector3(x, y, 0f);
+        Child(joystick.transform, "Background").AddComponent<UISprite>().transform.localScale = new Vector3(width, height, 1f);
+        joystick.gameObject.AddComponent<BoxCollider>().size = new Vector3(width, height, 1f);
     }
 
     // A game panel button in the column at the right (row 0 at the top), 100 x 50 pixels.

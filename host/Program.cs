@@ -1,6 +1,7 @@
 // The start: plays the engine's part (prefs file, platform, main scene, player loop) and lets standard input tap widgets.
 using System;
 using System.IO;
+using System.Reflection.Emit;
 using UnityEngine;
 
 public static class Program
@@ -61,6 +62,13 @@ public static class Program
     {
         PlayerPrefs.FilePath = prefsFile;
         Application.SetPlatform(platform);
+        // The game's helpers (Useful) read the platform as they start, which in a new program comes
+        // after this; a program started again in the same process starts them over.
+        DynamicMethod init = new DynamicMethod("StartUseful", null, Type.EmptyTypes, typeof(Useful).Module, true);
+        ILGenerator il = init.GetILGenerator();
+        il.Emit(OpCodes.Call, typeof(Useful).TypeInitializer);
+        il.Emit(OpCodes.Ret);
+        init.Invoke(null, null);
         Screen.SetResolution(1280, 720, false);
         UIManager ui = MainScene.Build();
         EngineLoop.Frames(FramesPerStep);

@@ -38,13 +38,14 @@ public static class TestGame
     }
 
     /// <summary>
-    /// Quits as the engine does (OnApplicationQuit, prefs saved) and starts again on the same prefs file.
+    /// Quits as the engine does (OnApplicationQuit, prefs saved) and starts again on the same prefs file
+    /// (on the desktop unless another platform is given).
     /// </summary>
-    public static UIManager Restart(string prefsFile)
+    public static UIManager Restart(string prefsFile, RuntimePlatform platform = RuntimePlatform.WindowsPlayer)
     {
         EngineLoop.Quit();
         EngineLoop.Reset();
-        return Program.Start(prefsFile);
+        return Program.Start(prefsFile, platform);
     }
 
     public static void Tap(UIManager ui, string name)
@@ -101,9 +102,10 @@ public static class TestGame
 
     /// <summary>
     /// From the start (ads consented earlier): T-03 bought and landed, which opens free flight; a
-    /// rewarded ad for the licence; then the free-flight menu.
+    /// rewarded ad for the licence; then the free-flight menu, on another platform when one is given
+    /// (the program started again on it).
     /// </summary>
-    public static UIManager OpenFreeFlightMenu(string prefsFile)
+    public static UIManager OpenFreeFlightMenu(string prefsFile, RuntimePlatform platform = RuntimePlatform.WindowsPlayer)
     {
         UIManager ui = BootWithAdsConsentGiven(prefsFile);
         Tap(ui, "T-03");
@@ -123,6 +125,10 @@ public static class TestGame
         EngineLoop.Frames(4 * 60);
         // With consent, the switch into T-03 showed a regular video ad.
         Assert.Equal(200 - 150 + AdsSystem.RegularNumWings + 80 + AdsSystem.RewardedAdsNumWings, mng.GetCrtNumW());
+        if (platform != RuntimePlatform.WindowsPlayer)
+        {
+            ui = Restart(prefsFile, platform);
+        }
         Tap(ui, "FreeFlightTab");
         return ui;
     }
