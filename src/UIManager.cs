@@ -463,10 +463,10 @@ public class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A gameplay mission gets the game panel with input on, and on a touch platform the tilt
-    /// calibrated to the way the device is held as it starts (unless auto calibration is off). The
-    /// menu and viewer missions get the menus: the one asked for, or the missions menu (the aircraft menu on the viewer). After a
-    /// passed mission the next open mission's briefing shows instead of the list.
+    /// A gameplay mission gets the game panel with input on and, on a touch platform, the tilt
+    /// calibrated to the way the device is held (unless auto calibration is off). The menu and
+    /// viewer missions get the menus: the one asked for, or the missions menu (the aircraft menu on
+    /// the viewer). After a passed mission the next open mission's briefing shows instead of the list.
     /// </summary>
     public void Step3StartNewMission(bool gameplayNotViewer)
     {
