@@ -1,0 +1,134 @@
+// Prefabs: the free-flight transport with its cargo bay and proxy colliders, the vehicles' cargo parts (a vehicle carried and dropped on its parachute, the flatbed's bay, the armoring).
+using UnityEngine;
+
+public static partial class Prefabs
+{
+    // The transport's bay floor (its vehicles' origin) and the packages' pivot, 0.3 m over the
+    // packages' half height, in the aircraft's space: the floor 5 cm over the ground it stands on.
+    public static readonly Vector3 TransportFloor = new Vector3(0f, -1.275f, -1.5f);
+    static readonly Vector3 TransportPackagesPivot = new Vector3(0f, -0.55f, -1.5f);
+    public const float TransportBayHalfLength = 5f;
+
+    /// <summary>
+    /// The transport: the aircraft with its cabin, wing and tail raised over a 10 m cargo bay
+    /// (5 m either side of its pivot, 2.6 m wide) open to the back; the bay's floor is a proxy
+    /// collider (resource "Proxies/" + name) the vehicles and the person stand on as it flies.
+    /// </summary>
+    public static GameObject BuildTransport(string name)
+    {
+        GameObject root = BuildAircraft(name);
+        Transform colliders = root.transform.Find("Colliders");
+        (string part, Vector3 pos)[] raised =
+        {
+            ("Fuselage", new Vector3(0f, 0f, 4.6f)), ("TailCone", new Vector3(0f, 1.6f, -4f)), ("Wing", new Vector3(0f, 1.4f, 0.3f)), ("Tailplane", new Vector3(0f, 1.6f, -4.6f)),
+        };
+        foreach ((string part, Vector3 pos) in raised)
+        {
+            colliders.Find(part).localPosition = pos;
+        }
+        colliders.Find("Fuselage").GetComponent<BoxCollider>().size = new Vector3(1.6f, 1.4f, 2f);
+
+        GameObject proxy = Root("Proxy" + name, Useful.ProxyCollidersLayerName);
+        Rigidbody body = proxy.AddComponent<Rigidbody>();
+        body.isKinematic = true;
+        body.useGravity = false;
+        ProxyColliders proxyColliders = proxy.AddComponent<ProxyColliders>();
+        proxyColliders.NameMainLinkedTrans = "Colliders";
+        proxyColliders.ProxyLinks = new ProxyColliders.ProxyLink[0];
+        proxyColliders.ExtraPivots = new ProxyColliders.ExtraPivot[0];
+        proxyColliders.Occluders = new BoxCollider[0];
+        BoxCollider floor = Child(proxy.transform, "BayFloor", TransportFloor + new Vector3(0f, -0.05f, 0f)).AddComponent<BoxCollider>();
+        floor.size = new Vector3(2.6f, 0.1f, 2f * TransportBayHalfLength);
+        proxy.SetActive(true);
+        Resources.Add("Proxies/" + name, proxy);
+        root.GetComponent<AircraftPhysics>().ProxyCollidersName = "Proxies/" + name;
+        return root;
+    }
+
+    /// <summary>
+    /// The transport's cargo bay and its doors behind the cabin door: the flat door the loads
+    /// leave through in flight ("FLAT DOOR", clip "FlatOpen") and the ramp to the ground ("RAMP",
+    /// clip "RampOpen").
+    /// </summary>
+    public static void AddTransportBay(GameObject root)
+    {
+        Animation anim = root.GetComponent<Animation>();
+        anim.AddClip(new AnimationClip("FlatOpen", 1f), "FlatOpen");
+        anim.AddClip(new AnimationClip("RampOpen", 2f), "RampOpen");
+        Interior interior = root.GetComponent<Interior>();
+        Transform ramp = Child(root.transform, "Ramp", TransportFloor + new Vector3(0f, 0f, -TransportBayHalfLength)).transform;
+        interior.DoorsOperations = new[]
+        {
+            interior.DoorsOperations[0],
+            new Interior.DoorOperation { TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Child(ramp, "FlatDoor", Vector3.zero).transform, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
+            new Interior.DoorOperation { TextLabel = "RAMP", AnimClipName = "RampOpen", Door = ramp, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
+        };
+        CargoBay bay = root.AddComponent<CargoBay>();
+        bay.Pivot = Child(root.transform, "CargoBayPivot", TransportPackagesPivot).transform;
+        bay.DistFront = TransportBayHalfLength;
+        bay.DistBack = TransportBayHalfLength;
+        bay.LengthFlat = 0.5f;
+        bay.LengthRamp = 2.5f;
+        bay.Width = 2.6f;
+        bay.Entry = CargoBay.Entrance.Back;
+        bay.PhysSystem = root.GetComponent<AircraftPhysics>();
+        bay.Interior = interior;
+        Saved(bay);
+    }
+
+    /// <summary>
+    /// A vehicle as a transport's cargo (5 m long, 2 m wide), with a cargo parachute (canopy
+    /// container, clips "ParaDeploy" and "ParaDeflate") when it can be dropped.
+    /// </summary>
+    public static void AddVehicleCargo(GameObject root, bool parachute)
+    {
+        CargoItemVehicle item = Saved(root.AddComponent<CargoItemVehicle>());
+        item.Vehicle = root.GetComponent<VehiclePhysics>();
+        item.HalfLength = 2.5f;
+        item.HalfWidth = 1f;
+        if (!parachute)
+        {
+            return;
+        }
+        Parachute chute = Saved(root.AddComponent<Parachute>());
+        chute.ParaContainer = Child(root.transform, "ParaContainer", new Vector3(0f, 4f, 0f)).transform;
+        chute.ParaContainer.gameObject.SetActive(false);
+        chute.Anim = root.AddComponent<Animation>();
+        chute.Anim.AddClip(new AnimationClip("ParaDeploy", 0.5f), "ParaDeploy");
+        chute.Anim.AddClip(new AnimationClip("ParaDeflate", 0.5f), "ParaDeflate");
+        chute.DeployClipName = "ParaDeploy";
+        chute.DeflateClipName = "ParaDeflate";
+        chute.HeightApplyForce = 4f;
+        item.Parachute = chute;
+    }
+
+    /// <summary>
+    /// Fittings a vehicle shows only when free flight's items ask for them (children left
+    /// inactive, found by name): each a box of the given size at its place.
+    /// </summary>
+    public static void AddFittings(GameObject root, params (string Name, Vector3 Pos, Vector3 Size)[] fittings)
+    {
+        foreach ((string name, Vector3 pos, Vector3 size) in fittings)
+        {
+            GameObject fitting = Child(root.transform, name, pos);
+            MeshObject(fitting.transform, name + "Mesh", size, Vector3.zero);
+            fitting.SetActive(false);
+        }
+    }
+
+    /// <summary>
+    /// The flatbed's cargo bay: its bed over the cab and body, 10 m of it (the packages' pivot
+    /// 0.45 m over the body's top), loaded and unloaded at the back.
+    /// </summary>
+    public static void AddFlatbedBay(GameObject root)
+    {
+        CargoBay bay = root.AddComponent<CargoBay>();
+        bay.Pivot = Child(root.transform, "CargoBayPivot", new Vector3(0f, 2.5f, 0f)).transform;
+        bay.DistFront = TransportBayHalfLength;
+        bay.DistBack = TransportBayHalfLength;
+        bay.Width = 2f;
+        bay.Entry = CargoBay.Entrance.Back;
+        bay.PhysSystem = root.GetComponent<VehiclePhysics>();
+        Saved(bay);
+    }
+}
