@@ -11,8 +11,9 @@ public static partial class Prefabs
 
     /// <summary>
     /// The transport: the aircraft with its cabin, wing and tail raised over a 10 m cargo bay
-    /// (5 m either side of its pivot, 2.6 m wide) open to the back; the bay's floor is a proxy
-    /// collider (resource "Proxies/" + name) the vehicles and the person stand on as it flies.
+    /// (5 m either side of its pivot, 2.2 m wide, between the main wheels) open to the back, its
+    /// nose wheel under the cabin; the bay's floor is a proxy collider (resource "Proxies/" + name)
+    /// the vehicles and the person stand on as it flies.
     /// </summary>
     public static GameObject BuildTransport(string name)
     {
@@ -27,6 +28,10 @@ public static partial class Prefabs
             colliders.Find(part).localPosition = pos;
         }
         colliders.Find("Fuselage").GetComponent<BoxCollider>().size = new Vector3(1.6f, 1.4f, 2f);
+        foreach (string gear in new[] { "NoseWheelCollider", "NoseWheelLeg" })
+        {
+            root.transform.Find(gear).localPosition = new Vector3(0f, -0.9f, 4.6f);
+        }
 
         GameObject proxy = Root("Proxy" + name, Useful.ProxyCollidersLayerName);
         Rigidbody body = proxy.AddComponent<Rigidbody>();
@@ -38,7 +43,7 @@ public static partial class Prefabs
         proxyColliders.ExtraPivots = new ProxyColliders.ExtraPivot[0];
         proxyColliders.Occluders = new BoxCollider[0];
         BoxCollider floor = Child(proxy.transform, "BayFloor", TransportFloor + new Vector3(0f, -0.05f, 0f)).AddComponent<BoxCollider>();
-        floor.size = new Vector3(2.6f, 0.1f, 2f * TransportBayHalfLength);
+        floor.size = new Vector3(2.2f, 0.1f, 2f * TransportBayHalfLength);
         proxy.SetActive(true);
         Resources.Add("Proxies/" + name, proxy);
         root.GetComponent<AircraftPhysics>().ProxyCollidersName = "Proxies/" + name;
@@ -69,7 +74,7 @@ public static partial class Prefabs
         bay.DistBack = TransportBayHalfLength;
         bay.LengthFlat = 0.5f;
         bay.LengthRamp = 2.5f;
-        bay.Width = 2.6f;
+        bay.Width = 2.2f;
         bay.Entry = CargoBay.Entrance.Back;
         bay.PhysSystem = root.GetComponent<AircraftPhysics>();
         bay.Interior = interior;

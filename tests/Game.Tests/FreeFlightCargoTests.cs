@@ -8,9 +8,9 @@ public class FreeFlightCargoTests : EngineTest
 {
     /// <summary>
     /// Free flight earned, IN-PERSON played up to its door (the vehicles may be bought), then the
-    /// free-flight menu with the transport chosen to fly.
+    /// free-flight menu with the transport chosen to fly, alone (the Hopper not used).
     /// </summary>
-    UIManager OpenMenuWithTheTransport()
+    UIManager OpenMenuWithTheTransport(bool transport = true)
     {
         UIManager ui = OpenFreeFlightMenu(prefsFile);
         Tap(ui, "MissionsTab");
@@ -21,7 +21,13 @@ public class FreeFlightCargoTests : EngineTest
         Tap(ui, "PauseMenuBackToMenu");
         EngineLoop.Frames(Program.FramesPerStep);
         Tap(ui, "FreeFlightTab");
-        Tap(ui, FreeFlightScene.TransportName);
+        if (transport)
+        {
+            Tap(ui, FreeFlightScene.TransportName);
+            Tap(ui, FreeFlightScene.HopperName);
+            Tap(ui, "AircraftNotUsedButton");
+            Tap(ui, FreeFlightScene.TransportName);
+        }
         return ui;
     }
 
@@ -72,6 +78,91 @@ public class FreeFlightCargoTests : EngineTest
         Assert.True(RunUntil(() => chute.ParaContainer.gameObject.activeSelf, 2f), "no canopy");
         Assert.True(RunUntil(() => Array.TrueForAll(truck.GetComponentsInChildren<WheelCollider>(), w => w.isGrounded), 120f), "not landed at " + truck.transform.position);
         Assert.True(transport.transform.position.y - truck.transform.position.y > 100f);
+        errors.AssertNone();
+    }
+
+    [Fact]
+    public void TheFourByFourInTheTransportOnTheRunway_BacksOutDownItsRamp()
+    {
+        UIManager ui = OpenMenuWithTheTransport();
+        BuyIntoTheTransport(ui, "Truck4x4");
+        Start(ui, "OnMainRunway");
+        AircraftPhysics transport = FindNamed<AircraftPhysics>(FreeFlightScene.TransportName);
+        VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
+        Assert.Same(transport.GetComponent<CargoBay>(), truck.InsideCargoBay);
+
+        // The ramp lowered, the 4x4 taken: REVERSE and the throttle back it out of the bay onto the runway.
+        Tap(ui, "MiscButton3");
+        EngineLoop.Frames(120);
+        Assert.Equal(Interior.DoorState.Open, transport.GetComponent<CargoBay>().GetRampDoorStatus().CrtDoorState);
+        Tap(ui, "ModeButton3");
+        Assert.Same(truck, ui.MissionsMng.CrtMission.CrtControllable.PhysSystem);
+        Tap(ui, "ReverseButton");
+        Input.SetAxis("Throttle", 0.5f);
+        Assert.True(RunUntil(() => transport.transform.InverseTransformPoint(truck.transform.position).z < -15f, 20f), "still at " + transport.transform.InverseTransformPoint(truck.transform.position));
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        EngineLoop.Frames(120);
+        Assert.Null(truck.InsideCargoBay);
+        Assert.Empty(transport.GetComponent<CargoBay>().Items);
+        Assert.All(truck.GetComponentsInChildren<WheelCollider>(), w => Assert.True(w.isGrounded, w.name + " off the ground"));
+        Assert.True(Mathf.Abs(transport.transform.InverseTransformPoint(truck.transform.position).x) < 0.5f);
+        errors.AssertNone();
+    }
+
+    [Fact]
+    public void ThePackagesInTheTransport_AreDroppedOnTheirParachutesByTheDropButton()
+    {
+        UIManager ui = OpenMenuWithTheTransport();
+        Tap(ui, "PlanePackages");
+        Start(ui, "ApproachMain");
+        CargoBay bay = FindNamed<CargoBay>(FreeFlightScene.TransportName);
+        Assert.Equal(10, bay.Items.Count);
+        Assert.All(bay.Items, c => Assert.Same(bay.Pivot, c.transform.parent));
+
+        // Closed, the flat door keeps them in; opened, DROP lets them all out, one after another.
+        Tap(ui, "CargoDropButton");
+        EngineLoop.Frames(60);
+        Assert.Equal(10, bay.Items.Count);
+        Tap(ui, "MiscButton2");
+        EngineLoop.Frames(60);
+        CargoItemParachute[] packages = bay.GetComponentsInChildren<CargoItemParachute>();
+        Tap(ui, "CargoDropButton");
+        Assert.True(RunUntil(() => bay.Items.Count == 0, 10f), bay.Items.Count + " left");
+        EngineLoop.Frames(100);
+        Assert.All(packages, p =>
+        {
+            Assert.True(p.Parachute.ParaContainer.gameObject.activeSelf, "no canopy");
+            Assert.True(p.GetComponent<Rigidbody>().velocity.y < -1f);
+            Assert.True(bay.transform.position.y - p.transform.position.y > 5f);
+        });
+        errors.AssertNone();
+    }
+
+    [Fact]
+    public void TheFlatbedCarriesItsPackages_AndShowsItsSpareWheel()
+    {
+        UIManager ui = OpenMenuWithTheTransport(false);
+        Tap(ui, "Flatbed");
+        Tap(ui, "YesButton");
+        Tap(ui, "TruckPackages");
+        Tap(ui, "SpareWheel");
+        Start(ui, "OnMainRunway");
+        VehiclePhysics flatbed = FindNamed<VehiclePhysics>("Flatbed");
+        CargoBay bay = flatbed.GetComponent<CargoBay>();
+        Assert.True(flatbed.transform.Find("SpareWheel").gameObject.activeInHierarchy);
+        Assert.False(flatbed.transform.Find("RearDevices").gameObject.activeInHierarchy);
+
+        // Ten packages on its bed; driven, it takes them along.
+        Assert.Equal(10, bay.Items.Count);
+        Tap(ui, "ModeButton3");
+        Vector3 start = flatbed.transform.position;
+        Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(180);
+        Input.SetAxis("Throttle", 0f);
+        Assert.True((flatbed.transform.position - start).magnitude > 10f);
+        Assert.Equal(10, bay.Items.Count);
+        Assert.All(bay.Items, c => Assert.InRange(flatbed.transform.InverseTransformPoint(c.transform.position).y, 2.45f, 2.55f));
         errors.AssertNone();
     }
 }
