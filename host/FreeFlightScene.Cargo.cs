@@ -7,7 +7,7 @@ using static Prefabs;
 public static partial class FreeFlightScene
 {
     public const string TransportName = "Transport";
-    // The packages free flight loads: M-03's supply crates.
+    // The packages free flight loads: M-03's supply crates, which a person aboard may drop.
     public const string PackagesName = "SupplyCrate";
 
     /// <summary>
@@ -45,6 +45,7 @@ public static partial class FreeFlightScene
             Prefabs.AddVehicleCargo(Resources.Load<GameObject>(vehicle), parachute);
         }
         Prefabs.AddFlatbedBay(Resources.Load<GameObject>("Flatbed"));
+        Prefabs.AddCargoInteract(Resources.Load<GameObject>("Cargo/" + PackagesName));
         Vector3 wheel = new Vector3(0.8f, 0.4f, 0.8f);
         Prefabs.AddFittings(Resources.Load<GameObject>("Truck4x4"), ("BackCover", new Vector3(0f, 1.4f, -2.6f), new Vector3(2f, 1.2f, 0.1f)), ("SpareWheel", new Vector3(0f, 1.2f, -2.7f), wheel));
         Prefabs.AddFittings(Resources.Load<GameObject>("Flatbed"), ("SpareWheel", new Vector3(0f, 1.2f, -2.7f), wheel), ("RearDevices", new Vector3(0f, 0.8f, -2.6f), new Vector3(2f, 0.3f, 0.2f)));

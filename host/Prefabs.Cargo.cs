@@ -8,6 +8,7 @@ public static partial class Prefabs
     public static readonly Vector3 TransportFloor = new Vector3(0f, -1.275f, -1.5f);
     static readonly Vector3 TransportPackagesPivot = new Vector3(0f, -0.55f, -1.5f);
     public const float TransportBayHalfLength = 5f;
+    const float TransportFlatLength = 1.5f;
 
     /// <summary>
     /// The transport: the aircraft with its cabin, wing and tail raised over a 10 m cargo bay
@@ -42,8 +43,9 @@ public static partial class Prefabs
         proxyColliders.ProxyLinks = new ProxyColliders.ProxyLink[0];
         proxyColliders.ExtraPivots = new ProxyColliders.ExtraPivot[0];
         proxyColliders.Occluders = new BoxCollider[0];
-        BoxCollider floor = Child(proxy.transform, "BayFloor", TransportFloor + new Vector3(0f, -0.05f, 0f)).AddComponent<BoxCollider>();
-        floor.size = new Vector3(2.2f, 0.1f, 2f * TransportBayHalfLength);
+        // The floor runs on over the flat door's length behind the bay.
+        BoxCollider floor = Child(proxy.transform, "BayFloor", TransportFloor + new Vector3(0f, -0.05f, -0.5f * TransportFlatLength)).AddComponent<BoxCollider>();
+        floor.size = new Vector3(2.2f, 0.1f, 2f * TransportBayHalfLength + TransportFlatLength);
         proxy.SetActive(true);
         Resources.Add("Proxies/" + name, proxy);
         root.GetComponent<AircraftPhysics>().ProxyCollidersName = "Proxies/" + name;
@@ -72,7 +74,7 @@ public static partial class Prefabs
         bay.Pivot = Child(root.transform, "CargoBayPivot", TransportPackagesPivot).transform;
         bay.DistFront = TransportBayHalfLength;
         bay.DistBack = TransportBayHalfLength;
-        bay.LengthFlat = 0.5f;
+        bay.LengthFlat = TransportFlatLength;
         bay.LengthRamp = 2.5f;
         bay.Width = 2.2f;
         bay.Entry = CargoBay.Entrance.Back;
@@ -135,5 +137,18 @@ public static partial class Prefabs
         bay.Entry = CargoBay.Entrance.Back;
         bay.PhysSystem = root.GetComponent<VehiclePhysics>();
         Saved(bay);
+    }
+
+    /// <summary>
+    /// A package's walk-around interaction: a person looking at it within 0.8 m of its middle
+    /// (from anywhere) may drop it from an aircraft's bay (AIRDROP).
+    /// </summary>
+    public static void AddCargoInteract(GameObject package)
+    {
+        PersonCargoInteract interact = Saved(package.AddComponent<PersonCargoInteract>());
+        interact.Items = new[]
+        {
+            new PersonInteraction.InteractiveItem { Params = "PACKAGE", ItemType = PersonInteraction.TypeItem.Cargo, Container = package.transform, Spheres = new[] { new Vector4(0f, 0f, 0f, 0.8f) } },
+        };
     }
 }

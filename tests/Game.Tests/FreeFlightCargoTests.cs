@@ -165,4 +165,61 @@ public class FreeFlightCargoTests : EngineTest
         Assert.All(bay.Items, c => Assert.InRange(flatbed.transform.InverseTransformPoint(c.transform.position).y, 2.45f, 2.55f));
         errors.AssertNone();
     }
+    [Fact]
+    public void APersonAboardTheTransport_DropsThePackageLookedAt_OnceInFlightWithTheFlatDoorOpen()
+    {
+        UIManager ui = OpenMenuWithTheTransport();
+        Tap(ui, "PlanePackages");
+        Start(ui, "StandsEngOn");
+        AircraftPhysics transport = FindNamed<AircraftPhysics>(FreeFlightScene.TransportName);
+        CargoBay bay = transport.GetComponent<CargoBay>();
+        PersonUserInput person = FindNamed<PersonUserInput>("Person");
+        Func<Vector3> aboard = () => transport.transform.InverseTransformPoint(person.transform.position);
+
+        // On foot beside the transport (standing facing its way): back along it, sideways into
+        // its bay behind the packages, then turned left, looking down at the last package of the left row.
+        Tap(ui, "ModeButton2");
+        Input.SetAxis("Pitch", -1f);
+        Assert.True(RunUntil(() => aboard().z < -7.1f, 10f), "at " + aboard());
+        Input.SetAxis("Pitch", 0f);
+        EngineLoop.Frames(30);
+        Input.SetAxis("Roll", 1f);
+        Assert.True(RunUntil(() => aboard().x > -0.3f, 10f), "at " + aboard());
+        Input.SetAxis("Roll", 0f);
+        EngineLoop.Frames(30);
+        UICamera.Press(new Vector3(1000f, 360f, 0f));
+        Input.SetMousePosition(new Vector3(985f, 330f, 0f));
+        EngineLoop.Frames(30);
+        UICamera.Release();
+        EngineLoop.Frames(30);
+        Assert.Contains("[InteractButton0] AIRDROP", ScreenPrinter.Print(ui));
+        CargoItem package = bay.Items.Find(c => (transport.transform.InverseTransformPoint(c.transform.position) - new Vector3(-0.75f, -0.55f, -6f)).magnitude < 0.2f);
+        Assert.NotNull(package);
+
+        // Not on the ground: it stays in.
+        Tap(ui, "InteractButton0");
+        Assert.Contains("CAN'T DROP CARGO!", ScreenPrinter.Print(ui));
+        EngineLoop.Frames(30);
+        Assert.Equal(10, bay.Items.Count);
+
+        // The transport flown off, its flat door opened: the person, still aboard, drops it (the
+        // last of its row, so it alone).
+        Tap(ui, "ModeButton1");
+        Tap(ui, "MiscButton2");
+        Input.SetAxis("Throttle", 1f);
+        Vector3 ahead = transport.transform.TransformPoint(new Vector3(0f, 100f, 2000f));
+        Assert.True(RunUntil(() => { Steer(transport, ahead); return transport.GroundDist > 40f; }, 60f), "not up: " + transport.GroundDist);
+        Input.ResetAll();
+        Tap(ui, "ModeButton2");
+        EngineLoop.Frames(30);
+        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 2f), "no AIRDROP");
+        Tap(ui, "InteractButton0");
+        Assert.True(RunUntil(() => package.InsideCargoBay == null, 5f), "not dropped");
+        EngineLoop.Frames(60);
+        Assert.Equal(9, bay.Items.Count);
+        Assert.True(package.GetComponent<CargoItemParachute>().Parachute.ParaContainer.gameObject.activeSelf);
+        Vector3 at = aboard();
+        Assert.True(Mathf.Abs(at.x) < 1.1f && at.z > -8f && Mathf.Abs(at.y - Prefabs.TransportFloor.y) < 0.1f, "the person fell out: " + at);
+        errors.AssertNone();
+    }
 }
