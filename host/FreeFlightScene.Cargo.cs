@@ -14,10 +14,12 @@ public static partial class FreeFlightScene
     /// The transport among free flight's aircraft (open to all), its packages item
     /// ("PlanePackages"), and the vehicles' items: the 4x4's parachute, back cover and spare wheel,
     /// the flatbed's packages, spare wheel and rear devices, the APC's parachute and bow flap
-    /// (buttons named as the items, shown in the chosen one's parameters).
+    /// (buttons named as the items, shown in the chosen one's parameters); a vehicle's bay's
+    /// transfer button on the game panel.
     /// </summary>
-    private static void AddTransportAndCargoItems(MissionsManager mng, MenuFreeFlight menu)
+    private static void AddTransportAndCargoItems(MissionsManager mng, UIManager ui)
     {
+        MenuFreeFlight menu = ui.FreeFlightMenu;
         GameObject go = Prefabs.BuildTransport(TransportName);
         string livery = TransportName + "White";
         Resources.Add(LiveriesPath + livery, new Material(Shader.Find("Standard")) { name = livery });
@@ -78,5 +80,6 @@ public static partial class FreeFlightScene
         // The flatbed's spare wheel is the 4x4's item.
         menu.VehicleItems[1].Params = Append(menu.VehicleItems[1].Params, new FFParam { PType = FFParamType.ItemSpareWheel });
         menu.CustomItems = custom.ToArray();
+        ui.GamePanel.GetModule<ModuleVehicleUI>().CargoTransferButton.functionName = "OnReceiveCargoTransferOrder";
     }
 }

@@ -87,7 +87,7 @@ public static partial class FreeFlightScene
         AddInFlightRefuelling(mng, ui.FreeFlightMenu);
         AddWeatherLiveriesAndColor(ui.FreeFlightMenu);
         AddPersonAndTrailer(mng, ui.FreeFlightMenu);
-        AddTransportAndCargoItems(mng, ui.FreeFlightMenu);
+        AddTransportAndCargoItems(mng, ui);
         ui.PauseMenu.Map = BuildMap(ui.PauseMenu.transform);
     }
 

@@ -156,6 +156,9 @@ public class FreeFlightCargoTests : EngineTest
         // Ten packages on its bed; driven, it takes them along.
         Assert.Equal(10, bay.Items.Count);
         Tap(ui, "ModeButton3");
+        // Its bay's TRANSFER looks for another bay behind it.
+        Tap(ui, "CargoTransferButton");
+        Assert.Contains("NO OTHER CARGO BAY", ScreenPrinter.Print(ui));
         Vector3 start = flatbed.transform.position;
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(180);
