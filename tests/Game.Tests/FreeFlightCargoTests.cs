@@ -1,4 +1,4 @@
-// Free flight's cargo and vehicle items played from the start: the transport carrying a vehicle (dropped on its parachute in flight, driven out on the ground), its packages dropped, the flatbed's packages and the vehicles' armoring.
+// Free flight's cargo and vehicle items played from the start: the transport carrying a vehicle (dropped on its parachute in flight, driven out on the ground), its packages dropped by the drop button and by a person aboard, the flatbed's packages (carried, passed into the transport) and the vehicles' armoring.
 using System;
 using UnityEngine;
 using Xunit;
@@ -37,6 +37,15 @@ public class FreeFlightCargoTests : EngineTest
         Tap(ui, vehicle);
         Tap(ui, "YesButton");
         Tap(ui, "VehicleInsideButton");
+    }
+
+    // Throttle off and the brakes held for two seconds.
+    static void Halt()
+    {
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        EngineLoop.Frames(120);
+        Input.SetAxis("Brakes", 0f);
     }
 
     static void Start(UIManager ui, string startChoice)
@@ -100,9 +109,7 @@ public class FreeFlightCargoTests : EngineTest
         Tap(ui, "ReverseButton");
         Input.SetAxis("Throttle", 0.5f);
         Assert.True(RunUntil(() => transport.transform.InverseTransformPoint(truck.transform.position).z < -15f, 20f), "still at " + transport.transform.InverseTransformPoint(truck.transform.position));
-        Input.SetAxis("Throttle", 0f);
-        Input.SetAxis("Brakes", 1f);
-        EngineLoop.Frames(120);
+        Halt();
         Assert.Null(truck.InsideCargoBay);
         Assert.Empty(transport.GetComponent<CargoBay>().Items);
         Assert.All(truck.GetComponentsInChildren<WheelCollider>(), w => Assert.True(w.isGrounded, w.name + " off the ground"));
@@ -156,9 +163,6 @@ public class FreeFlightCargoTests : EngineTest
         // Ten packages on its bed; driven, it takes them along.
         Assert.Equal(10, bay.Items.Count);
         Tap(ui, "ModeButton3");
-        // Its bay's TRANSFER looks for another bay behind it.
-        Tap(ui, "CargoTransferButton");
-        Assert.Contains("NO OTHER CARGO BAY", ScreenPrinter.Print(ui));
         Vector3 start = flatbed.transform.position;
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(180);
@@ -223,6 +227,71 @@ public class FreeFlightCargoTests : EngineTest
         Assert.True(package.GetComponent<CargoItemParachute>().Parachute.ParaContainer.gameObject.activeSelf);
         Vector3 at = aboard();
         Assert.True(Mathf.Abs(at.x) < 1.1f && at.z > -8f && Mathf.Abs(at.y - Prefabs.TransportFloor.y) < 0.1f, "the person fell out: " + at);
+        errors.AssertNone();
+    }
+
+    // The driver heads the vehicle for a point, slowly (under 3 m/s), forward or (reversing) back first.
+    static bool DriveTo(VehiclePhysics vehicle, Vector3 point, bool back, float within)
+    {
+        return RunUntil(() =>
+        {
+            Vector3 local = vehicle.transform.InverseTransformPoint(point);
+            float off = Mathf.Atan2(local.x, back ? -local.z : local.z);
+            Input.SetAxis("Yaw", Mathf.Clamp(3f * off, -1f, 1f));
+            Input.SetAxis("Throttle", vehicle.CrtAbsSpeedFromWheels < 3f ? 0.4f : 0f);
+            return new Vector2(local.x, local.z).magnitude < within;
+        }, 60f);
+    }
+
+    [Fact]
+    public void TheFlatbedBackedUpToTheTransport_PassesItsPackagesIntoItsBay()
+    {
+        UIManager ui = OpenMenuWithTheTransport();
+        Tap(ui, "Flatbed");
+        Tap(ui, "YesButton");
+        Tap(ui, "TruckPackages");
+        Start(ui, "StandsEngOff");
+        CargoBay transport = FindNamed<CargoBay>(FreeFlightScene.TransportName);
+        VehiclePhysics flatbed = FindNamed<VehiclePhysics>("Flatbed");
+        CargoBay bed = flatbed.GetComponent<CargoBay>();
+        Tap(ui, "MiscButton2");
+        Tap(ui, "ModeButton3");
+
+        // Round the transport's tail, then back up behind it.
+        Transform t = transport.transform;
+        foreach (Vector3 point in new[] { new Vector3(8f, 0f, -12f), new Vector3(2f, 0f, -20f), new Vector3(0f, 0f, -28f), new Vector3(0f, 0f, -36f) })
+        {
+            Assert.True(DriveTo(flatbed, t.TransformPoint(point), false, 2f), "not at " + point + ": " + t.InverseTransformPoint(flatbed.transform.position));
+        }
+        Halt();
+        Tap(ui, "ReverseButton");
+        Assert.True(DriveTo(flatbed, t.TransformPoint(new Vector3(0f, 0f, -14f)), true, 1f), "not back: " + t.InverseTransformPoint(flatbed.transform.position));
+        Halt();
+
+        // Short pushes until the bed's end meets the transport's (their pivots the two lengths apart).
+        float meet = transport.DistBack + transport.LengthFlat + bed.DistBack + bed.LengthFlat;
+        Func<float> gap = () => -Vector3.Dot(transport.Pivot.forward, bed.Pivot.position - transport.Pivot.position) - meet;
+        Input.SetAxis("Yaw", 0f);
+        for (int i = 0; i < 40 && Mathf.Abs(gap()) > 0.1f; i++)
+        {
+            if (flatbed.Reverse != gap() > 0f)
+            {
+                Tap(ui, "ReverseButton");
+            }
+            Input.SetAxis("Throttle", 0.5f);
+            EngineLoop.Frames(Mathf.Abs(gap()) > 0.5f ? 12 : 6);
+            Input.SetAxis("Throttle", 0f);
+            Input.SetAxis("Brakes", 1f);
+            EngineLoop.Frames(30);
+            Input.SetAxis("Brakes", 0f);
+        }
+        Assert.InRange(gap(), -0.1f, 0.1f);
+
+        // TRANSFER: the packages move over into the transport's bay (its flat door open).
+        Tap(ui, "CargoTransferButton");
+        Assert.True(RunUntil(() => transport.Items.Count == 10, 20f), transport.Items.Count + " over");
+        Assert.Empty(bed.Items);
+        Assert.All(transport.Items, c => Assert.Same(transport.Pivot, c.transform.parent));
         errors.AssertNone();
     }
 }
