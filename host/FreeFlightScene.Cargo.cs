@@ -20,22 +20,14 @@ public static partial class FreeFlightScene
     private static void AddTransportAndCargoItems(MissionsManager mng, UIManager ui)
     {
         MenuFreeFlight menu = ui.FreeFlightMenu;
-        GameObject go = Prefabs.BuildTransport(TransportName);
-        string livery = TransportName + "White";
-        Resources.Add(LiveriesPath + livery, new Material(Shader.Find("Standard")) { name = livery });
-        AddHangarParts(go, Resources.Load<Material>(LiveriesPath + livery));
+        // The transport, built with the other aircraft: its bay and where loads are set in it.
+        GameObject go = Resources.Load<GameObject>(TransportName);
         Prefabs.AddTransportBay(go);
-        AddCockpit(go);
-        AddAutoPilot(go);
-        Resources.Add(TransportName, go);
-        mng.Prefabs = Append(mng.Prefabs, new MissionsManager.PrefabData { Name = TransportName, AssetName = TransportName, TypePrefab = MissionsManager.PrefabType.Aircraft });
-        mng.VehiclesPrep = Append(mng.VehiclesPrep, new MissionsManager.VehiclePrepPrms
-        {
-            NamePrefabData = TransportName, Length = 14f, PivotAboveGnd = go.GetComponent<AircraftPhysics>().GroundClearance, SetInMotionParams = "180",
-            PivotCargoLocal = Prefabs.TransportFloor, PivotPersonLocal = Prefabs.TransportFloor,
-            CargoMaxLongitude = TransportBayHalfLength, CargoMinLongitude = -TransportBayHalfLength,
-            Liveries = new[] { livery }, ScreensPresets = new Cockpit.ScreensPreset[0],
-        });
+        MissionsManager.VehiclePrepPrms prep = Array.Find(mng.VehiclesPrep, p => p.NamePrefabData == TransportName);
+        prep.Length = 14f;
+        prep.PivotCargoLocal = prep.PivotPersonLocal = Prefabs.TransportFloor;
+        prep.CargoMaxLongitude = TransportBayHalfLength;
+        prep.CargoMinLongitude = -TransportBayHalfLength;
         MenuFreeFlight.AircraftItem transport = Controllable<MenuFreeFlight.AircraftItem>(menu.transform, menu.gameObject, TransportName, TransportName, false, "OnSelectAircraft",
             "Top speed: 260 km/h\nCargo bay: 10 m, flat door and ramp");
         menu.AircraftItems = Append(menu.AircraftItems, transport);
@@ -67,14 +59,11 @@ public static partial class FreeFlightScene
         List<MenuFreeFlight.CustomItem> custom = new List<MenuFreeFlight.CustomItem>(menu.CustomItems);
         foreach ((string name, string text, FFParamType type, string value, MenuFreeFlight.ControllableItem owner) in items)
         {
-            if (!custom.Exists(c => c.ItemType == type))
-            {
-                GameObject b = Button(menu.transform, name, text, menu.gameObject, "OnSelectCustomItem");
-                b.SetActive(false);
-                GameObject highlight = Child(b.transform, "Highlight", Vector3.zero);
-                highlight.SetActive(false);
-                custom.Add(new MenuFreeFlight.CustomItem { Name = name, UnlockId = value, Button = b.GetComponent<UIButtonMessage>(), ItemType = type, Highlight = highlight });
-            }
+            GameObject b = Button(menu.transform, name, text, menu.gameObject, "OnSelectCustomItem");
+            b.SetActive(false);
+            GameObject highlight = Child(b.transform, "Highlight", Vector3.zero);
+            highlight.SetActive(false);
+            custom.Add(new MenuFreeFlight.CustomItem { Name = name, UnlockId = value, Button = b.GetComponent<UIButtonMessage>(), ItemType = type, Highlight = highlight });
             owner.Params = Append(owner.Params, new FFParam { PType = type });
         }
         // The flatbed's spare wheel is the 4x4's item.

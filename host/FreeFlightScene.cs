@@ -267,7 +267,7 @@ public static partial class FreeFlightScene
         List<MissionsManager.PrefabData> prefabs = new List<MissionsManager.PrefabData>(mng.Prefabs);
         List<MissionsManager.VehiclePrepPrms> preps = new List<MissionsManager.VehiclePrepPrms>(mng.VehiclesPrep);
 
-        (string name, GameObject go)[] aircraft = { (HopperName, Prefabs.BuildAircraft(HopperName)), (TiltwingName, Prefabs.BuildTiltWing(TiltwingName)) };
+        (string name, GameObject go)[] aircraft = { (HopperName, Prefabs.BuildAircraft(HopperName)), (TiltwingName, Prefabs.BuildTiltWing(TiltwingName)), (TransportName, Prefabs.BuildTransport(TransportName)) };
         foreach ((string name, GameObject go) in aircraft)
         {
             string[] liveries = { name + "White", name + "Red" };

@@ -1,4 +1,5 @@
 // Prefabs: the free-flight transport with its cargo bay and proxy colliders, the vehicles' cargo parts (a vehicle carried and dropped on its parachute, the flatbed's bay, the armoring).
+using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Prefabs
@@ -64,12 +65,11 @@ public static partial class Prefabs
         anim.AddClip(new AnimationClip("RampOpen", 2f), "RampOpen");
         Interior interior = root.GetComponent<Interior>();
         Transform ramp = Child(root.transform, "Ramp", TransportFloor + new Vector3(0f, 0f, -TransportBayHalfLength)).transform;
-        interior.DoorsOperations = new[]
+        interior.DoorsOperations = new List<Interior.DoorOperation>(interior.DoorsOperations)
         {
-            interior.DoorsOperations[0],
             new Interior.DoorOperation { TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Child(ramp, "FlatDoor", Vector3.zero).transform, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
             new Interior.DoorOperation { TextLabel = "RAMP", AnimClipName = "RampOpen", Door = ramp, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
-        };
+        }.ToArray();
         CargoBay bay = root.AddComponent<CargoBay>();
         bay.Pivot = Child(root.transform, "CargoBayPivot", TransportPackagesPivot).transform;
         bay.DistFront = TransportBayHalfLength;
