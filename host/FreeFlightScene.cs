@@ -87,6 +87,7 @@ public static partial class FreeFlightScene
         AddInFlightRefuelling(mng, ui.FreeFlightMenu);
         AddWeatherLiveriesAndColor(ui.FreeFlightMenu);
         AddPersonAndTrailer(mng, ui.FreeFlightMenu);
+        AddTransportAndCargoItems(mng, ui);
         ui.PauseMenu.Map = BuildMap(ui.PauseMenu.transform);
     }
 
@@ -258,7 +259,7 @@ public static partial class FreeFlightScene
         List<MissionsManager.PrefabData> prefabs = new List<MissionsManager.PrefabData>(mng.Prefabs);
         List<MissionsManager.VehiclePrepPrms> preps = new List<MissionsManager.VehiclePrepPrms>(mng.VehiclesPrep);
 
-        (string name, GameObject go)[] aircraft = { (HopperName, Prefabs.BuildAircraft(HopperName)), (TiltwingName, Prefabs.BuildTiltWing(TiltwingName)) };
+        (string name, GameObject go)[] aircraft = { (HopperName, Prefabs.BuildAircraft(HopperName)), (TiltwingName, Prefabs.BuildTiltWing(TiltwingName)), (TransportName, Prefabs.BuildTransport(TransportName)) };
         foreach ((string name, GameObject go) in aircraft)
         {
             string[] liveries = { name + "White", name + "Red" };
