@@ -276,6 +276,7 @@ public static partial class FreeFlightScene
             }
             AddHangarParts(go, Resources.Load<Material>(LiveriesPath + liveries[0]));
             AddCockpit(go);
+            AddWalkAround(go);
             AddAutoPilot(go);
             Resources.Add(name, go);
             prefabs.Add(new MissionsManager.PrefabData { Name = name, AssetName = name, TypePrefab = MissionsManager.PrefabType.Aircraft });
@@ -333,6 +334,28 @@ public static partial class FreeFlightScene
         cockpit.BrakesLever = Child(c, "BrakesLever", Vector3.zero).transform;
         cockpit.FlapsLever = Child(c, "FlapsLever", Vector3.zero).transform;
         cockpit.VariousButtons = Child(c, "VariousButtons", Vector3.zero);
+    }
+
+    /// <summary>
+    /// The person's interactions at an aircraft (Prefabs.AddAircraftInteract); the tilt-wing's
+    /// engines are on its wings, so its seat and panel are further forward, and it has its wings'
+    /// tilt and its cargo hook's switch (MainScene.AddCargoHook) further aft.
+    /// </summary>
+    private static void AddWalkAround(GameObject go)
+    {
+        Interior interior = go.GetComponent<Interior>();
+        AircraftCockpit cockpit = go.GetComponent<AircraftCockpit>();
+        if (go.GetComponent<TiltWingPhysics>() == null)
+        {
+            Prefabs.AddAircraftInteract(go, interior, cockpit, 2f, 3f);
+            return;
+        }
+        MainScene.AddCargoHook(go);
+        Prefabs.AddAircraftInteract(go, interior, cockpit, 2.6f, 3.6f,
+            Prefabs.InteractItem("WINGS", PersonInteraction.TypeItem.Wings, Child(go.transform, "WingsTilt", new Vector3(-1.5f, 0.6f, -1.3f)).transform),
+            Prefabs.InteractItem("CARGO_HOOK", PersonInteraction.TypeItem.CargoHookIn, Child(go.transform, "HookSwitch", new Vector3(-0.4f, 0.3f, -2.3f)).transform));
+        PersonAircraftInteract interact = go.GetComponent<PersonAircraftInteract>();
+        interact.Items[interact.Items.Length - 1].AreaType = PersonInteraction.TypeArea.Border;
     }
 
     private static void AddHangarParts(GameObject go, Material livery)

@@ -81,14 +81,7 @@ public static partial class MainScene
         proxy.SetActive(true);
         Resources.Add("Proxies/HookTiltwing", proxy);
 
-        GameObject rope = new GameObject("HookRope");
-        rope.AddComponent<Rigidbody>().mass = 20f;
-        Prefabs.Child(rope.transform, "RopeTip", new Vector3(0f, -1f, 0f));
-        EngineLoop.MarkPrefab(rope);
-
         GameObject go = Prefabs.BuildTiltWing("HookTiltwing");
-        VTOLPhysics phys = go.GetComponent<VTOLPhysics>();
-        phys.ProxyCollidersName = "Proxies/HookTiltwing";
         Transform t = go.transform;
         // A plain cockpit with the damage screen the game panel shows.
         AircraftCockpit cockpit = go.AddComponent<AircraftCockpit>();
@@ -102,6 +95,23 @@ public static partial class MainScene
         cockpit.Pedals = new[] { Prefabs.Child(cockpit.CockpitTransform, "PedalL", Vector3.zero).transform, Prefabs.Child(cockpit.CockpitTransform, "PedalR", Vector3.zero).transform };
         cockpit.EngineButtonLevers = new[] { Prefabs.Child(cockpit.CockpitTransform, "EngineLever", Vector3.zero).transform };
         Fill(cockpit);
+        AddCargoHook(go);
+        return go;
+    }
+
+    /// <summary>
+    /// A tilt-wing's cargo hook under its fuselage: drum, hook, rope (a prefab whose tip is its
+    /// first child) and the rope meshes, the rope hung from the hook tilt-wing's proxy colliders.
+    /// </summary>
+    public static CargoHook AddCargoHook(GameObject go)
+    {
+        VTOLPhysics phys = go.GetComponent<VTOLPhysics>();
+        phys.ProxyCollidersName = "Proxies/HookTiltwing";
+        Transform t = go.transform;
+        GameObject rope = new GameObject("HookRope");
+        rope.AddComponent<Rigidbody>().mass = 20f;
+        Prefabs.Child(rope.transform, "RopeTip", new Vector3(0f, -1f, 0f));
+        EngineLoop.MarkPrefab(rope);
         CargoHook hook = go.AddComponent<CargoHook>();
         hook.InitializationOrder = 50;
         hook.VTOLPhys = phys;
@@ -122,7 +132,7 @@ public static partial class MainScene
         hook.ExtendedHookYLocalPos = -2f;
         hook.InertiaTensorHooked = new Vector3(200f, 200f, 200f);
         Fill(hook);
-        return go;
+        return hook;
     }
 
     // Four rope locators at the corners of a square of the given half side.

@@ -57,7 +57,8 @@ public static partial class MainScene
     /// <summary>
     /// The person's and the vehicle's controls as the HUD prefab has them: each control module's
     /// widgets in one container it shows only for its own kind of controllable, the hidden misc
-    /// buttons' parent hidden, the person's three interaction buttons ("InteractButton0".."2"),
+    /// buttons' parent hidden, the person's three interaction buttons ("InteractButton0".."2") and
+    /// slider ("InteractSlider"),
     /// the vehicle's buttons joined to their handlers and its "LeaveVehicleButton".
     /// </summary>
     private static void AddPersonAndVehicleControls(UIManager ui)
@@ -79,6 +80,16 @@ public static partial class MainScene
             button.BttnCollider = go.GetComponent<BoxCollider>();
             person.InteractButtons[i] = button;
         }
+        // The interaction's slider: its bar 100 pixels wide from its left edge (where the module
+        // places it), its label above it.
+        UISlider slider = person.InteractSlider;
+        slider.gameObject.AddComponent<BoxCollider>().center = new Vector3(50f, 0f, 0f);
+        slider.GetComponent<BoxCollider>().size = new Vector3(100f, 10f, 1f);
+        slider.foreground = Child(slider.transform, "Foreground").transform;
+        slider.foreground.localScale = new Vector3(100f, 10f, 1f);
+        slider.fullSize = new Vector2(100f, 10f);
+        person.InteractSliderLabel.transform.parent = slider.transform;
+        person.InteractSliderLabel.transform.localPosition = new Vector3(50f, 20f, 0f);
         person.RotateJoystick.functionName = "ReceiveRotateInput";
         person.MoveJoystick.functionName = "ReceiveMoveInput";
         // The floating joysticks take the left (move) and right (rotate) halves of the screen; a drag

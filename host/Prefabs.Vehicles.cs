@@ -196,14 +196,50 @@ public static partial class Prefabs
         cockpit.Sticks = new[] { Child(cockpit.CockpitTransform, "Stick", new Vector3(0f, -0.3f, 0.3f)).transform };
         cockpit.UIScreenDMGPrefabName = damageScreen;
 
+        AddAircraftInteract(root, interior, cockpit, 2f, 3f);
+        return root;
+    }
+
+    /// <summary>
+    /// An aircraft's walk-around interactions, each looked at within 0.5 m of its spot, the spots
+    /// along its left side 1 m or more apart, at a standing person's eye height: each door of its
+    /// interior (at the door), the flaps (at the left flap), each engine (at its propeller's hub),
+    /// the captain's seat and, 1 m ahead of it, the flight panel (behind the cabin door, reached
+    /// from outside, at the given distances along the aircraft; seated, the panel is straight
+    /// ahead), then the given other items.
+    /// </summary>
+    public static PersonAircraftInteract AddAircraftInteract(GameObject root, Interior interior, AircraftCockpit cockpit, float seatZ, float panelZ,
+        params PersonInteraction.InteractiveItem[] others)
+    {
         PersonAircraftInteract interact = Saved(root.AddComponent<PersonAircraftInteract>());
         interact.Interior = interior;
         interact.Cockpit = cockpit;
-        interact.Items = new[]
+        AircraftPhysics phys = root.GetComponent<AircraftPhysics>();
+        List<PersonInteraction.InteractiveItem> items = new List<PersonInteraction.InteractiveItem>();
+        for (int i = 0; i < interior.DoorsOperations.Length; i++)
         {
-            new PersonInteraction.InteractiveItem { Params = "CABIN_DOOR 0", ItemType = PersonInteraction.TypeItem.Door, Container = door, Spheres = new[] { new Vector4(0f, 0f, 0f, 0.8f) } },
-        };
-        return root;
+            items.Add(InteractItem(interior.DoorsOperations[i].TextLabel.Replace(' ', '_') + " " + i, PersonInteraction.TypeItem.Door, interior.DoorsOperations[i].Door));
+        }
+        items.Add(InteractItem("FLAPS", PersonInteraction.TypeItem.Flaps, root.transform.Find("FlapL")));
+        for (int i = 0; i < phys.Engines.Length; i++)
+        {
+            items.Add(InteractItem("ENGINE " + i, PersonInteraction.TypeItem.Engine, phys.Engines[i].Trans));
+        }
+        PersonInteraction.InteractiveItem seat = InteractItem("CAPTAIN_SEAT 1", PersonInteraction.TypeItem.CaptainSeat, Child(root.transform, "CaptainSeat", new Vector3(-0.3f, 0.2f, seatZ)).transform);
+        seat.AreaType = PersonInteraction.TypeArea.Border;
+        items.Add(seat);
+        PersonInteraction.InteractiveItem panel = InteractItem("FLIGHT_PANEL", PersonInteraction.TypeItem.FlightPanel, Child(root.transform, "FlightPanel", new Vector3(-0.3f, 0.4f, panelZ)).transform);
+        panel.AreaType = PersonInteraction.TypeArea.Border;
+        items.Add(panel);
+        items.AddRange(others);
+        interact.Items = items.ToArray();
+        return interact;
+    }
+
+    // An item with one spot of 0.5 m at its container.
+    public static PersonInteraction.InteractiveItem InteractItem(string prms, PersonInteraction.TypeItem type, Transform container)
+    {
+        return new PersonInteraction.InteractiveItem { Params = prms, ItemType = type, Container = container, Spheres = new[] { new Vector4(0f, 0f, 0f, 0.5f) } };
     }
 
     /// <summary>
