@@ -1,4 +1,4 @@
-// The IN-PERSON mission, T-04 (a walk to the aircraft's door, the tilt-wing showcase beside it) and the game panel's person and vehicle controls.
+// The IN-PERSON mission, T-04 (a walk to the aircraft and around it, the tilt-wing showcase beside it) and the game panel's person and vehicle controls.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,18 +8,22 @@ public static partial class MainScene
 
     /// <summary>
     /// The IN-PERSON mission's objects: the person (the player) 2.4 m left of the parked aircraft,
-    /// facing its cabin door; the aircraft (the player's second controllable); the training module
-    /// (the aircraft's id 1, mode 1: opening a door ends the walk-in); the tilt-wing showcase 10 m
-    /// to the person's right, its three spots ahead of the person's line (z 91, 88, 85). Its two
-    /// triggers, which the module completes, are counted as the walk's steps the mission is won by.
+    /// facing its cabin door; the aircraft (the player's second controllable), parked with its engine
+    /// off and its cabin door open; the training module
+    /// (the aircraft's id 1, mode 2: the walk-around, its doors closed, its engine running and the
+    /// person at its controls; on a replay once unlocked, its walk box 0 forced past); the tilt-wing
+    /// showcase 10 m to the person's right, its three spots ahead of the person's line (z 91, 88,
+    /// 85). Its two triggers, which the module completes, are counted as the steps the mission is
+    /// won by.
     /// </summary>
     private static void AddInPersonMission(MissionsManager mng)
     {
         Mission m = System.Array.Find(mng.Missions, x => x.MissionCode == InPersonCode);
         m.MissionObjects.Add(TrainingObj(0, "Person", new Vector3(-18f, 0.05f, 101f), (Mission.MsTypeParam.UserControlled, "0")));
         m.MissionObjects[0].EncodeLocation(new Vector3(-18f, 0.05f, 101f), new Vector3(0f, 90f, 0f));
-        m.MissionObjects.Add(TrainingObj(1, "DoorTrainer", new Vector3(-15f, 1.325f, 100f), (Mission.MsTypeParam.UserControlled, "1")));
-        m.MissionObjects.Add(TrainingObj(2, "InPersonTraining", null, (Mission.MsTypeParam.ModMissionData, "1; 1")));
+        m.MissionObjects.Add(TrainingObj(1, "DoorTrainer", new Vector3(-15f, 1.325f, 100f), (Mission.MsTypeParam.UserControlled, "1"),
+            (Mission.MsTypeParam.EnginesInitialRPM, "0"), (Mission.MsTypeParam.DoorsInitialStates, "0")));
+        m.MissionObjects.Add(TrainingObj(2, "InPersonTraining", null, (Mission.MsTypeParam.ModMissionData, "1; 2; 0")));
         m.MissionObjects.Add(TrainingObj(3, "VTOLShowcase", new Vector3(-14.4f, 0f, 88f)));
         foreach (CheckpointTrigger trigger in Resources.Load<GameObject>("Missions/" + InPersonCode).GetComponentsInChildren<CheckpointTrigger>(true))
         {
@@ -28,8 +32,10 @@ public static partial class MainScene
     }
 
     /// <summary>
-    /// The in-person training's module: its tutorial's first box (the walk up) ends after two
-    /// seconds with the module's OnEnableInteraction; the second asks for the door.
+    /// The in-person training's module: its tutorial's first box (the walk up) ends once the person
+    /// has walked 1.5 m, up to the aircraft, with the module's OnEnableInteraction; the second asks
+    /// for the walk-around (door closed, engine started, the controls taken) until both triggers
+    /// are done.
     /// </summary>
     private static GameObject BuildInPersonTraining()
     {
@@ -41,11 +47,11 @@ public static partial class MainScene
             TutorialBox(tutorialGo.transform, "WalkBox", "Walk to the aircraft. The tilt-wing model to your right shows its wings and blades.", false,
                 Tutorial.InteractionType.NoSlowdown, "OnEnableInteraction",
                 new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 2000) }),
-            TutorialBox(tutorialGo.transform, "DoorBox", "Look at the cabin door and open it.", false,
+                new[] { Cond(Tutorial.ConditionType.DistTraveled_mm, Tutorial.ComparisonType.Countdown, 1500) }),
+            TutorialBox(tutorialGo.transform, "WalkAroundBox", "Keep its cabin door closed, start its engine at the propeller, then sit in the captain's seat and take the controls.", false,
                 Tutorial.InteractionType.NoSlowdown, "",
                 new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 600000) }),
+                new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) }),
         };
         EngineLoop.MarkPrefab(tutorialGo);
 

@@ -174,8 +174,8 @@ public static partial class Prefabs
 
     /// <summary>
     /// The aircraft with a cabin door on its left side (index 0, "CABIN DOOR", a 1 s clip), its
-    /// walk-around interactions (the door, looked at within 0.8 m of its middle) and a cockpit whose
-    /// damage screen is the given resource.
+    /// walk-around interactions (AddAircraftInteract) and a plain cockpit (pedals, stick, thrust,
+    /// engine, gear, brakes and flaps levers without models) whose damage screen is the given resource.
     /// </summary>
     public static GameObject BuildDoorAircraft(string name, string damageScreen)
     {
@@ -192,8 +192,17 @@ public static partial class Prefabs
 
         AircraftCockpit cockpit = Saved(root.AddComponent<AircraftCockpit>());
         cockpit.CockpitTransform = Child(root.transform, "Cockpit", new Vector3(0f, 0.3f, 1.5f)).transform;
-        cockpit.Pedals = new[] { Child(cockpit.CockpitTransform, "Pedals", new Vector3(0f, -0.5f, 0.6f)).transform };
-        cockpit.Sticks = new[] { Child(cockpit.CockpitTransform, "Stick", new Vector3(0f, -0.3f, 0.3f)).transform };
+        Transform c = cockpit.CockpitTransform;
+        cockpit.Pedals = new[] { Child(c, "PedalL", new Vector3(-0.2f, -0.5f, 0.6f)).transform, Child(c, "PedalR", new Vector3(0.2f, -0.5f, 0.6f)).transform };
+        cockpit.Sticks = new[] { Child(c, "Stick", new Vector3(0f, -0.3f, 0.3f)).transform };
+        cockpit.ThrustLevers = new[] { Child(c, "ThrustLever", new Vector3(0.2f, -0.2f, 0.4f)).transform };
+        cockpit.EngineButtonLevers = new[] { Child(c, "EngineLever", new Vector3(0.1f, 0f, 0.5f)).transform };
+        cockpit.GearLever = Child(c, "GearLever", new Vector3(-0.1f, 0f, 0.5f)).transform;
+        cockpit.GearDownLight = Child(c, "GearDownLight", new Vector3(-0.1f, 0.05f, 0.5f)).AddComponent<UISprite>();
+        cockpit.GearUnlockLight = Child(c, "GearUnlockLight", new Vector3(-0.1f, 0.1f, 0.5f)).AddComponent<UISprite>();
+        cockpit.BrakesLever = Child(c, "BrakesLever", new Vector3(0.3f, -0.2f, 0.4f)).transform;
+        cockpit.FlapsLever = Child(c, "FlapsLever", new Vector3(0.25f, -0.2f, 0.3f)).transform;
+        cockpit.VariousButtons = Child(c, "VariousButtons", new Vector3(0f, 0.1f, 0.5f));
         cockpit.UIScreenDMGPrefabName = damageScreen;
 
         AddAircraftInteract(root, interior, cockpit, 2f, 3f);
