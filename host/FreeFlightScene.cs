@@ -87,6 +87,7 @@ public static partial class FreeFlightScene
         AddInFlightRefuelling(mng, ui.FreeFlightMenu);
         AddWeatherLiveriesAndColor(ui.FreeFlightMenu);
         AddPersonAndTrailer(mng, ui.FreeFlightMenu);
+        AddAutoReturn(ui.FreeFlightMenu);
         ui.PauseMenu.Map = BuildMap(ui.PauseMenu.transform);
     }
 

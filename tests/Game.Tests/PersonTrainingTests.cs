@@ -1,4 +1,4 @@
-// The IN-PERSON training (T-04), switching between the person and the aircraft, and the tilt-wing showcase a person meets there, played from the program's start.
+// The IN-PERSON training (T-04)'s walk up, switching between the person and the aircraft, and the tilt-wing showcase a person meets there, played from the program's start.
 using System;
 using UnityEngine;
 using Xunit;
@@ -24,7 +24,7 @@ public class PersonTrainingTests : EngineTest
     }
 
     [Fact]
-    public void InPerson_TheWalkUpOpensTheVehicles_AndTheOpenedCabinDoorCompletesIt()
+    public void InPerson_TheWalkUpOpensTheVehicles_AndTheCabinDoorAnswers()
     {
         UIManager ui = StartInPerson(prefsFile);
         MissionsManager mng = ui.MissionsMng;
@@ -34,29 +34,30 @@ public class PersonTrainingTests : EngineTest
         Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
         Assert.Contains("MessageLabel: Walk to the aircraft.", ScreenPrinter.Print(ui));
 
-        // Walking up, the door offers nothing and the vehicles stay locked.
+        // Standing, the door offers nothing and the vehicles stay locked.
+        EngineLoop.Frames(150);
         Assert.Null(Program.FindActive(ui, "InteractButton0"));
         Assert.Equal(ActionUnlock.Locked, mng.CheckSavedUnlockStatus(mng.InPersonUnlockId, false));
 
-        // The walk box ends: the vehicles' unlock is kept; facing the cabin door, its button.
-        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "no door button");
+        // Walked up to the aircraft: the vehicles' unlock is kept; facing the cabin door (open), its button.
+        Input.SetAxis("Pitch", 1f);
+        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 3f), "no door button");
+        Input.SetAxis("Pitch", 0f);
         Assert.Equal(ActionUnlock.Unlocked, mng.CheckSavedUnlockStatus(mng.InPersonUnlockId, false));
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("CABIN DOOR", screen);
         Assert.Contains("[InteractButton0] OPENED", screen);
 
-        // The door opens through the person UI: both triggers are done, the training won.
+        // The door shuts through the person UI: the walk-around's first step; the training goes on.
         Interior interior = FindNamed<Interior>("DoorTrainer");
         Tap(ui, "InteractButton0");
-        Assert.True(RunUntil(() => interior.CheckAnyDoorOpen(), 2f));
-        Assert.True(RunUntil(() => mng.MissionOver != 0, 3f), "not ended, " + mng.NumCheckpointsReached + " reached");
-        Assert.Equal(1, mng.MissionOver);
-        Assert.Equal(2, mng.NumCheckpointsReached);
+        Assert.True(RunUntil(() => interior.CheckAllDoorsClosed(), 2f));
+        Assert.True(RunUntil(() => mng.NumCheckpointsReached == 1, 3f), mng.NumCheckpointsReached + " reached");
+        Assert.Equal(0, mng.MissionOver);
 
         // In free flight the vehicles are now for sale.
-        EngineLoop.Frames(60);
-        Tap(ui, "EndPauseButton");
-        Tap(ui, "EndMenuBackToMenu");
+        Tap(ui, "PauseButton");
+        Tap(ui, "PauseMenuBackToMenu");
         mng.ChangeMissionLockStatus(mng.FindMission(Mission.UniqueIdFreeFlight), 2);
         EngineLoop.Frames(Program.FramesPerStep);
         Tap(ui, "FreeFlightTab");
@@ -132,6 +133,9 @@ public class PersonTrainingTests : EngineTest
         screen = ScreenPrinter.Print(ui);
         Assert.Contains("[Engine1Button]", screen);
         Assert.DoesNotContain("JumpButton", screen);
+        // Parked with its engine off: started from the panel, the throttle then answers.
+        Tap(ui, "Engine1Button");
+        Assert.True(RunUntil(() => phys.EnginesActiveRatio >= 0.8f, 20f), "engine not started");
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(60);
         Input.ResetAll();

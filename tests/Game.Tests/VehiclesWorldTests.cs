@@ -29,7 +29,7 @@ public class VehiclesWorldTests : EngineTest
     }
 
     /// <summary>
-    /// A player who played T-04 up to its door and was given free flight, with the wings: the
+    /// A player who walked up to T-04's aircraft and was given free flight, with the wings: the
     /// vehicles bought and taken on the free-flight menu (parked at the home airfield, the 4x4 with
     /// its trailer if asked), free flight started and the given mode button tapped.
     /// </summary>
@@ -39,7 +39,9 @@ public class VehiclesWorldTests : EngineTest
         // IN-PERSON played up to its door: the vehicles' lock is lifted.
         Tap(ui, "T-04");
         Tap(ui, "StartButton");
+        Input.SetAxis("Pitch", 1f);
         Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "IN-PERSON not walked");
+        Input.SetAxis("Pitch", 0f);
         Tap(ui, "PauseButton");
         Tap(ui, "PauseMenuBackToMenu");
         ui.MissionsMng.AddW(1000);
