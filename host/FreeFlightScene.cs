@@ -338,7 +338,7 @@ public static partial class FreeFlightScene
     }
 
     /// <summary>
-    /// The person's interactions at an aircraft (Prefabs.AddAircraftInteract); the tilt-wing's
+    /// The person's interactions at an aircraft (Prefabs.AddAircraftInteract) and its cabin door; the tilt-wing's
     /// engines are on its wings, so its seat and panel are further forward, and it has its wings'
     /// tilt and its cargo hook's switch (MainScene.AddCargoHook) further aft.
     /// </summary>
@@ -346,13 +346,14 @@ public static partial class FreeFlightScene
     {
         Interior interior = go.GetComponent<Interior>();
         AircraftCockpit cockpit = go.GetComponent<AircraftCockpit>();
+        PersonInteraction.InteractiveItem door = Prefabs.InteractItem("CABIN_DOOR 0", PersonInteraction.TypeItem.Door, interior.DoorsOperations[0].Door);
         if (go.GetComponent<TiltWingPhysics>() == null)
         {
-            Prefabs.AddAircraftInteract(go, interior, cockpit, 2f, 3f);
+            Prefabs.AddAircraftInteract(go, interior, cockpit, 2f, 3f, door);
             return;
         }
         MainScene.AddCargoHook(go);
-        Prefabs.AddAircraftInteract(go, interior, cockpit, 2.6f, 3.6f,
+        Prefabs.AddAircraftInteract(go, interior, cockpit, 2.6f, 3.6f, door,
             Prefabs.InteractItem("WINGS", PersonInteraction.TypeItem.Wings, Child(go.transform, "WingsTilt", new Vector3(-1.5f, 0.6f, -1.3f)).transform),
             Prefabs.InteractItem("CARGO_HOOK", PersonInteraction.TypeItem.CargoHookIn, Child(go.transform, "HookSwitch", new Vector3(-0.4f, 0.3f, -2.3f)).transform));
         PersonAircraftInteract interact = go.GetComponent<PersonAircraftInteract>();

@@ -173,7 +173,8 @@ public static partial class MainScene
     /// <summary>
     /// The cargo plane: the trainer airframe, its gear retractable, with a cargo bay (1.5 m ahead of
     /// the pivot to 2.5 m behind it, 1.2 m wide) that opens backward through its flat door ("FLAT
-    /// DOOR", a misc button, clip "FlatOpen"): loads go out the back over a 1 m sill.
+    /// DOOR", a misc button, clip "FlatOpen"): loads go out the back over a 1 m sill; below it the
+    /// ramp ("RAMP", clip "RampOpen"); the person's walk-around interactions.
     /// </summary>
     private static GameObject BuildCargoPlane()
     {
@@ -182,6 +183,7 @@ public static partial class MainScene
         // The trainer's animation holds its gear's clip; the flat door's joins it.
         Animation anim = go.GetComponent<Animation>();
         anim.AddClip(new AnimationClip("FlatOpen", 1f), "FlatOpen");
+        anim.AddClip(new AnimationClip("RampOpen", 1f), "RampOpen");
         Interior interior = go.AddComponent<Interior>();
         interior.DoorsOperations = new[]
         {
@@ -190,8 +192,16 @@ public static partial class MainScene
                 TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Prefabs.Child(go.transform, "FlatDoor", new Vector3(0f, -0.2f, -3.5f)).transform,
                 AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1,
             },
+            new Interior.DoorOperation
+            {
+                TextLabel = "RAMP", AnimClipName = "RampOpen", Door = Prefabs.Child(go.transform, "Ramp", new Vector3(0f, -0.6f, -3.2f)).transform,
+                AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1,
+            },
         };
         Fill(interior);
+        // On foot, the tail's door control works the ramp (RAMP) and the flat door (FLAT).
+        Prefabs.AddAircraftInteract(go, interior, go.GetComponent<AircraftCockpit>(), 2f, 3f,
+            Prefabs.InteractItem("CARGO_DOORS 1 0", PersonInteraction.TypeItem.Door, Prefabs.Child(go.transform, "CargoDoorsControl", new Vector3(-0.5f, 0.3f, -3.2f)).transform));
         CargoBay bay = go.AddComponent<CargoBay>();
         bay.Pivot = Prefabs.Child(go.transform, "CargoBayPivot", CargoPivot).transform;
         bay.DistFront = 1.5f;

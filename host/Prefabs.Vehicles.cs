@@ -205,17 +205,16 @@ public static partial class Prefabs
         cockpit.VariousButtons = Child(c, "VariousButtons", new Vector3(0f, 0.1f, 0.5f));
         cockpit.UIScreenDMGPrefabName = damageScreen;
 
-        AddAircraftInteract(root, interior, cockpit, 2f, 3f);
+        AddAircraftInteract(root, interior, cockpit, 2f, 3f, InteractItem("CABIN_DOOR 0", PersonInteraction.TypeItem.Door, door));
         return root;
     }
 
     /// <summary>
     /// An aircraft's walk-around interactions, each looked at within 0.5 m of its spot, the spots
-    /// along its left side 1 m or more apart, at a standing person's eye height: each door of its
-    /// interior (at the door), the flaps (at the left flap), each engine (at its propeller's hub),
-    /// the captain's seat and, 1 m ahead of it, the flight panel (behind the cabin door, reached
-    /// from outside, at the given distances along the aircraft; seated, the panel is straight
-    /// ahead), then the given other items.
+    /// along its left side 1 m or more apart, at a standing person's eye height: the flaps (at the
+    /// left flap), each engine (at its propeller's hub), the captain's seat and, 1 m ahead of it,
+    /// the flight panel (reached from outside, at the given distances along the aircraft; seated,
+    /// the panel is straight ahead), then the given items (its doors, ...).
     /// </summary>
     public static PersonAircraftInteract AddAircraftInteract(GameObject root, Interior interior, AircraftCockpit cockpit, float seatZ, float panelZ,
         params PersonInteraction.InteractiveItem[] others)
@@ -225,10 +224,6 @@ public static partial class Prefabs
         interact.Cockpit = cockpit;
         AircraftPhysics phys = root.GetComponent<AircraftPhysics>();
         List<PersonInteraction.InteractiveItem> items = new List<PersonInteraction.InteractiveItem>();
-        for (int i = 0; i < interior.DoorsOperations.Length; i++)
-        {
-            items.Add(InteractItem(interior.DoorsOperations[i].TextLabel.Replace(' ', '_') + " " + i, PersonInteraction.TypeItem.Door, interior.DoorsOperations[i].Door));
-        }
         items.Add(InteractItem("FLAPS", PersonInteraction.TypeItem.Flaps, root.transform.Find("FlapL")));
         for (int i = 0; i < phys.Engines.Length; i++)
         {
