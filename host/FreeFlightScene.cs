@@ -376,7 +376,7 @@ public static partial class FreeFlightScene
             new Interior.DoorOperation
             {
                 TextLabel = "CABIN DOOR", AnimClipName = "DoorOpen", Door = Child(go.transform, "CabinDoor", new Vector3(-0.6f, 0.3f, 0.5f)).transform,
-                AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1,
+                AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1, Removable = 2,
             },
         };
 

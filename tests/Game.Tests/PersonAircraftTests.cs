@@ -1,4 +1,4 @@
-// On foot at an aircraft: free flight's parked aircraft (door, engine, flaps, captain's seat, flying it, getting out) and tilt-wing (wings, hook), T-04's walk-around and its replay, and free flight's AutoReturn.
+// On foot at an aircraft: free flight's parked aircraft (door, engine, flaps, captain's seat, flying it, getting out) and tilt-wing (door ejected, wings, hook), T-04's walk-around and its replay, and free flight's AutoReturn.
 using System;
 using UnityEngine;
 using Xunit;
@@ -124,7 +124,7 @@ public class PersonAircraftTests : EngineTest
     }
 
     [Fact]
-    public void FreeFlight_AtTheParkedTiltWing_ThePersonTiltsItsWingsAndSwitchesItsHook()
+    public void FreeFlight_AtTheParkedTiltWing_ThePersonEjectsItsDoorTiltsItsWingsAndSwitchesItsHook()
     {
         UIManager ui = OpenFreeFlightMenu(prefsFile);
         // The tilt-wing bought with a rewarded ad's wings.
@@ -137,6 +137,15 @@ public class PersonAircraftTests : EngineTest
         OnFootAtTheParkedAircraft(ui, FreeFlightScene.TiltwingName);
         TiltWingPhysics phys = FindNamed<TiltWingPhysics>(FreeFlightScene.TiltwingName);
         ModulePersonUI module = ui.GamePanel.GetModule<ModulePersonUI>();
+
+        // At the cabin door (open when parked): shut, then EJECTED throws it off.
+        StepTo(ui, "CABIN DOOR", 0.3f);
+        Assert.Contains("[InteractButton1] EJECTED", ScreenPrinter.Print(ui));
+        Interior interior = phys.GetComponent<Interior>();
+        Tap(ui, "InteractButton0");
+        Assert.True(RunUntil(() => interior.DoorsOperations[0].CrtDoorState == Interior.DoorState.Closed, 3f), "not shut");
+        Tap(ui, "InteractButton1");
+        Assert.Equal(Interior.DoorState.Removed, interior.DoorsOperations[0].CrtDoorState);
 
         // Behind the flap: the wings' slider, tapped at its middle, tilts them half way up.
         StepTo(ui, "WINGS", 0.3f);
