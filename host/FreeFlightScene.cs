@@ -88,6 +88,7 @@ public static partial class FreeFlightScene
         AddWeatherLiveriesAndColor(ui.FreeFlightMenu);
         AddPersonAndTrailer(mng, ui.FreeFlightMenu);
         AddTransportAndCargoItems(mng, ui);
+        AddAutoReturn(ui.FreeFlightMenu);
         ui.PauseMenu.Map = BuildMap(ui.PauseMenu.transform);
     }
 
@@ -269,6 +270,7 @@ public static partial class FreeFlightScene
             }
             AddHangarParts(go, Resources.Load<Material>(LiveriesPath + liveries[0]));
             AddCockpit(go);
+            AddWalkAround(go);
             AddAutoPilot(go);
             Resources.Add(name, go);
             prefabs.Add(new MissionsManager.PrefabData { Name = name, AssetName = name, TypePrefab = MissionsManager.PrefabType.Aircraft });
@@ -328,6 +330,29 @@ public static partial class FreeFlightScene
         cockpit.VariousButtons = Child(c, "VariousButtons", Vector3.zero);
     }
 
+    /// <summary>
+    /// The person's interactions at an aircraft (Prefabs.AddAircraftInteract) and its cabin door; the tilt-wing's
+    /// engines are on its wings, so its seat and panel are further forward, and it has its wings'
+    /// tilt and its cargo hook's switch (MainScene.AddCargoHook) further aft.
+    /// </summary>
+    private static void AddWalkAround(GameObject go)
+    {
+        Interior interior = go.GetComponent<Interior>();
+        AircraftCockpit cockpit = go.GetComponent<AircraftCockpit>();
+        PersonInteraction.InteractiveItem door = Prefabs.InteractItem("CABIN_DOOR 0", PersonInteraction.TypeItem.Door, interior.DoorsOperations[0].Door);
+        if (go.GetComponent<TiltWingPhysics>() == null)
+        {
+            Prefabs.AddAircraftInteract(go, interior, cockpit, 2f, 3f, door);
+            return;
+        }
+        MainScene.AddCargoHook(go);
+        Prefabs.AddAircraftInteract(go, interior, cockpit, 2.6f, 3.6f, door,
+            Prefabs.InteractItem("WINGS", PersonInteraction.TypeItem.Wings, Child(go.transform, "WingsTilt", new Vector3(-1.5f, 0.6f, -1.3f)).transform),
+            Prefabs.InteractItem("CARGO_HOOK", PersonInteraction.TypeItem.CargoHookIn, Child(go.transform, "HookSwitch", new Vector3(-0.4f, 0.3f, -2.3f)).transform));
+        PersonAircraftInteract interact = go.GetComponent<PersonAircraftInteract>();
+        interact.Items[interact.Items.Length - 1].AreaType = PersonInteraction.TypeArea.Border;
+    }
+
     private static void AddHangarParts(GameObject go, Material livery)
     {
         AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
@@ -344,7 +369,7 @@ public static partial class FreeFlightScene
             new Interior.DoorOperation
             {
                 TextLabel = "CABIN DOOR", AnimClipName = "DoorOpen", Door = Child(go.transform, "CabinDoor", new Vector3(-0.6f, 0.3f, 0.5f)).transform,
-                AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1,
+                AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1, Removable = 2,
             },
         };
 

@@ -81,14 +81,7 @@ public static partial class MainScene
         proxy.SetActive(true);
         Resources.Add("Proxies/HookTiltwing", proxy);
 
-        GameObject rope = new GameObject("HookRope");
-        rope.AddComponent<Rigidbody>().mass = 20f;
-        Prefabs.Child(rope.transform, "RopeTip", new Vector3(0f, -1f, 0f));
-        EngineLoop.MarkPrefab(rope);
-
         GameObject go = Prefabs.BuildTiltWing("HookTiltwing");
-        VTOLPhysics phys = go.GetComponent<VTOLPhysics>();
-        phys.ProxyCollidersName = "Proxies/HookTiltwing";
         Transform t = go.transform;
         // A plain cockpit with the damage screen the game panel shows.
         AircraftCockpit cockpit = go.AddComponent<AircraftCockpit>();
@@ -102,6 +95,23 @@ public static partial class MainScene
         cockpit.Pedals = new[] { Prefabs.Child(cockpit.CockpitTransform, "PedalL", Vector3.zero).transform, Prefabs.Child(cockpit.CockpitTransform, "PedalR", Vector3.zero).transform };
         cockpit.EngineButtonLevers = new[] { Prefabs.Child(cockpit.CockpitTransform, "EngineLever", Vector3.zero).transform };
         Fill(cockpit);
+        AddCargoHook(go);
+        return go;
+    }
+
+    /// <summary>
+    /// A tilt-wing's cargo hook under its fuselage: drum, hook, rope (a prefab whose tip is its
+    /// first child) and the rope meshes, the rope hung from the hook tilt-wing's proxy colliders.
+    /// </summary>
+    public static CargoHook AddCargoHook(GameObject go)
+    {
+        VTOLPhysics phys = go.GetComponent<VTOLPhysics>();
+        phys.ProxyCollidersName = "Proxies/HookTiltwing";
+        Transform t = go.transform;
+        GameObject rope = new GameObject("HookRope");
+        rope.AddComponent<Rigidbody>().mass = 20f;
+        Prefabs.Child(rope.transform, "RopeTip", new Vector3(0f, -1f, 0f));
+        EngineLoop.MarkPrefab(rope);
         CargoHook hook = go.AddComponent<CargoHook>();
         hook.InitializationOrder = 50;
         hook.VTOLPhys = phys;
@@ -122,7 +132,7 @@ public static partial class MainScene
         hook.ExtendedHookYLocalPos = -2f;
         hook.InertiaTensorHooked = new Vector3(200f, 200f, 200f);
         Fill(hook);
-        return go;
+        return hook;
     }
 
     // Four rope locators at the corners of a square of the given half side.
@@ -163,7 +173,8 @@ public static partial class MainScene
     /// <summary>
     /// The cargo plane: the trainer airframe, its gear retractable, with a cargo bay (1.5 m ahead of
     /// the pivot to 2.5 m behind it, 1.2 m wide) that opens backward through its flat door ("FLAT
-    /// DOOR", a misc button, clip "FlatOpen"): loads go out the back over a 1 m sill.
+    /// DOOR", a misc button, clip "FlatOpen"): loads go out the back over a 1 m sill; below it the
+    /// ramp ("RAMP", clip "RampOpen"); the person's walk-around interactions.
     /// </summary>
     private static GameObject BuildCargoPlane()
     {
@@ -172,6 +183,7 @@ public static partial class MainScene
         // The trainer's animation holds its gear's clip; the flat door's joins it.
         Animation anim = go.GetComponent<Animation>();
         anim.AddClip(new AnimationClip("FlatOpen", 1f), "FlatOpen");
+        anim.AddClip(new AnimationClip("RampOpen", 1f), "RampOpen");
         Interior interior = go.AddComponent<Interior>();
         interior.DoorsOperations = new[]
         {
@@ -180,8 +192,16 @@ public static partial class MainScene
                 TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Prefabs.Child(go.transform, "FlatDoor", new Vector3(0f, -0.2f, -3.5f)).transform,
                 AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1,
             },
+            new Interior.DoorOperation
+            {
+                TextLabel = "RAMP", AnimClipName = "RampOpen", Door = Prefabs.Child(go.transform, "Ramp", new Vector3(0f, -0.6f, -3.2f)).transform,
+                AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1,
+            },
         };
         Fill(interior);
+        // On foot, the tail's door control works the ramp (RAMP) and the flat door (FLAT).
+        Prefabs.AddAircraftInteract(go, interior, go.GetComponent<AircraftCockpit>(), 2f, 3f,
+            Prefabs.InteractItem("CARGO_DOORS 1 0", PersonInteraction.TypeItem.Door, Prefabs.Child(go.transform, "CargoDoorsControl", new Vector3(-0.5f, 0.3f, -3.2f)).transform));
         CargoBay bay = go.AddComponent<CargoBay>();
         bay.Pivot = Prefabs.Child(go.transform, "CargoBayPivot", CargoPivot).transform;
         bay.DistFront = 1.5f;

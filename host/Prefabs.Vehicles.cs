@@ -174,8 +174,8 @@ public static partial class Prefabs
 
     /// <summary>
     /// The aircraft with a cabin door on its left side (index 0, "CABIN DOOR", a 1 s clip), its
-    /// walk-around interactions (the door, looked at within 0.8 m of its middle) and a cockpit whose
-    /// damage screen is the given resource.
+    /// walk-around interactions (AddAircraftInteract) and a plain cockpit (pedals, stick, thrust,
+    /// engine, gear, brakes and flaps levers without models) whose damage screen is the given resource.
     /// </summary>
     public static GameObject BuildDoorAircraft(string name, string damageScreen)
     {
@@ -192,18 +192,58 @@ public static partial class Prefabs
 
         AircraftCockpit cockpit = Saved(root.AddComponent<AircraftCockpit>());
         cockpit.CockpitTransform = Child(root.transform, "Cockpit", new Vector3(0f, 0.3f, 1.5f)).transform;
-        cockpit.Pedals = new[] { Child(cockpit.CockpitTransform, "Pedals", new Vector3(0f, -0.5f, 0.6f)).transform };
-        cockpit.Sticks = new[] { Child(cockpit.CockpitTransform, "Stick", new Vector3(0f, -0.3f, 0.3f)).transform };
+        Transform c = cockpit.CockpitTransform;
+        cockpit.Pedals = new[] { Child(c, "PedalL", new Vector3(-0.2f, -0.5f, 0.6f)).transform, Child(c, "PedalR", new Vector3(0.2f, -0.5f, 0.6f)).transform };
+        cockpit.Sticks = new[] { Child(c, "Stick", new Vector3(0f, -0.3f, 0.3f)).transform };
+        cockpit.ThrustLevers = new[] { Child(c, "ThrustLever", new Vector3(0.2f, -0.2f, 0.4f)).transform };
+        cockpit.EngineButtonLevers = new[] { Child(c, "EngineLever", new Vector3(0.1f, 0f, 0.5f)).transform };
+        cockpit.GearLever = Child(c, "GearLever", new Vector3(-0.1f, 0f, 0.5f)).transform;
+        cockpit.GearDownLight = Child(c, "GearDownLight", new Vector3(-0.1f, 0.05f, 0.5f)).AddComponent<UISprite>();
+        cockpit.GearUnlockLight = Child(c, "GearUnlockLight", new Vector3(-0.1f, 0.1f, 0.5f)).AddComponent<UISprite>();
+        cockpit.BrakesLever = Child(c, "BrakesLever", new Vector3(0.3f, -0.2f, 0.4f)).transform;
+        cockpit.FlapsLever = Child(c, "FlapsLever", new Vector3(0.25f, -0.2f, 0.3f)).transform;
+        cockpit.VariousButtons = Child(c, "VariousButtons", new Vector3(0f, 0.1f, 0.5f));
         cockpit.UIScreenDMGPrefabName = damageScreen;
 
+        AddAircraftInteract(root, interior, cockpit, 2f, 3f, InteractItem("CABIN_DOOR 0", PersonInteraction.TypeItem.Door, door));
+        return root;
+    }
+
+    /// <summary>
+    /// An aircraft's walk-around interactions, each looked at within 0.5 m of its spot, the spots
+    /// along its left side 1 m or more apart, at a standing person's eye height: the flaps (at the
+    /// left flap), each engine (at its propeller's hub), the captain's seat and, 1 m ahead of it,
+    /// the flight panel (reached from outside, at the given distances along the aircraft; seated,
+    /// the panel is straight ahead), then the given items (its doors, ...).
+    /// </summary>
+    public static PersonAircraftInteract AddAircraftInteract(GameObject root, Interior interior, AircraftCockpit cockpit, float seatZ, float panelZ,
+        params PersonInteraction.InteractiveItem[] others)
+    {
         PersonAircraftInteract interact = Saved(root.AddComponent<PersonAircraftInteract>());
         interact.Interior = interior;
         interact.Cockpit = cockpit;
-        interact.Items = new[]
+        AircraftPhysics phys = root.GetComponent<AircraftPhysics>();
+        List<PersonInteraction.InteractiveItem> items = new List<PersonInteraction.InteractiveItem>();
+        items.Add(InteractItem("FLAPS", PersonInteraction.TypeItem.Flaps, root.transform.Find("FlapL")));
+        for (int i = 0; i < phys.Engines.Length; i++)
         {
-            new PersonInteraction.InteractiveItem { Params = "CABIN_DOOR 0", ItemType = PersonInteraction.TypeItem.Door, Container = door, Spheres = new[] { new Vector4(0f, 0f, 0f, 0.8f) } },
-        };
-        return root;
+            items.Add(InteractItem("ENGINE " + i, PersonInteraction.TypeItem.Engine, phys.Engines[i].Trans));
+        }
+        PersonInteraction.InteractiveItem seat = InteractItem("CAPTAIN_SEAT 1", PersonInteraction.TypeItem.CaptainSeat, Child(root.transform, "CaptainSeat", new Vector3(-0.3f, 0.2f, seatZ)).transform);
+        seat.AreaType = PersonInteraction.TypeArea.Border;
+        items.Add(seat);
+        PersonInteraction.InteractiveItem panel = InteractItem("FLIGHT_PANEL", PersonInteraction.TypeItem.FlightPanel, Child(root.transform, "FlightPanel", new Vector3(-0.3f, 0.4f, panelZ)).transform);
+        panel.AreaType = PersonInteraction.TypeArea.Border;
+        items.Add(panel);
+        items.AddRange(others);
+        interact.Items = items.ToArray();
+        return interact;
+    }
+
+    // An item with one spot of 0.5 m at its container.
+    public static PersonInteraction.InteractiveItem InteractItem(string prms, PersonInteraction.TypeItem type, Transform container)
+    {
+        return new PersonInteraction.InteractiveItem { Params = prms, ItemType = type, Container = container, Spheres = new[] { new Vector4(0f, 0f, 0f, 0.5f) } };
     }
 
     /// <summary>
