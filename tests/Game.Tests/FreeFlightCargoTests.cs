@@ -13,13 +13,7 @@ public class FreeFlightCargoTests : EngineTest
     UIManager OpenMenuWithTheTransport(bool transport = true)
     {
         UIManager ui = OpenFreeFlightMenu(prefsFile);
-        Tap(ui, "MissionsTab");
-        Tap(ui, "T-04");
-        Tap(ui, "StartButton");
-        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "IN-PERSON not walked");
-        Tap(ui, "PauseButton");
-        Tap(ui, "PauseMenuBackToMenu");
-        EngineLoop.Frames(Program.FramesPerStep);
+        WalkUpInPerson(ui);
         Tap(ui, "FreeFlightTab");
         if (transport)
         {

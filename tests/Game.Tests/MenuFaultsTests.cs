@@ -103,13 +103,7 @@ public class MenuFaultsTests : EngineTest
     {
         UIManager ui = OpenFreeFlightMenu(prefsFile);
         // IN-PERSON played up to its door opens the vehicles.
-        Tap(ui, "MissionsTab");
-        Tap(ui, "T-04");
-        Tap(ui, "StartButton");
-        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "IN-PERSON not walked");
-        Tap(ui, "PauseButton");
-        Tap(ui, "PauseMenuBackToMenu");
-        EngineLoop.Frames(Program.FramesPerStep);
+        WalkUpInPerson(ui);
         Tap(ui, "SettingsButton");
         Tap(ui, "UnitsMeasureSlider");
 

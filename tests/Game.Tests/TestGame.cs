@@ -134,6 +134,31 @@ public static class TestGame
     }
 
     /// <summary>
+    /// From the missions menu: IN-PERSON (T-04) played until the person has walked up to its
+    /// aircraft, which lifts the vehicles' lock, then back to the menu.
+    /// </summary>
+    public static void WalkUpInPerson(UIManager ui)
+    {
+        Tap(ui, "MissionsTab");
+        Tap(ui, "T-04");
+        Tap(ui, "StartButton");
+        // Walked forward: the stick's pitch axis, or on a touch platform the move joystick (the
+        // screen's left half) pushed up.
+        Input.SetAxis("Pitch", 1f);
+        if (Useful.UseTouchControls)
+        {
+            UICamera.Press(new Vector3(320f, 200f, 0f));
+            Input.SetMousePosition(new Vector3(320f, 290f, 0f));
+        }
+        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "IN-PERSON not walked");
+        Input.SetAxis("Pitch", 0f);
+        UICamera.Release();
+        Tap(ui, "PauseButton");
+        Tap(ui, "PauseMenuBackToMenu");
+        EngineLoop.Frames(Program.FramesPerStep);
+    }
+
+    /// <summary>
     /// The pilot glides at the touchdown point, wings level: the nose on the line to it, then, in
     /// the last 6 m above the ground, a flare that holds a slow sink until the wheels touch.
     /// </summary>

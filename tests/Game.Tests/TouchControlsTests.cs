@@ -144,12 +144,7 @@ public class TouchControlsTests : EngineTest
     {
         UIManager ui = OpenFreeFlightMenu(prefsFile, RuntimePlatform.Android);
         // IN-PERSON played up to its door lets the truck be bought.
-        Tap(ui, "MissionsTab");
-        Tap(ui, "T-04");
-        Tap(ui, "StartButton");
-        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "IN-PERSON not walked");
-        Tap(ui, "PauseButton");
-        Tap(ui, "PauseMenuBackToMenu");
+        WalkUpInPerson(ui);
         Tap(ui, "ControlsButton");
         Assert.Contains("[SteerTiltCheckbox] (x) STEER TILT", ScreenPrinter.Print(ui));
         Tap(ui, "FreeFlightTab");
