@@ -149,19 +149,16 @@ public class ControlsTests : EngineTest
         Tap(ui, "FlapsIncreaseButton");
         Assert.Contains("FlapsLabel: 1 / 3", ScreenPrinter.Print(ui));
 
-        // A glide path to 450 m before the runway's middle, then a slow sink; about 38 m/s.
-        for (int i = 0; i < 3000 && !phys.IsGrounded; i++)
+        // Down a glide path to 450 m before the runway's middle at about 38 m/s, no flare, until the wheels touch.
+        Assert.True(RunUntil(() =>
         {
-            float z = phys.transform.position.z - runway.position.z;
-            float pathHeight = z < -450f ? 50f * (-450f - z) / 900f : 0f;
-            float sink = z < -450f ? -2.2f : -0.7f;
-            float noseUp = Mathf.Clamp(0.06f + 0.02f * (pathHeight - phys.GroundDist) + 0.05f * (sink - phys.Velocity.y), -0.1f, 0.2f);
+            float pathHeight = Mathf.Max(0f, 50f * (-450f - (phys.transform.position.z - runway.position.z)) / 900f);
+            float noseUp = Mathf.Clamp(0.06f + 0.02f * (pathHeight - phys.GroundDist) + 0.05f * (-2.2f - phys.Velocity.y), -0.1f, 0.2f);
             SetPitchAxis(Mathf.Clamp(3f * (noseUp + phys.PitchAngle), -1f, 1f));
             Input.SetAxis("Throttle", phys.ForwardSpeed < 36f ? 1f : phys.ForwardSpeed > 40f ? -1f : 0f);
-            EngineLoop.Frame(0.02f);
-        }
+            return phys.IsGrounded;
+        }, 60f), "no touchdown");
         Assert.True(phys.GearDown);
-        Assert.True(phys.IsGrounded);
         float touchdown = phys.transform.position.z - runway.position.z;
         Assert.InRange(touchdown, -600f, 0f);
 
@@ -170,11 +167,10 @@ public class ControlsTests : EngineTest
         UICamera.Press(ScreenOf(ui, Program.FindActive(ui, "BrakesButton")));
         EngineLoop.Frames(100, 0.02f);
         Assert.Equal(1f, phys.BrakesInput);
-        EngineLoop.Frames(500, 0.02f);
-        UICamera.Release();
-
+        Assert.True(RunUntil(() => ui.MissionsMng.MissionOver != 0, 30f), "not stopped");
         Assert.Equal(1, ui.MissionsMng.MissionOver);
         Assert.Contains("Msg: Landed safely.", ScreenPrinter.Print(ui));
+        UICamera.Release();
         Assert.InRange(phys.transform.position.z - runway.position.z - touchdown, 0f, 300f);
     }
 

@@ -15,6 +15,8 @@ namespace UnityEngine
 
         // Colliders closer than this count as touching (Unity's default contact offset).
         const float ContactOffset = 0.01f;
+        // Unity's default physic material's friction (the stand-in has no materials).
+        const float Friction = 0.6f;
 
         static readonly List<Collider> colliders = new List<Collider>();
         static readonly List<Rigidbody> bodies = new List<Rigidbody>();
@@ -522,11 +524,15 @@ namespace UnityEngine
                     if (depth > 0f && closing < 0f)
                     {
                         float impulse = -closing / (wA + wB);
-                        bodyA.velocity += normal * (impulse * wA);
+                        // Coulomb friction: the sliding velocity cut by at most Friction times that impulse.
+                        Vector3 slide = vA - vB - normal * closing;
+                        float slideSpeed = slide.magnitude;
+                        Vector3 friction = slideSpeed > 0f ? slide * (Mathf.Min(Friction * impulse, slideSpeed / (wA + wB)) / slideSpeed) : Vector3.zero;
+                        bodyA.velocity += normal * (impulse * wA) - friction * wA;
                         bodyA.ApplyConstraints();
                         if (other != null)
                         {
-                            other.velocity -= normal * (impulse * wB);
+                            other.velocity -= normal * (impulse * wB) - friction * wB;
                             other.ApplyConstraints();
                         }
                     }
