@@ -46,7 +46,7 @@ public class VTOLAIInput : AircraftAIInput
         {
             base.Active = value;
             if (!value)
-                IsInHoverFlightMode = false;
+                hover = false;
         }
     }
 

@@ -189,16 +189,24 @@ public class RefuelTiltWingTests : EngineTest
         output.WriteLine("autopilot hover: {0:F1} m off the place, {1:F1} m off the height", maxOff, maxDh);
         Assert.True(maxOff < 6f && maxDh < 3f);
 
-        // Back to the pilot: the hover ends and the thrust turns forward; full power flies it on its wings.
+        // Back to the pilot: the hover ends, the thrust keeps its angle and the pilot hovers on.
         Tap(ui, "ModeButton1");
-        Assert.Equal(0f, phys.NormalizedTgtThrustAng);
+        Assert.False(ai.IsInHoverFlightMode);
+        Assert.Equal(1f, phys.NormalizedTgtThrustAng);
+        Fly(phys, 10f, 0f, true, "hover by hand");
+        Assert.Equal(1f, phys.NormalizedCrtThrustAng);
+        Assert.True(phys.ForwardSpeed < 0.1f * phys.StallSpeed && phys.GroundDist > 90f);
+
+        // The thrust-angle lever pushed to its top: forward thrust; full power flies it on its wings.
+        GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
+        Click(ScreenOf(ui, lever, new Vector3(0f, 100f, 0f)));
+        Assert.Equal(0f, phys.NormalizedTgtThrustAng, 2);
         Fly(phys, 30f, float.NaN, false, "forward flight");
         Assert.Equal(0f, phys.NormalizedCrtThrustAng);
         Assert.True(phys.ForwardSpeed > phys.TakeOffSpeed && phys.GroundDist > 50f);
 
         // The thrust-angle lever pressed at its foot: upward thrust again, it slows to a hover and
         // comes down vertically.
-        GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
         Input.SetMousePosition(ui.GetComponentInChildren<Camera>().WorldToScreenPoint(lever.transform.TransformPoint(new Vector3(0f, -100f, 0f))));
         Input.SetMouseButtonDown(0);
         EngineLoop.Frames(3, Dt);
