@@ -135,6 +135,11 @@ public static partial class Prefabs
         };
         amphibious.WaterMask = null;
         amphibious.WaterlineMask = null;
+        // On the water: about 10 km/h at full thrust (its 4 m/s2 against a drag of 64 m/s2 at 40 km/h,
+        // past which the water does damage), turning at about 17 deg/s.
+        amphibious.MaxHSpeed = 40f;
+        amphibious.MaxHDeceleration = 64f;
+        amphibious.ViscousEffect = 5f;
         return root;
     }
 

@@ -250,21 +250,24 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Throttle", 0f);
         EngineLoop.Frames(600);
         output.WriteLine("afloat at {0} (water {1}), velocity {2}", apc.transform.position, waterY, apc.GetComponent<Rigidbody>().velocity);
-        Assert.True(apc.transform.position.x > 410f && apc.transform.position.x < 590f, "not in the bay: " + apc.transform.position);
+        Assert.True(apc.transform.position.x > 405f && apc.transform.position.x < 590f, "not in the bay: " + apc.transform.position);
         Assert.True(vehicle.InWater);
         Assert.False(apc.IsFlooded);
         // Its 14 m3 float holds 2.5 t with about a quarter metre under: its bottom (0.65 up) that far below the water.
         Assert.InRange(apc.transform.TransformPoint(0f, 0.65f, 0f).y - waterY, -0.45f, -0.05f);
         Assert.True(Mathf.Abs(apc.GetComponent<Rigidbody>().velocity.y) < 0.1f);
 
-        // The propeller drives it on; steering right, the rudder turns it south.
-        Vector3 start = apc.transform.position;
+        // The propeller drives it on at an amphibious APC's water speed (about 10 km/h); steering
+        // right, the rudder turns it south at a boat's rate.
+        Rigidbody body = apc.GetComponent<Rigidbody>();
         Input.SetAxis("Throttle", 1f);
+        EngineLoop.Frames(300);
+        Assert.InRange(body.velocity.magnitude * 3.6f, 8f, 11f);
         Input.SetAxis("Yaw", 1f);
-        EngineLoop.Frames(600);
-        output.WriteLine("sailed {0}, heading {1}", apc.transform.position - start, vehicle.Heading);
-        Assert.True((apc.transform.position - start).magnitude > 20f);
-        Assert.InRange(vehicle.Heading, 110f, 270f);
+        EngineLoop.Frames(300);
+        output.WriteLine("sailing at {0} km/h, heading {1}, turning {2} deg/s", body.velocity.magnitude * 3.6f, vehicle.Heading, body.angularVelocity.y * Mathf.Rad2Deg);
+        Assert.InRange(body.angularVelocity.y * Mathf.Rad2Deg, 8f, 25f);
+        Assert.InRange(vehicle.Heading, 110f, 200f);
         Assert.True(apc.InWater);
         AssertNoScriptErrors();
     }
