@@ -170,6 +170,7 @@ public class ControlsTests : EngineTest
         Assert.True(RunUntil(() => ui.MissionsMng.MissionOver != 0, 30f), "not stopped");
         Assert.Equal(1, ui.MissionsMng.MissionOver);
         Assert.Contains("Msg: Landed safely.", ScreenPrinter.Print(ui));
+        Assert.All(phys.GetComponentsInChildren<WheelCollider>(), wheel => Assert.True(wheel.isGrounded, wheel.name + " off the ground"));
         UICamera.Release();
         Assert.InRange(phys.transform.position.z - runway.position.z - touchdown, 0f, 300f);
     }

@@ -501,15 +501,13 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    Vector3 vA = bodyA.velocity;
-                    Vector3 vB = other != null ? other.velocity : Vector3.zero;
                     Contact contact = new Contact { A = a, B = b, Point = point, Normal = normal };
                     if (!collisions.ContainsKey(pair))
                     {
                         collisions.Add(pair, contact);
                     }
 
-                    // Push apart by inverse masses and remove the closing velocity along the normal.
+                    // Push apart by inverse masses.
                     if (depth > 0f)
                     {
                         bodyA.Shift(normal * (depth * wA / (wA + wB)));
@@ -520,23 +518,44 @@ namespace UnityEngine
                             RefreshShapes(other, live, owners, shapes, boxes);
                         }
                     }
-                    float closing = Vector3.Dot(vA - vB, normal);
+                    // At the contact point: the closing velocity along the normal removed, then (Coulomb friction)
+                    // the sliding velocity cut by at most Friction times that impulse.
+                    float closing = Vector3.Dot(PointVelocity(bodyA, other, point), normal);
                     if (depth > 0f && closing < 0f)
                     {
-                        float impulse = -closing / (wA + wB);
-                        // Coulomb friction: the sliding velocity cut by at most Friction times that impulse.
-                        Vector3 slide = vA - vB - normal * closing;
+                        float impulse = -closing / InverseMassAt(bodyA, other, point, normal);
+                        ApplyImpulse(bodyA, other, normal * impulse, point);
+                        Vector3 v = PointVelocity(bodyA, other, point);
+                        Vector3 slide = v - normal * Vector3.Dot(v, normal);
                         float slideSpeed = slide.magnitude;
-                        Vector3 friction = slideSpeed > 0f ? slide * (Mathf.Min(Friction * impulse, slideSpeed / (wA + wB)) / slideSpeed) : Vector3.zero;
-                        bodyA.velocity += normal * (impulse * wA) - friction * wA;
-                        bodyA.ApplyConstraints();
-                        if (other != null)
+                        if (slideSpeed > 0f)
                         {
-                            other.velocity -= normal * (impulse * wB) - friction * wB;
-                            other.ApplyConstraints();
+                            Vector3 along = slide / slideSpeed;
+                            ApplyImpulse(bodyA, other, -along * Mathf.Min(Friction * impulse, slideSpeed / InverseMassAt(bodyA, other, point, along)), point);
                         }
                     }
                 }
+            }
+        }
+
+        // Velocity of body a relative to b (or the world) at a point.
+        static Vector3 PointVelocity(Rigidbody a, Rigidbody b, Vector3 point)
+        {
+            return a.GetPointVelocity(point) - (b != null ? b.GetPointVelocity(point) : Vector3.zero);
+        }
+
+        static float InverseMassAt(Rigidbody a, Rigidbody b, Vector3 point, Vector3 direction)
+        {
+            return a.InverseMassAt(point, direction) + (b != null ? b.InverseMassAt(point, direction) : 0f);
+        }
+
+        // An impulse on body a at a point, and its opposite on b.
+        static void ApplyImpulse(Rigidbody a, Rigidbody b, Vector3 impulse, Vector3 point)
+        {
+            a.ApplyImpulseAtPoint(impulse, point);
+            if (b != null)
+            {
+                b.ApplyImpulseAtPoint(-impulse, point);
             }
         }
 
