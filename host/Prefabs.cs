@@ -200,7 +200,7 @@ public static partial class Prefabs
             MeshObject(root.transform, "WingMesh", new Vector3(10f, 0.2f, 1.5f), new Vector3(0f, 0.8f, 0.3f))
         };
 
-        // Fixed gear: the nose wheel under the engine steers, the mains just behind the centre of mass; no gear animation.
+        // Fixed gear: nose wheel under the engine steers, mains just behind the centre of mass; no gear animation.
         float wheelY = -0.9f;
         WheelCollider nose = Wheel(root.transform, "NoseWheel", new Vector3(0f, wheelY, 3f));
         WheelCollider left = Wheel(root.transform, "MainWheelL", new Vector3(-1.2f, wheelY, -0.4f));
