@@ -1409,7 +1409,6 @@ public class AircraftAIInput : ExplicitInitBehaviour
 
         // verify collisions about linear velo agent
         float halfWidthWing = aircraftPhys.WingSpan * 0.75f;
-        // checks from the distance already checked up to the 1800 m a clear check sets below
         ChasePointCollision collisionInfo = chasePoint.VerifyCollisions(halfWidthWing, halfWidthWing * 0.25f, distCheckedForCollisions, 1800.0f);
         if (collisionInfo.HasCollided) // next on path
         {

@@ -1900,7 +1900,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 // wheels actually compressed this frame.
                 if (mustEvalHits && distTyreSuspension != 0f)
                 {
-                    damageable.EvaluateCollision(wheelCollider, wheelHit.collider, 0); // 0: a stay contact
+                    damageable.EvaluateCollision(wheelCollider, wheelHit.collider, 0);
                 }
             }
 

@@ -573,7 +573,7 @@ public class ChasePoint
 			relLoc = 0f;
 		}
 		
-		return new SegProj(node.Value, pos, pos, relLoc, true); // the point lies on the segment
+		return new SegProj(node.Value, pos, pos, relLoc, true);
 	}
 	
 	public Vector3 GetNodesPositionAhead(ref float distAheadMin)

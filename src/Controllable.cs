@@ -20,7 +20,7 @@ public abstract class Controllable : ExplicitInitBehaviour
     }
 
     /// <summary>
-    /// Throttle limits of vehicles (names as the callers spell them).
+    /// Throttle limits of vehicles.
     /// </summary>
     public static class Limits
     {

@@ -165,7 +165,7 @@ public class MenuCoins : MenuBase
 		// Marks the rewards of "T-03" as won and unlocks it, then rechecks the saved unlock
 		// status.
 		Mission mission = missionsMng.FindMission("T-03");
-		mission.CheckRewardsWon(0f, mission.NumCheckpoints); // as if done at once with every checkpoint
+		mission.CheckRewardsWon(0f, mission.NumCheckpoints);
 		missionsMng.ChangeMissionLockStatus(mission, 1);
 		missionsMng.CheckSavedUnlockStatus(missionsMng.InPersonUnlockId, unlockNow: true);
 		Useful.PlayClickButtonSound();

@@ -1078,7 +1078,7 @@ public class MenuControls : MenuBase
 		var m = GetSteerInput();
 
 		// Ticking or unticking tilt keeps the current joystick mode. With no circular bit,
-		// unticking gives the plain X-axis Joystick (no bits).
+		// unticking gives the Joystick.
 		if ((m & Useful.MobileControlMethod.Circular) != 0)
 			m = val <= 0 ? Useful.MobileControlMethod.Circular : Useful.MobileControlMethod.TiltAndCircular;
 		else

@@ -408,9 +408,6 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 			}
 		}
 
-		/// <summary>
-		/// Without flashes (trailer bulbs) a bulb simply follows isOn.
-		/// </summary>
 		public Color CurrentColor(bool isOn, ObjectLights.FlashSequence[] flashes = null)
 		{
 			if (isOn)

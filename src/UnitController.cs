@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Allows for limited control from the player. Flags; the numbers are kept as saved, ushort since
-/// the flags above 128 were added (the byte had no free bit left).
+/// Allows for limited control from the player
 /// </summary>
 public enum LimitedControl : ushort {
     Unlimited = 0,
