@@ -16,16 +16,12 @@ namespace GoogleMobileAds.Api
 
         public InterstitialAd(string adUnitId)
         {
-            AdUnitId = adUnitId;
         }
-
-        public string AdUnitId { get; private set; }
 
         public void LoadAd(AdRequest request)
         {
             if (destroyed)
                 return;
-            MobileAds.LastRequest = request;
             string failure = MobileAds.TakeLoadFailure();
             if (failure != null)
             {

@@ -1,29 +1,15 @@
 // Stands in for the Google Mobile Ads plug-in's MobileAds: starts the (stand-in) ad network.
-// Stand-in only: FailNextLoad, SkipNextShow and Reset let a test steer the network.
+// Stand-in only: SkipNextShow and Reset let a test steer the network.
 namespace GoogleMobileAds.Api
 {
     public static class MobileAds
     {
         private static bool initialized;
-        private static string nextLoadFailure;
         private static bool skipNextShow;
-
-        /// <summary>
-        /// Stand-in only: the request of the last ad load (interstitial or rewarded), or null.
-        /// </summary>
-        public static AdRequest LastRequest { get; internal set; }
 
         public static void Initialize(string appId)
         {
             initialized = true;
-        }
-
-        /// <summary>
-        /// Stand-in only: the next ad request fails to load with this message.
-        /// </summary>
-        public static void FailNextLoad(string message)
-        {
-            nextLoadFailure = message;
         }
 
         /// <summary>
@@ -40,20 +26,14 @@ namespace GoogleMobileAds.Api
         public static void Reset()
         {
             initialized = false;
-            nextLoadFailure = null;
             skipNextShow = false;
-            LastRequest = null;
             RewardBasedVideoAd.Instance.Unload();
         }
 
-        // Why a request fails now (null when it loads): before Initialize, or a failure a test asked for.
+        // Why a request fails now (null when it loads): before Initialize.
         internal static string TakeLoadFailure()
         {
-            if (!initialized)
-                return "Mobile Ads SDK not initialized";
-            string failure = nextLoadFailure;
-            nextLoadFailure = null;
-            return failure;
+            return initialized ? null : "Mobile Ads SDK not initialized";
         }
 
         internal static bool TakeSkip()

@@ -24,7 +24,6 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            MobileAds.LastRequest = request;
             string failure = MobileAds.TakeLoadFailure();
             if (failure != null)
             {

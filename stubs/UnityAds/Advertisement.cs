@@ -1,6 +1,6 @@
 // Stands in for the Unity Ads plug-in's Advertisement: a network that, once initialised, always has
 // an ad ready and reports each shown ad as finished.
-// Stand-in only: SetNextResult and Reset let a test steer the network.
+// Stand-in only: Reset puts the network back.
 using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
@@ -8,7 +8,6 @@ namespace UnityEngine.Advertisements
     public static class Advertisement
     {
         private static bool initialized;
-        private static ShowResult? nextResult;
         private static readonly Dictionary<string, MetaData> metaData = new Dictionary<string, MetaData>();
 
         public static bool isSupported { get { return true; } }
@@ -26,15 +25,12 @@ namespace UnityEngine.Advertisements
         }
 
         /// <summary>
-        /// Shows an ad and reports its result to the options' callback: Finished, Failed when the
-        /// network is not initialised, or the result a test asked for.
+        /// Shows an ad and reports its result to the options' callback: Finished, or Failed when the
+        /// network is not initialised.
         /// </summary>
         public static void Show(string placementId, ShowOptions showOptions)
         {
-            ShowResult result = ShowResult.Failed;
-            if (initialized)
-                result = nextResult ?? ShowResult.Finished;
-            nextResult = null;
+            ShowResult result = initialized ? ShowResult.Finished : ShowResult.Failed;
             if (showOptions != null && showOptions.resultCallback != null)
                 showOptions.resultCallback(result);
         }
@@ -45,20 +41,11 @@ namespace UnityEngine.Advertisements
         }
 
         /// <summary>
-        /// Stand-in only: the next ad shown ends with this result (Skipped or Failed).
-        /// </summary>
-        public static void SetNextResult(ShowResult result)
-        {
-            nextResult = result;
-        }
-
-        /// <summary>
         /// Stand-in only: back to an uninitialised network with no metadata.
         /// </summary>
         public static void Reset()
         {
             initialized = false;
-            nextResult = null;
             metaData.Clear();
         }
     }

@@ -14,11 +14,6 @@ namespace UnityEngine.Audio
             m_Params[name] = value;
             return true;
         }
-
-        public bool GetFloat(string name, out float value)
-        {
-            return m_Params.TryGetValue(name, out value);
-        }
     }
 
     // A group of its own mixer.

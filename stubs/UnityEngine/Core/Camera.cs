@@ -99,11 +99,6 @@ namespace UnityEngine
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            return transform.position + transform.rotation * (ViewDirection(position) * position.z);
-        }
-
         // From the near plane through the point.
         public Ray ViewportPointToRay(Vector3 position)
         {
