@@ -149,25 +149,13 @@ public class UICamera : MonoBehaviour
         PressMouse(screenPos);
     }
 
-    /// <summary>
-    /// Stand-in only: presses and holds the mouse on the object (at its place on the screen), as
-    /// Press does on the object under a point; the UI camera here does not see the widgets apart.
-    /// </summary>
-    public static void Press(GameObject target)
-    {
-        Collider col = target.GetComponent<Collider>();
-        Vector3 screenPos = ToScreen(FindCamera(), col != null ? col.bounds.center : target.transform.position);
-        Input.SetMousePosition(screenPos);
-        PressMouse(screenPos, target);
-    }
-
-    private static void PressMouse(Vector3 screenPos, GameObject target = null)
+    private static void PressMouse(Vector3 screenPos)
     {
         MouseOrTouch touch = GetTouch(MouseID, true);
         if (touch.pressed != null)
             Release();
 
-        GameObject go = target ?? Raycast(screenPos);
+        GameObject go = Raycast(screenPos);
         touch.pos = screenPos;
         touch.delta = Vector2.zero;
         touch.totalDelta = Vector2.zero;

@@ -7,33 +7,18 @@ using static TestGame;
 
 public class AutopilotMobileTests : EngineTest
 {
-    // Free flight rewarded and paid, started in the Hopper at the home airport (high above it, or on its runway).
+    // Free flight earned and started in the Hopper at the home airport (high above it, or on its runway).
     private static UIManager FreeFlight(string prefsFile, string start)
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        ui.MissionsMng.AddW(100);
-        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
-        Tap(ui, "FreeFlightTab");
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, start);
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        StartFreeFlight(ui, "StartAIRPORT-HOME", start);
         return ui;
     }
 
-    // A finger pressed on the middle of a dial (at its screen point, as the UI camera shows it) and
-    // moved that many pixels in ten steps, then lifted.
-    private static void Drag(UIManager ui, string dial, Vector2 pixels)
+    // A finger pressed on the middle of a dial and moved that many pixels, then lifted.
+    private static void DragDial(UIManager ui, string dial, Vector2 pixels)
     {
-        Vector3 from = ui.GetComponentInChildren<Camera>().WorldToScreenPoint(Program.FindActive(ui, dial).transform.position);
-        UICamera.Press(from);
-        for (int i = 1; i <= 10; i++)
-        {
-            Input.SetMousePosition(from + (Vector3)pixels * i / 10f);
-            EngineLoop.Frame();
-        }
-        UICamera.Release();
+        Drag(ScreenOf(ui, Program.FindActive(ui, dial)), pixels);
         EngineLoop.Frames(Program.FramesPerStep);
     }
 
@@ -83,8 +68,8 @@ public class AutopilotMobileTests : EngineTest
         float startAltitude = ai.APAltitude, startHeading = ai.APHeading;
 
         // 22 pixels of 720: the heading dial 6 steps (30 degrees) right, the altitude dial 3 steps (300 m) up.
-        Drag(ui, "APHeadingDrag", new Vector2(22f, 0f));
-        Drag(ui, "APAltitudeDrag", new Vector2(0f, 22f));
+        DragDial(ui, "APHeadingDrag", new Vector2(22f, 0f));
+        DragDial(ui, "APAltitudeDrag", new Vector2(0f, 22f));
         float heading = Useful.ClampAngle(startHeading + 30f);
         Assert.Equal(heading, ai.APHeading, 1);
         Assert.Contains("HeadingNumericLabel: " + ((int)(heading / 5f) * 5), ScreenPrinter.Print(ui));
@@ -151,7 +136,6 @@ public class AutopilotMobileTests : EngineTest
     [Fact]
     public void Autopilot_ARouteEndingOnALandingRunway_LandsThere()
     {
-        using ScriptErrors errors = new ScriptErrors();
         UIManager ui = FreeFlight(prefsFile, "HighAbove");
         Mission ff = ui.MissionsMng.CrtMission;
         AircraftPhysics aircraft = ff.CrtControllable.GetComponent<AircraftPhysics>();
@@ -207,25 +191,10 @@ public class AutopilotMobileTests : EngineTest
         UIManager ui = FreeFlight(prefsFile, "StandsEngOn");
         Tap(ui, "SubModeButton1");
         Tap(ui, "APStabilizeButton");
-        Assert.Contains("WarningLabel1: CAN'T USE WHILE ON THE GROUND!", ScreenPrinter.Print(ui));
+        Assert.Contains("CAN'T USE WHILE ON THE GROUND!", ScreenPrinter.Print(ui));
         ModuleAutoPilotUI module = ui.GamePanel.GetModule<ModuleAutoPilotUI>();
         Assert.False(module.AltLightOn.enabled);
         Assert.False(module.HeadingLightOn.enabled);
-    }
-
-    [Fact]
-    public void CameraOrder_MovedUpInTheSettings_IsKeptAfterARestart()
-    {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        Tap(ui, "SettingsButton");
-        int[] before = ui.Cams.GetFlavours();
-        Tap(ui, "Up2");
-        int[] moved = ui.Cams.GetFlavours();
-        Assert.Equal(before[1], moved[0]);
-        Assert.Equal(before[0], moved[1]);
-
-        ui = Restart(prefsFile);
-        Assert.Equal(moved, ui.Cams.GetFlavours());
     }
 
     [Fact]

@@ -48,9 +48,9 @@ public class CameraCockpitAimTests : EngineTest
 
     // issue 7: the order and the disabled views set in the settings menu (the camera rows' UP and
     // DOWN buttons) decide the next view: the captain's seat moved up, the floating view moved
-    // down past the separator (disabled).
+    // down past the separator (disabled); the order kept after a restart.
     [Fact]
-    public void CameraOrderFromSettingsDecidesTheNextViewAndSkipsDisabledOnes()
+    public void CameraOrderFromSettingsDecidesTheNextViewAndSkipsDisabledOnes_AndIsKeptAfterARestart()
     {
         UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
         TestGame.Tap(ui, "SettingsButton");
@@ -68,6 +68,11 @@ public class CameraCockpitAimTests : EngineTest
         Assert.Equal("2 / 2", ui.GamePanel.CamLabel.text);
         TestGame.Tap(ui, "CameraButton");
         Assert.Equal(CamPivot.Flavour.Exterior, cams.CrtCamPivot.Flavo);
+
+        // The order is kept for the next start.
+        int[] order = ui.Cams.GetFlavours();
+        ui = TestGame.Restart(prefsFile);
+        Assert.Equal(order, ui.Cams.GetFlavours());
     }
 
     // M-04's GUNSHIP sub-mode puts the camera on the gunship's aim view (its AirGunship group): the

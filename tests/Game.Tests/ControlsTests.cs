@@ -46,28 +46,10 @@ public class ControlsTests : EngineTest
         return ui.MissionsMng.CrtMission;
     }
 
-    // Free flight opened (a reward named it, its licence paid) and started with the chosen aircraft.
-    static Mission StartFreeFlight(UIManager ui, string aircraft = null)
-    {
-        ui.MissionsMng.AddW(1000);
-        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
-        Tap(ui, "FreeFlightTab");
-        if (aircraft != null)
-        {
-            Tap(ui, aircraft);
-            Tap(ui, "YesButton");
-            Tap(ui, "FreeFlightTab");
-        }
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
-        return ui.MissionsMng.CrtMission;
-    }
-
     [Fact]
     public void MapTakesATapOffItsCentreAndPansWhenDragged()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
         Mission ff = StartFreeFlight(ui);
         Tap(ui, "PauseButton");
         MapDisplay map = ui.PauseMenu.Map;
@@ -186,26 +168,24 @@ public class ControlsTests : EngineTest
     [Fact]
     public void TiltWingThrustAngleFollowsItsLeverAndTheVTOLButton()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        using (ScriptErrors errors = new ScriptErrors())
-        {
-            Mission ff = StartFreeFlight(ui, FreeFlightScene.TiltwingName);
-            VTOLPhysics vtol = ff.CrtControllable.GetComponent<VTOLPhysics>();
-            Assert.NotNull(vtol);
-            Assert.Equal(0f, vtol.NormalizedTgtThrustAng);
+        // Two rewarded videos pay the tilt-wing and the licence.
+        UIManager ui = OpenFreeFlightMenu(prefsFile, 2);
+        Mission ff = StartFreeFlight(ui, FreeFlightScene.TiltwingName);
+        VTOLPhysics vtol = ff.CrtControllable.GetComponent<VTOLPhysics>();
+        Assert.NotNull(vtol);
+        Assert.Equal(0f, vtol.NormalizedTgtThrustAng);
 
-            GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
-            Click(ScreenOf(ui, lever, new Vector3(0f, -100f, 0f)));
-            Assert.InRange(vtol.NormalizedTgtThrustAng, 0.98f, 1f);
-            EngineLoop.Frames(300);
-            Assert.InRange(vtol.NormalizedCrtThrustAng, 0.98f, 1f);
-            Click(ScreenOf(ui, lever, new Vector3(0f, 100f, 0f)));
-            Assert.Equal(0f, vtol.NormalizedTgtThrustAng, 2);
+        GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
+        Click(ScreenOf(ui, lever, new Vector3(0f, -100f, 0f)));
+        Assert.InRange(vtol.NormalizedTgtThrustAng, 0.98f, 1f);
+        EngineLoop.Frames(300);
+        Assert.InRange(vtol.NormalizedCrtThrustAng, 0.98f, 1f);
+        Click(ScreenOf(ui, lever, new Vector3(0f, 100f, 0f)));
+        Assert.Equal(0f, vtol.NormalizedTgtThrustAng, 2);
 
-            Tap(ui, "VTOLThrustButton");
-            Assert.Equal(1f, vtol.NormalizedTgtThrustAng);
-            Assert.NotEqual(0, vtol.VTOLAutoThrustState);
-            errors.AssertNoneFrom("ModuleAircraftCtrlsUI", "VTOLPhysics");
-        }
+        Tap(ui, "VTOLThrustButton");
+        Assert.Equal(1f, vtol.NormalizedTgtThrustAng);
+        Assert.NotEqual(0, vtol.VTOLAutoThrustState);
+        errors.AssertNoneFrom("ModuleAircraftCtrlsUI", "VTOLPhysics");
     }
 }

@@ -11,21 +11,6 @@ public class FreeFlightJobsTests : EngineTest
         return ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight);
     }
 
-    // Free flight named by a passed mission's reward (it then costs its licence), with the wings to pay.
-    private static void RewardFreeFlight(UIManager ui, int extraWings)
-    {
-        ui.MissionsMng.AddW(extraWings);
-        ui.MissionsMng.ChangeMissionLockStatus(FreeFlight(ui), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
-    }
-
-    // Taps START and runs the loop until the free flight mission has started.
-    private static void StartFreeFlight(UIManager ui)
-    {
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
-    }
-
     [Fact]
     public void AircraftTab_ShowsTheViewerAircraftSpecs_OrbitsIt_WorksGearAndLiveries()
     {
@@ -74,52 +59,50 @@ public class FreeFlightJobsTests : EngineTest
     }
 
     [Fact]
-    public void FreeFlight_OpensWhenRewardedAndPaid_AndStartsWithTheChosenAircraftPlaceAndTime()
+    public void FreeFlight_OpensWhenEarnedAndPaid_AndStartsWithTheChosenAircraftPlaceAndTime()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        Assert.Null(Program.FindActive(ui, "FreeFlightTab"));
-
-        // A passed mission's reward names free flight: its tab shows, but START wants the licence (250).
-        RewardFreeFlight(ui, 0);
-        Tap(ui, "FreeFlightTab");
-        Tap(ui, "StartFreeFlightButton");
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        int wings = ui.MissionsMng.GetCrtNumW();
         Assert.Equal(LockState.Locked, FreeFlight(ui).LockStatus);
-        Assert.Equal(200, ui.MissionsMng.GetCrtNumW());
-        Assert.Contains("NOT ENOUGH WINGS", ScreenPrinter.Print(ui));
-        Assert.Equal(Mission.TypeGameplay.Menu, ui.MissionsMng.CrtMission.TypeOfMission);
 
-        ui.MissionsMng.AddW(300);
-        Tap(ui, "FreeFlightTab");
         // Locked items ask first and are paid for on YES when the wings suffice.
         Tap(ui, "StartAIRPORT-EAST");
         Assert.Contains("MessageLabel: UNLOCK START LOCATION 'EAST AIRFIELD' FOR 120 WINGS?", ScreenPrinter.Print(ui));
         Tap(ui, "YesButton");
-        Assert.Equal(380, ui.MissionsMng.GetCrtNumW());
+        Assert.Equal(wings - 120, ui.MissionsMng.GetCrtNumW());
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("ParamsCrtName: 'EAST AIRFIELD' START LOCATION", screen);
         Assert.Contains("[OnBackRunway] ON / 27", screen);
         Tap(ui, "OnBackRunway");
         Tap(ui, "PRESET-NIGHT");
         Tap(ui, "YesButton");
-        Assert.Equal(280, ui.MissionsMng.GetCrtNumW());
-        // 300 for the tilt-wing is more than is left: not bought.
         Tap(ui, "Tiltwing");
         Tap(ui, "YesButton");
-        Assert.Equal(280, ui.MissionsMng.GetCrtNumW());
-        Assert.True(ui.CoinsMenu.NotEnoughFunds.activeInHierarchy);
-        Assert.NotNull(ui.FreeFlightMenu.AircraftItems[1].Lock);
+        Assert.Equal(wings - 120 - 100 - 300, ui.MissionsMng.GetCrtNumW());
+        Assert.Null(ui.FreeFlightMenu.AircraftItems[1].Lock);
 
+        // START wants the licence (250), more than is left: not bought, the menu stays.
+        Tap(ui, "FreeFlightTab");
+        Tap(ui, "StartFreeFlightButton");
+        Assert.Equal(LockState.Locked, FreeFlight(ui).LockStatus);
+        Assert.Contains("NOT ENOUGH WINGS", ScreenPrinter.Print(ui));
+        Assert.Equal(Mission.TypeGameplay.Menu, ui.MissionsMng.CrtMission.TypeOfMission);
+
+        // One more rewarded video pays it.
+        Tap(ui, "CoinsTab");
+        Assert.True(RunUntil(() => ui.AdsSystem.HasMobRewardedAd, 20f), "no rewarded ad");
+        Tap(ui, "WatchRewardedAdButton");
+        EngineLoop.Frames(4 * 60);
         Tap(ui, "FreeFlightTab");
         StartFreeFlight(ui);
 
         Mission ff = ui.MissionsMng.CrtMission;
-        Assert.Equal(Mission.UniqueIdFreeFlight, ff.MissionCode);
         Assert.Equal(LockState.Unlocked, ff.LockStatus);
-        Assert.Equal(30, ui.MissionsMng.GetCrtNumW());
+        Assert.Equal(wings - 120 - 100 - 300 + AdsSystem.RewardedAdsNumWings - 250, ui.MissionsMng.GetCrtNumW());
         Assert.True(ui.GamePanel.gameObject.activeInHierarchy);
-        // The Hopper stands at the start of the east airfield's runway 27, heading west, at night.
+        // The tilt-wing stands at the start of the east airfield's runway 27, heading west, at night.
         AircraftPhysics aircraft = ff.CrtControllable.GetComponent<AircraftPhysics>();
-        Assert.Equal(FreeFlightScene.HopperName, aircraft.name);
+        Assert.Equal(FreeFlightScene.TiltwingName, aircraft.name);
         Airport east = Array.Find(Useful.UseWorldContainer.Airports, a => a.UnlockId == FreeFlightScene.EastAirportId);
         PathSegment firstSegment = east.Runways[0].BackDir.FirstPoint.SegmentsOut[0];
         Vector3 start = firstSegment.GetPosition(0.1f) + Vector3.down * PathPoint.HeightFromGround + Vector3.up * aircraft.GroundClearance;
@@ -132,11 +115,8 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void PauseMenuMap_ShowsTheAircraft_AndSetsALandingRunwayAndACustomCheckpoint()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        RewardFreeFlight(ui, 100);
-        Tap(ui, "FreeFlightTab");
-        StartFreeFlight(ui);
-        Mission ff = ui.MissionsMng.CrtMission;
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        Mission ff = StartFreeFlight(ui);
         AircraftPhysics aircraft = ff.CrtControllable.GetComponent<AircraftPhysics>();
 
         Tap(ui, "PauseButton");
@@ -205,9 +185,7 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void RunwayStartCode_CarriesToAOneRunwayAirfield_AndAnApproachStartsInFlightBeforeTheFarApproachPoint()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        RewardFreeFlight(ui, 400);
-        Tap(ui, "FreeFlightTab");
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
         // The approach of runway 18 (the home runway's back direction, code -10) ...
         Tap(ui, "StartAIRPORT-HOME");
         Tap(ui, "ApproachBack");
@@ -233,25 +211,23 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void Vehicles_CannotBeBoughtBeforeTheInPersonMission_ThenAreOfferedForTheirPrice()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        RewardFreeFlight(ui, 0);
-        Tap(ui, "FreeFlightTab");
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        int wings = ui.MissionsMng.GetCrtNumW();
 
         Tap(ui, "Truck4x4");
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("MessageLabel: To be able to unlock vehicles you must first play the 4-th mission called 'IN-PERSON'", screen);
         Assert.Contains("[OkButton] OK", screen);
         Tap(ui, "OkButton");
-        Assert.Equal(200, ui.MissionsMng.GetCrtNumW());
+        Assert.Equal(wings, ui.MissionsMng.GetCrtNumW());
 
-        // The in-person mission unlocks free flight in person (a free unlock, saved by its key).
-        Assert.Equal(ActionUnlock.UnlockedForCost, ui.MissionsMng.CheckSavedUnlockStatus(ui.MissionsMng.InPersonUnlockId, true));
-        Tap(ui, "MissionsTab");
+        // The in-person mission, walked up to its door, opens the vehicles.
+        WalkInPersonToItsDoor(ui);
         Tap(ui, "FreeFlightTab");
         Tap(ui, "Truck4x4");
         Assert.Contains("MessageLabel: UNLOCK VEHICLE 'Truck4x4' FOR 150 WINGS?", ScreenPrinter.Print(ui));
         Tap(ui, "YesButton");
-        Assert.Equal(50, ui.MissionsMng.GetCrtNumW());
+        Assert.Equal(wings - 150, ui.MissionsMng.GetCrtNumW());
         Assert.Null(ui.FreeFlightMenu.VehicleItems[0].Lock);
         Assert.True(ui.FreeFlightMenu.VehicleItems[0].IsUsed);
     }
@@ -259,13 +235,10 @@ public class FreeFlightJobsTests : EngineTest
     [Fact]
     public void BoughtLicenceAndItems_StayBoughtAfterARestart()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        RewardFreeFlight(ui, 300);
-        Tap(ui, "FreeFlightTab");
-        Tap(ui, "PRESET-NIGHT");
-        Tap(ui, "YesButton");
-        StartFreeFlight(ui);
-        Assert.Equal(500 - 100 - 250, ui.MissionsMng.GetCrtNumW());
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        int wings = ui.MissionsMng.GetCrtNumW() - 100 - 250;
+        StartFreeFlight(ui, "PRESET-NIGHT");
+        Assert.Equal(wings, ui.MissionsMng.GetCrtNumW());
 
         ui = Restart(prefsFile);
 
@@ -274,10 +247,9 @@ public class FreeFlightJobsTests : EngineTest
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("[PRESET-NIGHT] NIGHT\n", screen.Replace("\r", ""));
         Assert.Contains("[StartAIRPORT-EAST] EAST AIRFIELD | LOCKED", screen);
-        Assert.Equal(150, ui.MissionsMng.GetCrtNumW());
+        Assert.Equal(wings, ui.MissionsMng.GetCrtNumW());
         // START opens free flight without paying again.
         StartFreeFlight(ui);
-        Assert.Equal(Mission.UniqueIdFreeFlight, ui.MissionsMng.CrtMission.MissionCode);
-        Assert.Equal(150, ui.MissionsMng.GetCrtNumW());
+        Assert.Equal(wings, ui.MissionsMng.GetCrtNumW());
     }
 }

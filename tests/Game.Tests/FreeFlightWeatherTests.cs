@@ -5,26 +5,9 @@ using static TestGame;
 
 public class FreeFlightWeatherTests : EngineTest
 {
-    const float Dt = 1f / 50f;
-
-    // Presses a drag widget, moves the mouse by dx pixels over a few frames and lets go.
-    private static void Drag(UIManager ui, string name, float dx)
-    {
-        UICamera.Press(Program.FindActive(ui, name));
-        Vector3 at = Input.mousePosition;
-        for (int i = 1; i <= 4; i++)
-        {
-            Input.SetMousePosition(at + new Vector3(dx * i / 4f, 0f, 0f));
-            EngineLoop.Frame(Dt);
-        }
-        UICamera.Release();
-        EngineLoop.Frame(Dt);
-    }
-
     [Fact]
     public void FreeFlight_StartsWithTheChosenWeatherLiveryAndColour()
     {
-        using ScriptErrors errors = new ScriptErrors();
         UIManager ui = OpenFreeFlightMenu(prefsFile);
 
         // No vehicle chosen: its usage buttons are not offered.
@@ -33,8 +16,8 @@ public class FreeFlightWeatherTests : EngineTest
         // The haze preset, its wind blown up and lightning added.
         Tap(ui, "PRESET-HAZE");
         Assert.Contains("[WindStrengthDrag] WIND", ScreenPrinter.Print(ui));
-        Drag(ui, "WindStrengthDrag", 128f);
-        Drag(ui, "LightningDrag", 64f);
+        Drag(ScreenOf(ui, Program.FindActive(ui, "WindStrengthDrag")), new Vector3(128f, 0f, 0f), 4);
+        Drag(ScreenOf(ui, Program.FindActive(ui, "LightningDrag")), new Vector3(64f, 0f, 0f), 4);
 
         // The aircraft in red, its colour edited (saturation half way).
         Tap(ui, FreeFlightScene.HopperName);

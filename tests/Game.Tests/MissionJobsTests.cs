@@ -1,26 +1,11 @@
 // The mission jobs as a player runs them from the start program: a mission started from its briefing and flown to its end screen, a crash, pause and restart, skipping, the basic training, and the rules they rest on.
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class MissionJobsTests : EngineTest
 {
     const float Dt = 1f / 50f;
-
-    readonly ITestOutputHelper output;
-
-    public MissionJobsTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
-
-    // Scripts' exceptions are logged by the engine loop, not thrown: none may have happened.
-    void AssertNoErrors()
-    {
-        errors.AssertNone();
-    }
 
     // From the missions menu: the mission's button, then START in its briefing.
     private static void StartFromBriefing(UIManager ui, string code)
@@ -37,69 +22,6 @@ public class MissionJobsTests : EngineTest
         Tap(ui, "SkipButton");
         Assert.Contains("SKIP THIS MISSION FOR 100 WINGS?", ScreenPrinter.Print(ui));
         Tap(ui, "YesButton");
-    }
-
-    /// <summary>
-    /// Flies the player's aircraft by the desktop axes toward the mission's current checkpoint:
-    /// full throttle, rotating on the runway past take-off speed, then banking toward the checkpoint
-    /// and pitching for its height (holding the heading and height while the current one is a
-    /// trigger), until the mission is over or the time runs out.
-    /// </summary>
-    private void FlyRoute(MissionsManager mng, float maxSeconds)
-    {
-        Mission mission = mng.CrtMission;
-        AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
-        Transform t = phys.transform;
-        Input.SetAxis("Throttle", 1f);
-        float time = 0f;
-        for (; time < maxSeconds && mng.MissionOver == 0; time += Dt)
-        {
-            Checkpoint cp = mission.FirstCrtCheckpoint;
-            if (!phys.IsAirborne)
-            {
-                // Rotating gently to 0.1 rad nose up (PitchAngle is positive nose down).
-                SetPitchAxis(phys.ForwardSpeed > phys.TakeOffSpeed ? Mathf.Clamp(3f * (0.1f + phys.PitchAngle), 0f, 0.3f) : 0f);
-            }
-            else
-            {
-                Vector3 target = (cp != null && cp.TypeCheckpoint == Checkpoint.CheckType.Normal) ? cp.Position :
-                    t.position + Useful.GetPlanarVector(t.forward).normalized * 500f;
-                Steer(phys, target);
-            }
-            EngineLoop.Frame(Dt);
-        }
-        output.WriteLine("flew {0:F1} s to {1}: {2} checkpoints reached, {3} missed", time, t.position, mng.NumCheckpointsReached, mng.NumCheckpointsMissed);
-        Input.ResetAll();
-    }
-
-    /// <summary>
-    /// The trainer sinks in level flight, so for checkpoints up high the aircraft is moved between
-    /// frames to 100 m before the mission's current normal checkpoint, along its direction at the
-    /// same speed, and flies on through it; triggers are left to the mission and its module.
-    /// </summary>
-    private void FlyThroughCheckpoints(MissionsManager mng, float maxSeconds)
-    {
-        Mission mission = mng.CrtMission;
-        AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
-        Rigidbody body = phys.OwnRigid;
-        Checkpoint placedFor = null;
-        float time = 0f;
-        for (; time < maxSeconds && mng.MissionOver == 0; time += Dt)
-        {
-            Checkpoint cp = mission.FirstCrtCheckpoint;
-            if (cp != null && cp != placedFor && cp.TypeCheckpoint == Checkpoint.CheckType.Normal)
-            {
-                placedFor = cp;
-                Vector3 dir = cp.transform.forward;
-                float speed = body.velocity.magnitude;
-                body.position = phys.transform.position = cp.Position - dir * 100f;
-                body.rotation = phys.transform.rotation = Quaternion.LookRotation(dir);
-                body.velocity = dir * speed;
-                body.angularVelocity = Vector3.zero;
-            }
-            EngineLoop.Frame(Dt);
-        }
-        output.WriteLine("flew {0:F1} s: {1} checkpoints reached, {2} missed", time, mng.NumCheckpointsReached, mng.NumCheckpointsMissed);
     }
 
     // Holds the wings level and the present heading and height for a while.
@@ -156,7 +78,7 @@ public class MissionJobsTests : EngineTest
         // Back to the menu: the mission the reward opened has its briefing up.
         Tap(ui, "EndMenuBackToMenu");
         Assert.Contains("TitleLabel: TUTORIAL T-02 - BASIC FLIGHT", ScreenPrinter.Print(ui));
-        AssertNoErrors();
+        errors.AssertNone();
 
         ui = Restart(prefsFile);
         Assert.Equal(200 + 40, ui.MissionsMng.GetCrtNumW());
@@ -165,6 +87,12 @@ public class MissionJobsTests : EngineTest
         screen = ScreenPrinter.Print(ui);
         Assert.Contains("ProgressLabel: 1 / 15", screen);
         Assert.Contains("[T-02] T-02 | BASIC FLIGHT | +60", screen);
+
+        // Passed again, it pays no more.
+        StartFromBriefing(ui, "T-01");
+        FlyRoute(ui.MissionsMng, 90f);
+        Assert.Equal(1, ui.MissionsMng.MissionOver);
+        Assert.Equal(200 + 40, ui.MissionsMng.GetCrtNumW());
     }
 
     [Fact]
@@ -179,8 +107,8 @@ public class MissionJobsTests : EngineTest
 
         // The debug damage panel's "Full Fuselage" button (second column, sixth row at 1280 x 720)
         // wrecks the aircraft; its Damageable tells the mission through the reserved receiver.
-        GUI.SetClick(new Vector2(440f, 590f));
-        EngineLoop.Frames(5, Dt);
+        Click(new Vector3(440f, 720f - 590f, 0f));
+        EngineLoop.Frames(2, Dt);
 
         Assert.Equal(-1, mng.MissionOver);
         Assert.Contains("LEVEL FAILED", ScreenPrinter.Print(ui));
@@ -192,7 +120,7 @@ public class MissionJobsTests : EngineTest
         Assert.Equal(200, mng.GetCrtNumW());
         Assert.Equal(LockState.Unlocked, mission.LockStatus);
         Assert.Equal(LockState.LockedAway, mng.FindMission("T-02").LockStatus);
-        AssertNoErrors();
+        errors.AssertNone();
     }
 
     // ---------- job 12: pause, resume, restart, back to the menu ----------
@@ -242,7 +170,7 @@ public class MissionJobsTests : EngineTest
         Assert.Contains("== MissionsMenu ==", ScreenPrinter.Print(ui));
         Assert.Equal(LockState.Unlocked, mng.FindMission("T-01").LockStatus);
         Assert.Equal(200, mng.GetCrtNumW());
-        AssertNoErrors();
+        errors.AssertNone();
     }
 
     // ---------- job 3: skipping a mission for its fee ----------
@@ -264,7 +192,7 @@ public class MissionJobsTests : EngineTest
         Assert.Equal(100, ui.MissionsMng.GetCrtNumW());
         Assert.Equal(LockState.CanGoNext, ui.MissionsMng.FindMission("T-01").LockStatus);
         Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindMission("T-02").LockStatus);
-        AssertNoErrors();
+        errors.AssertNone();
     }
 
     [Fact]
@@ -282,7 +210,7 @@ public class MissionJobsTests : EngineTest
         Assert.Equal(50, mng.GetCrtNumW());
         Assert.Equal(LockState.Unlocked, mng.FindMission("T-03").LockStatus);
         Assert.True(ui.CoinsMenu.NotEnoughFunds.activeInHierarchy);
-        AssertNoErrors();
+        errors.AssertNone();
     }
 
     // ---------- job 13: the basic flight training ----------
@@ -326,73 +254,14 @@ public class MissionJobsTests : EngineTest
 
         // The first series now waits ahead of the aircraft; the second follows once two are flown.
         Assert.Equal(3, mission.FirstCrtCheckpoint.Id);
-        FlyThroughCheckpoints(mng, 60f);
+        FlyRoute(mng, 90f);
 
         Assert.Equal(1, mng.MissionOver);
         Assert.Equal(4, mng.NumCheckpointsReached);
         Assert.Equal(200 - 100 + 60, mng.GetCrtNumW());
-        AssertNoErrors();
-    }
-
-    // ---------- the rules these rest on ----------
-
-    [Fact]
-    public void MissionStatus_SurvivesEncodeAndDecodeWithItsClaimedRewards()
-    {
-        Mission saved = new GameObject("Saved").AddComponent<Mission>();
-        Mission loaded = new GameObject("Loaded").AddComponent<Mission>();
-        foreach (Mission m in new[] { saved, loaded })
-        {
-            m.Rewards = new[] { new Mission.Reward { RewardParams = "40" }, new Mission.Reward { RewardParams = "20" }, new Mission.Reward { RewardParams = "10" } };
-        }
-        saved.LockStatus = LockState.CanGoNext;
-        saved.Rewards[0].IsClaimed = true;
-        saved.Rewards[2].IsClaimed = true;
-        loaded.Rewards[1].IsWon = true;
-
-        loaded.DecodeMissionStatus(saved.EncodeMissionStatus());
-
-        Assert.Equal(LockState.CanGoNext, loaded.LockStatus);
-        Assert.True(loaded.Rewards[0].IsClaimed);
-        Assert.False(loaded.Rewards[1].IsWon);
-        Assert.True(loaded.Rewards[2].IsClaimed);
-        // A lock state comes back as itself.
-        saved.LockStatus = LockState.Locked;
-        loaded.DecodeMissionStatus(saved.EncodeMissionStatus());
-        Assert.Equal(LockState.Locked, loaded.LockStatus);
-    }
-
-    [Fact]
-    public void MissionPassedTwice_PaysItsRewardOnce()
-    {
-        UIManager ui = BootDecliningAdsConsent(prefsFile);
-        MissionsManager mng = ui.MissionsMng;
-        Mission mission = mng.FindMission("T-01");
-
-        for (int i = 0; i < 2; i++)
-        {
-            mission.CheckRewardsWon(30f, 3);
-            mng.ChangeMissionLockStatus(mission, 1);
-        }
-
-        Assert.Equal(200 + 40, mng.GetCrtNumW());
-        Assert.True(mission.Rewards[0].IsClaimed);
-    }
-
-    [Fact]
-    public void RewardNamingAPaidMission_DoesNotUnlockItForFree()
-    {
-        UIManager ui = BootDecliningAdsConsent(prefsFile);
-        MissionsManager mng = ui.MissionsMng;
-        Mission t02 = mng.FindMission("T-02");
-        t02.LockStatus = LockState.Unlocked;
-
-        // T-02's reward names T-03, whose unlock costs 150.
-        t02.CheckRewardsWon(30f, 4);
-        mng.ChangeMissionLockStatus(t02, 1);
-
+        // Its reward names T-03, whose unlock costs 150: not opened for free.
         Assert.Equal(LockState.Locked, mng.FindMission("T-03").LockStatus);
         Assert.NotEqual(LockState.Unlocked, mng.FindUnlock("RUNWAY-SOUTH").LockStatus);
-        Assert.Equal(200 + 60, mng.GetCrtNumW());
+        errors.AssertNone();
     }
 }

@@ -24,7 +24,7 @@ public class PersonTrainingTests : EngineTest
     }
 
     [Fact]
-    public void InPerson_TheWalkUpOpensTheVehicles_AndTheOpenedCabinDoorCompletesIt()
+    public void InPerson_TheWalkUpKeepsTheVehiclesUnlock_AndTheOpenedCabinDoorCompletesIt()
     {
         UIManager ui = StartInPerson(prefsFile);
         MissionsManager mng = ui.MissionsMng;
@@ -52,16 +52,6 @@ public class PersonTrainingTests : EngineTest
         Assert.True(RunUntil(() => mng.MissionOver != 0, 3f), "not ended, " + mng.NumCheckpointsReached + " reached");
         Assert.Equal(1, mng.MissionOver);
         Assert.Equal(2, mng.NumCheckpointsReached);
-
-        // In free flight the vehicles are now for sale.
-        EngineLoop.Frames(60);
-        Tap(ui, "EndPauseButton");
-        Tap(ui, "EndMenuBackToMenu");
-        mng.ChangeMissionLockStatus(mng.FindMission(Mission.UniqueIdFreeFlight), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
-        Tap(ui, "FreeFlightTab");
-        Tap(ui, "Truck4x4");
-        Assert.Contains("MessageLabel: UNLOCK VEHICLE 'Truck4x4' FOR 150 WINGS?", ScreenPrinter.Print(ui));
         errors.AssertNone();
     }
 

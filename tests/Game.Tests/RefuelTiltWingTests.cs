@@ -71,33 +71,11 @@ public class RefuelTiltWingTests : EngineTest
         errors.AssertNone();
     }
 
-    // Free flight named by a passed mission's reward, with the wings for its licence and more.
-    static UIManager FreeFlightMenu(string prefsFile, int extraWings)
-    {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        ui.MissionsMng.AddW(extraWings);
-        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
-        Tap(ui, "FreeFlightTab");
-        return ui;
-    }
-
-    static void StartFreeFlight(UIManager ui)
-    {
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
-    }
-
     [Fact]
     public void InFlightWithTheProbeTheRefuelButtonBringsATankerWhoseDrogueFillsTheTank()
     {
-        UIManager ui = FreeFlightMenu(prefsFile, 100);
-        Tap(ui, "Hopper");
-        Tap(ui, "RefuelProbe");
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, "ApproachMain");
-        StartFreeFlight(ui);
-        Mission mission = ui.MissionsMng.CrtMission;
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        Mission mission = StartFreeFlight(ui, "Hopper", "RefuelProbe", "StartAIRPORT-HOME", "ApproachMain");
         AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
         AircraftFuelSystem fuel = phys.GetComponent<AircraftFuelSystem>();
         Assert.True(fuel.CanRefuelInMidAir);
@@ -152,13 +130,9 @@ public class RefuelTiltWingTests : EngineTest
     [Fact]
     public void TheTiltWingTakesOffVertically_ItsHoverAutopilotHolds_ItFliesForwardAndBack_AndLandsVertically()
     {
-        UIManager ui = FreeFlightMenu(prefsFile, 400);
-        Tap(ui, "Tiltwing");
-        Tap(ui, "YesButton");
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, "StandsEngOn");
-        StartFreeFlight(ui);
-        Mission mission = ui.MissionsMng.CrtMission;
+        // Two rewarded videos pay the tilt-wing and the licence.
+        UIManager ui = OpenFreeFlightMenu(prefsFile, 2);
+        Mission mission = StartFreeFlight(ui, "Tiltwing", "StartAIRPORT-HOME", "StandsEngOn");
         TiltWingPhysics phys = Assert.IsType<TiltWingPhysics>(mission.CrtControllable.PhysSystem);
         VTOLAIInput ai = phys.GetComponent<VTOLAIInput>();
         Assert.NotNull(ai);
@@ -217,10 +191,8 @@ public class RefuelTiltWingTests : EngineTest
     [Fact]
     public void InFlightWithoutTheProbeNoTankerComes()
     {
-        UIManager ui = FreeFlightMenu(prefsFile, 100);
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, "ApproachMain");
-        StartFreeFlight(ui);
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        StartFreeFlight(ui, "StartAIRPORT-HOME", "ApproachMain");
         Tap(ui, "RefuelButton");
         Assert.Contains("CAN'T REFUEL NOW!", Warnings(ui));
         Assert.Empty(ui.MissionsMng.CrtMission.GetComponentsOfMissionObjects<AircraftTanker>());

@@ -2,19 +2,11 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class ScreensTests : EngineTest
 {
     const float Dt = 1f / 50f;
-
-    readonly ITestOutputHelper output;
-
-    public ScreensTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
 
     // T-03 (its unlock paid from the starting wings): the trainer on a long final, 60 m up at 150 km/h.
     static AircraftPhysics StartLanding(UIManager ui)
@@ -30,11 +22,20 @@ public class ScreensTests : EngineTest
         return ui.GamePanel.WarnDisplay.MessageLabels.Select(l => l.text).ToArray();
     }
 
+    // T-03's trainer, its landing light on (the game panel's MAIN LIGHT), flown nose down into the
+    // ground: the mission fails, every bulb breaks and the light goes out, the wing is torn off as
+    // loose debris kept by the damaged-parts manager, the wreck gets its box; the engine spins
+    // down and no flight warnings are left once the last ones fade.
     [Fact]
-    public void ACrashIntoTheGround_StopsTheEngineAndTheWarnings_AndFailsTheMission()
+    public void ACrashIntoTheGround_TearsTheCraftApartBreaksItsLightsStopsTheEngineAndTheWarnings_AndFailsTheMission()
     {
         UIManager ui = BootDecliningAdsConsent(prefsFile);
         AircraftPhysics phys = StartLanding(ui);
+        ObjectLights lights = phys.GetComponent<ObjectLights>();
+        Assert.Contains("[MiscButton1] MAIN / LIGHT", ScreenPrinter.Print(ui));
+        Tap(ui, "MiscButton1");
+        Assert.True(lights.LightSource.enabled);
+        Assert.DoesNotContain(lights.Bulbs, b => b.IsBroken);
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(25, Dt);
         Assert.True(phys.Engines[0].AbsoluteRPM > 1000f);
@@ -42,17 +43,22 @@ public class ScreensTests : EngineTest
         // Nose hard down and banked into the ground.
         SetPitchAxis(-1f);
         Input.SetAxis("Roll", 1f);
-        for (int i = 0; i < 500 && ui.MissionsMng.MissionOver == 0; i++)
+        for (int i = 0; i < 500 && !phys.IsFullyDestroyed; i++)
             EngineLoop.Frame(Dt);
-        output.WriteLine("over {0} at {1}, {2:F1} m/s", ui.MissionsMng.MissionOver, phys.transform.position, phys.Velocity.magnitude);
+        Input.ResetAll();
         Assert.Equal(-1, ui.MissionsMng.MissionOver);
         Assert.Contains("LEVEL FAILED", ScreenPrinter.Print(ui));
-
-        // The wreck: the engine spins down, no lift, and no flight warnings once the last ones fade.
         Assert.True(phys.IsFullyDestroyed);
+        Assert.All(lights.Bulbs, b => Assert.True(b.IsBroken));
+        Assert.False(lights.LightSource.enabled);
+        Transform wing = Useful.UseDamagedPartsMng.WrecksParent.Find("WingMesh");
+        Assert.Equal(Useful.WrecksLayer, wing.gameObject.layer);
+        Assert.NotNull(wing.GetComponent<Rigidbody>());
+        Assert.NotNull(wing.GetComponent<DamagedPart>());
+        Assert.NotNull(phys.transform.Find("AfterDestroyedBox"));
+
         EngineLoop.Frames(400, Dt);
-        output.WriteLine("rpm {0:F0}, warnings: {1}", phys.Engines[0].AbsoluteRPM, string.Join(" | ", WarningLines(ui)));
-        Assert.True(phys.Engines[0].AbsoluteRPM < 1f);
+        Assert.True(phys.Engines[0].AbsoluteRPM < 1f, "rpm " + phys.Engines[0].AbsoluteRPM);
         Assert.DoesNotContain("STALL!", WarningLines(ui));
         Assert.DoesNotContain("BANK ANGLE!", WarningLines(ui));
         errors.AssertNone();
@@ -68,10 +74,8 @@ public class ScreensTests : EngineTest
         Assert.InRange(phys.RollAngle * Mathf.Rad2Deg, -5f, 5f);
 
         // "Left Wing": the panel's first column, second row at 1280 x 720.
-        GUI.SetClick(new Vector2(300f, 440f));
-        EngineLoop.Frames(100, Dt);
-        output.WriteLine("roll {0:F1} deg", phys.RollAngle * Mathf.Rad2Deg);
-        Assert.True(Mathf.Abs(phys.RollAngle) * Mathf.Rad2Deg > 10f, "roll " + phys.RollAngle * Mathf.Rad2Deg);
+        Click(new Vector3(300f, 720f - 440f, 0f));
+        Assert.True(RunUntil(() => Mathf.Abs(phys.RollAngle) * Mathf.Rad2Deg > 10f, 2f), "roll " + phys.RollAngle * Mathf.Rad2Deg);
     }
 
     [Fact]
@@ -82,8 +86,8 @@ public class ScreensTests : EngineTest
         Tap(ui, "StartButton");
         EngineLoop.Frames(20, Dt);
         // The debug panel's "Full Fuselage" wrecks the aircraft.
-        GUI.SetClick(new Vector2(440f, 590f));
-        EngineLoop.Frames(5, Dt);
+        Click(new Vector3(440f, 720f - 590f, 0f));
+        EngineLoop.Frames(2, Dt);
         Assert.Contains("CAUSE: Aircraft destroyed", ScreenPrinter.Print(ui));
 
         Tap(ui, "EndPauseButton");

@@ -1,4 +1,4 @@
-// Shared test helpers: the program started, restarted and tapped as a player does, clicks and drags at screen points, free flight earned, frames run until a condition, a named object found, the pilot's stick and pitch axis, and the scripts' logged exceptions.
+// Shared test helpers: the program started, restarted and tapped as a player does, clicks and drags at screen points, free flight earned and started, frames run until a condition, a named object found, the pilot's stick and pitch axis, and the scripts' logged exceptions.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -100,10 +100,10 @@ public static class TestGame
     }
 
     /// <summary>
-    /// From the start (ads consented earlier): T-03 bought and landed, which opens free flight; a
-    /// rewarded ad for the licence; then the free-flight menu.
+    /// From the start (ads consented earlier): T-03 bought and landed, which opens free flight;
+    /// rewarded ads for the licence (and more); then the free-flight menu.
     /// </summary>
-    public static UIManager OpenFreeFlightMenu(string prefsFile)
+    public static UIManager OpenFreeFlightMenu(string prefsFile, int rewardedAds = 1)
     {
         UIManager ui = BootWithAdsConsentGiven(prefsFile);
         Tap(ui, "T-03");
@@ -119,12 +119,79 @@ public static class TestGame
         Tap(ui, "EndMenuBackToMenu");
         EngineLoop.Frames(12 * 60);
         Tap(ui, "CoinsTab");
-        Tap(ui, "WatchRewardedAdButton");
-        EngineLoop.Frames(4 * 60);
+        for (int i = 0; i < rewardedAds; i++)
+        {
+            Assert.True(RunUntil(() => ui.AdsSystem.HasMobRewardedAd, 20f), "no rewarded ad");
+            Tap(ui, "WatchRewardedAdButton");
+            EngineLoop.Frames(4 * 60);
+        }
         // With consent, the switch into T-03 showed a regular video ad.
-        Assert.Equal(200 - 150 + AdsSystem.RegularNumWings + 80 + AdsSystem.RewardedAdsNumWings, mng.GetCrtNumW());
+        Assert.Equal(200 - 150 + AdsSystem.RegularNumWings + 80 + rewardedAds * AdsSystem.RewardedAdsNumWings, mng.GetCrtNumW());
         Tap(ui, "FreeFlightTab");
         return ui;
+    }
+
+    /// <summary>
+    /// On the free-flight menu: its items tapped in turn (a place, a start, an aircraft, an option;
+    /// one with a price bought on YES), then START.
+    /// </summary>
+    public static Mission StartFreeFlight(UIManager ui, params string[] items)
+    {
+        foreach (string item in items)
+        {
+            Tap(ui, item);
+            if (Program.FindActive(ui, "YesButton") != null)
+            {
+                Tap(ui, "YesButton");
+            }
+        }
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+        Assert.Equal(Mission.UniqueIdFreeFlight, ui.MissionsMng.CrtMission.MissionCode);
+        return ui.MissionsMng.CrtMission;
+    }
+
+    // IN-PERSON (T-04) started from the missions tab and walked up to the cabin door, which opens
+    // the vehicles in free flight; then back to the menu.
+    public static void WalkInPersonToItsDoor(UIManager ui)
+    {
+        Tap(ui, "MissionsTab");
+        Tap(ui, "T-04");
+        Tap(ui, "StartButton");
+        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "IN-PERSON not walked");
+        Tap(ui, "PauseButton");
+        Tap(ui, "PauseMenuBackToMenu");
+    }
+
+    /// <summary>
+    /// Flies the player's aircraft by the desktop axes toward the mission's current checkpoint:
+    /// full throttle, rotating on the runway past take-off speed, then banking toward the checkpoint
+    /// and pitching for its height (holding the heading and height while the current one is a
+    /// trigger), until the mission is over or the time runs out.
+    /// </summary>
+    public static void FlyRoute(MissionsManager mng, float maxSeconds)
+    {
+        Mission mission = mng.CrtMission;
+        AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
+        Transform t = phys.transform;
+        Input.SetAxis("Throttle", 1f);
+        for (float time = 0f; time < maxSeconds && mng.MissionOver == 0; time += 1f / 50f)
+        {
+            Checkpoint cp = mission.FirstCrtCheckpoint;
+            if (!phys.IsAirborne)
+            {
+                // Rotating gently to 0.1 rad nose up (PitchAngle is positive nose down).
+                SetPitchAxis(phys.ForwardSpeed > phys.TakeOffSpeed ? Mathf.Clamp(3f * (0.1f + phys.PitchAngle), 0f, 0.3f) : 0f);
+            }
+            else
+            {
+                Vector3 target = (cp != null && cp.TypeCheckpoint == Checkpoint.CheckType.Normal) ? cp.Position :
+                    t.position + Useful.GetPlanarVector(t.forward).normalized * 500f;
+                Steer(phys, target);
+            }
+            EngineLoop.Frame(1f / 50f);
+        }
+        Input.ResetAll();
     }
 
     /// <summary>

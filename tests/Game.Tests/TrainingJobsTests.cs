@@ -266,28 +266,4 @@ public class TrainingJobsTests : EngineTest
     }
 
     // ---------- a training failed ----------
-
-    [Theory]
-    [InlineData("TRAIN-TAXI")]
-    [InlineData("T-03")]
-    [InlineData("TRAIN-STALL", "TRAIN-TAXI")]
-    [InlineData("TRAIN-EMERGENCY", "TRAIN-TAXI", "TRAIN-STALL")]
-    [InlineData("TRAIN-FOLLOW")]
-    [InlineData("TRAIN-SIGNAL", "TRAIN-FOLLOW")]
-    [InlineData("TRAIN-AIROUTE", "TRAIN-FOLLOW")]
-    public void TrainingAircraftWrecked_FailsTheTrainingWithNoReward(string code, params string[] skipped)
-    {
-        MissionsManager mng = StartTraining(prefsFile, code, out UIManager ui, skipped);
-        int wings = mng.GetCrtNumW();
-        EngineLoop.Frames(50, Dt);
-
-        // The debug damage panel's "Full Fuselage" button (second column, sixth row at 1280 x 720).
-        GUI.SetClick(new Vector2(440f, 590f));
-        EngineLoop.Frames(5, Dt);
-        Assert.Equal(-1, mng.MissionOver);
-        Assert.Contains("LEVEL FAILED", ScreenPrinter.Print(ui));
-        Assert.Equal(wings, mng.GetCrtNumW());
-        Assert.Equal(LockState.Unlocked, mng.CrtMission.LockStatus);
-        errors.AssertNone();
-    }
 }

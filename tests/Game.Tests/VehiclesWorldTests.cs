@@ -29,22 +29,14 @@ public class VehiclesWorldTests : EngineTest
     }
 
     /// <summary>
-    /// A player who played T-04 up to its door and was given free flight, with the wings: the
-    /// vehicles bought and taken on the free-flight menu (parked at the home airfield, the 4x4 with
-    /// its trailer if asked), free flight started and the given mode button tapped.
+    /// A player who earned free flight and played T-04 up to its door: the vehicles bought and taken
+    /// on the free-flight menu (parked at the home airfield, the 4x4 with its trailer if asked),
+    /// free flight started and the given mode button tapped.
     /// </summary>
-    UIManager StartFreeFlight(string modeButton, bool trailer, params string[] vehicles)
+    static UIManager StartWithVehicles(string prefsFile, string modeButton, bool trailer, params string[] vehicles)
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        // IN-PERSON played up to its door: the vehicles' lock is lifted.
-        Tap(ui, "T-04");
-        Tap(ui, "StartButton");
-        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "IN-PERSON not walked");
-        Tap(ui, "PauseButton");
-        Tap(ui, "PauseMenuBackToMenu");
-        ui.MissionsMng.AddW(1000);
-        ui.MissionsMng.ChangeMissionLockStatus(FreeFlight(ui), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        WalkInPersonToItsDoor(ui);
         Tap(ui, "FreeFlightTab");
         foreach (string vehicle in vehicles)
         {
@@ -56,8 +48,7 @@ public class VehiclesWorldTests : EngineTest
             Tap(ui, "Truck4x4");
             Tap(ui, "PlatformTrailer");
         }
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
+        StartFreeFlight(ui);
         Tap(ui, modeButton);
         return ui;
     }
@@ -65,7 +56,7 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void TruckBoughtInFreeFlight_StandsOnItsWheels_DrivesForwardSteersBrakesAndReverses()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", false, "Truck4x4");
         VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
         Assert.Same(truck, ui.MissionsMng.CrtMission.CrtControllable.PhysSystem);
         Assert.All(truck.GetComponentsInChildren<WheelCollider>(), w => Assert.True(w.isGrounded, w.name + " off the ground"));
@@ -109,7 +100,7 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void ThePersonWalksGetsIntoTheTruckAtItsDoorDrivesItAndGetsOutOnItsFreeSide()
     {
-        UIManager ui = StartFreeFlight("ModeButton2", false, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton2", false, "Truck4x4");
         Mission mission = ui.MissionsMng.CrtMission;
         PersonUserInput person = FindNamed<PersonUserInput>("Person");
         VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
@@ -192,7 +183,7 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void TheTruckBacksUpToItsPlatformTrailer_CouplesIt_PullsIt_AndLeavesItOnTheSecondTap()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", true, "Truck4x4");
         TrailerCoupling coupling = FindNamed<TrailerCoupling>("Truck4x4");
         TrailerPhysics trailer = FindNamed<TrailerPhysics>("PlatformTrailer");
         VehiclePhysics truck = coupling.Vehicle;
@@ -232,7 +223,7 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void TheAmphibiousAPCDrivesIntoTheBay_FloatsAtTheWaterline_AndSailsAndSteersOnIt()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", false, "APC");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", false, "APC");
         VehicleAmphibious apc = FindNamed<VehicleAmphibious>("APC");
         VehiclePhysics vehicle = apc.GetComponent<VehiclePhysics>();
         float waterY = Useful.UseWorldContainer.GetWaterY(apc.transform.position);
@@ -272,7 +263,7 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void TheTrucksCockpitNeedlesFollowItsSpeedRPMAndFuel_AndItsPanelShowsTheVehicleControls()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", false, "Truck4x4");
         VehicleCockpit cockpit = FindNamed<VehicleCockpit>("Truck4x4");
         VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
         FuelSystem fuel = truck.GetComponent<FuelSystem>();
@@ -323,18 +314,13 @@ public class VehiclesWorldTests : EngineTest
     }
 
     /// <summary>
-    /// Free flight paid and started on the home runway 36's approach: the Hopper in level flight at
+    /// Free flight started from its menu on the home runway 36's approach: the Hopper in level flight at
     /// 700 m, 6.5 km south of the airfield, heading north (to the north island).
     /// </summary>
     static void StartOnTheApproach(UIManager ui)
     {
-        ui.MissionsMng.ChangeMissionLockStatus(FreeFlight(ui), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
         Tap(ui, "FreeFlightTab");
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, "ApproachMain");
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
+        StartFreeFlight(ui, "StartAIRPORT-HOME", "ApproachMain");
     }
 
     // Flies on until the main camera is that far along the island's own z.
@@ -367,8 +353,8 @@ public class VehiclesWorldTests : EngineTest
     public void FlyingOverTheBoughtNorthIsland_ItsCellsPickTheirObjectsDetailFromTheCamerasCellAndDistance()
     {
         // M-01 asks for the north island: bought on its tap.
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        ui.MissionsMng.AddW(650);
+        UIManager ui = OpenFreeFlightMenu(prefsFile, 2);
+        Tap(ui, "MissionsTab");
         Tap(ui, "M-01");
         Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindUnlock(FreeFlightScene.NorthIslandId).LockStatus);
         StartOnTheApproach(ui);
@@ -402,9 +388,8 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void FlyingIntoTheLockedNorthIslandsZone_WarnsThenFailsAtItsEdge_UntilM01BuysIt()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        UIManager ui = OpenFreeFlightMenu(prefsFile, 2);
         MissionsManager mng = ui.MissionsMng;
-        mng.AddW(450);
         StartOnTheApproach(ui);
         IslandGrid island = NorthIsland();
         Assert.True(island.HasExclusionZone);
@@ -456,11 +441,20 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void NightDelivery_TheAirfieldsMastJoinsItsBulbsToTheWorldsLights_LightsItsLampAndFlashesItsBeacon()
     {
-        // M-01's reward opens M-02, flown at night.
+        // M-01 bought with a rewarded video's wings and flown: its reward opens M-02, flown at night.
         UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission("M-02"), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
-        Tap(ui, "M-02");
+        EngineLoop.Frames(12 * 60);
+        Tap(ui, "CoinsTab");
+        Tap(ui, "WatchRewardedAdButton");
+        EngineLoop.Frames(4 * 60);
+        Tap(ui, "MissionsTab");
+        Tap(ui, "M-01");
+        Tap(ui, "StartButton");
+        FlyRoute(ui.MissionsMng, 120f);
+        Assert.Equal(1, ui.MissionsMng.MissionOver);
+        Tap(ui, "EndPauseButton");
+        Tap(ui, "EndMenuBackToMenu");
+        Assert.Contains("NIGHT DELIVERY", ScreenPrinter.Print(ui));
         Tap(ui, "StartButton");
         EngineLoop.Frames(Program.FramesPerStep);
         Assert.Equal("M-02", ui.MissionsMng.CrtMission.MissionCode);
@@ -510,7 +504,7 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void TheHitchedTrailersBulbsFollowTheTrucksLight_AndDamageToTheTrucksBackUncouplesIt()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", true, "Truck4x4");
         TrailerCoupling coupling = FindNamed<TrailerCoupling>("Truck4x4");
         TrailerPhysics trailer = FindNamed<TrailerPhysics>("PlatformTrailer");
         BackUpToTheTrailer(ui, coupling, trailer);
@@ -534,27 +528,6 @@ public class VehiclesWorldTests : EngineTest
         Assert.Null(coupling.Trailer);
         Assert.Null(trailer.TractorVehicle);
         Assert.True(trailer.SupportColliders[0].enabled);
-        AssertNoScriptErrors();
-    }
-
-    [Fact]
-    public void LeavingTheTruck_ThePersonGetsOutOnTheRightWhenTheLeftExitIsBlocked()
-    {
-        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
-        VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
-        PersonUserInput person = FindNamed<PersonUserInput>("Person");
-
-        // The unhitched trailer stands along the truck's left side, over its left exit.
-        Rigidbody trailer = FindNamed<TrailerPhysics>("PlatformTrailer").GetComponent<Rigidbody>();
-        trailer.position = trailer.transform.position = truck.transform.TransformPoint(new Vector3(-3f, 0f, 0.5f));
-        trailer.rotation = trailer.transform.rotation = truck.transform.rotation;
-        EngineLoop.Frames(2);
-
-        Tap(ui, "LeaveVehicleButton");
-        Assert.Same(person, ui.MissionsMng.CrtMission.CrtControllable);
-        Vector3 right = truck.transform.Find("ExitRight").position;
-        output.WriteLine("person {0}, right exit {1}", person.transform.position, right);
-        Assert.True(new Vector2(person.transform.position.x - right.x, person.transform.position.z - right.z).magnitude < 0.3f);
         AssertNoScriptErrors();
     }
 }

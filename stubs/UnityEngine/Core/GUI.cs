@@ -1,13 +1,10 @@
 // Stands in for the Unity engine's immediate-mode GUI: color, Box and Button. Nothing is drawn; a release
-// of Input's left mouse button, or a click set with GUI.SetClick (a stand-in control, GUI coordinates: y
-// down from the top), makes the first GUI.Button whose rect holds it answer true once, in the OnGUI pass
-// of that frame (of the next frame for SetClick).
+// of Input's left mouse button makes the first GUI.Button whose rect holds it (GUI coordinates: y down
+// from the top) answer true once, in the OnGUI pass of that frame.
 namespace UnityEngine
 {
     public static class GUI
     {
-        static bool s_HasPendingClick;
-        static Vector2 s_PendingClick;
         static bool s_HasClick;
         static Vector2 s_Click;
 
@@ -28,17 +25,9 @@ namespace UnityEngine
             return false;
         }
 
-        public static void SetClick(Vector2 guiPoint)
-        {
-            s_PendingClick = guiPoint;
-            s_HasPendingClick = true;
-        }
-
         internal static void BeginPass()
         {
-            s_HasClick = s_HasPendingClick;
-            s_Click = s_PendingClick;
-            s_HasPendingClick = false;
+            s_HasClick = false;
             if (Input.GetMouseButtonUp(0))
             {
                 s_HasClick = true;
@@ -53,7 +42,6 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_HasPendingClick = false;
             s_HasClick = false;
             color = Color.white;
         }
