@@ -18,7 +18,7 @@ public class CameraCockpitAimTests : EngineTest
         return ui;
     }
 
-    // issue 7: the game panel's camera button goes through the trainer's views (outside, floating,
+    // The game panel's camera button goes through the trainer's views (outside, floating,
     // the captain's seat) and back, and the camera follows the chosen pivot as the trainer rolls.
     [Fact]
     public void NextCameraSwitchesThroughTheViewsAndTheCameraFollowsThePivot()
@@ -46,7 +46,7 @@ public class CameraCockpitAimTests : EngineTest
         Assert.Equal("1 / 3", ui.GamePanel.CamLabel.text);
     }
 
-    // issue 7: the order and the disabled views set in the settings menu (the camera rows' UP and
+    // The order and the disabled views set in the settings menu (the camera rows' UP and
     // DOWN buttons) decide the next view: the captain's seat moved up, the floating view moved
     // down past the separator (disabled); the order kept after a restart.
     [Fact]
@@ -108,7 +108,7 @@ public class CameraCockpitAimTests : EngineTest
         return cockpit;
     }
 
-    // issue 8: from the captain's seat the trainer's cockpit and its HUD are shown; the game panel's
+    // From the captain's seat the trainer's cockpit and its HUD are shown; the game panel's
     // HUD button folds the HUD away and back, through the slot's transient states; outside they go.
     [Fact]
     public void ToggleHUDFoldsTheHUDAwayAndBackInTheCockpitView()
@@ -139,7 +139,7 @@ public class CameraCockpitAimTests : EngineTest
         Assert.Null(Program.FindActive(ui, "ToggleHUDButton"));
     }
 
-    // issue 8: in the cockpit view the trainer's flaps lever moves to the flaps' position (10 degrees
+    // In the cockpit view the trainer's flaps lever moves to the flaps' position (10 degrees
     // a notch) at the levers' 60 degrees a second.
     [Fact]
     public void FlapsLeverFollowsTheFlapsPosition()

@@ -10,7 +10,7 @@ public class ControlsTests : EngineTest
         return Program.FindActive(ui, name).GetComponent<T>();
     }
 
-    // ---------- item 1: a press at a screen point ----------
+    // ---------- a press at a screen point ----------
 
     [Fact]
     public void SliderPressedAtAPointTakesThatValue_ImperialUnitsAndTransparencyReached()
@@ -71,7 +71,7 @@ public class ControlsTests : EngineTest
         Assert.Equal(-80f, moved.y, 0);
     }
 
-    // ---------- items 2 and 5: the camera button and the panning area ----------
+    // ---------- the camera button and the panning area ----------
 
     // The camera button shows the view's number and takes the trainer to the captain's seat; there
     // a drag on the panning area, a tenth of the screen's height to the right, turns the view right.
@@ -95,7 +95,7 @@ public class ControlsTests : EngineTest
         Assert.True(turned > 3f, "turned " + turned);
     }
 
-    // ---------- item 9: the debug damage panel ----------
+    // ---------- the debug damage panel ----------
 
     [Fact]
     public void MouseClickOnTheDebugDamagePanelAppliesItsDamage()
@@ -112,7 +112,7 @@ public class ControlsTests : EngineTest
         Assert.True(full.IsAppliedAlready);
     }
 
-    // ---------- item 3: the aircraft controls on desktop ----------
+    // ---------- the aircraft controls on desktop ----------
 
     // T-03 flown as a pilot would: gear and flaps from their buttons, down the glide path with the
     // stick and throttle keys until the wheels touch the runway, throttle idle, then the brakes
@@ -160,7 +160,7 @@ public class ControlsTests : EngineTest
         Assert.InRange(phys.transform.position.z - runway.position.z - touchdown, 0f, 300f);
     }
 
-    // ---------- items 4 and 7: the tilt-wing's thrust angle ----------
+    // ---------- the tilt-wing's thrust angle ----------
 
     // The tilt-wing in free flight: the thrust-angle lever pressed at its foot asks for the VTOL
     // angle and pushed back up for forward thrust; the VTOL button asks for it too (and holds the

@@ -1,28 +1,18 @@
 // Tests of the flying, driving and input jobs: the game's own scripts on the code-built prefabs, stepped by EngineLoop frames.
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class FlightJobsTests : EngineTest
 {
     const float Dt = 0.02f; // one frame, one fixed step
 
-    readonly ITestOutputHelper output;
-
-    public FlightJobsTests(ITestOutputHelper output)
+    public FlightJobsTests()
     {
-        this.output = output;
         Useful.UseTouchControls = false;
         Useful.PitchInvert = false;
     }
 
-    // Scripts' exceptions are logged by the engine loop, not thrown: none may have happened.
-    void AssertNoErrors()
-    {
-        errors.AssertNone();
-    }
-
-    // ---------- issue 15: flying, driving, checkpoints ----------
+    // ---------- flying, driving, checkpoints ----------
 
     // T-01 from the missions list: the trainer lined up on the runway 500 m before its middle, engine
     // running, the player's. Heights and distances are taken from the runway (the origin floats).
@@ -68,9 +58,6 @@ public class FlightJobsTests : EngineTest
             }
         }
         float climbed = go.position.y - runway.position.y - restY;
-        output.WriteLine("rotated at {0:F1} s, airborne at {1:F1} s at {2:F1} m/s at {3:F0} m from the runway's middle (take-off speed {4:F1} m/s), nose up at most {5:F3} rad",
-            rotateAt, liftOffAt, liftOffSpeed, liftOffZ, phys.TakeOffSpeed, maxNoseUp);
-        output.WriteLine("12 s after rotating: {0:F1} m up, climbing {1:F1} m/s at {2:F1} m/s", climbed, phys.Velocity.y, phys.ForwardSpeed);
 
         Assert.True(rotateAt > 0f && liftOffAt > rotateAt, "never left the ground");
         Assert.True(liftOffSpeed >= phys.TakeOffSpeed);
@@ -89,9 +76,8 @@ public class FlightJobsTests : EngineTest
                 levelY = go.position.y - runway.position.y;
             }
         }
-        output.WriteLine("nose 3 deg up: {0:F2} m in 4 s, {1:F1} m/s", go.position.y - runway.position.y - levelY, phys.ForwardSpeed);
         Assert.InRange(go.position.y - runway.position.y - levelY, -2f, 2f);
-        AssertNoErrors();
+        errors.AssertNone();
     }
 
     // Banks (at most 0.6 rad) toward the target and pitches for its height (nose up at most 0.2 rad).
@@ -121,7 +107,6 @@ public class FlightJobsTests : EngineTest
             EngineLoop.Frame(Dt);
             zAtCollect = phys.transform.position.z - first.Position.z;
         }
-        output.WriteLine("reached {0}, missed {1}, at {2:F1} m from the gate, {3:F1} m up", mng.NumCheckpointsReached, mng.NumCheckpointsMissed, zAtCollect, phys.GroundDist);
         Assert.Equal(1, mng.NumCheckpointsReached);
         Assert.InRange(zAtCollect, -12f, 12f);
 
@@ -132,14 +117,13 @@ public class FlightJobsTests : EngineTest
             Steer(phys, second.Position + new Vector3(60f, 0f, 0f));
             EngineLoop.Frame(Dt);
         }
-        output.WriteLine("{0:F1} m aside, {1:F1} m past", phys.transform.position.x - second.Position.x, phys.transform.position.z - second.Position.z);
         Assert.Equal(1, mng.NumCheckpointsMissed);
         Assert.Equal(1, mng.NumCheckpointsReached);
         Assert.Contains("MISSED", ScreenPrinter.Print(ui));
-        AssertNoErrors();
+        errors.AssertNone();
     }
 
-    // ---------- issue 6: the player's input ----------
+    // ---------- the player's input ----------
 
     // T-01's trainer, the player's (the mission makes its input active): the stick, pedals and throttle.
     [Fact]
@@ -160,8 +144,6 @@ public class FlightJobsTests : EngineTest
         double fixedBefore = Time.fixedTime;
         EngineLoop.Frames(30, 1f / 60f);
         int steps = Mathf.RoundToInt((float)((Time.fixedTime - fixedBefore) / Time.fixedDeltaTime));
-        output.WriteLine("{0} fixed steps, throttle {1:F3}, roll {2}, pitch {3}, yaw {4}", steps, phys.Throttle, phys.RollInputRaw,
-            phys.PitchInputRaw, phys.YawInputRaw);
         Assert.Equal(25, steps);
         Assert.Equal(steps * phys.ThrottleChangeRate * Time.fixedDeltaTime, phys.Throttle, 4);
         Assert.Equal(0.5f, phys.RollInputRaw, 4);
@@ -172,7 +154,6 @@ public class FlightJobsTests : EngineTest
         // The basic training's "yaw only" stage: roll and pitch held level, yaw and throttle still through.
         input.Limited = LimitedControl.RollPitch;
         EngineLoop.Frames(5, Dt);
-        output.WriteLine("RollPitch: roll {0}, pitch {1}, yaw {2}", phys.RollInputRaw, phys.PitchInputRaw, phys.YawInputRaw);
         Assert.True(Mathf.Abs(phys.RollInputRaw) < 0.05f && Mathf.Abs(phys.PitchInputRaw) < 0.05f);
         Assert.Equal(-0.3f, phys.YawInputRaw, 4);
         Assert.Equal(1f, phys.ThrottleInput);
@@ -183,7 +164,7 @@ public class FlightJobsTests : EngineTest
         Assert.Equal(0.5f, phys.RollInputRaw, 4);
         Assert.Equal(-0.4f, phys.PitchInputRaw, 4);
         Assert.Equal(0f, phys.YawInputRaw);
-        AssertNoErrors();
+        errors.AssertNone();
     }
 
     // ---------- the rules these rest on ----------
@@ -204,15 +185,13 @@ public class FlightJobsTests : EngineTest
         Vector3 start = go.position - runway.position;
         EngineLoop.Frames(250, Dt);
         float crept = (go.position - runway.position - start).magnitude;
-        output.WriteLine("held 5 more s at throttle {0:F2}: crept {1:F3} m, speed {2:F3} m/s", phys.Throttle, crept, phys.Velo);
         Assert.Equal(1f, phys.Throttle);
         Assert.True(crept < 0.05f, "brakes gave way: " + crept + " m");
 
         input.FullStop(false);
         EngineLoop.Frames(250, Dt);
         float rolled = (go.position - runway.position - start).magnitude;
-        output.WriteLine("released 5 s: rolled {0:F1} m", rolled);
         Assert.True(rolled > 20f, "brakes still on after release: " + rolled + " m");
-        AssertNoErrors();
+        errors.AssertNone();
     }
 }

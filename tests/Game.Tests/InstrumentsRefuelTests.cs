@@ -3,19 +3,11 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class InstrumentsRefuelTests : EngineTest
 {
     const float Dt = 1f / 50f;
-
-    readonly ITestOutputHelper output;
-
-    public InstrumentsRefuelTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
 
     // Scripts' exceptions are logged by the engine loop, not thrown: none may have happened.
     void AssertNoErrors()
@@ -23,7 +15,7 @@ public class InstrumentsRefuelTests : EngineTest
         errors.AssertNone();
     }
 
-    // ---------- job 26: cockpit instruments, HUD, warnings, markers, messages ----------
+    // ---------- cockpit instruments, HUD, warnings, markers, messages ----------
 
     // The marker the display keeps for a target.
     static MarkersDisplay.Marker MarkerOf(MarkersDisplay display, MonoBehaviour target)
@@ -74,7 +66,6 @@ public class InstrumentsRefuelTests : EngineTest
             {
                 checkedInFlight = true;
                 // The HUD reads the aircraft in the units set: speed and altitude.
-                output.WriteLine("HUD {0} {1}, {2} {3}", hud.SpeedLabel.text, hud.SpeedUnitLabel.text, hud.AltLabel.text, hud.AltUnitLabel.text);
                 Assert.Equal((phys.FwdAndBackSpeed * Useful.GetSpeedConversion()).ToString("F0"), hud.SpeedLabel.text);
                 Assert.Equal((phys.Altitude * Useful.GetAltitudeConversion()).ToString("F0"), hud.AltLabel.text);
                 Assert.Equal(Useful.GetSpeedUnitString(Useful.UnitsStandard.None), hud.SpeedUnitLabel.text);
@@ -87,7 +78,6 @@ public class InstrumentsRefuelTests : EngineTest
                 Vector3 vp = Useful.UseFollowCams.MainCamera.WorldToViewportPoint(cp.FocalTrans.position);
                 float hOver2 = Useful.UseUIScreenHeight * 0.5f, wOver2 = hOver2 * Useful.UseScreenAspect;
                 Vector3 arrow = marker.InstArrow.transform.localPosition;
-                output.WriteLine("gate {0} viewport {1} arrow {2}", cp.Id, vp, arrow);
                 Assert.True(vp.z > 0f && vp.x > 0f && vp.x < 1f && vp.y > 0f && vp.y < 1f, "gate off screen: " + vp);
                 Assert.Equal((vp.x * 2f - 1f) * wOver2, arrow.x, 2);
                 Assert.Equal((vp.y * 2f - 1f) * hOver2, arrow.y, 2);
@@ -100,7 +90,6 @@ public class InstrumentsRefuelTests : EngineTest
             else if (phase == 1 && System.Array.Exists(warn.MessageLabels, l => l.text == "STALL!"))
             {
                 // The aircraft sent the stall warning: its text and the alarm at the stall pitch.
-                output.WriteLine("STALL at {0:F1} s, {1:F1} m/s, {2:F0} m up", time, phys.ForwardSpeed, phys.GroundDist);
                 stallAlarm = alarm.isPlaying && alarm.pitch == warn.AlarmStallPitch;
                 Assert.True(phys.IsStallingHighAbove);
                 phase = 2;
@@ -113,7 +102,6 @@ public class InstrumentsRefuelTests : EngineTest
         Assert.Equal(2, phase);
         Assert.True(stallAlarm, "no stall alarm");
         // The last gate passed or missed ends the mission: the end message shows.
-        output.WriteLine("end {0}: {1} / {2}", mng.MissionOver, panel.MsgDisplay.Title.text, panel.MsgDisplay.Msg.text);
         Assert.Equal(1, mng.MissionOver);
         Assert.True(panel.MsgDisplay.Container.activeInHierarchy);
         Assert.Equal("LEVEL COMPLETED", panel.MsgDisplay.Title.text);
@@ -141,7 +129,6 @@ public class InstrumentsRefuelTests : EngineTest
             EngineLoop.Frame(Dt);
         }
         string[] lines = System.Array.ConvertAll(warn.MessageLabels, l => l.text);
-        output.WriteLine("lines: {0}", string.Join(" | ", lines));
         Assert.Single(System.Array.FindAll(lines, l => l == "STALL!"));
         Assert.True(alarm.isPlaying);
 
@@ -156,7 +143,6 @@ public class InstrumentsRefuelTests : EngineTest
             if (alarmGone < 0f && !alarm.isPlaying)
                 alarmGone = t;
         }
-        output.WriteLine("line gone after {0:F2} s, alarm after {1:F2} s", lineGone, alarmGone);
         Assert.InRange(lineGone, warn.TimeLingerMessage - 0.5f - 0.05f, warn.TimeLingerMessage - 0.5f + 0.05f);
         Assert.InRange(alarmGone, warn.TimeLingerAlarm + 0.5f - 0.05f, warn.TimeLingerAlarm + 0.5f + 0.05f);
         AssertNoErrors();

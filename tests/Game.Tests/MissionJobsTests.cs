@@ -37,7 +37,7 @@ public class MissionJobsTests : EngineTest
         }
     }
 
-    // ---------- job 4: a mission from its briefing to its end screen ----------
+    // ---------- a mission from its briefing to its end screen ----------
 
     [Fact]
     public void MissionStartedFromItsBriefing_IsFlownThroughItsCheckpointsToTheEndScreen()
@@ -123,7 +123,7 @@ public class MissionJobsTests : EngineTest
         errors.AssertNone();
     }
 
-    // ---------- job 12: pause, resume, restart, back to the menu ----------
+    // ---------- pause, resume, restart, back to the menu ----------
 
     [Fact]
     public void PausedMission_ResumesRestartsAndGoesBackToTheMenu()
@@ -173,7 +173,7 @@ public class MissionJobsTests : EngineTest
         errors.AssertNone();
     }
 
-    // ---------- job 3: skipping a mission for its fee ----------
+    // ---------- skipping a mission for its fee ----------
 
     [Fact]
     public void SkipWithEnoughWings_PaysTheFeeAndOpensTheNextMission()
@@ -213,7 +213,7 @@ public class MissionJobsTests : EngineTest
         errors.AssertNone();
     }
 
-    // ---------- job 13: the basic flight training ----------
+    // ---------- the basic flight training ----------
 
     [Fact]
     public void BasicTraining_HandsOverTheControlsStepByStepAndEndsOnItsCheckpoints()

@@ -2,18 +2,10 @@
 using System;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class PersonTrainingTests : EngineTest
 {
-    readonly ITestOutputHelper output;
-
-    public PersonTrainingTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
-
     // T-04 started from its briefing.
     static UIManager StartInPerson(string prefsFile)
     {
@@ -69,7 +61,6 @@ public class PersonTrainingTests : EngineTest
         EngineLoop.Frames(30);
         UICamera.Release();
         EngineLoop.Frames(30);
-        output.WriteLine("heading {0}", person.transform.eulerAngles.y);
         Assert.InRange(person.transform.eulerAngles.y, 170f, 185f);
 
         // The stick forward for a second: about 5.6 m (20 km/h) south, the way the person now faces;
@@ -80,7 +71,6 @@ public class PersonTrainingTests : EngineTest
         Input.SetAxis("Pitch", 0f);
         EngineLoop.Frames(30);
         Vector3 walked = person.transform.position - start;
-        output.WriteLine("walked {0}", walked);
         Assert.InRange(walked.z, -7f, -4f);
         Assert.InRange(Mathf.Abs(walked.x), 0f, 0.5f);
         Assert.True(person.PhysSystem.Velo < 0.2f, "still moving at " + person.PhysSystem.Velo);

@@ -3,19 +3,11 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class RefuelTiltWingTests : EngineTest
 {
     const float Dt = 1f / 50f;
-
-    readonly ITestOutputHelper output;
-
-    public RefuelTiltWingTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
 
     static FuelSystem.RefuelState RefuelStateOf(FuelSystem fuel)
     {
@@ -57,7 +49,6 @@ public class RefuelTiltWingTests : EngineTest
         Tap(ui, "RefuelButton");
         Assert.True(fuel.IsOccupied, "no station took the request: " + Warnings(ui));
         List<FuelSystem.RefuelState> states = RunRefuel(fuel, 60f);
-        output.WriteLine("{0} -> {1} l through {2}", before, fuel.CrtQuantity, string.Join(", ", states));
         Assert.Equal(new[]
         {
             FuelSystem.RefuelState.GndConnected, FuelSystem.RefuelState.GndTransferring, FuelSystem.RefuelState.GndDisconnected, FuelSystem.RefuelState.None
@@ -102,7 +93,6 @@ public class RefuelTiltWingTests : EngineTest
             float noseUp = trim + Mathf.Clamp(0.05f * dy + 0.01f * sumDy - 0.03f * phys.Velocity.y, -0.1f, 0.1f);
             SetPitchAxis(Mathf.Clamp(2f * (noseUp + phys.PitchAngle), -1f, 1f));
         });
-        output.WriteLine("{0} -> {1} l through {2}", before, fuel.CrtQuantity, string.Join(", ", states));
         Assert.Equal(new[]
         {
             FuelSystem.RefuelState.AirPreparing, FuelSystem.RefuelState.AirDisconnected, FuelSystem.RefuelState.AirTransferring,
@@ -123,8 +113,6 @@ public class RefuelTiltWingTests : EngineTest
             SetPitchAxis(Mathf.Clamp(2f * (noseUp + phys.PitchAngle), -1f, 1f));
             EngineLoop.Frame(Dt);
         }
-        output.WriteLine("{0}: pos {1} ground {2:F1} vy {3:F1} fwd {4:F1} angle {5:F2} throttle {6:F2} pitch {7:F3} roll {8:F3}", what, phys.Position, phys.GroundDist,
-            phys.Velocity.y, phys.ForwardSpeed, ((VTOLPhysics)phys).NormalizedCrtThrustAng, phys.Throttle, phys.PitchAngle, phys.RollAngle);
     }
 
     [Fact]
@@ -160,7 +148,6 @@ public class RefuelTiltWingTests : EngineTest
             maxOff = Mathf.Max(maxOff, Vector3.Distance(Useful.GetPlanarVector(phys.Position), Useful.GetPlanarVector(held)));
             maxDh = Mathf.Max(maxDh, Mathf.Abs(phys.Altitude - ai.APAltitude));
         }
-        output.WriteLine("autopilot hover: {0:F1} m off the place, {1:F1} m off the height", maxOff, maxDh);
         Assert.True(maxOff < 6f && maxDh < 3f);
 
         // Back to the pilot: the hover ends and the thrust turns forward; full power flies it on its wings.

@@ -1,19 +1,11 @@
 // The trainings of the missions list as a player runs them from the start: listed after the missions, opened in their chain, started from their briefings and flown to their ends through their modules' own code.
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class TrainingJobsTests : EngineTest
 {
     const float Dt = 1f / 50f;
-
-    readonly ITestOutputHelper output;
-
-    public TrainingJobsTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
 
     /// <summary>
     /// Boots to the missions list (no ads consent), skips the given trainings from their briefings
@@ -74,7 +66,7 @@ public class TrainingJobsTests : EngineTest
     }
 
 
-    // ---------- job 16: taxi and take-off training ----------
+    // ---------- taxi and take-off training ----------
 
     [Fact]
     public void TaxiTakeoffTraining_CameraTracksTheNextGate_AndTheTakeoffStepsChangeCameraAndControls()
@@ -136,7 +128,6 @@ public class TrainingJobsTests : EngineTest
             Steer(phys, mission.FirstCrtCheckpoint.Position);
             return false;
         }, 60f), "not ended");
-        output.WriteLine("at {0}, {1} gates", phys.transform.position, mng.NumCheckpointsReached);
         Assert.Equal(1, mng.MissionOver);
         Assert.Equal(4, mng.NumCheckpointsReached);
         Assert.Equal(200 + 30, mng.GetCrtNumW());
@@ -144,7 +135,7 @@ public class TrainingJobsTests : EngineTest
         errors.AssertNone();
     }
 
-    // ---------- job 14: stall training ----------
+    // ---------- stall training ----------
 
     [Fact]
     public void StallTraining_GuidesIntoAndOutOfTheStall_AndItsLastTriggerEndsIt()
@@ -215,7 +206,7 @@ public class TrainingJobsTests : EngineTest
         errors.AssertNone();
     }
 
-    // ---------- job 19: emergency landing ----------
+    // ---------- emergency landing ----------
 
     [Theory]
     [InlineData(-1000f, true)]
@@ -257,13 +248,10 @@ public class TrainingJobsTests : EngineTest
             }
             return mng.MissionOver != 0;
         }, 180f), "not landed at " + phys.Position);
-        output.WriteLine("landed {0:F0} m from the site", mng.Param01Mission);
         Assert.Equal(1, mng.MissionOver);
         Assert.Equal(won, mng.Param01Mission < 500f);
         Assert.Equal(won, mission.Rewards[0].IsWon);
         Assert.Equal(won ? 80 : 0, mng.GetCrtNumW());
         errors.AssertNone();
     }
-
-    // ---------- a training failed ----------
 }

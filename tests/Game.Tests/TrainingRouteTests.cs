@@ -17,12 +17,11 @@ public class TrainingRouteTests : EngineTest
         Input.SetAxis("Roll", Mathf.Clamp(-2f * phys.RollAngle, -1f, 1f));
     }
 
-    // ---------- job 17: follow (formation) training ----------
+    // ---------- follow (formation) training ----------
 
     [Fact]
     public void FollowTraining_MarksTheLeader_AndEndsWithSuccessWhenFlownCloseEnoughAlongTheRoute()
     {
-        using ScriptErrors errors = new ScriptErrors();
         MissionsManager mng = TrainingJobsTests.StartTraining(prefsFile, "TRAIN-FOLLOW", out UIManager ui);
         Mission mission = mng.CrtMission;
         AircraftPhysics own = (AircraftPhysics)mission.CrtControllable.PhysSystem;
@@ -69,12 +68,11 @@ public class TrainingRouteTests : EngineTest
         errors.AssertNone();
     }
 
-    // ---------- job 20: signal detector ----------
+    // ---------- signal detector ----------
 
     [Fact]
     public void SignalDetector_BeepsHigherWhileClosing_AndFindsTheSourceFlyingOverIt()
     {
-        using ScriptErrors errors = new ScriptErrors();
         MissionsManager mng = TrainingJobsTests.StartTraining(prefsFile, "TRAIN-SIGNAL", out UIManager ui, "TRAIN-FOLLOW");
         Mission mission = mng.CrtMission;
         AircraftPhysics own = (AircraftPhysics)mission.CrtControllable.PhysSystem;
@@ -101,12 +99,11 @@ public class TrainingRouteTests : EngineTest
         errors.AssertNone();
     }
 
-    // ---------- job 21: scripted AI segment ----------
+    // ---------- scripted AI segment ----------
 
     [Fact]
     public void AIRoute_HandsTheAircraftToTheAutopilotAtTheGate_AndTheStopEndsTheRoute()
     {
-        using ScriptErrors errors = new ScriptErrors();
         MissionsManager mng = TrainingJobsTests.StartTraining(prefsFile, "TRAIN-AIROUTE", out UIManager ui, "TRAIN-FOLLOW");
         Mission mission = mng.CrtMission;
         AircraftUserInput input = (AircraftUserInput)mission.CrtControllable;

@@ -1,27 +1,13 @@
-// The vehicles, the person, the trailer, the amphibious vehicle and the cockpit played in free flight from the program's start; job 39 (the north island's cells and zone, the airfield's signal mast) in free flight and M-02.
+// The vehicles, the person, the trailer, the amphibious vehicle and the cockpit played in free flight from the program's start; the north island's cells and zone and the airfield's signal mast in free flight and M-02.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class VehiclesWorldTests : EngineTest
 {
-    readonly ITestOutputHelper output;
-
-    public VehiclesWorldTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
-
-    // No script raised an exception (the engine logs and carries on).
-    void AssertNoScriptErrors()
-    {
-        errors.AssertNone();
-    }
-
-    // ---------- issue 21: the vehicles, the person, the trailer, the amphibious vehicle, the cockpit, from free flight ----------
+    // ---------- the vehicles, the person, the trailer, the amphibious vehicle, the cockpit, from free flight ----------
 
     static Mission FreeFlight(UIManager ui)
     {
@@ -66,7 +52,6 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(180);
         Vector3 moved = truck.transform.position - start;
-        output.WriteLine("moved {0}, speed {1}", moved, truck.ForwardSpeed);
         Assert.Equal(VehiclePhysics.EngineState.ON, truck.CrtEngineState);
         Assert.True(moved.x > 10f, "drove " + moved.x);
         Assert.True(Mathf.Abs(moved.z) < 0.5f && Mathf.Abs(moved.y) < 0.2f, "left its line: " + moved);
@@ -75,7 +60,6 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Yaw", 1f);
         EngineLoop.Frames(60);
         Input.SetAxis("Yaw", 0f);
-        output.WriteLine("heading {0}", truck.transform.eulerAngles.y);
         Assert.InRange(truck.transform.eulerAngles.y, 100f, 180f);
 
         // The brakes stop it.
@@ -92,9 +76,8 @@ public class VehiclesWorldTests : EngineTest
         EngineLoop.Frames(120);
         Input.SetAxis("Throttle", 0f);
         float back = Vector3.Dot(truck.transform.position - start, truck.transform.forward);
-        output.WriteLine("reversed {0}", back);
         Assert.True(back < -2f, "reversed " + back);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     [Fact]
@@ -115,7 +98,6 @@ public class VehiclesWorldTests : EngineTest
         EngineLoop.Frames(40);
         Input.SetAxis("Roll", 0f);
         EngineLoop.Frames(10);
-        output.WriteLine("person {0} -> {1}", start, person.transform.position);
         Assert.True(start.x - person.transform.position.x > 1.5f, "did not step aside");
         Assert.Null(Program.FindActive(ui, "InteractButton0"));
         Input.SetAxis("Roll", -1f);
@@ -141,9 +123,8 @@ public class VehiclesWorldTests : EngineTest
         Assert.Same(person, mission.CrtControllable);
         Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
         Vector3 left = truck.transform.Find("ExitLeft").position;
-        output.WriteLine("person {0}, left exit {1}", person.transform.position, left);
         Assert.True(new Vector2(person.transform.position.x - left.x, person.transform.position.z - left.z).magnitude < 0.3f);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     /// <summary>
@@ -205,7 +186,6 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(300);
         Input.SetAxis("Throttle", 0f);
-        output.WriteLine("trailer moved {0}, gap {1}", trailer.transform.position - start, gap().magnitude);
         Assert.True(trailer.transform.position.x - start.x > 20f);
         Assert.True(gap().magnitude < 0.1f, "pivots apart by " + gap().magnitude);
         Assert.True(trailer.transform.position.x < truck.transform.position.x - 4f);
@@ -217,7 +197,7 @@ public class VehiclesWorldTests : EngineTest
         Tap(ui, "TrailerCouplingButton");
         Assert.Null(coupling.Trailer);
         Assert.True(trailer.SupportColliders[0].enabled);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     [Fact]
@@ -240,7 +220,6 @@ public class VehiclesWorldTests : EngineTest
         Assert.True(RunUntil(() => apc.InWater, 60f), "never reached the water, at " + apc.transform.position);
         Input.SetAxis("Throttle", 0f);
         EngineLoop.Frames(600);
-        output.WriteLine("afloat at {0} (water {1}), velocity {2}", apc.transform.position, waterY, apc.GetComponent<Rigidbody>().velocity);
         Assert.True(apc.transform.position.x > 410f && apc.transform.position.x < 590f, "not in the bay: " + apc.transform.position);
         Assert.True(vehicle.InWater);
         Assert.False(apc.IsFlooded);
@@ -253,11 +232,10 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Throttle", 1f);
         Input.SetAxis("Yaw", 1f);
         EngineLoop.Frames(600);
-        output.WriteLine("sailed {0}, heading {1}", apc.transform.position - start, vehicle.Heading);
         Assert.True((apc.transform.position - start).magnitude > 20f);
         Assert.InRange(vehicle.Heading, 110f, 270f);
         Assert.True(apc.InWater);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     [Fact]
@@ -296,17 +274,15 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(240);
         float kmh = truck.CrtAbsSpeedFromWheels * 3.6f;
-        output.WriteLine("{0} km/h, speed needle {1}, rpm {2} needle {3}, fuel {4} needle {5}", kmh, cockpit.SpeedNeedle.localEulerAngles.y,
-            truck.CrtEngineRPM, cockpit.RPMNeedle.localEulerAngles.y, fuel.CrtQuantityNormalized, cockpit.FuelNeedle.localEulerAngles.y);
         Assert.True(kmh > 30f);
         Assert.Equal(Mathf.Lerp(-144f, 144f, kmh / 160f), Useful.ClampAngle180(cockpit.SpeedNeedle.localEulerAngles.y), 0);
         Assert.True(Useful.ClampAngle180(cockpit.RPMNeedle.localEulerAngles.y) > rpmIdle + 20f);
         Assert.True(fuel.CrtQuantityNormalized < 0.5f);
         Assert.Equal(Mathf.Lerp(-72f, 72f, fuel.CrtQuantityNormalized), Useful.ClampAngle180(cockpit.FuelNeedle.localEulerAngles.y), 1);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
-    // ---------- job 39: the north island's cells and zone, the airfield's signal mast ----------
+    // ---------- the north island's cells and zone, the airfield's signal mast ----------
 
     static IslandGrid NorthIsland()
     {
@@ -382,7 +358,7 @@ public class VehiclesWorldTests : EngineTest
         FlyOnTo(island, 1200f);
         Assert.Equal(0, TowerLevel(island));
         Assert.False(Shown(island, "House/HouseNear") || Shown(island, "House/HouseFar"));
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     [Fact]
@@ -405,7 +381,6 @@ public class VehiclesWorldTests : EngineTest
             Assert.True(mng.MissionOver == 0 || dist() < 2000f, "failed at " + dist());
             return mng.MissionOver != 0;
         }, 30f));
-        output.WriteLine("over {0} at {1} m", mng.MissionOver, dist());
         Assert.Equal(-1, mng.MissionOver);
         Assert.InRange(dist(), 1950f, 2000f);
         // Straight to the end menu, time stopped.
@@ -422,7 +397,7 @@ public class VehiclesWorldTests : EngineTest
         EngineLoop.Frames(Program.FramesPerStep);
         Assert.Equal("M-01", mng.CrtMission.MissionCode);
         Assert.False(island.HasExclusionZone);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     // The alpha (0..255) of each bulb's particle, in bulb order.
@@ -496,7 +471,7 @@ public class VehiclesWorldTests : EngineTest
             }
         }
         Assert.InRange(flips, 3, 5);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     // ---------- rules under the jobs ----------
@@ -528,6 +503,6 @@ public class VehiclesWorldTests : EngineTest
         Assert.Null(coupling.Trailer);
         Assert.Null(trailer.TractorVehicle);
         Assert.True(trailer.SupportColliders[0].enabled);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 }
