@@ -10,8 +10,9 @@ public class CargoWeaponsTests : EngineTest
     // default, and the point's elevation a frame ago.
     float aimElevation = -30f, aimTraverse = 0f, lastElevation = float.NaN;
 
-    // The player drags the aim view onto a point, on the paning area, by the angles still missing,
-    // leading it by the view's easing (it closes a tenth of the gap a frame) as the point moves down.
+    // The player, the mouse held down on the panning area, drags the aim view onto a point by the
+    // angles still missing (a screen height of drag turns it by the view's field of view), leading
+    // it by the view's easing (it closes a tenth of the gap a frame) as the point moves down.
     void AimAt(UIManager ui, Vector3 point)
     {
         CamPivot pivot = Useful.UseFollowCams.CrtCamPivot;
@@ -22,8 +23,7 @@ public class CargoWeaponsTests : EngineTest
         lastElevation = elevation;
         elevation += lead;
         float degPerUnit = Camera.main.fieldOfView;
-        ui.GamePanel.PaningArea.Receiver.SendMessage(new AxSimpleDrag.DragData(0f, 0f, (traverse - aimTraverse) / degPerUnit,
-            (elevation - aimElevation) / degPerUnit, AxSimpleDrag.DragFlag.Normal));
+        Input.SetMousePosition(Input.mousePosition + new Vector3(traverse - aimTraverse, elevation - aimElevation, 0f) / degPerUnit * Screen.height);
         aimTraverse = traverse;
         aimElevation = elevation;
     }
@@ -50,7 +50,7 @@ public class CargoWeaponsTests : EngineTest
         return null;
     }
 
-    // Issue 22.3: the game panel's GUNSHIP sub-mode switches the gunship to its aim view (the
+    // The game panel's GUNSHIP sub-mode switches the gunship to its aim view (the
     // camera under the fuselage, the aim marker in the middle), the mouse wheel zooms it in, and
     // with the view dragged onto the truck the fire key's rounds wreck it.
     [Fact]
@@ -78,11 +78,13 @@ public class CargoWeaponsTests : EngineTest
 
         Damageable truck = GameObject.Find("TargetTruck").GetComponent<Damageable>();
         Input.SetAxis("Fire", 1f);
+        UICamera.Press(new Vector3(400f, 300f, 0f));
         for (int i = 0; i < 600 && !truck.IsFullyDestroyed; i++)
         {
             AimAt(ui, truck.transform.position);
             EngineLoop.Frame();
         }
+        UICamera.Release();
         Input.SetAxis("Fire", 0f);
         Assert.True(truck.IsFullyDestroyed);
         int ammo = gunship.Turrets[0].Guns[0].AmmoCount;
@@ -110,11 +112,11 @@ public class CargoWeaponsTests : EngineTest
         Assert.False(gunship.IsInOrbit);
         Assert.Null(AimMarker(ui, AimPoint.TypeAim.Orbit));
         Transform pivot = Useful.UseFollowCams.CrtCamPivot.transform;
-        ui.GamePanel.PaningArea.Receiver.SendMessage(new AxSimpleDrag.DragData(0f, 0f, 10f, 10f, AxSimpleDrag.DragFlag.Normal));
+        Drag(new Vector3(400f, 300f, 0f), new Vector3(7200f, 7200f, 0f));
         EngineLoop.Frames(120);
         Assert.Equal(60f, Useful.ClampAngle180(pivot.localEulerAngles.y), 1);
         Assert.Equal(10f, Useful.ClampAngle180(pivot.localEulerAngles.x), 1);
-        ui.GamePanel.PaningArea.Receiver.SendMessage(new AxSimpleDrag.DragData(0f, 0f, -10f, -10f, AxSimpleDrag.DragFlag.Normal));
+        Drag(new Vector3(400f, 300f, 0f), new Vector3(-7200f, -7200f, 0f));
         EngineLoop.Frames(120);
         Assert.Equal(-60f, Useful.ClampAngle180(pivot.localEulerAngles.y), 1);
         Assert.Equal(80f, Useful.ClampAngle180(pivot.localEulerAngles.x), 1);
@@ -142,7 +144,7 @@ public class CargoWeaponsTests : EngineTest
         return ui;
     }
 
-    // Issue 22.2: the cargo plane flies the airdrop mission: DROP is refused while the flat door is
+    // The cargo plane flies the airdrop mission: DROP is refused while the flat door is
     // shut; with it opened (the FLAT DOOR misc button) DROP sends both crates out the back, their
     // parachutes open and bring them down slowly onto the runway, and the plane flies on through
     // the gates to the mission's end.
@@ -239,7 +241,7 @@ public class CargoWeaponsTests : EngineTest
         }
     }
 
-    // Issue 22.2: the tilt-wing lifts off beside the crate, HOOK lowers the rope, ATTACH hooks the
+    // The tilt-wing lifts off beside the crate, HOOK lowers the rope, ATTACH hooks the
     // crate, the tilt-wing lifts it off the runway and carries it along, ATTACH again lets it go
     // and it falls back, and HOOK reels the rope in.
     [Fact]
