@@ -183,30 +183,27 @@ public static partial class MainScene
     /// </summary>
     private static GameObject BuildLandingTraining()
     {
-        GameObject tutorialGo = new GameObject("LandingTutorial");
-        Tutorial tutorial = tutorialGo.AddComponent<Tutorial>();
-        tutorial.ForMobiles = false;
-        Tutorial.TutorialBox finish = TutorialBox(tutorialGo.transform, "TouchdownBox", "Touchdown! Brake to a stop, or tap FINISH.", false,
-            Tutorial.InteractionType.NoSlowdown, "",
-            new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-            new[] { Cond(Tutorial.ConditionType.Button, Tutorial.ComparisonType.Always, 0) });
-        Button(finish.MessageBox.transform, "FinishButton", "FINISH", null, "OnButtonPressFinish");
-        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>
+        GameObject go = new GameObject("LandingTraining");
+        go.AddComponent<ModLandingTraining>().PrefabTutorial = TutorialPrefab("LandingTutorial", t =>
         {
-            TutorialBox(tutorialGo.transform, "ApproachBox", "On final: throttle back to idle and keep the runway ahead.", false,
-                Tutorial.InteractionType.NoSlowdown, "OnGoToRouteCheckpoints",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 500) },
-                new[] { Cond(Tutorial.ConditionType.Throttle_percent, Tutorial.ComparisonType.SmallerEqual, 10) }),
-            TutorialBox(tutorialGo.transform, "FlareBox", "Hold the glide; just above the runway, pull back gently to flare.", false,
+            Tutorial.TutorialBox finish = TutorialBox(t, "TouchdownBox", "Touchdown! Brake to a stop, or tap FINISH.", false,
                 Tutorial.InteractionType.NoSlowdown, "",
                 new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.SmallerEqual, 1) }),
-            finish,
-        };
-        EngineLoop.MarkPrefab(tutorialGo);
-
-        GameObject go = new GameObject("LandingTraining");
-        go.AddComponent<ModLandingTraining>().PrefabTutorial = tutorialGo;
+                new[] { Cond(Tutorial.ConditionType.Button, Tutorial.ComparisonType.Always, 0) });
+            Button(finish.MessageBox.transform, "FinishButton", "FINISH", null, "OnButtonPressFinish");
+            return new[]
+            {
+                TutorialBox(t, "ApproachBox", "On final: throttle back to idle and keep the runway ahead.", false,
+                    Tutorial.InteractionType.NoSlowdown, "OnGoToRouteCheckpoints",
+                    new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 500) },
+                    new[] { Cond(Tutorial.ConditionType.Throttle_percent, Tutorial.ComparisonType.SmallerEqual, 10) }),
+                TutorialBox(t, "FlareBox", "Hold the glide; just above the runway, pull back gently to flare.", false,
+                    Tutorial.InteractionType.NoSlowdown, "",
+                    new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                    new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.SmallerEqual, 1) }),
+                finish,
+            };
+        });
         return go;
     }
 
@@ -271,14 +268,8 @@ public static partial class MainScene
     // The follow training module; its tutorial has no boxes (the marker and the progress are the module's).
     private static GameObject BuildFollowTraining()
     {
-        GameObject tutorialGo = new GameObject("FollowTutorial");
-        Tutorial tutorial = tutorialGo.AddComponent<Tutorial>();
-        tutorial.ForMobiles = false;
-        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>();
-        EngineLoop.MarkPrefab(tutorialGo);
-
         GameObject go = new GameObject("FollowTraining");
-        go.AddComponent<ModFollowTraining>().PrefabTutorial = tutorialGo;
+        go.AddComponent<ModFollowTraining>().PrefabTutorial = TutorialPrefab("FollowTutorial", t => new Tutorial.TutorialBox[0]);
         return go;
     }
 
@@ -335,42 +326,49 @@ public static partial class MainScene
     /// </summary>
     private static GameObject BuildTaxiTakeoffTraining()
     {
-        GameObject tutorialGo = new GameObject("TaxiTakeoffTutorial");
-        Tutorial tutorial = tutorialGo.AddComponent<Tutorial>();
-        tutorial.ForMobiles = false;
-        Tutorial.TutorialBox align = TutorialBox(tutorialGo.transform, "AlignBox", "Line up on the runway centre line, then tap ALIGN.", false,
-            Tutorial.InteractionType.ContinueAndExit, "OnAlignedWithRunway",
-            new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) },
-            new[] { Cond(Tutorial.ConditionType.Button, Tutorial.ComparisonType.Always, 0) });
-        Button(align.MessageBox.transform, "AlignButton", "ALIGN", null, "OnButtonPress01");
-        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>
-        {
-            TutorialBox(tutorialGo.transform, "TaxiBox", "Taxi slowly through the two gates to the runway.", false,
-                Tutorial.InteractionType.NoSlowdown, "",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 500) },
-                new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) }),
-            align,
-            TutorialBox(tutorialGo.transform, "ThrottleBox", "Throttle up to full power.", false,
-                Tutorial.InteractionType.NoSlowdown, "OnStartTakeoff",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.Throttle_percent, Tutorial.ComparisonType.BiggerEqual, 90) }),
-            TutorialBox(tutorialGo.transform, "RollBox", "Keep her on the centre line as the speed builds.", false,
-                Tutorial.InteractionType.NoSlowdown, "OnGoToRouteCheckpoints",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.SpeedFwd_kmh, Tutorial.ComparisonType.BiggerEqual, 40) }),
-            TutorialBox(tutorialGo.transform, "RotateBox", "Past take-off speed, pull back gently to lift off.", false,
-                Tutorial.InteractionType.NoSlowdown, "OnLiftOff",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.BiggerEqual, 3) }),
-            TutorialBox(tutorialGo.transform, "ClimbBox", "Positive climb: the gear is fixed, climb on to 30 m.", false,
-                Tutorial.InteractionType.NoSlowdown, "OnGearUp",
-                new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
-                new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.BiggerEqual, 30) }),
-        };
-        EngineLoop.MarkPrefab(tutorialGo);
-
         GameObject go = new GameObject("TaxiTakeoff");
-        go.AddComponent<ModTaxiTakeoffTraining>().PrefabTutorial = tutorialGo;
+        go.AddComponent<ModTaxiTakeoffTraining>().PrefabTutorial = TutorialPrefab("TaxiTakeoffTutorial", t =>
+        {
+            Tutorial.TutorialBox align = TutorialBox(t, "AlignBox", "Line up on the runway centre line, then tap ALIGN.", false,
+                Tutorial.InteractionType.ContinueAndExit, "OnAlignedWithRunway",
+                new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) },
+                new[] { Cond(Tutorial.ConditionType.Button, Tutorial.ComparisonType.Always, 0) });
+            Button(align.MessageBox.transform, "AlignButton", "ALIGN", null, "OnButtonPress01");
+            return new[]
+            {
+                TutorialBox(t, "TaxiBox", "Taxi slowly through the two gates to the runway.", false,
+                    Tutorial.InteractionType.NoSlowdown, "",
+                    new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 500) },
+                    new[] { Cond(Tutorial.ConditionType.Checkpoints_reached, Tutorial.ComparisonType.BiggerEqual, 2) }),
+                align,
+                TutorialBox(t, "ThrottleBox", "Throttle up to full power.", false,
+                    Tutorial.InteractionType.NoSlowdown, "OnStartTakeoff",
+                    new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                    new[] { Cond(Tutorial.ConditionType.Throttle_percent, Tutorial.ComparisonType.BiggerEqual, 90) }),
+                TutorialBox(t, "RollBox", "Keep her on the centre line as the speed builds.", false,
+                    Tutorial.InteractionType.NoSlowdown, "OnGoToRouteCheckpoints",
+                    new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                    new[] { Cond(Tutorial.ConditionType.SpeedFwd_kmh, Tutorial.ComparisonType.BiggerEqual, 40) }),
+                TutorialBox(t, "RotateBox", "Past take-off speed, pull back gently to lift off.", false,
+                    Tutorial.InteractionType.NoSlowdown, "OnLiftOff",
+                    new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                    new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.BiggerEqual, 3) }),
+                TutorialBox(t, "ClimbBox", "Positive climb: the gear is fixed, climb on to 30 m.", false,
+                    Tutorial.InteractionType.NoSlowdown, "OnGearUp",
+                    new[] { Cond(Tutorial.ConditionType.TimeWait_ms, Tutorial.ComparisonType.BiggerEqual, 0) },
+                    new[] { Cond(Tutorial.ConditionType.GndDist_m, Tutorial.ComparisonType.BiggerEqual, 30) }),
+            };
+        });
         return go;
+    }
+
+    // A training module's tutorial prefab: its boxes (made under it) shown on desktop, in order.
+    private static GameObject TutorialPrefab(string name, Func<Transform, Tutorial.TutorialBox[]> boxes)
+    {
+        GameObject go = new GameObject(name);
+        Tutorial tutorial = go.AddComponent<Tutorial>();
+        tutorial.ForMobiles = false;
+        tutorial.SequenceBoxes = new List<Tutorial.TutorialBox>(boxes(go.transform));
+        return EngineLoop.MarkPrefab(go);
     }
 }

@@ -430,6 +430,28 @@ public static partial class MainScene
         }
     }
 
+    // A way to break: its damage, the impact speed that causes it on the colliders named, the part it names.
+    private static Damageable.WreckDetails Wreck(Damageable.DamageType type, float damage, float impactMinSpeed, Collider[] colliders, Damageable.DamageMsgParam part)
+    {
+        return new Damageable.WreckDetails
+        {
+            DamageType = type,
+            Damage = damage,
+            ImpactMinSpeed = impactMinSpeed,
+            ImpactColliders = colliders,
+            PartMsgParam = part,
+            PartsChild = new Transform[0],
+            PartsTear = new Transform[0],
+            PartsHide = new Transform[0],
+            PartsShow = new Transform[0],
+            CollidersDisable = new Collider[0],
+            ScriptsDisable = new MonoBehaviour[0],
+            MassTotal = 1000f,
+            DoorsRemovedIndices = "",
+            CrashSFXParams = "",
+        };
+    }
+
     private const string TrainerDMGScreen = "Screens/DMG";
 
     /// <summary>
@@ -1242,7 +1264,7 @@ public static partial class MainScene
     /// placeholder material, texture or sound for asset references). References to the game's own
     /// scripts stay as set.
     /// </summary>
-    private static void Fill(Component c)
+    internal static void Fill(Component c)
     {
         FillObject(c, c.transform, 0);
     }

@@ -1,7 +1,6 @@
 // Prefabs: the vehicles' common parts, the trailer, the amphibious vehicle, the person, the aircraft with a door and the tilt-wing showcase.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 public static partial class Prefabs
@@ -244,45 +243,11 @@ public static partial class Prefabs
     }
 
     /// <summary>
-    /// A component as the engine's serializer leaves it: no saved array, list, string or
-    /// serializable class null.
+    /// A component as its prefab holds it: its fields filled as the scene's are (MainScene.Fill).
     /// </summary>
     static T Saved<T>(T component) where T : Component
     {
-        SavedFields(component, 0);
+        MainScene.Fill(component);
         return component;
-    }
-
-    static void SavedFields(object obj, int depth)
-    {
-        for (Type t = obj.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                Type ft = f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsInitOnly || f.GetValue(obj) != null)
-                {
-                    continue;
-                }
-                if (ft == typeof(string))
-                {
-                    f.SetValue(obj, "");
-                }
-                else if (ft.IsArray)
-                {
-                    f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
-                }
-                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
-                {
-                    f.SetValue(obj, Activator.CreateInstance(ft));
-                }
-                else if (ft.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.IsSerializable && depth < 3 && ft.GetConstructor(Type.EmptyTypes) != null)
-                {
-                    object inner = Activator.CreateInstance(ft);
-                    SavedFields(inner, depth + 1);
-                    f.SetValue(obj, inner);
-                }
-            }
-        }
     }
 }
