@@ -1,4 +1,4 @@
-// The mouse reaching the screens (sliders, map, panning area, debug damage panel) and the game panel's controls, played from the start.
+// The mouse reaching the screens (sliders, map, panning area) and the game panel's controls, played from the start.
 using UnityEngine;
 using Xunit;
 using static TestGame;
@@ -93,23 +93,6 @@ public class ControlsTests : EngineTest
         EngineLoop.Frames(30);
         float turned = Useful.ClampAngle180(cams.transform.eulerAngles.y - aircraft.eulerAngles.y) - yawBefore;
         Assert.True(turned > 3f, "turned " + turned);
-    }
-
-    // ---------- the debug damage panel ----------
-
-    [Fact]
-    public void MouseClickOnTheDebugDamagePanelAppliesItsDamage()
-    {
-        UIManager ui = BootDecliningAdsConsent(prefsFile);
-        Mission mission = StartMission(ui, "T-01");
-        Damageable.WreckDetails full = mission.CrtControllable.GetComponent<Damageable>().WreckTypes[0];
-
-        // Beside the panel's buttons: nothing.
-        Click(new Vector3(1200f, 100f, 0f));
-        Assert.False(full.IsAppliedAlready);
-        // "Full Fuselage", the second column's sixth button at 1280 x 720 (GUI y 590 from the top).
-        Click(new Vector3(440f, 720f - 590f, 0f));
-        Assert.True(full.IsAppliedAlready);
     }
 
     // ---------- the aircraft controls on desktop ----------

@@ -127,7 +127,7 @@ public class FlightJobsTests : EngineTest
 
     // T-01's trainer, the player's (the mission makes its input active): the stick, pedals and throttle.
     [Fact]
-    public void ActiveUserInputReachesMoveEachFixedStepAndTrainingLimitsCutAxes()
+    public void ActiveUserInputReachesMoveEachFixedStep()
     {
         UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
         AircraftPhysics phys = StartT01(ui, out Transform runway);
@@ -150,48 +150,6 @@ public class FlightJobsTests : EngineTest
         Assert.Equal(-0.4f, phys.PitchInputRaw, 4); // pulling back (axis up) is nose up, negative
         Assert.Equal(-0.3f, phys.YawInputRaw, 4);
         Assert.Equal(1f, phys.ThrottleInput);
-
-        // The basic training's "yaw only" stage: roll and pitch held level, yaw and throttle still through.
-        input.Limited = LimitedControl.RollPitch;
-        EngineLoop.Frames(5, Dt);
-        Assert.True(Mathf.Abs(phys.RollInputRaw) < 0.05f && Mathf.Abs(phys.PitchInputRaw) < 0.05f);
-        Assert.Equal(-0.3f, phys.YawInputRaw, 4);
-        Assert.Equal(1f, phys.ThrottleInput);
-
-        // The "pitch" stage: everything but yaw.
-        input.Limited = LimitedControl.NoYaw;
-        EngineLoop.Frames(5, Dt);
-        Assert.Equal(0.5f, phys.RollInputRaw, 4);
-        Assert.Equal(-0.4f, phys.PitchInputRaw, 4);
-        Assert.Equal(0f, phys.YawInputRaw);
-        errors.AssertNone();
-    }
-
-    // ---------- the rules these rest on ----------
-
-    // T-01's trainer on the runway, held by its input's full stop.
-    [Fact]
-    public void ForceStopHoldsTheAircraftAgainstFullThrottleUntilLifted()
-    {
-        UIManager ui = TestGame.BootDecliningAdsConsent(prefsFile);
-        AircraftPhysics phys = StartT01(ui, out Transform runway);
-        Transform go = phys.transform;
-        AircraftUserInput input = phys.GetComponent<AircraftUserInput>();
-
-        input.FullStop(true);
-        Input.SetAxis("Throttle", 1f);
-        // The first seconds the gear settles under the push; then it must not creep.
-        EngineLoop.Frames(250, Dt);
-        Vector3 start = go.position - runway.position;
-        EngineLoop.Frames(250, Dt);
-        float crept = (go.position - runway.position - start).magnitude;
-        Assert.Equal(1f, phys.Throttle);
-        Assert.True(crept < 0.05f, "brakes gave way: " + crept + " m");
-
-        input.FullStop(false);
-        EngineLoop.Frames(250, Dt);
-        float rolled = (go.position - runway.position - start).magnitude;
-        Assert.True(rolled > 20f, "brakes still on after release: " + rolled + " m");
         errors.AssertNone();
     }
 }

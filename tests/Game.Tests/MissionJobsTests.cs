@@ -105,8 +105,12 @@ public class MissionJobsTests : EngineTest
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(100, Dt);
 
-        // The debug damage panel's "Full Fuselage" button (second column, sixth row at 1280 x 720)
-        // wrecks the aircraft; its Damageable tells the mission through the reserved receiver.
+        // A click beside the debug damage panel's buttons does nothing; its "Full Fuselage" button
+        // (second column, sixth row at 1280 x 720) wrecks the aircraft; its Damageable tells the
+        // mission through the reserved receiver.
+        Click(new Vector3(1200f, 100f, 0f));
+        Assert.False(mission.CrtControllable.GetComponent<Damageable>().WreckTypes[0].IsAppliedAlready);
+        Assert.Equal(0, mng.MissionOver);
         Click(new Vector3(440f, 720f - 590f, 0f));
         EngineLoop.Frames(2, Dt);
 

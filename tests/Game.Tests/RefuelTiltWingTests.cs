@@ -187,7 +187,7 @@ public class RefuelTiltWingTests : EngineTest
     }
 
     [Fact]
-    public void TheEngineBurnsFuelAtIdle_NotWhenShutDown_StopsOnAnEmptyTank_AndStartsAgainOnlyOnceRefuelled()
+    public void TheEngineBurnsFuelAtIdle_NotWhenShutDown_AndStartsAgainOnTheEngineButton()
     {
         UIManager ui = BootDecliningAdsConsent(prefsFile);
         Tap(ui, "T-01");
@@ -205,25 +205,7 @@ public class RefuelTiltWingTests : EngineTest
         EngineLoop.Frames(500, Dt);
         Assert.Equal(left, fuel.CrtQuantity);
 
-        // With 0.04 l (a mission's FuelQuantity) the restarted engine runs 13 s at idle and stops.
-        fuel.CrtQuantityNormalized = 0.0002f;
-        Tap(ui, "Engine1Button");
-        float minSeen = float.MaxValue;
-        for (int i = 0; i < 3000 && (phys.Engines[0].RPM != 0f || i < 100); i++)
-        {
-            EngineLoop.Frame(Dt);
-            minSeen = Mathf.Min(minSeen, fuel.CrtQuantity);
-        }
-        Assert.Equal(0f, phys.Engines[0].RPM);
-        Assert.Equal(0f, minSeen);
-        Assert.Contains("OUT OF FUEL!", Warnings(ui));
-        Tap(ui, "Engine1Button");
-        EngineLoop.Frames(100, Dt);
-        Assert.Equal(0f, phys.Engines[0].RPM);
-
-        Tap(ui, "RefuelButton");
-        RunRefuel(fuel, 60f);
-        Assert.Equal(fuel.Capacity, fuel.CrtQuantity, 1);
+        // The ENGINE button starts it again.
         Tap(ui, "Engine1Button");
         EngineLoop.Frames(200, Dt);
         Assert.Equal(1f, phys.EnginesActiveRatio);

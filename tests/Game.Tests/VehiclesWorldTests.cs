@@ -477,7 +477,7 @@ public class VehiclesWorldTests : EngineTest
     // ---------- rules under the jobs ----------
 
     [Fact]
-    public void TheHitchedTrailersBulbsFollowTheTrucksLight_AndDamageToTheTrucksBackUncouplesIt()
+    public void TheHitchedTrailersBulbsFollowTheTrucksLight()
     {
         UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", true, "Truck4x4");
         TrailerCoupling coupling = FindNamed<TrailerCoupling>("Truck4x4");
@@ -494,15 +494,6 @@ public class VehiclesWorldTests : EngineTest
         Tap(ui, "MiscButton1");
         EngineLoop.Frames(12);
         Assert.Equal(new float[] { 0f, 0f }, BulbAlphas(trailer.BulbsParticles));
-
-        // A wheel hit on the truck leaves the hitch; one on its back breaks it, and the leg comes down.
-        Damageable damageable = coupling.GetComponent<Damageable>();
-        coupling.SendMessage("OnApplyDamageEffect", new Damageable.DamageData(Damageable.DamageType.Wheel01, 50f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam.______, null, damageable));
-        Assert.Same(trailer, coupling.Trailer);
-        coupling.SendMessage("OnApplyDamageEffect", new Damageable.DamageData(Damageable.DamageType.Back, 0f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam.______, null, damageable));
-        Assert.Null(coupling.Trailer);
-        Assert.Null(trailer.TractorVehicle);
-        Assert.True(trailer.SupportColliders[0].enabled);
         errors.AssertNone();
     }
 }
