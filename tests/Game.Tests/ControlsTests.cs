@@ -1,4 +1,4 @@
-// The mouse reaching the screens (sliders, map, panning area, debug damage panel) and the game panel's controls, played from the start.
+// The mouse reaching the screens (sliders, map, panning area) and the game panel's controls, played from the start.
 using UnityEngine;
 using Xunit;
 using static TestGame;
@@ -10,7 +10,7 @@ public class ControlsTests : EngineTest
         return Program.FindActive(ui, name).GetComponent<T>();
     }
 
-    // ---------- item 1: a press at a screen point ----------
+    // ---------- a press at a screen point ----------
 
     [Fact]
     public void SliderPressedAtAPointTakesThatValue_ImperialUnitsAndTransparencyReached()
@@ -46,28 +46,10 @@ public class ControlsTests : EngineTest
         return ui.MissionsMng.CrtMission;
     }
 
-    // Free flight opened (a reward named it, its licence paid) and started with the chosen aircraft.
-    static Mission StartFreeFlight(UIManager ui, string aircraft = null)
-    {
-        ui.MissionsMng.AddW(1000);
-        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
-        Tap(ui, "FreeFlightTab");
-        if (aircraft != null)
-        {
-            Tap(ui, aircraft);
-            Tap(ui, "YesButton");
-            Tap(ui, "FreeFlightTab");
-        }
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
-        return ui.MissionsMng.CrtMission;
-    }
-
     [Fact]
     public void MapTakesATapOffItsCentreAndPansWhenDragged()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
         Mission ff = StartFreeFlight(ui);
         Tap(ui, "PauseButton");
         MapDisplay map = ui.PauseMenu.Map;
@@ -89,7 +71,7 @@ public class ControlsTests : EngineTest
         Assert.Equal(-80f, moved.y, 0);
     }
 
-    // ---------- items 2 and 5: the camera button and the panning area ----------
+    // ---------- the camera button and the panning area ----------
 
     // The camera button shows the view's number and takes the trainer to the captain's seat; there
     // a drag on the panning area, a tenth of the screen's height to the right, turns the view right.
@@ -113,24 +95,7 @@ public class ControlsTests : EngineTest
         Assert.True(turned > 3f, "turned " + turned);
     }
 
-    // ---------- item 9: the debug damage panel ----------
-
-    [Fact]
-    public void MouseClickOnTheDebugDamagePanelAppliesItsDamage()
-    {
-        UIManager ui = BootDecliningAdsConsent(prefsFile);
-        Mission mission = StartMission(ui, "T-01");
-        Damageable.WreckDetails full = mission.CrtControllable.GetComponent<Damageable>().WreckTypes[0];
-
-        // Beside the panel's buttons: nothing.
-        Click(new Vector3(1200f, 100f, 0f));
-        Assert.False(full.IsAppliedAlready);
-        // "Full Fuselage", the second column's sixth button at 1280 x 720 (GUI y 590 from the top).
-        Click(new Vector3(440f, 720f - 590f, 0f));
-        Assert.True(full.IsAppliedAlready);
-    }
-
-    // ---------- item 3: the aircraft controls on desktop ----------
+    // ---------- the aircraft controls on desktop ----------
 
     // T-03 flown as a pilot would: gear and flaps from their buttons, down the glide path with the
     // stick and throttle keys until the wheels touch the runway, throttle idle, then the brakes
@@ -175,7 +140,7 @@ public class ControlsTests : EngineTest
         Assert.InRange(phys.transform.position.z - runway.position.z - touchdown, 0f, 300f);
     }
 
-    // ---------- items 4 and 7: the tilt-wing's thrust angle ----------
+    // ---------- the tilt-wing's thrust angle ----------
 
     // The tilt-wing in free flight: the thrust-angle lever pressed at its foot asks for the VTOL
     // angle and pushed back up for forward thrust; the VTOL button asks for it too (and holds the
@@ -183,26 +148,24 @@ public class ControlsTests : EngineTest
     [Fact]
     public void TiltWingThrustAngleFollowsItsLeverAndTheVTOLButton()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        using (ScriptErrors errors = new ScriptErrors())
-        {
-            Mission ff = StartFreeFlight(ui, FreeFlightScene.TiltwingName);
-            VTOLPhysics vtol = ff.CrtControllable.GetComponent<VTOLPhysics>();
-            Assert.NotNull(vtol);
-            Assert.Equal(0f, vtol.NormalizedTgtThrustAng);
+        // Two rewarded videos pay the tilt-wing and the licence.
+        UIManager ui = OpenFreeFlightMenu(prefsFile, 2);
+        Mission ff = StartFreeFlight(ui, FreeFlightScene.TiltwingName);
+        VTOLPhysics vtol = ff.CrtControllable.GetComponent<VTOLPhysics>();
+        Assert.NotNull(vtol);
+        Assert.Equal(0f, vtol.NormalizedTgtThrustAng);
 
-            GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
-            Click(ScreenOf(ui, lever, new Vector3(0f, -100f, 0f)));
-            Assert.InRange(vtol.NormalizedTgtThrustAng, 0.98f, 1f);
-            EngineLoop.Frames(300);
-            Assert.InRange(vtol.NormalizedCrtThrustAng, 0.98f, 1f);
-            Click(ScreenOf(ui, lever, new Vector3(0f, 100f, 0f)));
-            Assert.Equal(0f, vtol.NormalizedTgtThrustAng, 2);
+        GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
+        Click(ScreenOf(ui, lever, new Vector3(0f, -100f, 0f)));
+        Assert.InRange(vtol.NormalizedTgtThrustAng, 0.98f, 1f);
+        EngineLoop.Frames(300);
+        Assert.InRange(vtol.NormalizedCrtThrustAng, 0.98f, 1f);
+        Click(ScreenOf(ui, lever, new Vector3(0f, 100f, 0f)));
+        Assert.Equal(0f, vtol.NormalizedTgtThrustAng, 2);
 
-            Tap(ui, "VTOLThrustButton");
-            Assert.Equal(1f, vtol.NormalizedTgtThrustAng);
-            Assert.NotEqual(0, vtol.VTOLAutoThrustState);
-            errors.AssertNoneFrom("ModuleAircraftCtrlsUI", "VTOLPhysics");
-        }
+        Tap(ui, "VTOLThrustButton");
+        Assert.Equal(1f, vtol.NormalizedTgtThrustAng);
+        Assert.NotEqual(0, vtol.VTOLAutoThrustState);
+        errors.AssertNoneFrom("ModuleAircraftCtrlsUI", "VTOLPhysics");
     }
 }

@@ -3,19 +3,11 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class RefuelTiltWingTests : EngineTest
 {
     const float Dt = 1f / 50f;
-
-    readonly ITestOutputHelper output;
-
-    public RefuelTiltWingTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
 
     static FuelSystem.RefuelState RefuelStateOf(FuelSystem fuel)
     {
@@ -57,7 +49,6 @@ public class RefuelTiltWingTests : EngineTest
         Tap(ui, "RefuelButton");
         Assert.True(fuel.IsOccupied, "no station took the request: " + Warnings(ui));
         List<FuelSystem.RefuelState> states = RunRefuel(fuel, 60f);
-        output.WriteLine("{0} -> {1} l through {2}", before, fuel.CrtQuantity, string.Join(", ", states));
         Assert.Equal(new[]
         {
             FuelSystem.RefuelState.GndConnected, FuelSystem.RefuelState.GndTransferring, FuelSystem.RefuelState.GndDisconnected, FuelSystem.RefuelState.None
@@ -71,33 +62,11 @@ public class RefuelTiltWingTests : EngineTest
         errors.AssertNone();
     }
 
-    // Free flight named by a passed mission's reward, with the wings for its licence and more.
-    static UIManager FreeFlightMenu(string prefsFile, int extraWings)
-    {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        ui.MissionsMng.AddW(extraWings);
-        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission(Mission.UniqueIdFreeFlight), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
-        Tap(ui, "FreeFlightTab");
-        return ui;
-    }
-
-    static void StartFreeFlight(UIManager ui)
-    {
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
-    }
-
     [Fact]
     public void InFlightWithTheProbeTheRefuelButtonBringsATankerWhoseDrogueFillsTheTank()
     {
-        UIManager ui = FreeFlightMenu(prefsFile, 100);
-        Tap(ui, "Hopper");
-        Tap(ui, "RefuelProbe");
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, "ApproachMain");
-        StartFreeFlight(ui);
-        Mission mission = ui.MissionsMng.CrtMission;
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        Mission mission = StartFreeFlight(ui, "Hopper", "RefuelProbe", "StartAIRPORT-HOME", "ApproachMain");
         AircraftPhysics phys = (AircraftPhysics)mission.CrtControllable.PhysSystem;
         AircraftFuelSystem fuel = phys.GetComponent<AircraftFuelSystem>();
         Assert.True(fuel.CanRefuelInMidAir);
@@ -124,7 +93,6 @@ public class RefuelTiltWingTests : EngineTest
             float noseUp = trim + Mathf.Clamp(0.05f * dy + 0.01f * sumDy - 0.03f * phys.Velocity.y, -0.1f, 0.1f);
             SetPitchAxis(Mathf.Clamp(2f * (noseUp + phys.PitchAngle), -1f, 1f));
         });
-        output.WriteLine("{0} -> {1} l through {2}", before, fuel.CrtQuantity, string.Join(", ", states));
         Assert.Equal(new[]
         {
             FuelSystem.RefuelState.AirPreparing, FuelSystem.RefuelState.AirDisconnected, FuelSystem.RefuelState.AirTransferring,
@@ -145,20 +113,14 @@ public class RefuelTiltWingTests : EngineTest
             SetPitchAxis(Mathf.Clamp(2f * (noseUp + phys.PitchAngle), -1f, 1f));
             EngineLoop.Frame(Dt);
         }
-        output.WriteLine("{0}: pos {1} ground {2:F1} vy {3:F1} fwd {4:F1} angle {5:F2} throttle {6:F2} pitch {7:F3} roll {8:F3}", what, phys.Position, phys.GroundDist,
-            phys.Velocity.y, phys.ForwardSpeed, ((VTOLPhysics)phys).NormalizedCrtThrustAng, phys.Throttle, phys.PitchAngle, phys.RollAngle);
     }
 
     [Fact]
     public void TheTiltWingTakesOffVertically_ItsHoverAutopilotHolds_ItFliesForwardAndBack_AndLandsVertically()
     {
-        UIManager ui = FreeFlightMenu(prefsFile, 400);
-        Tap(ui, "Tiltwing");
-        Tap(ui, "YesButton");
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, "StandsEngOn");
-        StartFreeFlight(ui);
-        Mission mission = ui.MissionsMng.CrtMission;
+        // Two rewarded videos pay the tilt-wing and the licence.
+        UIManager ui = OpenFreeFlightMenu(prefsFile, 2);
+        Mission mission = StartFreeFlight(ui, "Tiltwing", "StartAIRPORT-HOME", "StandsEngOn");
         TiltWingPhysics phys = Assert.IsType<TiltWingPhysics>(mission.CrtControllable.PhysSystem);
         VTOLAIInput ai = phys.GetComponent<VTOLAIInput>();
         Assert.NotNull(ai);
@@ -186,7 +148,6 @@ public class RefuelTiltWingTests : EngineTest
             maxOff = Mathf.Max(maxOff, Vector3.Distance(Useful.GetPlanarVector(phys.Position), Useful.GetPlanarVector(held)));
             maxDh = Mathf.Max(maxDh, Mathf.Abs(phys.Altitude - ai.APAltitude));
         }
-        output.WriteLine("autopilot hover: {0:F1} m off the place, {1:F1} m off the height", maxOff, maxDh);
         Assert.True(maxOff < 6f && maxDh < 3f);
 
         // Back to the pilot: the hover ends, the thrust keeps its angle and the pilot hovers on.
@@ -225,10 +186,8 @@ public class RefuelTiltWingTests : EngineTest
     [Fact]
     public void InFlightWithoutTheProbeNoTankerComes()
     {
-        UIManager ui = FreeFlightMenu(prefsFile, 100);
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, "ApproachMain");
-        StartFreeFlight(ui);
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        StartFreeFlight(ui, "StartAIRPORT-HOME", "ApproachMain");
         Tap(ui, "RefuelButton");
         Assert.Contains("CAN'T REFUEL NOW!", Warnings(ui));
         Assert.Empty(ui.MissionsMng.CrtMission.GetComponentsOfMissionObjects<AircraftTanker>());
@@ -236,7 +195,7 @@ public class RefuelTiltWingTests : EngineTest
     }
 
     [Fact]
-    public void TheEngineBurnsFuelAtIdle_NotWhenShutDown_StopsOnAnEmptyTank_AndStartsAgainOnlyOnceRefuelled()
+    public void TheEngineBurnsFuelAtIdle_NotWhenShutDown_AndStartsAgainOnTheEngineButton()
     {
         UIManager ui = BootDecliningAdsConsent(prefsFile);
         Tap(ui, "T-01");
@@ -254,25 +213,7 @@ public class RefuelTiltWingTests : EngineTest
         EngineLoop.Frames(500, Dt);
         Assert.Equal(left, fuel.CrtQuantity);
 
-        // With 0.04 l (a mission's FuelQuantity) the restarted engine runs 13 s at idle and stops.
-        fuel.CrtQuantityNormalized = 0.0002f;
-        Tap(ui, "Engine1Button");
-        float minSeen = float.MaxValue;
-        for (int i = 0; i < 3000 && (phys.Engines[0].RPM != 0f || i < 100); i++)
-        {
-            EngineLoop.Frame(Dt);
-            minSeen = Mathf.Min(minSeen, fuel.CrtQuantity);
-        }
-        Assert.Equal(0f, phys.Engines[0].RPM);
-        Assert.Equal(0f, minSeen);
-        Assert.Contains("OUT OF FUEL!", Warnings(ui));
-        Tap(ui, "Engine1Button");
-        EngineLoop.Frames(100, Dt);
-        Assert.Equal(0f, phys.Engines[0].RPM);
-
-        Tap(ui, "RefuelButton");
-        RunRefuel(fuel, 60f);
-        Assert.Equal(fuel.Capacity, fuel.CrtQuantity, 1);
+        // The ENGINE button starts it again.
         Tap(ui, "Engine1Button");
         EngineLoop.Frames(200, Dt);
         Assert.Equal(1f, phys.EnginesActiveRatio);

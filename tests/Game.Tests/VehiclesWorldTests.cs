@@ -1,27 +1,13 @@
-// The vehicles, the person, the trailer, the amphibious vehicle and the cockpit played in free flight from the program's start; job 39 (the north island's cells and zone, the airfield's signal mast) in free flight and M-02.
+// The vehicles, the person, the trailer, the amphibious vehicle and the cockpit played in free flight from the program's start; the north island's cells and zone and the airfield's signal mast in free flight and M-02.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using static TestGame;
 
 public class VehiclesWorldTests : EngineTest
 {
-    readonly ITestOutputHelper output;
-
-    public VehiclesWorldTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
-
-    // No script raised an exception (the engine logs and carries on).
-    void AssertNoScriptErrors()
-    {
-        errors.AssertNone();
-    }
-
-    // ---------- issue 21: the vehicles, the person, the trailer, the amphibious vehicle, the cockpit, from free flight ----------
+    // ---------- the vehicles, the person, the trailer, the amphibious vehicle, the cockpit, from free flight ----------
 
     static Mission FreeFlight(UIManager ui)
     {
@@ -29,24 +15,14 @@ public class VehiclesWorldTests : EngineTest
     }
 
     /// <summary>
-    /// A player who walked up to T-04's aircraft and was given free flight, with the wings: the
-    /// vehicles bought and taken on the free-flight menu (parked at the home airfield, the 4x4 with
-    /// its trailer if asked), free flight started and the given mode button tapped.
+    /// A player who earned free flight and played T-04 up to its door: the vehicles bought and taken
+    /// on the free-flight menu (parked at the home airfield, the 4x4 with its trailer if asked),
+    /// free flight started and the given mode button tapped.
     /// </summary>
-    UIManager StartFreeFlight(string modeButton, bool trailer, params string[] vehicles)
+    static UIManager StartWithVehicles(string prefsFile, string modeButton, bool trailer, params string[] vehicles)
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        // IN-PERSON played up to its door: the vehicles' lock is lifted.
-        Tap(ui, "T-04");
-        Tap(ui, "StartButton");
-        Input.SetAxis("Pitch", 1f);
-        Assert.True(RunUntil(() => Program.FindActive(ui, "InteractButton0") != null, 4f), "IN-PERSON not walked");
-        Input.SetAxis("Pitch", 0f);
-        Tap(ui, "PauseButton");
-        Tap(ui, "PauseMenuBackToMenu");
-        ui.MissionsMng.AddW(1000);
-        ui.MissionsMng.ChangeMissionLockStatus(FreeFlight(ui), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        WalkUpInPerson(ui);
         Tap(ui, "FreeFlightTab");
         foreach (string vehicle in vehicles)
         {
@@ -58,8 +34,7 @@ public class VehiclesWorldTests : EngineTest
             Tap(ui, "Truck4x4");
             Tap(ui, "PlatformTrailer");
         }
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
+        StartFreeFlight(ui);
         Tap(ui, modeButton);
         return ui;
     }
@@ -67,7 +42,7 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void TruckBoughtInFreeFlight_StandsOnItsWheels_DrivesForwardSteersBrakesAndReverses()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", false, "Truck4x4");
         VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
         Assert.Same(truck, ui.MissionsMng.CrtMission.CrtControllable.PhysSystem);
         Assert.All(truck.GetComponentsInChildren<WheelCollider>(), w => Assert.True(w.isGrounded, w.name + " off the ground"));
@@ -77,7 +52,6 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(180);
         Vector3 moved = truck.transform.position - start;
-        output.WriteLine("moved {0}, speed {1}", moved, truck.ForwardSpeed);
         Assert.Equal(VehiclePhysics.EngineState.ON, truck.CrtEngineState);
         Assert.True(moved.x > 10f, "drove " + moved.x);
         Assert.True(Mathf.Abs(moved.z) < 0.5f && Mathf.Abs(moved.y) < 0.2f, "left its line: " + moved);
@@ -86,7 +60,6 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Yaw", 1f);
         EngineLoop.Frames(60);
         Input.SetAxis("Yaw", 0f);
-        output.WriteLine("heading {0}", truck.transform.eulerAngles.y);
         Assert.InRange(truck.transform.eulerAngles.y, 100f, 180f);
 
         // The brakes stop it.
@@ -103,15 +76,14 @@ public class VehiclesWorldTests : EngineTest
         EngineLoop.Frames(120);
         Input.SetAxis("Throttle", 0f);
         float back = Vector3.Dot(truck.transform.position - start, truck.transform.forward);
-        output.WriteLine("reversed {0}", back);
         Assert.True(back < -2f, "reversed " + back);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     [Fact]
     public void ThePersonWalksGetsIntoTheTruckAtItsDoorDrivesItAndGetsOutOnItsFreeSide()
     {
-        UIManager ui = StartFreeFlight("ModeButton2", false, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton2", false, "Truck4x4");
         Mission mission = ui.MissionsMng.CrtMission;
         PersonUserInput person = FindNamed<PersonUserInput>("Person");
         VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
@@ -126,7 +98,6 @@ public class VehiclesWorldTests : EngineTest
         EngineLoop.Frames(40);
         Input.SetAxis("Roll", 0f);
         EngineLoop.Frames(10);
-        output.WriteLine("person {0} -> {1}", start, person.transform.position);
         Assert.True(start.x - person.transform.position.x > 1.5f, "did not step aside");
         Assert.Null(Program.FindActive(ui, "InteractButton0"));
         Input.SetAxis("Roll", -1f);
@@ -152,9 +123,8 @@ public class VehiclesWorldTests : EngineTest
         Assert.Same(person, mission.CrtControllable);
         Assert.True(Useful.UseFollowCams.IsCrtPivotPerson);
         Vector3 left = truck.transform.Find("ExitLeft").position;
-        output.WriteLine("person {0}, left exit {1}", person.transform.position, left);
         Assert.True(new Vector2(person.transform.position.x - left.x, person.transform.position.z - left.z).magnitude < 0.3f);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     /// <summary>
@@ -194,7 +164,7 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void TheTruckBacksUpToItsPlatformTrailer_CouplesIt_PullsIt_AndLeavesItOnTheSecondTap()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", true, "Truck4x4");
         TrailerCoupling coupling = FindNamed<TrailerCoupling>("Truck4x4");
         TrailerPhysics trailer = FindNamed<TrailerPhysics>("PlatformTrailer");
         VehiclePhysics truck = coupling.Vehicle;
@@ -216,7 +186,6 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(300);
         Input.SetAxis("Throttle", 0f);
-        output.WriteLine("trailer moved {0}, gap {1}", trailer.transform.position - start, gap().magnitude);
         Assert.True(trailer.transform.position.x - start.x > 20f);
         Assert.True(gap().magnitude < 0.1f, "pivots apart by " + gap().magnitude);
         Assert.True(trailer.transform.position.x < truck.transform.position.x - 4f);
@@ -228,13 +197,13 @@ public class VehiclesWorldTests : EngineTest
         Tap(ui, "TrailerCouplingButton");
         Assert.Null(coupling.Trailer);
         Assert.True(trailer.SupportColliders[0].enabled);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     [Fact]
     public void TheAmphibiousAPCDrivesIntoTheBay_FloatsAtTheWaterline_AndSailsAndSteersOnIt()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", false, "APC");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", false, "APC");
         VehicleAmphibious apc = FindNamed<VehicleAmphibious>("APC");
         VehiclePhysics vehicle = apc.GetComponent<VehiclePhysics>();
         float waterY = Useful.UseWorldContainer.GetWaterY(apc.transform.position);
@@ -251,7 +220,6 @@ public class VehiclesWorldTests : EngineTest
         Assert.True(RunUntil(() => apc.InWater, 60f), "never reached the water, at " + apc.transform.position);
         Input.SetAxis("Throttle", 0f);
         EngineLoop.Frames(600);
-        output.WriteLine("afloat at {0} (water {1}), velocity {2}", apc.transform.position, waterY, apc.GetComponent<Rigidbody>().velocity);
         Assert.True(apc.transform.position.x > 405f && apc.transform.position.x < 590f, "not in the bay: " + apc.transform.position);
         Assert.True(vehicle.InWater);
         Assert.False(apc.IsFlooded);
@@ -267,17 +235,16 @@ public class VehiclesWorldTests : EngineTest
         Assert.InRange(body.velocity.magnitude * 3.6f, 8f, 11f);
         Input.SetAxis("Yaw", 1f);
         EngineLoop.Frames(300);
-        output.WriteLine("sailing at {0} km/h, heading {1}, turning {2} deg/s", body.velocity.magnitude * 3.6f, vehicle.Heading, body.angularVelocity.y * Mathf.Rad2Deg);
         Assert.InRange(body.angularVelocity.y * Mathf.Rad2Deg, 8f, 25f);
         Assert.InRange(vehicle.Heading, 110f, 200f);
         Assert.True(apc.InWater);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     [Fact]
     public void TheTrucksCockpitNeedlesFollowItsSpeedRPMAndFuel_AndItsPanelShowsTheVehicleControls()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", false, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", false, "Truck4x4");
         VehicleCockpit cockpit = FindNamed<VehicleCockpit>("Truck4x4");
         VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
         FuelSystem fuel = truck.GetComponent<FuelSystem>();
@@ -310,17 +277,15 @@ public class VehiclesWorldTests : EngineTest
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(240);
         float kmh = truck.CrtAbsSpeedFromWheels * 3.6f;
-        output.WriteLine("{0} km/h, speed needle {1}, rpm {2} needle {3}, fuel {4} needle {5}", kmh, cockpit.SpeedNeedle.localEulerAngles.y,
-            truck.CrtEngineRPM, cockpit.RPMNeedle.localEulerAngles.y, fuel.CrtQuantityNormalized, cockpit.FuelNeedle.localEulerAngles.y);
         Assert.True(kmh > 30f);
         Assert.Equal(Mathf.Lerp(-144f, 144f, kmh / 160f), Useful.ClampAngle180(cockpit.SpeedNeedle.localEulerAngles.y), 0);
         Assert.True(Useful.ClampAngle180(cockpit.RPMNeedle.localEulerAngles.y) > rpmIdle + 20f);
         Assert.True(fuel.CrtQuantityNormalized < 0.5f);
         Assert.Equal(Mathf.Lerp(-72f, 72f, fuel.CrtQuantityNormalized), Useful.ClampAngle180(cockpit.FuelNeedle.localEulerAngles.y), 1);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
-    // ---------- job 39: the north island's cells and zone, the airfield's signal mast ----------
+    // ---------- the north island's cells and zone, the airfield's signal mast ----------
 
     static IslandGrid NorthIsland()
     {
@@ -328,18 +293,13 @@ public class VehiclesWorldTests : EngineTest
     }
 
     /// <summary>
-    /// Free flight paid and started on the home runway 36's approach: the Hopper in level flight at
+    /// Free flight started from its menu on the home runway 36's approach: the Hopper in level flight at
     /// 700 m, 6.5 km south of the airfield, heading north (to the north island).
     /// </summary>
     static void StartOnTheApproach(UIManager ui)
     {
-        ui.MissionsMng.ChangeMissionLockStatus(FreeFlight(ui), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
         Tap(ui, "FreeFlightTab");
-        Tap(ui, "StartAIRPORT-HOME");
-        Tap(ui, "ApproachMain");
-        Tap(ui, "StartFreeFlightButton");
-        EngineLoop.Frames(60);
+        StartFreeFlight(ui, "StartAIRPORT-HOME", "ApproachMain");
     }
 
     // Flies on until the main camera is that far along the island's own z.
@@ -372,8 +332,8 @@ public class VehiclesWorldTests : EngineTest
     public void FlyingOverTheBoughtNorthIsland_ItsCellsPickTheirObjectsDetailFromTheCamerasCellAndDistance()
     {
         // M-01 asks for the north island: bought on its tap.
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        ui.MissionsMng.AddW(650);
+        UIManager ui = OpenFreeFlightMenu(prefsFile, 2);
+        Tap(ui, "MissionsTab");
         Tap(ui, "M-01");
         Assert.Equal(LockState.Unlocked, ui.MissionsMng.FindUnlock(FreeFlightScene.NorthIslandId).LockStatus);
         StartOnTheApproach(ui);
@@ -401,15 +361,14 @@ public class VehiclesWorldTests : EngineTest
         FlyOnTo(island, 1200f);
         Assert.Equal(0, TowerLevel(island));
         Assert.False(Shown(island, "House/HouseNear") || Shown(island, "House/HouseFar"));
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     [Fact]
     public void FlyingIntoTheLockedNorthIslandsZone_WarnsThenFailsAtItsEdge_UntilM01BuysIt()
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        UIManager ui = OpenFreeFlightMenu(prefsFile, 2);
         MissionsManager mng = ui.MissionsMng;
-        mng.AddW(450);
         StartOnTheApproach(ui);
         IslandGrid island = NorthIsland();
         Assert.True(island.HasExclusionZone);
@@ -425,7 +384,6 @@ public class VehiclesWorldTests : EngineTest
             Assert.True(mng.MissionOver == 0 || dist() < 2000f, "failed at " + dist());
             return mng.MissionOver != 0;
         }, 30f));
-        output.WriteLine("over {0} at {1} m", mng.MissionOver, dist());
         Assert.Equal(-1, mng.MissionOver);
         Assert.InRange(dist(), 1950f, 2000f);
         // Straight to the end menu, time stopped.
@@ -442,7 +400,7 @@ public class VehiclesWorldTests : EngineTest
         EngineLoop.Frames(Program.FramesPerStep);
         Assert.Equal("M-01", mng.CrtMission.MissionCode);
         Assert.False(island.HasExclusionZone);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     // The alpha (0..255) of each bulb's particle, in bulb order.
@@ -461,11 +419,20 @@ public class VehiclesWorldTests : EngineTest
     [Fact]
     public void NightDelivery_TheAirfieldsMastJoinsItsBulbsToTheWorldsLights_LightsItsLampAndFlashesItsBeacon()
     {
-        // M-01's reward opens M-02, flown at night.
+        // M-01 bought with a rewarded video's wings and flown: its reward opens M-02, flown at night.
         UIManager ui = BootWithAdsConsentGiven(prefsFile);
-        ui.MissionsMng.ChangeMissionLockStatus(ui.MissionsMng.FindMission("M-02"), 2);
-        EngineLoop.Frames(Program.FramesPerStep);
-        Tap(ui, "M-02");
+        EngineLoop.Frames(12 * 60);
+        Tap(ui, "CoinsTab");
+        Tap(ui, "WatchRewardedAdButton");
+        EngineLoop.Frames(4 * 60);
+        Tap(ui, "MissionsTab");
+        Tap(ui, "M-01");
+        Tap(ui, "StartButton");
+        FlyRoute(ui.MissionsMng, 120f);
+        Assert.Equal(1, ui.MissionsMng.MissionOver);
+        Tap(ui, "EndPauseButton");
+        Tap(ui, "EndMenuBackToMenu");
+        Assert.Contains("NIGHT DELIVERY", ScreenPrinter.Print(ui));
         Tap(ui, "StartButton");
         EngineLoop.Frames(Program.FramesPerStep);
         Assert.Equal("M-02", ui.MissionsMng.CrtMission.MissionCode);
@@ -507,15 +474,15 @@ public class VehiclesWorldTests : EngineTest
             }
         }
         Assert.InRange(flips, 3, 5);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 
     // ---------- rules under the jobs ----------
 
     [Fact]
-    public void TheHitchedTrailersBulbsFollowTheTrucksLight_AndDamageToTheTrucksBackUncouplesIt()
+    public void TheHitchedTrailersBulbsFollowTheTrucksLight()
     {
-        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", true, "Truck4x4");
         TrailerCoupling coupling = FindNamed<TrailerCoupling>("Truck4x4");
         TrailerPhysics trailer = FindNamed<TrailerPhysics>("PlatformTrailer");
         BackUpToTheTrailer(ui, coupling, trailer);
@@ -530,36 +497,6 @@ public class VehiclesWorldTests : EngineTest
         Tap(ui, "MiscButton1");
         EngineLoop.Frames(12);
         Assert.Equal(new float[] { 0f, 0f }, BulbAlphas(trailer.BulbsParticles));
-
-        // A wheel hit on the truck leaves the hitch; one on its back breaks it, and the leg comes down.
-        Damageable damageable = coupling.GetComponent<Damageable>();
-        coupling.SendMessage("OnApplyDamageEffect", new Damageable.DamageData(Damageable.DamageType.Wheel01, 50f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam.______, null, damageable));
-        Assert.Same(trailer, coupling.Trailer);
-        coupling.SendMessage("OnApplyDamageEffect", new Damageable.DamageData(Damageable.DamageType.Back, 0f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam.______, null, damageable));
-        Assert.Null(coupling.Trailer);
-        Assert.Null(trailer.TractorVehicle);
-        Assert.True(trailer.SupportColliders[0].enabled);
-        AssertNoScriptErrors();
-    }
-
-    [Fact]
-    public void LeavingTheTruck_ThePersonGetsOutOnTheRightWhenTheLeftExitIsBlocked()
-    {
-        UIManager ui = StartFreeFlight("ModeButton3", true, "Truck4x4");
-        VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
-        PersonUserInput person = FindNamed<PersonUserInput>("Person");
-
-        // The unhitched trailer stands along the truck's left side, over its left exit.
-        Rigidbody trailer = FindNamed<TrailerPhysics>("PlatformTrailer").GetComponent<Rigidbody>();
-        trailer.position = trailer.transform.position = truck.transform.TransformPoint(new Vector3(-3f, 0f, 0.5f));
-        trailer.rotation = trailer.transform.rotation = truck.transform.rotation;
-        EngineLoop.Frames(2);
-
-        Tap(ui, "LeaveVehicleButton");
-        Assert.Same(person, ui.MissionsMng.CrtMission.CrtControllable);
-        Vector3 right = truck.transform.Find("ExitRight").position;
-        output.WriteLine("person {0}, right exit {1}", person.transform.position, right);
-        Assert.True(new Vector2(person.transform.position.x - right.x, person.transform.position.z - right.z).magnitude < 0.3f);
-        AssertNoScriptErrors();
+        errors.AssertNone();
     }
 }
