@@ -496,4 +496,41 @@ public class VehiclesWorldTests : EngineTest
         Assert.Equal(new float[] { 0f, 0f }, BulbAlphas(trailer.BulbsParticles));
         errors.AssertNone();
     }
+
+    [Fact]
+    public void LeavingTheTruck_ThePersonGetsOutOnTheRightWhenTheLeftExitIsBlocked()
+    {
+        UIManager ui = StartWithVehicles(prefsFile, "ModeButton3", true, "Truck4x4");
+        VehiclePhysics truck = FindNamed<VehiclePhysics>("Truck4x4");
+        PersonUserInput person = FindNamed<PersonUserInput>("Person");
+        Transform trailer = FindNamed<TrailerPhysics>("PlatformTrailer").transform;
+
+        // The driver swerves right and back left, stops, and backs up along the unhitched trailer
+        // until it stands along the truck's left side, over its left exit.
+        foreach (float yaw in new[] { 1f, -1f })
+        {
+            Input.SetAxis("Throttle", 0.5f);
+            Input.SetAxis("Yaw", yaw);
+            EngineLoop.Frames(54);
+        }
+        Input.SetAxis("Yaw", 0f);
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        Assert.True(RunUntil(() => truck.CrtAbsSpeedFromWheels < 0.1f, 5f));
+        Input.SetAxis("Brakes", 0f);
+        Tap(ui, "ReverseButton");
+        Input.SetAxis("Throttle", 0.3f);
+        Assert.True(RunUntil(() => truck.transform.InverseTransformPoint(trailer.position).z > -2f, 30f));
+        Input.SetAxis("Throttle", 0f);
+        Input.SetAxis("Brakes", 1f);
+        Assert.True(RunUntil(() => truck.CrtAbsSpeedFromWheels < 0.1f, 5f));
+        Vector3 beside = truck.transform.InverseTransformPoint(trailer.position);
+        Assert.True(beside.x < -2f && Mathf.Abs(beside.z) < 3f, "trailer at " + beside);
+
+        Vector3 right = truck.transform.Find("ExitRight").position;
+        Tap(ui, "LeaveVehicleButton");
+        Assert.Same(person, ui.MissionsMng.CrtMission.CrtControllable);
+        Assert.True(new Vector2(person.transform.position.x - right.x, person.transform.position.z - right.z).magnitude < 0.3f, "person at " + person.transform.position + ", right exit at " + right);
+        errors.AssertNone();
+    }
 }
