@@ -1,4 +1,4 @@
-// Shared test helpers: the program started, restarted and tapped as a player does, clicks and drags at screen points, free flight earned and started, frames run until a condition, a named object found, the pilot's stick and pitch axis, and the scripts' logged exceptions.
+// Shared test helpers: the program started, restarted and tapped as a player does, clicks and drags at screen points, free flight earned and started, IN-PERSON walked to its door, a mission's route flown, frames run until a condition, a named object found, the pilot's stick and pitch axis, and the scripts' logged exceptions.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
