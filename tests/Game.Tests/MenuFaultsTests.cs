@@ -1,4 +1,4 @@
-// The person's interaction slider, the colour editor's sliders, the north island's terrain detail, shared unlock costs, the hangar's interior view and dimensions, and vehicle stats, played from the start.
+// The colour editor's sliders, the north island's terrain detail, shared unlock costs, the hangar's interior view and dimensions, and vehicle stats, played from the start.
 using UnityEngine;
 using Xunit;
 using static TestGame;
@@ -6,30 +6,6 @@ using static TestGame;
 public class MenuFaultsTests : EngineTest
 {
     // ---------- sliders pressed at a point ----------
-
-    [Fact]
-    public void InPerson_TheShowcasesSliderPressedAtAPoint_TiltsItsWings()
-    {
-        UIManager ui = BootDecliningAdsConsent(prefsFile);
-        Tap(ui, "T-04");
-        Tap(ui, "StartButton");
-        ModulePersonUI module = ui.GamePanel.GetModule<ModulePersonUI>();
-        VTOLDemo demo = FindNamed<VTOLDemo>("VTOLShowcase");
-
-        // Stepping to the right along the model until its wings' spot is ahead.
-        Input.SetAxis("Roll", 0.4f);
-        Assert.True(RunUntil(() => module.InteractTitle.gameObject.activeInHierarchy && module.InteractTitle.text == "WINGS", 8f), "not on the wings");
-        Input.SetAxis("Roll", 0f);
-        EngineLoop.Frames(10);
-        GameObject slider = Program.FindActive(ui, "InteractSlider");
-        Assert.Contains("[InteractSlider] = 0", ScreenPrinter.Print(ui));
-
-        // Three quarters along its 100-pixel bar: the wings three quarters of the way up.
-        Click(ScreenOf(ui, slider, new Vector3(75f, 0f, 0f)));
-        Assert.Equal(0.75f, demo.CrtWingsAngRelative, 2);
-        Assert.Equal(-67.5f, Useful.ClampAngle180(demo.WingAxles[0].localEulerAngles.x), 1);
-        errors.AssertNone();
-    }
 
     [Fact]
     public void FreeFlight_TheColourEditorsSlidersPressedAtAPoint_TakeThoseValues()

@@ -138,7 +138,8 @@ public class PersonTrainingTests : EngineTest
         VTOLDemo demo = FindNamed<VTOLDemo>("VTOLShowcase");
         UISlider slider = module.InteractSlider;
 
-        // Stepping sideways (to the right) along the model until a spot is ahead: its title, the slider at the model's value.
+        // Stepping sideways (to the right) along the model until a spot is ahead: its title, the slider
+        // at the model's value; a click along its 100-pixel bar sets it.
         Action<string, string> stepTo = (title, label) =>
         {
             Input.SetAxis("Roll", 0.4f);
@@ -153,24 +154,24 @@ public class PersonTrainingTests : EngineTest
 
         stepTo("WINGS", "WINGS ANGLE");
         Assert.Equal(0f, slider.sliderValue);
-        slider.sliderValue = 0.5f;
-        Assert.Equal(0.5f, demo.CrtWingsAngRelative);
+        Click(ScreenOf(ui, slider.gameObject, new Vector3(50f, 0f, 0f)));
+        Assert.Equal(0.5f, demo.CrtWingsAngRelative, 3);
         Assert.Equal(-45f, Useful.ClampAngle180(demo.WingAxles[0].localEulerAngles.x), 2);
-        slider.sliderValue = 1f;
+        Click(ScreenOf(ui, slider.gameObject, new Vector3(100f, 0f, 0f)));
         Assert.Equal(-90f, Useful.ClampAngle180(demo.WingAxles[0].localEulerAngles.x), 2);
 
         stepTo("BLADES LENGTH", "BLADES LENGTH");
-        slider.sliderValue = 0.5f;
-        Assert.Equal(0.5f, demo.CrtBladesExtRelative);
+        Click(ScreenOf(ui, slider.gameObject, new Vector3(50f, 0f, 0f)));
+        Assert.Equal(0.5f, demo.CrtBladesExtRelative, 3);
         Assert.Equal(0.84f, demo.BladesPositiveExt[1].localPosition.x, 3);
         Assert.Equal(-0.84f, demo.BladesNegativeExt[1].localPosition.x, 3);
-        Assert.Equal(1f, demo.CrtWingsAngRelative);
+        Assert.Equal(1f, demo.CrtWingsAngRelative, 3);
 
         stepTo("BLADES PITCH", "BLADES PITCH");
-        slider.sliderValue = 0.25f;
-        Assert.Equal(0.25f, demo.CrtBladesAngRelative);
+        Click(ScreenOf(ui, slider.gameObject, new Vector3(25f, 0f, 0f)));
+        Assert.Equal(0.25f, demo.CrtBladesAngRelative, 3);
         Assert.Equal(20f, Useful.ClampAngle180(demo.Blades[0].localEulerAngles.x), 2);
-        Assert.Equal(0.5f, demo.CrtBladesExtRelative);
+        Assert.Equal(0.5f, demo.CrtBladesExtRelative, 3);
         errors.AssertNone();
     }
 }
