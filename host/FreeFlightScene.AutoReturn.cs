@@ -1,5 +1,4 @@
 // Free flight's AutoReturn item: an aircraft left in flight lands by itself.
-using System.Collections.Generic;
 using UnityEngine;
 using static Prefabs;
 
@@ -14,18 +13,10 @@ public static partial class FreeFlightScene
     /// </summary>
     private static void AddAutoReturn(MenuFreeFlight menu)
     {
-        GameObject b = Button(menu.transform, AutoReturnName, "AUTO RETURN", menu.gameObject, "OnSelectCustomItem");
-        b.SetActive(false);
-        GameObject highlight = Child(b.transform, "Highlight", Vector3.zero);
-        highlight.SetActive(false);
-        List<MenuFreeFlight.CustomItem> custom = new List<MenuFreeFlight.CustomItem>(menu.CustomItems)
-        {
-            new MenuFreeFlight.CustomItem { Name = AutoReturnName, UnlockId = AutoReturnName, Button = b.GetComponent<UIButtonMessage>(), ItemType = FFParamType.ItemAutoReturn, Highlight = highlight },
-        };
-        menu.CustomItems = custom.ToArray();
+        menu.CustomItems = Append(menu.CustomItems, CustomItem(menu, AutoReturnName, "AUTO RETURN", FFParamType.ItemAutoReturn, AutoReturnName));
         foreach (MenuFreeFlight.AircraftItem aircraft in menu.AircraftItems)
         {
-            aircraft.Params = new List<FFParam>(aircraft.Params) { new FFParam { PType = FFParamType.ItemAutoReturn } }.ToArray();
+            aircraft.Params = Append(aircraft.Params, new FFParam { PType = FFParamType.ItemAutoReturn });
         }
     }
 }

@@ -59,11 +59,7 @@ public static partial class FreeFlightScene
         List<MenuFreeFlight.CustomItem> custom = new List<MenuFreeFlight.CustomItem>(menu.CustomItems);
         foreach ((string name, string text, FFParamType type, string value, MenuFreeFlight.ControllableItem owner) in items)
         {
-            GameObject b = Button(menu.transform, name, text, menu.gameObject, "OnSelectCustomItem");
-            b.SetActive(false);
-            GameObject highlight = Child(b.transform, "Highlight", Vector3.zero);
-            highlight.SetActive(false);
-            custom.Add(new MenuFreeFlight.CustomItem { Name = name, UnlockId = value, Button = b.GetComponent<UIButtonMessage>(), ItemType = type, Highlight = highlight });
+            custom.Add(CustomItem(menu, name, text, type, value));
             owner.Params = Append(owner.Params, new FFParam { PType = type });
         }
         // The flatbed's spare wheel is the 4x4's item.

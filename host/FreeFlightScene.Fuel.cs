@@ -14,14 +14,7 @@ public static partial class FreeFlightScene
     /// </summary>
     private static void AddInFlightRefuelling(MissionsManager mng, MenuFreeFlight menu)
     {
-        GameObject b = Button(menu.transform, "RefuelProbe", "REFUEL PROBE", menu.gameObject, "OnSelectCustomItem");
-        b.SetActive(false);
-        GameObject highlight = Child(b.transform, "Highlight", Vector3.zero);
-        highlight.SetActive(false);
-        menu.CustomItems = Append(menu.CustomItems, new MenuFreeFlight.CustomItem
-        {
-            Name = "RefuelProbe", UnlockId = "RefuelProbe", Button = b.GetComponent<UIButtonMessage>(), ItemType = FFParamType.ItemRefuelProbe, Highlight = highlight,
-        });
+        menu.CustomItems = Append(menu.CustomItems, CustomItem(menu, "RefuelProbe", "REFUEL PROBE", FFParamType.ItemRefuelProbe, "RefuelProbe"));
         foreach (MenuFreeFlight.AircraftItem item in menu.AircraftItems)
         {
             item.Params = Append(item.Params, new FFParam { PType = FFParamType.ItemRefuelProbe });
@@ -67,5 +60,18 @@ public static partial class FreeFlightScene
         };
         go.AddComponent<AircraftSounds>();
         return go;
+    }
+
+    /// <summary>
+    /// A custom item of the menu, named as its button: the button (shown with its owner's
+    /// parameters) and its highlight, both hidden until then.
+    /// </summary>
+    private static MenuFreeFlight.CustomItem CustomItem(MenuFreeFlight menu, string name, string text, FFParamType type, string unlockId)
+    {
+        GameObject b = Button(menu.transform, name, text, menu.gameObject, "OnSelectCustomItem");
+        b.SetActive(false);
+        GameObject highlight = Child(b.transform, "Highlight", Vector3.zero);
+        highlight.SetActive(false);
+        return new MenuFreeFlight.CustomItem { Name = name, UnlockId = unlockId, Button = b.GetComponent<UIButtonMessage>(), ItemType = type, Highlight = highlight };
     }
 }

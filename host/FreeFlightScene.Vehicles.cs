@@ -37,15 +37,7 @@ public static partial class FreeFlightScene
         person.EncodeLocation(PersonSpot, new Vector3(0f, 180f, 0f));
         freeFlight.MissionObjects.Insert(1, person);
 
-        GameObject b = Button(menu.transform, TrailerName, "PLATFORM TRAILER", menu.gameObject, "OnSelectCustomItem");
-        b.SetActive(false);
-        GameObject highlight = Child(b.transform, "Highlight", Vector3.zero);
-        highlight.SetActive(false);
-        List<MenuFreeFlight.CustomItem> custom = new List<MenuFreeFlight.CustomItem>(menu.CustomItems)
-        {
-            new MenuFreeFlight.CustomItem { Name = TrailerName, UnlockId = TrailerName, Button = b.GetComponent<UIButtonMessage>(), ItemType = FFParamType.ItemPlatformTrailer, Highlight = highlight },
-        };
-        menu.CustomItems = custom.ToArray();
+        menu.CustomItems = Append(menu.CustomItems, CustomItem(menu, TrailerName, "PLATFORM TRAILER", FFParamType.ItemPlatformTrailer, TrailerName));
         MenuFreeFlight.VehicleItem truck = menu.VehicleItems[0];
         truck.Params = new[] { truck.Params[0], new FFParam { PType = FFParamType.ItemPlatformTrailer } };
     }

@@ -225,16 +225,8 @@ public static partial class MainScene
         GameObject go = Root("SupplyCrate");
         go.layer = Useful.CargoItemsLayer;
         go.AddComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 1f);
-        Parachute chute = go.AddComponent<Parachute>();
-        chute.ParaContainer = Prefabs.Child(go.transform, "ParaContainer", new Vector3(0f, 1f, 0f)).transform;
-        chute.ParaContainer.gameObject.SetActive(false);
-        chute.Anim = go.AddComponent<Animation>();
-        chute.Anim.AddClip(new AnimationClip("ParaDeploy", 0.5f), "ParaDeploy");
-        chute.Anim.AddClip(new AnimationClip("ParaDeflate", 0.5f), "ParaDeflate");
-        chute.DeployClipName = "ParaDeploy";
-        chute.DeflateClipName = "ParaDeflate";
+        Parachute chute = Prefabs.AddParachute(go, 1f);
         chute.HeightApplyForce = 6f;
-        Fill(chute);
         CargoItemParachute item = go.AddComponent<CargoItemParachute>();
         item.Parachute = chute;
         item.HalfLength = 0.5f;

@@ -97,14 +97,7 @@ public static partial class Prefabs
         {
             return;
         }
-        Parachute chute = Saved(root.AddComponent<Parachute>());
-        chute.ParaContainer = Child(root.transform, "ParaContainer", new Vector3(0f, 4f, 0f)).transform;
-        chute.ParaContainer.gameObject.SetActive(false);
-        chute.Anim = root.AddComponent<Animation>();
-        chute.Anim.AddClip(new AnimationClip("ParaDeploy", 0.5f), "ParaDeploy");
-        chute.Anim.AddClip(new AnimationClip("ParaDeflate", 0.5f), "ParaDeflate");
-        chute.DeployClipName = "ParaDeploy";
-        chute.DeflateClipName = "ParaDeflate";
+        Parachute chute = AddParachute(root, 4f);
         chute.HeightApplyForce = 4f;
         item.Parachute = chute;
     }

@@ -163,16 +163,7 @@ public static partial class Prefabs
         pivot.Flavo = CamPivot.Flavour.Person_Attached;
         Saved(go.AddComponent<CamViews>());
         PersonUserInput input = Saved(go.AddComponent<PersonUserInput>());
-        Parachute chute = Saved(go.AddComponent<Parachute>());
-        chute.ParaContainer = Child(go.transform, "ParaContainer", new Vector3(0f, 2f, 0f)).transform;
-        chute.ParaContainer.gameObject.SetActive(false);
-        Animation anim = go.AddComponent<Animation>();
-        anim.AddClip(new AnimationClip("ParaDeploy", 0.5f), "ParaDeploy");
-        anim.AddClip(new AnimationClip("ParaDeflate", 0.5f), "ParaDeflate");
-        chute.Anim = anim;
-        chute.DeployClipName = "ParaDeploy";
-        chute.DeflateClipName = "ParaDeflate";
-        input.Parachute = chute;
+        input.Parachute = AddParachute(go, 2f);
         return go;
     }
 
@@ -285,6 +276,23 @@ public static partial class Prefabs
             Spheres = new[] { new Vector4(0f, 0f, 0f, 0.8f) },
         });
         return root;
+    }
+
+    /// <summary>
+    /// A parachute: its canopy (hidden until deployed) at that height above the root, its deploy and
+    /// deflate clips on the root's animation.
+    /// </summary>
+    internal static Parachute AddParachute(GameObject root, float canopyHeight)
+    {
+        Parachute chute = Saved(root.AddComponent<Parachute>());
+        chute.ParaContainer = Child(root.transform, "ParaContainer", new Vector3(0f, canopyHeight, 0f)).transform;
+        chute.ParaContainer.gameObject.SetActive(false);
+        chute.Anim = root.AddComponent<Animation>();
+        chute.Anim.AddClip(new AnimationClip("ParaDeploy", 0.5f), "ParaDeploy");
+        chute.Anim.AddClip(new AnimationClip("ParaDeflate", 0.5f), "ParaDeflate");
+        chute.DeployClipName = "ParaDeploy";
+        chute.DeflateClipName = "ParaDeflate";
+        return chute;
     }
 
     /// <summary>
