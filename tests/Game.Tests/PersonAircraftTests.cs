@@ -1,4 +1,4 @@
-// On foot at an aircraft: free flight's parked aircraft (door, engine, flaps, captain's seat, flying it, getting out) and tilt-wing (door ejected, wings, hook), T-04's walk-around and its replay, and free flight's AutoReturn.
+// On foot at an aircraft: free flight's parked aircraft (door, engine, flaps, captain's seat, flying it, getting out) and tilt-wing (door ejected, wings, hook), T-04's walk-around and its replay, free flight's AutoReturn, and a person leaving the flying transport on its parachute.
 using System;
 using UnityEngine;
 using Xunit;
@@ -240,6 +240,67 @@ public class PersonAircraftTests : EngineTest
         Assert.False(phys.IsMostlyDestroyed);
         RaycastHit hit;
         Assert.True(Physics.Raycast(phys.transform.position, Vector3.down, out hit, 5f, 1 << Useful.RunwayLayer), "not on a runway");
+        errors.AssertNone();
+    }
+
+    [Fact]
+    public void FreeFlight_ThePersonLeavingTheFlyingTransportByItsEjectedDoor_LandsOnTheParachute_WhileItLandsByItself()
+    {
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        Tap(ui, FreeFlightScene.TransportName);
+        Tap(ui, FreeFlightScene.HopperName);
+        Tap(ui, "AircraftNotUsedButton");
+        Tap(ui, FreeFlightScene.TransportName);
+        Tap(ui, "AutoReturn");
+        Tap(ui, "StartAIRPORT-HOME");
+        Tap(ui, "StandsEngOn");
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+        AircraftPhysics transport = FindNamed<AircraftPhysics>(FreeFlightScene.TransportName);
+        PersonUserInput person = FindNamed<PersonUserInput>("Person");
+        Func<Vector3> aboard = () => transport.transform.InverseTransformPoint(person.transform.position);
+
+        // On foot beside the transport: back along it and sideways into its bay.
+        Tap(ui, "ModeButton2");
+        Assert.True(Walk("Pitch", -1f, () => aboard().z < -7.1f), "at " + aboard());
+        Assert.True(Walk("Roll", 1f, () => aboard().x > -0.3f), "at " + aboard());
+
+        // Flown off and up; left with the person aboard, who walks up the bay to the cabin door.
+        Tap(ui, "ModeButton1");
+        Input.SetAxis("Throttle", 1f);
+        Vector3 ahead = transport.transform.TransformPoint(new Vector3(0f, 300f, 3000f));
+        Assert.True(RunUntil(() => { Steer(transport, ahead); return transport.GroundDist > 150f; }, 90f), "not up: " + transport.GroundDist);
+        Input.ResetAll();
+        Tap(ui, "ModeButton2");
+        EngineLoop.Frames(30);
+        Assert.True(Walk("Pitch", 1f, () => Facing(ui) == "CABIN DOOR"), "at " + aboard() + " facing " + Facing(ui));
+        Assert.True(Walk("Pitch", 1f, () => aboard().z > 0f), "at " + aboard());
+        Interior interior = transport.GetComponent<Interior>();
+        Assert.Equal(Interior.DoorState.Closed, interior.DoorsOperations[0].CrtDoorState);
+        Tap(ui, "InteractButton1");
+        Assert.Equal(Interior.DoorState.Removed, interior.DoorsOperations[0].CrtDoorState);
+
+        // Out through the doorway: off the bay's floor, falling, the parachute offered and opened.
+        Input.SetAxis("Roll", -1f);
+        Assert.True(RunUntil(() => Program.FindActive(ui, "ParachuteButton") != null, 5f), "not falling at " + aboard());
+        Input.SetAxis("Roll", 0f);
+        Assert.Null(person.PhysSystem.IsOnProxyCollider);
+        Assert.True(aboard().x < -1.1f);
+        Tap(ui, "ParachuteButton");
+        Assert.True(RunUntil(() => person.Parachute.CrtState == Parachute.State.Gliding, 3f), "no canopy");
+        Assert.True(person.Parachute.ParaContainer.gameObject.activeSelf);
+
+        // Down under the canopy, on its feet again (walking), while the transport still flies;
+        // the transport then lands by itself on a runway.
+        Assert.True(RunUntil(() => !person.InParachuteMode, 60f), "still under the canopy at " + person.transform.position);
+        Assert.True(person.transform.up.y > 0.99f && person.PhysSystem.Velo < 0.5f);
+        Assert.True(transport.IsAirborne);
+        Vector3 landed = person.transform.position;
+        Assert.True(Walk("Pitch", 1f, () => (person.transform.position - landed).magnitude > 2f, 2f), "not walking");
+        Assert.True(RunUntil(() => transport.IsGrounded && transport.Velo < 0.5f, 400f), "not landed: " + transport.GroundDist + " m up at " + transport.Velo + " m/s");
+        Assert.False(transport.IsMostlyDestroyed);
+        RaycastHit hit;
+        Assert.True(Physics.Raycast(transport.transform.position, Vector3.down, out hit, 5f, 1 << Useful.RunwayLayer), "not on a runway");
         errors.AssertNone();
     }
 }
