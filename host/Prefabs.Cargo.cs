@@ -10,12 +10,16 @@ public static partial class Prefabs
     static readonly Vector3 TransportPackagesPivot = new Vector3(0f, -0.55f, -1.5f);
     public const float TransportBayHalfLength = 5f;
     const float TransportFlatLength = 1.5f;
+    // The bay's roof over the floor, and the cabin door's place along it (free flight's aircraft
+    // have it 0.5 m ahead of the pivot).
+    const float TransportBayTop = 1f;
+    const float TransportCabinDoorZ = 0.5f;
 
     /// <summary>
     /// The transport: the aircraft with its cabin, wing and tail raised over a 10 m cargo bay
     /// (5 m either side of its pivot, 2.2 m wide, between the main wheels) open to the back, its
-    /// nose wheel under the cabin; the bay's floor is a proxy collider (resource "Proxies/" + name)
-    /// the vehicles and the person stand on as it flies.
+    /// nose wheel under the cabin; the bay's floor, side walls and roof are proxy colliders (resource
+    /// "Proxies/" + name) the vehicles and the person stand on and keep within as it flies.
     /// </summary>
     public static GameObject BuildTransport(string name)
     {
@@ -47,6 +51,19 @@ public static partial class Prefabs
         // The floor runs on over the flat door's length behind the bay.
         BoxCollider floor = Child(proxy.transform, "BayFloor", TransportFloor + new Vector3(0f, -0.05f, -0.5f * TransportFlatLength)).AddComponent<BoxCollider>();
         floor.size = new Vector3(2.2f, 0.1f, 2f * TransportBayHalfLength + TransportFlatLength);
+        // The bay's side walls and roof (its top under the tail cone) along the bay, open at the flat
+        // door; the left wall either side of the cabin door's opening.
+        float back = TransportFloor.z - TransportBayHalfLength, front = TransportFloor.z + TransportBayHalfLength;
+        (string part, float x, float from, float to)[] walls =
+        {
+            ("WallR", 1.125f, back, front), ("WallLAft", -1.125f, back, TransportCabinDoorZ - 0.75f), ("WallLFore", -1.125f, TransportCabinDoorZ + 0.75f, front),
+        };
+        foreach ((string part, float x, float from, float to) in walls)
+        {
+            Child(proxy.transform, part, new Vector3(x, 0.5f * (TransportFloor.y + TransportBayTop), 0.5f * (from + to))).AddComponent<BoxCollider>().size =
+                new Vector3(0.05f, TransportBayTop - TransportFloor.y, to - from);
+        }
+        Child(proxy.transform, "Roof", new Vector3(0f, TransportBayTop + 0.05f, TransportFloor.z)).AddComponent<BoxCollider>().size = new Vector3(2.3f, 0.1f, 2f * TransportBayHalfLength);
         proxy.SetActive(true);
         Resources.Add("Proxies/" + name, proxy);
         root.GetComponent<AircraftPhysics>().ProxyCollidersName = "Proxies/" + name;
@@ -56,7 +73,7 @@ public static partial class Prefabs
     /// <summary>
     /// The transport's cargo bay and its doors behind the cabin door: the flat door the loads
     /// leave through in flight ("FLAT DOOR", clip "FlatOpen") and the ramp to the ground ("RAMP",
-    /// clip "RampOpen").
+    /// clip "RampOpen"), and the cabin door's collider.
     /// </summary>
     public static void AddTransportBay(GameObject root)
     {
@@ -70,6 +87,16 @@ public static partial class Prefabs
             new Interior.DoorOperation { TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Child(ramp, "FlatDoor", Vector3.zero).transform, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
             new Interior.DoorOperation { TextLabel = "RAMP", AnimClipName = "RampOpen", Door = ramp, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
         }.ToArray();
+        // The cabin door's collider among the aircraft's, following the door (its pivot in the bay)
+        // and filling its 1.4 m opening in the bay's left wall, over the floor up to the roof.
+        Interior.DoorOperation cabin = interior.DoorsOperations[0];
+        // (clear of the floor and roof, the aircraft's own colliders not touching its proxy's).
+        float bottom = TransportFloor.y + 0.025f, top = TransportBayTop - 0.05f;
+        BoxCollider door = Child(root.transform.Find("Colliders"), "CabinDoorCollider", cabin.Door.localPosition).AddComponent<BoxCollider>();
+        door.center = new Vector3(-1.125f, 0.5f * (bottom + top), TransportCabinDoorZ) - cabin.Door.localPosition;
+        door.size = new Vector3(0.05f, top - bottom, 1.4f);
+        cabin.DoorCollider = door;
+
         CargoBay bay = root.AddComponent<CargoBay>();
         bay.Pivot = Child(root.transform, "CargoBayPivot", TransportPackagesPivot).transform;
         bay.DistFront = TransportBayHalfLength;

@@ -277,6 +277,9 @@ public class PersonAircraftTests : EngineTest
         Assert.True(Walk("Pitch", 1f, () => aboard().z > 0f), "at " + aboard());
         Interior interior = transport.GetComponent<Interior>();
         Assert.Equal(Interior.DoorState.Closed, interior.DoorsOperations[0].CrtDoorState);
+        // The shut door keeps the person stepping toward it in.
+        Assert.False(Walk("Roll", -1f, () => aboard().x < -1.1f, 2f), "out through the shut door at " + aboard());
+        Assert.NotNull(person.PhysSystem.IsOnProxyCollider);
         Tap(ui, "InteractButton1");
         Assert.Equal(Interior.DoorState.Removed, interior.DoorsOperations[0].CrtDoorState);
 
