@@ -52,18 +52,19 @@ public static partial class Prefabs
         BoxCollider floor = Child(proxy.transform, "BayFloor", TransportFloor + new Vector3(0f, -0.05f, -0.5f * TransportFlatLength)).AddComponent<BoxCollider>();
         floor.size = new Vector3(2.2f, 0.1f, 2f * TransportBayHalfLength + TransportFlatLength);
         // The bay's side walls and roof (its top under the tail cone) along the bay, open at the flat
-        // door; the left wall either side of the cabin door's opening.
+        // door; the left wall either side of the cabin door's opening. The walls stand just clear of
+        // the packages at the bay's sides (0.75 m out, 0.8 m wide) and inside the main wheels.
         float back = TransportFloor.z - TransportBayHalfLength, front = TransportFloor.z + TransportBayHalfLength;
         (string part, float x, float from, float to)[] walls =
         {
-            ("WallR", 1.125f, back, front), ("WallLAft", -1.125f, back, TransportCabinDoorZ - 0.75f), ("WallLFore", -1.125f, TransportCabinDoorZ + 0.75f, front),
+            ("WallR", 1.175f, back, front), ("WallLAft", -1.175f, back, TransportCabinDoorZ - 0.75f), ("WallLFore", -1.175f, TransportCabinDoorZ + 0.75f, front),
         };
         foreach ((string part, float x, float from, float to) in walls)
         {
             Child(proxy.transform, part, new Vector3(x, 0.5f * (TransportFloor.y + TransportBayTop), 0.5f * (from + to))).AddComponent<BoxCollider>().size =
-                new Vector3(0.05f, TransportBayTop - TransportFloor.y, to - from);
+                new Vector3(0.03f, TransportBayTop - TransportFloor.y, to - from);
         }
-        Child(proxy.transform, "Roof", new Vector3(0f, TransportBayTop + 0.05f, TransportFloor.z)).AddComponent<BoxCollider>().size = new Vector3(2.3f, 0.1f, 2f * TransportBayHalfLength);
+        Child(proxy.transform, "Roof", new Vector3(0f, TransportBayTop + 0.05f, TransportFloor.z)).AddComponent<BoxCollider>().size = new Vector3(2.38f, 0.1f, 2f * TransportBayHalfLength);
         proxy.SetActive(true);
         Resources.Add("Proxies/" + name, proxy);
         root.GetComponent<AircraftPhysics>().ProxyCollidersName = "Proxies/" + name;
@@ -87,13 +88,13 @@ public static partial class Prefabs
             new Interior.DoorOperation { TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Child(ramp, "FlatDoor", Vector3.zero).transform, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
             new Interior.DoorOperation { TextLabel = "RAMP", AnimClipName = "RampOpen", Door = ramp, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
         }.ToArray();
-        // The cabin door's collider among the aircraft's, following the door (its pivot in the bay)
-        // and filling its 1.4 m opening in the bay's left wall, over the floor up to the roof.
+        // The cabin door's collider among the aircraft's, following the door (its pivot in the bay):
+        // a panel over the 1.4 m opening in the bay's left wall, just outside it, from the floor up to
+        // the roof, not touching the proxy's colliders.
         Interior.DoorOperation cabin = interior.DoorsOperations[0];
-        // (clear of the floor and roof, the aircraft's own colliders not touching its proxy's).
         float bottom = TransportFloor.y + 0.025f, top = TransportBayTop - 0.05f;
         BoxCollider door = Child(root.transform.Find("Colliders"), "CabinDoorCollider", cabin.Door.localPosition).AddComponent<BoxCollider>();
-        door.center = new Vector3(-1.125f, 0.5f * (bottom + top), TransportCabinDoorZ) - cabin.Door.localPosition;
+        door.center = new Vector3(-1.235f, 0.5f * (bottom + top), TransportCabinDoorZ) - cabin.Door.localPosition;
         door.size = new Vector3(0.05f, top - bottom, 1.4f);
         cabin.DoorCollider = door;
 
