@@ -41,14 +41,23 @@ public static partial class MainScene
     /// </summary>
     private static void AddFuelStation(MissionsManager mng)
     {
-        Resources.Add("Vehicles/" + FuelStationName, BuildFuelStation());
+        AddToRunwayStarts(mng, FuelStationName, "Vehicles/", BuildFuelStation(), new Vector3(-25f, 0f, -500f));
+    }
+
+    /// <summary>
+    /// A prefab (a Misc one, under that resources folder) made an object of the missions that start
+    /// on the runway (T-01, M-01, M-02), at that place.
+    /// </summary>
+    private static void AddToRunwayStarts(MissionsManager mng, string name, string folder, GameObject prefab, Vector3 position)
+    {
+        Resources.Add(folder + name, prefab);
         List<MissionsManager.PrefabData> prefabs = new List<MissionsManager.PrefabData>(mng.Prefabs);
-        prefabs.Add(new MissionsManager.PrefabData { Name = FuelStationName, AssetName = "Vehicles/" + FuelStationName, TypePrefab = MissionsManager.PrefabType.Misc, DescriptionColor = Color.white });
+        prefabs.Add(new MissionsManager.PrefabData { Name = name, AssetName = folder + name, TypePrefab = MissionsManager.PrefabType.Misc, DescriptionColor = Color.white });
         mng.Prefabs = prefabs.ToArray();
         foreach (Mission m in Array.FindAll(mng.Missions, m => m.MissionCode == "T-01" || m.MissionCode == "M-01" || m.MissionCode == "M-02"))
         {
-            Mission.MsObj mo = new Mission.MsObj(m.MissionObjects.Count, FuelStationName, prefabs.Count - 1);
-            mo.EncodeLocation(new Vector3(-25f, 0f, -500f), Vector3.zero);
+            Mission.MsObj mo = new Mission.MsObj(m.MissionObjects.Count, name, prefabs.Count - 1);
+            mo.EncodeLocation(position, Vector3.zero);
             m.MissionObjects.Add(mo);
         }
     }
