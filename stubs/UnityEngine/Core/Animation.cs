@@ -1,8 +1,11 @@
 // Stands in for the Unity engine's legacy Animation, AnimationState, AnimationClip, AnimationEvent and
 // WrapMode. States come from clips added with AddClip (or set as clip); a playing state advances its time
 // by deltaTime * speed each frame and, leaving [0, length], stops and rewinds (Once/Default), wraps (Loop)
-// or holds (ClampForever). Play stops the other states of the same layer. No curves are sampled; a clip's
-// events are called on the animated object when the playing time passes them (either way).
+// or holds (ClampForever). Play stops the other states of the same layer. A playing state samples its
+// clip's curves (a transform's localPosition or localEulerAngles, by component) on the objects at their
+// paths each frame; a clip's events are called on the animated object when the playing time passes them
+// (either way).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -27,9 +30,40 @@ namespace UnityEngine
         public Object objectReferenceParameter;
     }
 
+    // A curve of straight segments between its keys, held at its ends.
+    public sealed class AnimationCurve
+    {
+        readonly float[] m_Times, m_Values;
+
+        AnimationCurve(float[] times, float[] values)
+        {
+            m_Times = times;
+            m_Values = values;
+        }
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve(new[] { timeStart, timeEnd }, new[] { valueStart, valueEnd });
+        }
+
+        public float Evaluate(float time)
+        {
+            int i = 1;
+            while (i < m_Times.Length - 1 && time > m_Times[i]) i++;
+            float span = m_Times[i] - m_Times[i - 1];
+            return Mathf.Lerp(m_Values[i - 1], m_Values[i], span > 0f ? (time - m_Times[i - 1]) / span : 1f);
+        }
+
+        internal float LastTime
+        {
+            get { return m_Times[m_Times.Length - 1]; }
+        }
+    }
+
     public sealed class AnimationClip : Object
     {
         List<AnimationEvent> m_Events = new List<AnimationEvent>();
+        List<(string path, string property, AnimationCurve curve)> m_Curves = new List<(string, string, AnimationCurve)>();
 
         public AnimationClip()
         {
@@ -55,6 +89,38 @@ namespace UnityEngine
         public void AddEvent(AnimationEvent evt)
         {
             m_Events.Add(evt);
+        }
+
+        // A transform's property ("localPosition.x" ... "localEulerAngles.z") on the object at the path
+        // under the animated one ("" for itself); the clip lasts at least to the curve's last key.
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            m_Curves.Add((relativePath, propertyName, curve));
+            length = Mathf.Max(length, curve.LastTime);
+        }
+
+        public void SampleAnimation(GameObject go, float time)
+        {
+            foreach (var (path, property, curve) in m_Curves)
+            {
+                Transform t = path == "" ? go.transform : go.transform.Find(path);
+                if (t == null)
+                {
+                    continue;
+                }
+                int axis = property[property.Length - 1] - 'x';
+                bool position = property.StartsWith("localPosition");
+                Vector3 v = position ? t.localPosition : t.localEulerAngles;
+                v[axis] = curve.Evaluate(time);
+                if (position)
+                {
+                    t.localPosition = v;
+                }
+                else
+                {
+                    t.localEulerAngles = v;
+                }
+            }
         }
     }
 
@@ -107,6 +173,7 @@ namespace UnityEngine
             float len = length;
             if (time >= 0f && time <= len)
             {
+                clip.SampleAnimation(owner, time);
                 return;
             }
             if (wrapMode == WrapMode.Loop && len > 0f)
@@ -119,9 +186,13 @@ namespace UnityEngine
             }
             else
             {
+                // Stopped at its end, the last pose stays.
+                clip.SampleAnimation(owner, Mathf.Clamp(time, 0f, len));
                 enabled = false;
                 time = 0f;
+                return;
             }
+            clip.SampleAnimation(owner, time);
         }
     }
 
