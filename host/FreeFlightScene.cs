@@ -339,7 +339,7 @@ public static partial class FreeFlightScene
     {
         Interior interior = go.GetComponent<Interior>();
         AircraftCockpit cockpit = go.GetComponent<AircraftCockpit>();
-        PersonInteraction.InteractiveItem door = Prefabs.InteractItem("CABIN_DOOR 0", PersonInteraction.TypeItem.Door, interior.DoorsOperations[0].Door);
+        PersonInteraction.InteractiveItem door = Prefabs.InteractItem("CABIN_DOOR 0", PersonInteraction.TypeItem.Door, Child(go.transform, "CabinDoorFrame", interior.DoorsOperations[0].Door.localPosition).transform);
         if (go.GetComponent<TiltWingPhysics>() == null)
         {
             Prefabs.AddAircraftInteract(go, interior, cockpit, 2f, 3f, door);
@@ -357,7 +357,10 @@ public static partial class FreeFlightScene
     {
         AircraftPhysics phys = go.GetComponent<AircraftPhysics>();
         Animation anim = Prefabs.AddGearAnimation(go);
-        anim.AddClip(new AnimationClip("DoorOpen", 1f), "DoorOpen");
+        // The cabin door slides 1.5 m forward along the fuselage's side.
+        AnimationClip doorOpen = new AnimationClip("DoorOpen", 1f);
+        doorOpen.SetCurve("CabinDoor", typeof(Transform), "localPosition.z", AnimationCurve.Linear(0f, 0.5f, 1f, 2f));
+        anim.AddClip(doorOpen, "DoorOpen");
 
         Interior interior = go.AddComponent<Interior>();
         interior.InnerObjects = new GameObject[0];

@@ -1,4 +1,4 @@
-// On foot at an aircraft: free flight's parked aircraft (door, engine, flaps, captain's seat, flying it, getting out) and tilt-wing (door ejected, wings, hook), T-04's walk-around and its replay, free flight's AutoReturn, and a person leaving the flying transport on its parachute.
+// On foot at an aircraft: free flight's parked aircraft (door, engine, flaps, captain's seat, flying it, getting out) and tilt-wing (door ejected, wings, hook), T-04's walk-around and its replay, free flight's AutoReturn, a person leaving the flying transport on its parachute, and one walking out of the parked transport through its opened cabin door.
 using System;
 using UnityEngine;
 using Xunit;
@@ -304,6 +304,32 @@ public class PersonAircraftTests : EngineTest
         Assert.False(transport.IsMostlyDestroyed);
         RaycastHit hit;
         Assert.True(Physics.Raycast(transport.transform.position, Vector3.down, out hit, 5f, 1 << Useful.RunwayLayer), "not on a runway");
+        errors.AssertNone();
+    }
+
+    [Fact]
+    public void FreeFlight_ThePersonInTheParkedTransport_OpensItsCabinDoorAndWalksOutThroughIt()
+    {
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        Tap(ui, FreeFlightScene.TransportName);
+        Tap(ui, "StartAIRPORT-HOME");
+        Tap(ui, "StandsEngOn");
+        Tap(ui, "StartFreeFlightButton");
+        EngineLoop.Frames(60);
+        AircraftPhysics transport = FindNamed<AircraftPhysics>(FreeFlightScene.TransportName);
+        Interior.DoorOperation door = transport.GetComponent<Interior>().DoorsOperations[0];
+        Func<Vector3> aboard = () => transport.transform.InverseTransformPoint(FindNamed<PersonUserInput>("Person").transform.position);
+
+        // Into the bay from behind and up it to the shut cabin door, which slides forward as it opens.
+        Tap(ui, "ModeButton2");
+        Assert.True(Walk("Pitch", -1f, () => aboard().z < -7.1f), "at " + aboard());
+        Assert.True(Walk("Roll", 1f, () => aboard().x > -0.3f), "at " + aboard());
+        Assert.True(Walk("Pitch", 1f, () => Facing(ui) == "CABIN DOOR"), "at " + aboard() + " facing " + Facing(ui));
+        Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
+        Tap(ui, "InteractButton0");
+        Assert.True(RunUntil(() => door.CrtDoorState == Interior.DoorState.Open, 3f), "not opened");
+        Assert.True(door.DoorCollider.transform.localPosition.z > 1.9f);
+        Assert.True(Walk("Roll", -1f, () => aboard().x < -1.6f, 3f), "not out at " + aboard());
         errors.AssertNone();
     }
 }
