@@ -22,10 +22,11 @@ public static partial class MainScene
         cockpit.LeversAngSpeed = 60f;
     }
 
-    // The HUD button with its light, sending its handler to the aircraft's cockpit (the module sets the target).
+    // The HUD button with its light, at the foot of the column at the right, sending its handler to
+    // the aircraft's cockpit (the module sets the target).
     private static void AddToggleHUDButton(ModuleMechanicalCommonUI mech)
     {
-        mech.ToggleHUDButton = Button(mech.transform, "ToggleHUDButton", "HUD", null, "OnToggleHUD");
+        mech.ToggleHUDButton = PanelButton(mech.transform, "ToggleHUDButton", "HUD", "OnToggleHUD", 8);
         mech.ToggleHUDLight = Child(mech.ToggleHUDButton.transform, "ToggleHUDLight").AddComponent<UISprite>();
     }
 

@@ -100,14 +100,25 @@ public static partial class MainScene
     }
 
     /// <summary>
-    /// The camera button (its label the view's number) and the panning area behind the panel's
-    /// widgets, covering the screen, whose drags go to the receiver the panel sets (the camera).
+    /// The camera button (its label the view's number) at the top right, the pause button at the
+    /// top left with the mode buttons in a column under it and the sub-mode buttons beside them,
+    /// 100 x 50 pixels each, and the panning area behind the panel's widgets, covering the screen,
+    /// whose drags go to the receiver the panel sets (the camera).
     /// </summary>
-    private static void AddPanelControls(PanelGame panel)
+    private static void AddPanelControls(PanelMainGame panel)
     {
         GameObject cam = Button(panel.SubPanel.transform, "CameraButton", null, panel.gameObject, "OnNextCamera").gameObject;
         cam.transform.localPosition = new Vector3(560f, 300f, 0f);
         cam.GetComponent<BoxCollider>().size = new Vector3(100f, 50f, 1f);
+        Transform pause = panel.SubPanel.transform.Find("PauseButton");
+        pause.localPosition = new Vector3(-560f, 300f, 0f);
+        pause.GetComponent<BoxCollider>().size = new Vector3(100f, 50f, 1f);
+        for (int i = 0; i < 3; i++)
+        {
+            panel.ModeButtons[i].Checkbox.transform.localPosition = new Vector3(-560f, 240f - 60f * i, 0f);
+            panel.SubModeButtons[i].Checkbox.transform.localPosition = new Vector3(-450f, 240f - 60f * i, 0f);
+            panel.ModeButtons[i].Checkbox.GetComponent<BoxCollider>().size = panel.SubModeButtons[i].Checkbox.GetComponent<BoxCollider>().size = new Vector3(100f, 50f, 1f);
+        }
         panel.CamLabel = Label(cam.transform, "CamLabel", "");
 
         panel.PaningArea.transform.localPosition = new Vector3(0f, 0f, 1f);

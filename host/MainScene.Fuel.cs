@@ -26,13 +26,14 @@ public static partial class MainScene
     }
 
     /// <summary>
-    /// The refuel button ("RefuelButton") in the panel's fuel block, which the panel always shows;
+    /// The refuel button ("RefuelButton") in the panel's fuel block, which the panel always shows, in
+    /// the column at the right under the aircraft's buttons;
     /// the mechanical module points it at the linked aircraft or vehicle.
     /// </summary>
     private static void BuildRefuelButton(PanelGame panel)
     {
         Transform block = panel.UIBlocks[(int)PanelGame.UIBlock.FuelBlock].transform;
-        panel.GetModule<ModuleMechanicalCommonUI>().RefuelButton = Button(block, "RefuelButton", "REFUEL", null, "RequestRefuelFromNearest");
+        panel.GetModule<ModuleMechanicalCommonUI>().RefuelButton = PanelButton(block, "RefuelButton", "REFUEL", "RequestRefuelFromNearest", 7);
     }
 
     /// <summary>

@@ -71,10 +71,11 @@ public class ControlsTests : EngineTest
         Assert.Equal(-80f, moved.y, 0);
     }
 
-    // ---------- the camera button and the panning area ----------
+    // ---------- the camera and pause buttons and the panning area ----------
 
     // The camera button shows the view's number and takes the trainer to the captain's seat; there
-    // a drag on the panning area, a tenth of the screen's height to the right, turns the view right.
+    // a drag on the panning area from the screen's centre, a tenth of the screen's height to the
+    // right, turns the view right. PAUSE pressed where it is shows the pause menu, time stopped.
     [Fact]
     public void CameraButtonReachesTheCockpitViewWhereDraggingThePanningAreaTurnsIt()
     {
@@ -89,10 +90,13 @@ public class ControlsTests : EngineTest
 
         Transform aircraft = ui.MissionsMng.CrtMission.CrtControllable.transform;
         float yawBefore = Useful.ClampAngle180(cams.transform.eulerAngles.y - aircraft.eulerAngles.y);
-        Drag(new Vector3(400f, 300f, 0f), new Vector3(72f, 0f, 0f));
+        Drag(new Vector3(640f, 360f, 0f), new Vector3(72f, 0f, 0f));
         EngineLoop.Frames(30);
         float turned = Useful.ClampAngle180(cams.transform.eulerAngles.y - aircraft.eulerAngles.y) - yawBefore;
         Assert.True(turned > 3f, "turned " + turned);
+        Click(ScreenOf(ui, Program.FindActive(ui, "PauseButton")));
+        Assert.True(ui.PauseMenu.gameObject.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
     }
 
     // ---------- the aircraft controls on desktop ----------
