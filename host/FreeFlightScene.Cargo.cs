@@ -65,6 +65,5 @@ public static partial class FreeFlightScene
         // The flatbed's spare wheel is the 4x4's item.
         menu.VehicleItems[1].Params = Append(menu.VehicleItems[1].Params, new FFParam { PType = FFParamType.ItemSpareWheel });
         menu.CustomItems = custom.ToArray();
-        ui.GamePanel.GetModule<ModuleVehicleUI>().CargoTransferButton.functionName = "OnReceiveCargoTransferOrder";
     }
 }

@@ -80,7 +80,8 @@ public static partial class MainScene
     }
 
     /// <summary>
-    /// The vehicle controls' buttons with the handlers the vehicle's input has, shown with a vehicle;
+    /// The vehicle controls' buttons with the handlers the vehicle's input has, shown with a vehicle,
+    /// and the cargo transfer button, which the module shows with a cargo bay to pass cargo to;
     /// its steering joystick where the aircraft's stick is and its throttle where the aircraft's
     /// throttle is, both springing back when let go.
     /// </summary>
@@ -97,6 +98,7 @@ public static partial class MainScene
         vehicle.BrakesButton.trigger = UIButtonMessage.Trigger.OnPress;
         vehicle.AutoBrakesButton = PanelButton(t, "AutoBrakesButton", "AUTO BRAKES", "ReceiveAutoBrakesInput", 5);
         vehicle.ReverseButton = PanelButton(t, "ReverseButton", "REVERSE", "ReceiveReverseInput", 6);
+        vehicle.CargoTransferButton = PanelButton(vehicle.transform, "CargoTransferButton", "TRANSFER", "OnReceiveCargoTransferOrder", 0);
     }
 
     /// <summary>

@@ -154,9 +154,10 @@ public class FreeFlightCargoTests : EngineTest
         Assert.True(flatbed.transform.Find("SpareWheel").gameObject.activeInHierarchy);
         Assert.False(flatbed.transform.Find("RearDevices").gameObject.activeInHierarchy);
 
-        // Ten packages on its bed; driven, it takes them along.
+        // Ten packages on its bed, its panel's button to pass them on reading TRANSFER; driven, it takes them along.
         Assert.Equal(10, bay.Items.Count);
         Tap(ui, "ModeButton3");
+        Assert.Contains("[CargoTransferButton] TRANSFER", ScreenPrinter.Print(ui));
         Vector3 start = flatbed.transform.position;
         Input.SetAxis("Throttle", 1f);
         EngineLoop.Frames(180);
