@@ -34,9 +34,9 @@ public static partial class MainScene
         new MissionData { Code = "M-02", Title = "NIGHT DELIVERY", Lock = LockState.LockedAway, Rewards = new[] { "150" }, TimeOfDay = 2,
             Briefing = "Bring the spare parts to the airfield across the bay after dark." },
         new MissionData { Code = "M-03", Title = "AIRDROP", Lock = LockState.Locked, UnlocksIds = new[] { "CARGO-LICENCE" }, Rewards = new[] { "160" },
-            Briefing = "Open the cargo plane's flat door and drop both supply crates over the runway." },
+            Briefing = "Fly the cargo plane through the two gates beyond the runway, 300 m up: they complete the mission. On the way, its flat door opens to drop the supply crates over the runway." },
         new MissionData { Code = "M-04", Title = "GUNSHIP", Lock = LockState.Locked, UnlocksIds = new[] { "GUNSHIP-LICENCE" }, Rewards = new[] { "180" },
-            Briefing = "Switch to the gunship's aim view, zoom in on the truck on the runway and destroy it." },
+            Briefing = "Fly the gunship through the two gates beyond the runway, 300 m up: they complete the mission. On the way, its aim view zooms in on the truck on the runway to fire at it." },
         new MissionData { Code = "M-05", Title = "SLING LOAD", Lock = LockState.Locked, UnlocksIds = new[] { "CARGO-LICENCE" }, Rewards = new[] { "170" },
             Briefing = "Hover the tilt-wing over the crate, lower the hook, hook the crate, lift it and set it down again." },
     };
