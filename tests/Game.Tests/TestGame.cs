@@ -28,24 +28,24 @@ public static class TestGame
     }
 
     /// <summary>
-    /// Boots with the ads consent given on an earlier run, so no question is up.
+    /// Boots to the main menu (on the desktop unless another platform is given) and answers the
+    /// first run's ads consent question YES.
     /// </summary>
-    public static UIManager BootWithAdsConsentGiven(string prefsFile)
+    public static UIManager BootWithAdsConsentGiven(string prefsFile, RuntimePlatform platform = RuntimePlatform.WindowsPlayer)
     {
-        PlayerPrefs.SetInt("GDPRConsent", 3);
-        PlayerPrefs.Save();
-        return Program.Start(prefsFile);
+        UIManager ui = Program.Start(prefsFile, platform);
+        Tap(ui, "YesButton");
+        return ui;
     }
 
     /// <summary>
-    /// Quits as the engine does (OnApplicationQuit, prefs saved) and starts again on the same prefs file
-    /// (on the desktop unless another platform is given).
+    /// Quits as the engine does (OnApplicationQuit, prefs saved) and starts again on the same prefs file.
     /// </summary>
-    public static UIManager Restart(string prefsFile, RuntimePlatform platform = RuntimePlatform.WindowsPlayer)
+    public static UIManager Restart(string prefsFile)
     {
         EngineLoop.Quit();
         EngineLoop.Reset();
-        return Program.Start(prefsFile, platform);
+        return Program.Start(prefsFile);
     }
 
     public static void Tap(UIManager ui, string name)
@@ -101,13 +101,42 @@ public static class TestGame
     }
 
     /// <summary>
-    /// From the start (ads consented earlier): T-03 bought and landed, which opens free flight;
-    /// rewarded ads for the licence (and more); then the free-flight menu, on another platform when
-    /// one is given (the program started again on it).
+    /// From the start (the ads consented), on the desktop unless another platform is given: on the
+    /// desktop T-03 bought and landed, which opens free flight; rewarded ads for the licence (and
+    /// more); on a touch platform T-03 then bought and skipped for its fee; then the free-flight menu.
     /// </summary>
     public static UIManager OpenFreeFlightMenu(string prefsFile, int rewardedAds = 1, RuntimePlatform platform = RuntimePlatform.WindowsPlayer)
     {
-        UIManager ui = BootWithAdsConsentGiven(prefsFile);
+        UIManager ui = BootWithAdsConsentGiven(prefsFile, platform);
+        MissionsManager mng = ui.MissionsMng;
+        bool touch = platform != RuntimePlatform.WindowsPlayer;
+        if (!touch)
+        {
+            LandT03(ui);
+        }
+        Tap(ui, "CoinsTab");
+        for (int i = 0; i < rewardedAds; i++)
+        {
+            Assert.True(RunUntil(() => ui.AdsSystem.HasMobRewardedAd, 20f), "no rewarded ad");
+            Tap(ui, "WatchRewardedAdButton");
+            EngineLoop.Frames(4 * 60);
+        }
+        if (touch)
+        {
+            Tap(ui, "MissionsTab");
+            Tap(ui, "T-03");
+            Tap(ui, "SkipButton");
+            Tap(ui, "YesButton");
+        }
+        // With consent, the switch into T-03 showed a regular video ad; a skip pays its fee and no reward.
+        Assert.Equal(200 - 150 + (touch ? -mng.GetSkipMissionFeeW() : AdsSystem.RegularNumWings + 80) + rewardedAds * AdsSystem.RewardedAdsNumWings, mng.GetCrtNumW());
+        Tap(ui, "FreeFlightTab");
+        return ui;
+    }
+
+    // T-03 bought, started and landed, then back to the menu.
+    static void LandT03(UIManager ui)
+    {
         Tap(ui, "T-03");
         Tap(ui, "StartButton");
         EngineLoop.Frames(Program.FramesPerStep, 1f / 50f);
@@ -120,21 +149,6 @@ public static class TestGame
         Tap(ui, "FinishButton");
         Tap(ui, "EndMenuBackToMenu");
         EngineLoop.Frames(12 * 60);
-        Tap(ui, "CoinsTab");
-        for (int i = 0; i < rewardedAds; i++)
-        {
-            Assert.True(RunUntil(() => ui.AdsSystem.HasMobRewardedAd, 20f), "no rewarded ad");
-            Tap(ui, "WatchRewardedAdButton");
-            EngineLoop.Frames(4 * 60);
-        }
-        // With consent, the switch into T-03 showed a regular video ad.
-        Assert.Equal(200 - 150 + AdsSystem.RegularNumWings + 80 + rewardedAds * AdsSystem.RewardedAdsNumWings, mng.GetCrtNumW());
-        if (platform != RuntimePlatform.WindowsPlayer)
-        {
-            ui = Restart(prefsFile, platform);
-        }
-        Tap(ui, "FreeFlightTab");
-        return ui;
     }
 
     /// <summary>

@@ -142,7 +142,7 @@ public class TouchControlsTests : EngineTest
     [Fact]
     public void FreeFlightTruck_DrivenAndSteeredByItsJoysticks_AndSteeredByTheTilt()
     {
-        UIManager ui = OpenFreeFlightMenu(prefsFile, platform: RuntimePlatform.Android);
+        UIManager ui = OpenFreeFlightMenu(prefsFile, 2, RuntimePlatform.Android);
         // IN-PERSON played up to its door lets the truck be bought.
         WalkUpInPerson(ui);
         Tap(ui, "ControlsButton");
