@@ -74,15 +74,34 @@ public static partial class Prefabs
     /// <summary>
     /// The transport's cargo bay and its doors behind the cabin door: the flat door the loads
     /// leave through in flight ("FLAT DOOR", clip "FlatOpen") and the ramp to the ground ("RAMP",
-    /// clip "RampOpen"), and the cabin door's collider.
+    /// clip "RampOpen"), and the cabin door's collider. The ramp, hinged at the floor's end (the
+    /// flat door's length behind the bay), stands shut up to the roof; its clip lowers it onto the
+    /// ground 5 cm under the floor, the flat door's lays the flat door (its plate, on the ramp)
+    /// level. The plate is a proxy collider following both, so while they are shut it keeps the
+    /// loads in.
     /// </summary>
     public static void AddTransportBay(GameObject root)
     {
+        float rampLength = TransportBayTop - TransportFloor.y;
+        AnimationClip flatOpen = new AnimationClip("FlatOpen", 1f), rampOpen = new AnimationClip("RampOpen", 2f);
+        flatOpen.SetCurve("Ramp/FlatDoor", typeof(Transform), "localEulerAngles.x", AnimationCurve.Linear(0f, 0f, 1f, -90f));
+        rampOpen.SetCurve("Ramp", typeof(Transform), "localEulerAngles.x", AnimationCurve.Linear(0f, 90f, 2f, -Mathf.Asin(0.05f / rampLength) * Mathf.Rad2Deg));
         Animation anim = root.GetComponent<Animation>();
-        anim.AddClip(new AnimationClip("FlatOpen", 1f), "FlatOpen");
-        anim.AddClip(new AnimationClip("RampOpen", 2f), "RampOpen");
+        anim.AddClip(flatOpen, "FlatOpen");
+        anim.AddClip(rampOpen, "RampOpen");
         Interior interior = root.GetComponent<Interior>();
-        Transform ramp = Child(root.transform, "Ramp", TransportFloor + new Vector3(0f, 0f, -TransportBayHalfLength)).transform;
+        Transform ramp = Child(root.transform, "Ramp", TransportFloor + new Vector3(0f, 0f, -TransportBayHalfLength - TransportFlatLength)).transform;
+        ramp.localEulerAngles = new Vector3(90f, 0f, 0f);
+        Transform proxy = Resources.Load<GameObject>(root.GetComponent<AircraftPhysics>().ProxyCollidersName).transform;
+        Transform rampProxy = Child(proxy, "Ramp", Vector3.zero).transform;
+        BoxCollider plate = Child(rampProxy, "FlatDoor", Vector3.zero).AddComponent<BoxCollider>();
+        plate.center = new Vector3(0f, -0.025f, -0.5f * rampLength);
+        plate.size = new Vector3(2.2f, 0.05f, rampLength);
+        proxy.GetComponent<ProxyColliders>().ProxyLinks = new[]
+        {
+            new ProxyColliders.ProxyLink { NameLinked = "Ramp", CollTrans = rampProxy, TypeLink = ProxyColliders.TypeProxyLink.LocalRotPos },
+            new ProxyColliders.ProxyLink { NameLinked = "Ramp/FlatDoor", CollTrans = plate.transform, TypeLink = ProxyColliders.TypeProxyLink.LocalRotPos },
+        };
         interior.DoorsOperations = new List<Interior.DoorOperation>(interior.DoorsOperations)
         {
             new Interior.DoorOperation { TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Child(ramp, "FlatDoor", Vector3.zero).transform, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
