@@ -78,7 +78,7 @@ public static partial class Prefabs
     /// flat door's length behind the bay), stands shut up to the roof; its clip lowers it onto the
     /// ground 5 cm under the floor, the flat door's lays the flat door (its plate, on the ramp)
     /// level. The plate is a proxy collider following both, so while they are shut it keeps the
-    /// loads in.
+    /// loads in. A person works both from the bay's cargo-doors control ("CARGO DOORS").
     /// </summary>
     public static void AddTransportBay(GameObject root)
     {
@@ -128,6 +128,13 @@ public static partial class Prefabs
         bay.PhysSystem = root.GetComponent<AircraftPhysics>();
         bay.Interior = interior;
         Saved(bay);
+
+        // On foot, the control at the bay's back works the ramp (RAMP) and the flat door (FLAT).
+        PersonAircraftInteract interact = root.GetComponent<PersonAircraftInteract>();
+        interact.Items = new List<PersonInteraction.InteractiveItem>(interact.Items)
+        {
+            InteractItem("CARGO_DOORS 2 1", PersonInteraction.TypeItem.Door, Child(root.transform, "CargoDoorsControl", new Vector3(0.6f, 0.3f, -6.3f)).transform),
+        }.ToArray();
     }
 
     /// <summary>

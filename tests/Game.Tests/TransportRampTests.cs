@@ -1,4 +1,4 @@
-// The transport's ramp and flat door played from the start: shut, they keep the 4x4 carried in its bay; opened, it backs out.
+// The transport's ramp and flat door played from the start: shut, they keep the 4x4 carried in its bay; opened, it backs out; a person in the bay works both with its cargo-doors control.
 using System;
 using UnityEngine;
 using Xunit;
@@ -59,6 +59,47 @@ public class TransportRampTests : EngineTest
         Assert.True(RunUntil(() => z() < -15f, 20f), "still at " + z());
         Input.SetAxis("Throttle", 0f);
         Assert.Null(truck.InsideCargoBay);
+        errors.AssertNone();
+    }
+
+    [Fact]
+    public void APersonInTheTransportsBay_OpensAndShutsItsRampAndFlatDoor_WithItsCargoDoorsControl()
+    {
+        UIManager ui = StartTheTransport(OpenFreeFlightMenu(prefsFile), "StandsEngOn");
+        AircraftPhysics transport = FindNamed<AircraftPhysics>(FreeFlightScene.TransportName);
+        PersonUserInput person = FindNamed<PersonUserInput>("Person");
+        CargoBay bay = transport.GetComponent<CargoBay>();
+        Func<Vector3> aboard = () => transport.transform.InverseTransformPoint(person.transform.position);
+        // The height of the ramp's plate end over the floor, in the transport's space.
+        Func<float> plateEnd = () => transport.transform.InverseTransformPoint(transport.transform.Find("Ramp/FlatDoor").TransformPoint(0f, 0f, -2f)).y - Prefabs.TransportFloor.y;
+        ModulePersonUI module = ui.GamePanel.GetModule<ModulePersonUI>();
+
+        // On foot beside it: back along it, sideways into the bay's back, facing its control.
+        Tap(ui, "ModeButton2");
+        Input.SetAxis("Pitch", -1f);
+        Assert.True(RunUntil(() => aboard().z < -7.1f, 10f), "at " + aboard());
+        Input.SetAxis("Pitch", 0f);
+        EngineLoop.Frames(30);
+        Input.SetAxis("Roll", 1f);
+        Assert.True(RunUntil(() => aboard().x > 0.4f, 10f), "at " + aboard());
+        Input.SetAxis("Roll", 0f);
+        EngineLoop.Frames(30);
+        Assert.Equal("CARGO DOORS", module.InteractTitle.text);
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("[InteractButton0] RAMP", screen);
+        Assert.Contains("[InteractButton1] FLAT", screen);
+        Assert.True(plateEnd() > 1.9f);
+
+        // RAMP: down onto the ground behind, then up again; FLAT: laid level, then up again.
+        foreach ((string button, Interior.DoorOperation door) in new[] { ("InteractButton0", bay.GetRampDoorStatus()), ("InteractButton1", bay.GetFlatDoorStatus()) })
+        {
+            Tap(ui, button);
+            Assert.True(RunUntil(() => door.CrtDoorState == Interior.DoorState.Open, 5f), door.TextLabel + " not open");
+            Assert.InRange(plateEnd(), -0.1f, 0.05f);
+            Tap(ui, button);
+            Assert.True(RunUntil(() => door.CrtDoorState == Interior.DoorState.Closed, 5f), door.TextLabel + " not shut");
+            Assert.True(plateEnd() > 1.9f);
+        }
         errors.AssertNone();
     }
 }
