@@ -307,8 +307,8 @@ public static partial class FreeFlightScene
 
     private const string DamageScreen = "Screens/FreeFlightDMG";
 
-    // A plain cockpit (stick, pedals, thrust, engine, gear, brakes and flaps levers without models)
-    // with the damage screen the game panel shows.
+    // A plain cockpit (stick, pedals, a thrust and an engine lever for each engine, gear, brakes and flaps
+    // levers without models) with the damage screen the game panel shows.
     private static void AddCockpit(GameObject go)
     {
         AircraftCockpit cockpit = go.AddComponent<AircraftCockpit>();
@@ -320,8 +320,9 @@ public static partial class FreeFlightScene
         cockpit.SlotsHUDs = new SlotHUD[0];
         cockpit.Sticks = new[] { Child(c, "Stick", Vector3.zero).transform };
         cockpit.Pedals = new[] { Child(c, "PedalL", new Vector3(-0.2f, -0.4f, 0.5f)).transform, Child(c, "PedalR", new Vector3(0.2f, -0.4f, 0.5f)).transform };
-        cockpit.ThrustLevers = new[] { Child(c, "ThrustLever", Vector3.zero).transform };
-        cockpit.EngineButtonLevers = new[] { Child(c, "EngineLever", Vector3.zero).transform };
+        AircraftPhysics.EnginePropFan[] engines = go.GetComponent<AircraftPhysics>().Engines;
+        cockpit.ThrustLevers = Array.ConvertAll(engines, e => Child(c, "ThrustLever", Vector3.zero).transform);
+        cockpit.EngineButtonLevers = Array.ConvertAll(engines, e => Child(c, "EngineLever", Vector3.zero).transform);
         cockpit.GearLever = Child(c, "GearLever", Vector3.zero).transform;
         cockpit.GearDownLight = Child(c, "GearDownLight", Vector3.zero).AddComponent<UISprite>();
         cockpit.GearUnlockLight = Child(c, "GearUnlockLight", Vector3.zero).AddComponent<UISprite>();
