@@ -7,7 +7,7 @@ using static TestGame;
 public class PersonAircraftTests : EngineTest
 {
     // The person turned by a press on the screen's right half moved sideways: 90 pixels turn it 170 degrees.
-    static void Turn(float degrees)
+    internal static void Turn(float degrees)
     {
         UICamera.Press(new Vector3(1000f, 360f, 0f));
         Input.SetMousePosition(new Vector3(1000f + degrees * 90f / 170f, 360f, 0f));
@@ -17,7 +17,7 @@ public class PersonAircraftTests : EngineTest
     }
 
     // The stick held on an axis ("Pitch" forward/back, "Roll" sideways) until the condition holds, then let go.
-    static bool Walk(string axis, float value, Func<bool> until, float seconds = 10f)
+    internal static bool Walk(string axis, float value, Func<bool> until, float seconds = 10f)
     {
         Input.SetAxis(axis, value);
         bool done = RunUntil(until, seconds);
@@ -27,14 +27,14 @@ public class PersonAircraftTests : EngineTest
     }
 
     // The title of the item the person faces ("" when none).
-    static string Facing(UIManager ui)
+    internal static string Facing(UIManager ui)
     {
         ModulePersonUI module = ui.GamePanel.GetModule<ModulePersonUI>();
         return module.InteractTitle.gameObject.activeInHierarchy ? module.InteractTitle.text : "";
     }
 
     // Sideways along the aircraft until the item is ahead (right: toward its tail).
-    static void StepTo(UIManager ui, string title, float way)
+    internal static void StepTo(UIManager ui, string title, float way)
     {
         Assert.True(Walk("Roll", way, () => Facing(ui) == title), "not at " + title + ": " + Facing(ui));
     }
@@ -44,7 +44,7 @@ public class PersonAircraftTests : EngineTest
     /// off; then on foot (ModeButton2): turned to face east and walked round its nose to 2.5 m off
     /// its left side, north of it.
     /// </summary>
-    static PersonUserInput OnFootAtTheParkedAircraft(UIManager ui, string aircraft)
+    internal static PersonUserInput OnFootAtTheParkedAircraft(UIManager ui, string aircraft)
     {
         Tap(ui, "StartAIRPORT-HOME");
         Tap(ui, "StandsEngOff");
