@@ -84,6 +84,12 @@ public static partial class Prefabs
                 Blades = new Transform[] { bladePos, bladeNeg }
             };
         }
+        // A cabin a person stands in (its floor and walls among the proxy colliders, MainScene.BuildHookTiltwing)
+        // from 2.8 m behind the pivot to the cockpit 2.7 m ahead, under the wing, the tail cone raised over its back.
+        Transform colliders = root.transform.Find("Colliders");
+        colliders.Find("Fuselage").localPosition = new Vector3(0f, 0f, 3.4f);
+        colliders.Find("Fuselage").GetComponent<BoxCollider>().size = new Vector3(1.2f, 1.4f, 1.4f);
+        colliders.Find("TailCone").localPosition = new Vector3(0f, 1.1f, -2.25f);
         return root;
     }
 
