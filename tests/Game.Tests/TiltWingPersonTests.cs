@@ -1,4 +1,4 @@
-// The tilt-wing on foot and at its controls: an engine started at its wing, PILOT from its captain's seat, free flight in it after another aircraft's cockpit view.
+// The tilt-wing on foot and at its controls: an engine started at its wing, PILOT from its captain's seat, free flight in it after another aircraft's cockpit view, its hook put out by a person standing in its cabin as it hovers.
 using System;
 using UnityEngine;
 using Xunit;
@@ -36,10 +36,10 @@ public class TiltWingPersonTests : EngineTest
     }
 
     [Fact]
-    public void FreeFlight_InTheTiltWingAfterTheHoppersCockpitView_ThePersonsModeIsOffered()
+    public void FreeFlight_InTheTiltWingAfterTheHoppersCockpitView_ThePersonBoardsItAndPutsItsHookOutWhileItHovers()
     {
         UIManager ui = OpenFreeFlightMenu(prefsFile, 2);
-        StartFreeFlight(ui, "Hopper", "StartAIRPORT-HOME", "StandsEngOn");
+        StartFreeFlight(ui, "Hopper", "StartAIRPORT-HOME", "StandsEngOff");
         Tap(ui, "CameraButton");
         Tap(ui, "CameraButton");
         Assert.Contains("[CameraButton] 3 / 3", ScreenPrinter.Print(ui));
@@ -47,11 +47,44 @@ public class TiltWingPersonTests : EngineTest
         Tap(ui, "PauseMenuBackToMenu");
         EngineLoop.Frames(Program.FramesPerStep);
         Tap(ui, "FreeFlightTab");
-        Tap(ui, "Tiltwing");
-        Tap(ui, "YesButton");
-        StartFreeFlight(ui);
-        Assert.IsType<TiltWingPhysics>(ui.MissionsMng.CrtMission.CrtControllable.PhysSystem);
+        StartFreeFlight(ui, "Tiltwing");
+        TiltWingPhysics phys = Assert.IsType<TiltWingPhysics>(ui.MissionsMng.CrtMission.CrtControllable.PhysSystem);
         Assert.Contains("[ModeButton2] ( ) Person", ScreenPrinter.Print(ui));
+        errors.AssertNone();
+
+        // On foot round its nose to its left side, and in through the open cabin door.
+        Tap(ui, "ModeButton2");
+        PersonUserInput person = FindNamed<PersonUserInput>("Person");
+        Func<Vector3> at = () => phys.transform.InverseTransformPoint(person.transform.position);
+        Turn(-90f);
+        Assert.True(Walk("Roll", -1f, () => at().z > 6f) && Walk("Pitch", -1f, () => at().x < -2.5f), "not beside it");
+        Assert.True(Walk("Roll", 1f, () => at().z < 0.5f) && Walk("Pitch", 1f, () => at().x > 0f), "not in at " + at());
+        Assert.NotNull(person.PhysSystem.IsOnProxyCollider);
+
+        // Facing the flight panel, PILOT: the engines started, the thrust turned upward, up 20 m, the
+        // autopilot's hover on.
+        Turn(-90f);
+        Assert.Equal("FLIGHT PANEL", Facing(ui));
+        Tap(ui, "InteractButton0");
+        Tap(ui, "Engine1Button");
+        Tap(ui, "Engine2Button");
+        EngineLoop.Frames(600);
+        Tap(ui, "VTOLThrustButton");
+        EngineLoop.Frames(300);
+        Input.SetAxis("Throttle", 1f);
+        Assert.True(RunUntil(() => phys.GroundDist > 20f, 30f), "not up: " + phys.GroundDist);
+        Input.ResetAll();
+        Tap(ui, "SubModeButton1");
+        Tap(ui, "APHoverButton");
+
+        // The person, standing in its cabin, turns to the door's side and steps aft to the hook's switch: out.
+        Tap(ui, "ModeButton2");
+        Turn(-90f);
+        StepTo(ui, "CARGO HOOK", -0.3f);
+        Tap(ui, "InteractButton0");
+        Assert.True(RunUntil(() => phys.GetComponent<CargoHook>().RopeExtendedState == 2, 5f), "hook not out");
+        Assert.True(phys.GetComponent<VTOLAIInput>().IsInHoverFlightMode && phys.GroundDist > 20f);
+        Assert.NotNull(person.PhysSystem.IsOnProxyCollider);
         errors.AssertNone();
     }
 }
