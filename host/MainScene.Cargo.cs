@@ -99,7 +99,8 @@ public static partial class MainScene
 
         GameObject go = Prefabs.BuildTiltWing("HookTiltwing");
         Transform t = go.transform;
-        // A plain cockpit with the damage screen the game panel shows.
+        // A plain cockpit (a thrust and an engine lever for each engine) with the damage screen the game
+        // panel shows.
         AircraftCockpit cockpit = go.AddComponent<AircraftCockpit>();
         cockpit.InitializationOrder = 40;
         cockpit.CockpitTransform = Prefabs.Child(t, "Cockpit", new Vector3(0f, 0.6f, 1f)).transform;
@@ -107,9 +108,10 @@ public static partial class MainScene
         cockpit.ScreensPivots = new Transform[0];
         cockpit.SlotsHUDs = new SlotHUD[0];
         cockpit.Sticks = new[] { Prefabs.Child(cockpit.CockpitTransform, "Stick", Vector3.zero).transform };
-        cockpit.ThrustLevers = new[] { Prefabs.Child(cockpit.CockpitTransform, "ThrustLever", Vector3.zero).transform };
+        AircraftPhysics.EnginePropFan[] engines = go.GetComponent<AircraftPhysics>().Engines;
+        cockpit.ThrustLevers = System.Array.ConvertAll(engines, e => Prefabs.Child(cockpit.CockpitTransform, "ThrustLever", Vector3.zero).transform);
         cockpit.Pedals = new[] { Prefabs.Child(cockpit.CockpitTransform, "PedalL", Vector3.zero).transform, Prefabs.Child(cockpit.CockpitTransform, "PedalR", Vector3.zero).transform };
-        cockpit.EngineButtonLevers = new[] { Prefabs.Child(cockpit.CockpitTransform, "EngineLever", Vector3.zero).transform };
+        cockpit.EngineButtonLevers = System.Array.ConvertAll(engines, e => Prefabs.Child(cockpit.CockpitTransform, "EngineLever", Vector3.zero).transform);
         Fill(cockpit);
         AddCargoHook(go);
         return go;
