@@ -1,4 +1,4 @@
-// The tilt-wing on foot and at its controls: an engine started at its wing, PILOT from its captain's seat, free flight in it after another aircraft's cockpit view, its hook put out by a person standing in its cabin as it hovers.
+// The tilt-wing on foot and at its controls: an engine started at its wing, PILOT from its captain's seat, free flight in it after another aircraft's cockpit view, M-05's hook tilt-wing's cockpit view, its hook put out by a person standing in its cabin as it hovers.
 using System;
 using UnityEngine;
 using Xunit;
@@ -32,6 +32,19 @@ public class TiltWingPersonTests : EngineTest
         Assert.Same(phys, ui.MissionsMng.CrtMission.CrtControllable.PhysSystem);
         Assert.Equal(CamPivot.Flavour.Cockpit_Captain, Useful.UseFollowCams.CrtCamPivot.Flavo);
         Assert.Contains("[ModeButton2] ( ) Person", ScreenPrinter.Print(ui));
+        errors.AssertNone();
+    }
+
+    [Fact]
+    public void SlingLoad_TheHookTiltWingsCockpitView_FollowsBothEngines()
+    {
+        UIManager ui = BootDecliningAdsConsent(prefsFile);
+        Tap(ui, "M-05");
+        Tap(ui, "StartButton");
+        Tap(ui, "CameraButton");
+        Tap(ui, "CameraButton");
+        Assert.Equal(CamPivot.Flavour.Cockpit_Captain, Useful.UseFollowCams.CrtCamPivot.Flavo);
+        EngineLoop.Frames(30);
         errors.AssertNone();
     }
 
