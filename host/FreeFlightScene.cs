@@ -347,6 +347,8 @@ public static partial class FreeFlightScene
             return;
         }
         MainScene.AddCargoHook(go);
+        // The cabin door's panel just outside the cabin's left wall, from its floor up to the wall's top.
+        Prefabs.AddCabinDoorCollider(go, -0.66f, -1.25f, 0.55f);
         Prefabs.AddAircraftInteract(go, interior, cockpit, 2.6f, 3.6f, door,
             Prefabs.InteractItem("WINGS", PersonInteraction.TypeItem.Wings, Child(go.transform, "WingsTilt", new Vector3(-1.5f, 0.6f, -1.3f)).transform),
             Prefabs.InteractItem("CARGO_HOOK", PersonInteraction.TypeItem.CargoHookIn, Child(go.transform, "HookSwitch", new Vector3(-0.4f, 0.3f, -2.3f)).transform));

@@ -107,15 +107,8 @@ public static partial class Prefabs
             new Interior.DoorOperation { TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Child(ramp, "FlatDoor", Vector3.zero).transform, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
             new Interior.DoorOperation { TextLabel = "RAMP", AnimClipName = "RampOpen", Door = ramp, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
         }.ToArray();
-        // The cabin door's collider among the aircraft's, following the door (its pivot in the bay):
-        // a panel over the 1.4 m opening in the bay's left wall, just outside it, from the floor up to
-        // the roof, not touching the proxy's colliders.
-        Interior.DoorOperation cabin = interior.DoorsOperations[0];
-        float bottom = TransportFloor.y + 0.025f, top = TransportBayTop - 0.05f;
-        BoxCollider door = Child(root.transform.Find("Colliders"), "CabinDoorCollider", cabin.Door.localPosition).AddComponent<BoxCollider>();
-        door.center = new Vector3(-1.235f, 0.5f * (bottom + top), TransportCabinDoorZ) - cabin.Door.localPosition;
-        door.size = new Vector3(0.05f, top - bottom, 1.4f);
-        cabin.DoorCollider = door;
+        // The cabin door's panel just outside the opening in the bay's left wall, from the floor up to the roof.
+        AddCabinDoorCollider(root, -1.235f, TransportFloor.y + 0.025f, TransportBayTop - 0.05f);
 
         CargoBay bay = root.AddComponent<CargoBay>();
         bay.Pivot = Child(root.transform, "CargoBayPivot", TransportPackagesPivot).transform;
@@ -135,6 +128,20 @@ public static partial class Prefabs
         {
             InteractItem("CARGO_DOORS 2 1", PersonInteraction.TypeItem.Door, Child(root.transform, "CargoDoorsControl", new Vector3(0.6f, 0.3f, -6.3f)).transform),
         }.ToArray();
+    }
+
+    /// <summary>
+    /// The cabin door's collider among the aircraft's, following the door (Interior.RefreshDoorCollider):
+    /// a panel 5 cm thick over the door's 1.4 m opening, its middle at x, from bottom to top, clear of
+    /// the proxy's colliders.
+    /// </summary>
+    public static void AddCabinDoorCollider(GameObject root, float x, float bottom, float top)
+    {
+        Interior.DoorOperation cabin = root.GetComponent<Interior>().DoorsOperations[0];
+        BoxCollider door = Child(root.transform.Find("Colliders"), "CabinDoorCollider", cabin.Door.localPosition).AddComponent<BoxCollider>();
+        door.center = new Vector3(x - cabin.Door.localPosition.x, 0.5f * (bottom + top) - cabin.Door.localPosition.y, 0f);
+        door.size = new Vector3(0.05f, top - bottom, 1.4f);
+        cabin.DoorCollider = door;
     }
 
     /// <summary>
