@@ -260,7 +260,12 @@ public static partial class FreeFlightScene
         List<MissionsManager.PrefabData> prefabs = new List<MissionsManager.PrefabData>(mng.Prefabs);
         List<MissionsManager.VehiclePrepPrms> preps = new List<MissionsManager.VehiclePrepPrms>(mng.VehiclesPrep);
 
-        (string name, GameObject go)[] aircraft = { (HopperName, Prefabs.BuildAircraft(HopperName)), (TiltwingName, Prefabs.BuildTiltWing(TiltwingName)), (TransportName, Prefabs.BuildTransport(TransportName)) };
+        // The Hopper's cabin as the tilt-wing's: a person walks in through its cabin door.
+        GameObject hopper = Prefabs.BuildAircraft(HopperName);
+        Prefabs.AddCabin(hopper);
+        Prefabs.CabinProxy(HopperName);
+        hopper.GetComponent<AircraftPhysics>().ProxyCollidersName = "Proxies/" + HopperName;
+        (string name, GameObject go)[] aircraft = { (HopperName, hopper), (TiltwingName, Prefabs.BuildTiltWing(TiltwingName)), (TransportName, Prefabs.BuildTransport(TransportName)) };
         foreach ((string name, GameObject go) in aircraft)
         {
             string[] liveries = { name + "White", name + "Red" };
@@ -341,14 +346,18 @@ public static partial class FreeFlightScene
         Interior interior = go.GetComponent<Interior>();
         AircraftCockpit cockpit = go.GetComponent<AircraftCockpit>();
         PersonInteraction.InteractiveItem door = Prefabs.InteractItem("CABIN_DOOR 0", PersonInteraction.TypeItem.Door, Child(go.transform, "CabinDoorFrame", interior.DoorsOperations[0].Door.localPosition).transform);
+        // The cabin door's panel just outside the cabin's left wall, from its floor up to the wall's top (the
+        // transport's is in its bay's wall, Prefabs.AddTransportBay).
+        if (go.name != TransportName)
+        {
+            Prefabs.AddCabinDoorCollider(go, -0.66f, -1.25f, 0.55f);
+        }
         if (go.GetComponent<TiltWingPhysics>() == null)
         {
             Prefabs.AddAircraftInteract(go, interior, cockpit, 2f, 3f, door);
             return;
         }
         MainScene.AddCargoHook(go);
-        // The cabin door's panel just outside the cabin's left wall, from its floor up to the wall's top.
-        Prefabs.AddCabinDoorCollider(go, -0.66f, -1.25f, 0.55f);
         Prefabs.AddAircraftInteract(go, interior, cockpit, 2.6f, 3.6f, door,
             Prefabs.InteractItem("WINGS", PersonInteraction.TypeItem.Wings, Child(go.transform, "WingsTilt", new Vector3(-1.5f, 0.6f, -1.3f)).transform),
             Prefabs.InteractItem("CARGO_HOOK", PersonInteraction.TypeItem.CargoHookIn, Child(go.transform, "HookSwitch", new Vector3(-0.4f, 0.3f, -2.3f)).transform));

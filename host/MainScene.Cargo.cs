@@ -71,31 +71,7 @@ public static partial class MainScene
     /// </summary>
     private static GameObject BuildHookTiltwing()
     {
-        GameObject proxy = Root("ProxyHookTiltwing");
-        Rigidbody proxyBody = proxy.AddComponent<Rigidbody>();
-        proxyBody.isKinematic = true;
-        proxyBody.useGravity = false;
-        ProxyColliders proxyColliders = proxy.AddComponent<ProxyColliders>();
-        proxyColliders.NameMainLinkedTrans = "Colliders";
-        Fill(proxyColliders);
-        // The cabin under the tilt-wing's raised fuselage (Prefabs.BuildTiltWing), for the person only: its floor
-        // 5 cm over the ground, its walls either side and at its back, the left one open at the 1.4 m cabin door,
-        // all clear of the aircraft's colliders.
-        (string part, Vector3 pos, Vector3 size)[] cabin =
-        {
-            ("CabinFloor", new Vector3(0f, -1.325f, -0.1f), new Vector3(1.2f, 0.1f, 5.4f)), ("CabinWallR", new Vector3(0.6f, -0.35f, -0.1f), new Vector3(0.03f, 1.9f, 5.4f)),
-            ("CabinWallLAft", new Vector3(-0.6f, -0.35f, -1.5f), new Vector3(0.03f, 1.9f, 2.6f)), ("CabinWallLFore", new Vector3(-0.6f, -0.35f, 1.9f), new Vector3(0.03f, 1.9f, 1.4f)),
-            ("CabinWallAft", new Vector3(0f, -0.35f, -2.8f), new Vector3(1.2f, 1.9f, 0.03f)),
-        };
-        foreach ((string part, Vector3 pos, Vector3 size) in cabin)
-        {
-            GameObject wall = Child(proxy.transform, part);
-            wall.layer = LayerMask.NameToLayer(Useful.ProxyCollPersOnlyLayerName);
-            wall.transform.localPosition = pos;
-            wall.AddComponent<BoxCollider>().size = size;
-        }
-        proxy.SetActive(true);
-        Resources.Add("Proxies/HookTiltwing", proxy);
+        Prefabs.CabinProxy("HookTiltwing");
 
         GameObject go = Prefabs.BuildTiltWing("HookTiltwing");
         Transform t = go.transform;

@@ -84,13 +84,50 @@ public static partial class Prefabs
                 Blades = new Transform[] { bladePos, bladeNeg }
             };
         }
-        // A cabin a person stands in (its floor and walls among the proxy colliders, MainScene.BuildHookTiltwing)
-        // from 2.8 m behind the pivot to the cockpit 2.7 m ahead, under the wing, the tail cone raised over its back.
+        AddCabin(root);
+        return root;
+    }
+
+    /// <summary>
+    /// A cabin a person stands in (its floor and walls among the proxy colliders, CabinProxy) from 2.8 m
+    /// behind the pivot to the cockpit 2.7 m ahead, under the wing, the tail cone raised over its back.
+    /// </summary>
+    public static void AddCabin(GameObject root)
+    {
         Transform colliders = root.transform.Find("Colliders");
         colliders.Find("Fuselage").localPosition = new Vector3(0f, 0f, 3.4f);
         colliders.Find("Fuselage").GetComponent<BoxCollider>().size = new Vector3(1.2f, 1.4f, 1.4f);
         colliders.Find("TailCone").localPosition = new Vector3(0f, 1.1f, -2.25f);
-        return root;
+    }
+
+    /// <summary>
+    /// The proxy colliders (resource "Proxies/" + name, as the aircraft loads them) of a cabin (AddCabin),
+    /// for the person only: its floor 5 cm over the ground, its walls either side and at its back, the left
+    /// one open at the 1.4 m cabin door, all clear of the aircraft's colliders.
+    /// </summary>
+    public static void CabinProxy(string name)
+    {
+        GameObject proxy = Root("Proxy" + name, Useful.ProxyCollidersLayerName);
+        Rigidbody proxyBody = proxy.AddComponent<Rigidbody>();
+        proxyBody.isKinematic = true;
+        proxyBody.useGravity = false;
+        ProxyColliders proxyColliders = proxy.AddComponent<ProxyColliders>();
+        proxyColliders.NameMainLinkedTrans = "Colliders";
+        MainScene.Fill(proxyColliders);
+        (string part, Vector3 pos, Vector3 size)[] cabin =
+        {
+            ("CabinFloor", new Vector3(0f, -1.325f, -0.1f), new Vector3(1.2f, 0.1f, 5.4f)), ("CabinWallR", new Vector3(0.6f, -0.35f, -0.1f), new Vector3(0.03f, 1.9f, 5.4f)),
+            ("CabinWallLAft", new Vector3(-0.6f, -0.35f, -1.5f), new Vector3(0.03f, 1.9f, 2.6f)), ("CabinWallLFore", new Vector3(-0.6f, -0.35f, 1.9f), new Vector3(0.03f, 1.9f, 1.4f)),
+            ("CabinWallAft", new Vector3(0f, -0.35f, -2.8f), new Vector3(1.2f, 1.9f, 0.03f)),
+        };
+        foreach ((string part, Vector3 pos, Vector3 size) in cabin)
+        {
+            GameObject wall = Child(proxy.transform, part, pos);
+            wall.layer = LayerMask.NameToLayer(Useful.ProxyCollPersOnlyLayerName);
+            wall.AddComponent<BoxCollider>().size = size;
+        }
+        proxy.SetActive(true);
+        Resources.Add("Proxies/" + name, proxy);
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-// On foot at an aircraft: free flight's parked aircraft (door, engine, flaps, captain's seat, flying it, getting out) and tilt-wing (door ejected, wings, hook), T-04's walk-around and its replay, free flight's AutoReturn, a person leaving the flying transport on its parachute, and one walking out of the parked transport through its opened cabin door.
+// On foot at an aircraft: free flight's parked aircraft (door, engine, flaps, captain's seat, flying it, getting out) and tilt-wing (door ejected, wings, hook), T-04's walk-around and its replay, free flight's AutoReturn, a person leaving the flying transport on its parachute, and one walking out of the parked transport and Hopper through their opened cabin doors (the Hopper's shut one keeping it in).
 using System;
 using UnityEngine;
 using Xunit;
@@ -330,6 +330,32 @@ public class PersonAircraftTests : EngineTest
         Assert.True(RunUntil(() => door.CrtDoorState == Interior.DoorState.Open, 3f), "not opened");
         Assert.True(door.DoorCollider.transform.localPosition.z > 1.9f);
         Assert.True(Walk("Roll", -1f, () => aboard().x < -1.6f, 3f), "not out at " + aboard());
+        errors.AssertNone();
+    }
+
+    [Fact]
+    public void FreeFlight_ThePersonInTheParkedHopper_IsKeptInByItsShutCabinDoor_AndWalksOutThroughItOpened()
+    {
+        UIManager ui = OpenFreeFlightMenu(prefsFile);
+        Tap(ui, "Hopper");
+        PersonUserInput person = OnFootAtTheParkedAircraft(ui, FreeFlightScene.HopperName);
+        AircraftPhysics phys = FindNamed<AircraftPhysics>(FreeFlightScene.HopperName);
+        Interior.DoorOperation door = phys.GetComponent<Interior>().DoorsOperations[0];
+        Func<Vector3> at = () => phys.transform.InverseTransformPoint(person.transform.position);
+
+        // In through the open cabin door, then turned back to it: shut, it keeps the person in; opened, it lets it out.
+        Assert.True(Walk("Roll", 1f, () => at().z < 0.5f) && Walk("Pitch", 1f, () => at().x > 0f), "not in at " + at());
+        Assert.NotNull(person.PhysSystem.IsOnProxyCollider);
+        Turn(180f);
+        Assert.Equal("CABIN DOOR", Facing(ui));
+        Tap(ui, "InteractButton0");
+        Assert.True(RunUntil(() => door.CrtDoorState == Interior.DoorState.Closed, 3f), "not shut");
+        Assert.False(Walk("Pitch", 1f, () => at().x < -0.9f, 2f), "out through the shut door at " + at());
+        // Slid aft along it, back to it.
+        Assert.True(Walk("Roll", 1f, () => at().z > 0.4f) && Facing(ui) == "CABIN DOOR", Facing(ui) + " at " + at());
+        Tap(ui, "InteractButton0");
+        Assert.True(RunUntil(() => door.CrtDoorState == Interior.DoorState.Open, 3f), "not opened");
+        Assert.True(Walk("Pitch", 1f, () => at().x < -1.5f), "not out at " + at());
         errors.AssertNone();
     }
 }
