@@ -39,15 +39,7 @@ public static partial class Prefabs
             root.transform.Find(gear).localPosition = new Vector3(0f, -0.9f, 4.6f);
         }
 
-        GameObject proxy = Root("Proxy" + name, Useful.ProxyCollidersLayerName);
-        Rigidbody body = proxy.AddComponent<Rigidbody>();
-        body.isKinematic = true;
-        body.useGravity = false;
-        ProxyColliders proxyColliders = proxy.AddComponent<ProxyColliders>();
-        proxyColliders.NameMainLinkedTrans = "Colliders";
-        proxyColliders.ProxyLinks = new ProxyColliders.ProxyLink[0];
-        proxyColliders.ExtraPivots = new ProxyColliders.ExtraPivot[0];
-        proxyColliders.Occluders = new BoxCollider[0];
+        GameObject proxy = ProxyRoot(name);
         // The floor runs on over the flat door's length behind the bay.
         BoxCollider floor = Child(proxy.transform, "BayFloor", TransportFloor + new Vector3(0f, -0.05f, -0.5f * TransportFlatLength)).AddComponent<BoxCollider>();
         floor.size = new Vector3(2.2f, 0.1f, 2f * TransportBayHalfLength + TransportFlatLength);

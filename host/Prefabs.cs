@@ -107,13 +107,7 @@ public static partial class Prefabs
     /// </summary>
     public static void CabinProxy(string name)
     {
-        GameObject proxy = Root("Proxy" + name, Useful.ProxyCollidersLayerName);
-        Rigidbody proxyBody = proxy.AddComponent<Rigidbody>();
-        proxyBody.isKinematic = true;
-        proxyBody.useGravity = false;
-        ProxyColliders proxyColliders = proxy.AddComponent<ProxyColliders>();
-        proxyColliders.NameMainLinkedTrans = "Colliders";
-        MainScene.Fill(proxyColliders);
+        GameObject proxy = ProxyRoot(name);
         (string part, Vector3 pos, Vector3 size)[] cabin =
         {
             ("CabinFloor", new Vector3(0f, -1.325f, -0.1f), new Vector3(1.2f, 0.1f, 5.4f)), ("CabinWallR", new Vector3(0.6f, -0.35f, -0.1f), new Vector3(0.03f, 1.9f, 5.4f)),
@@ -128,6 +122,19 @@ public static partial class Prefabs
         }
         proxy.SetActive(true);
         Resources.Add("Proxies/" + name, proxy);
+    }
+
+    // An aircraft's proxy colliders' root (kinematic, inactive until built), following its "Colliders".
+    static GameObject ProxyRoot(string name)
+    {
+        GameObject proxy = Root("Proxy" + name, Useful.ProxyCollidersLayerName);
+        Rigidbody body = proxy.AddComponent<Rigidbody>();
+        body.isKinematic = true;
+        body.useGravity = false;
+        ProxyColliders proxyColliders = proxy.AddComponent<ProxyColliders>();
+        proxyColliders.NameMainLinkedTrans = "Colliders";
+        MainScene.Fill(proxyColliders);
+        return proxy;
     }
 
     /// <summary>

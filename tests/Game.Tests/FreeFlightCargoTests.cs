@@ -3,6 +3,7 @@ using System;
 using UnityEngine;
 using Xunit;
 using static TestGame;
+using static PersonAircraftTests;
 
 public class FreeFlightCargoTests : EngineTest
 {
@@ -181,14 +182,8 @@ public class FreeFlightCargoTests : EngineTest
         // On foot beside the transport (standing facing its way): back along it, sideways into
         // its bay behind the packages, then turned left, looking down at the last package of the left row.
         Tap(ui, "ModeButton2");
-        Input.SetAxis("Pitch", -1f);
-        Assert.True(RunUntil(() => aboard().z < -7.1f, 10f), "at " + aboard());
-        Input.SetAxis("Pitch", 0f);
-        EngineLoop.Frames(30);
-        Input.SetAxis("Roll", 1f);
-        Assert.True(RunUntil(() => aboard().x > -0.3f, 10f), "at " + aboard());
-        Input.SetAxis("Roll", 0f);
-        EngineLoop.Frames(30);
+        Assert.True(Walk("Pitch", -1f, () => aboard().z < -7.1f), "at " + aboard());
+        Assert.True(Walk("Roll", 1f, () => aboard().x > -0.3f), "at " + aboard());
         UICamera.Press(new Vector3(1000f, 360f, 0f));
         Input.SetMousePosition(new Vector3(985f, 330f, 0f));
         EngineLoop.Frames(30);

@@ -3,6 +3,7 @@ using System;
 using UnityEngine;
 using Xunit;
 using static TestGame;
+using static PersonAircraftTests;
 
 public class TransportRampTests : EngineTest
 {
@@ -76,14 +77,8 @@ public class TransportRampTests : EngineTest
 
         // On foot beside it: back along it, sideways into the bay's back, facing its control.
         Tap(ui, "ModeButton2");
-        Input.SetAxis("Pitch", -1f);
-        Assert.True(RunUntil(() => aboard().z < -7.1f, 10f), "at " + aboard());
-        Input.SetAxis("Pitch", 0f);
-        EngineLoop.Frames(30);
-        Input.SetAxis("Roll", 1f);
-        Assert.True(RunUntil(() => aboard().x > 0.4f, 10f), "at " + aboard());
-        Input.SetAxis("Roll", 0f);
-        EngineLoop.Frames(30);
+        Assert.True(Walk("Pitch", -1f, () => aboard().z < -7.1f), "at " + aboard());
+        Assert.True(Walk("Roll", 1f, () => aboard().x > 0.4f), "at " + aboard());
         Assert.Equal("CARGO DOORS", module.InteractTitle.text);
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("[InteractButton0] RAMP", screen);
