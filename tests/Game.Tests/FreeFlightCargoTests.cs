@@ -182,8 +182,7 @@ public class FreeFlightCargoTests : EngineTest
         // On foot beside the transport (standing facing its way): back along it, sideways into
         // its bay behind the packages, then turned left, looking down at the last package of the left row.
         Tap(ui, "ModeButton2");
-        Assert.True(Walk("Pitch", -1f, () => aboard().z < -7.1f), "at " + aboard());
-        Assert.True(Walk("Roll", 1f, () => aboard().x > -0.3f), "at " + aboard());
+        IntoTheTransportsBay(aboard, -0.3f);
         UICamera.Press(new Vector3(1000f, 360f, 0f));
         Input.SetMousePosition(new Vector3(985f, 330f, 0f));
         EngineLoop.Frames(30);

@@ -26,6 +26,22 @@ public class PersonAircraftTests : EngineTest
         return done;
     }
 
+    // From beside the parked transport: back along it past its bay's side walls, then sideways into the bay to x.
+    internal static void IntoTheTransportsBay(Func<Vector3> aboard, float x)
+    {
+        Assert.True(Walk("Pitch", -1f, () => aboard().z < -7.1f), "at " + aboard());
+        Assert.True(Walk("Roll", 1f, () => aboard().x > x), "at " + aboard());
+    }
+
+    // Left to itself, the aircraft comes down to a stop on a runway, whole.
+    static void LandsByItselfOnARunway(AircraftPhysics phys)
+    {
+        Assert.True(RunUntil(() => phys.IsGrounded && phys.Velo < 0.5f, 400f), "not landed: " + phys.GroundDist + " m up at " + phys.Velo + " m/s");
+        Assert.False(phys.IsMostlyDestroyed);
+        RaycastHit hit;
+        Assert.True(Physics.Raycast(phys.transform.position, Vector3.down, out hit, 5f, 1 << Useful.RunwayLayer), "not on a runway");
+    }
+
     // The title of the item the person faces ("" when none).
     internal static string Facing(UIManager ui)
     {
@@ -236,10 +252,7 @@ public class PersonAircraftTests : EngineTest
 
         // Left for the person on the ground: it flies itself down to a runway and stops there.
         Tap(ui, "ModeButton2");
-        Assert.True(RunUntil(() => phys.IsGrounded && phys.Velo < 0.5f, 400f), "not landed: " + phys.GroundDist + " m up at " + phys.Velo + " m/s");
-        Assert.False(phys.IsMostlyDestroyed);
-        RaycastHit hit;
-        Assert.True(Physics.Raycast(phys.transform.position, Vector3.down, out hit, 5f, 1 << Useful.RunwayLayer), "not on a runway");
+        LandsByItselfOnARunway(phys);
         errors.AssertNone();
     }
 
@@ -262,8 +275,7 @@ public class PersonAircraftTests : EngineTest
 
         // On foot beside the transport: back along it and sideways into its bay.
         Tap(ui, "ModeButton2");
-        Assert.True(Walk("Pitch", -1f, () => aboard().z < -7.1f), "at " + aboard());
-        Assert.True(Walk("Roll", 1f, () => aboard().x > -0.3f), "at " + aboard());
+        IntoTheTransportsBay(aboard, -0.3f);
 
         // Flown off and up; left with the person aboard, who walks up the bay to the cabin door.
         Tap(ui, "ModeButton1");
@@ -300,10 +312,7 @@ public class PersonAircraftTests : EngineTest
         Assert.True(transport.IsAirborne);
         Vector3 landed = person.transform.position;
         Assert.True(Walk("Pitch", 1f, () => (person.transform.position - landed).magnitude > 2f, 2f), "not walking");
-        Assert.True(RunUntil(() => transport.IsGrounded && transport.Velo < 0.5f, 400f), "not landed: " + transport.GroundDist + " m up at " + transport.Velo + " m/s");
-        Assert.False(transport.IsMostlyDestroyed);
-        RaycastHit hit;
-        Assert.True(Physics.Raycast(transport.transform.position, Vector3.down, out hit, 5f, 1 << Useful.RunwayLayer), "not on a runway");
+        LandsByItselfOnARunway(transport);
         errors.AssertNone();
     }
 
@@ -322,8 +331,7 @@ public class PersonAircraftTests : EngineTest
 
         // Into the bay from behind and up it to the shut cabin door, which slides forward as it opens.
         Tap(ui, "ModeButton2");
-        Assert.True(Walk("Pitch", -1f, () => aboard().z < -7.1f), "at " + aboard());
-        Assert.True(Walk("Roll", 1f, () => aboard().x > -0.3f), "at " + aboard());
+        IntoTheTransportsBay(aboard, -0.3f);
         Assert.True(Walk("Pitch", 1f, () => Facing(ui) == "CABIN DOOR"), "at " + aboard() + " facing " + Facing(ui));
         Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
         Tap(ui, "InteractButton0");

@@ -77,8 +77,7 @@ public class TransportRampTests : EngineTest
 
         // On foot beside it: back along it, sideways into the bay's back, facing its control.
         Tap(ui, "ModeButton2");
-        Assert.True(Walk("Pitch", -1f, () => aboard().z < -7.1f), "at " + aboard());
-        Assert.True(Walk("Roll", 1f, () => aboard().x > 0.4f), "at " + aboard());
+        IntoTheTransportsBay(aboard, 0.4f);
         Assert.Equal("CARGO DOORS", module.InteractTitle.text);
         string screen = ScreenPrinter.Print(ui);
         Assert.Contains("[InteractButton0] RAMP", screen);
