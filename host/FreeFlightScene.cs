@@ -162,7 +162,7 @@ public static partial class FreeFlightScene
         AddNorthIsland(world, cams);
 
         GameObject stand = Child(world.transform, "HangarFloor", StandCentre + new Vector3(0f, -0.5f, 0f));
-        stand.layer = LayerMask.NameToLayer(Useful.ProxyCollPersOnlyLayerName);
+        stand.layer = LayerMask.NameToLayer("Ignore Raycast");
         stand.AddComponent<BoxCollider>().size = new Vector3(80f, 1f, 40f);
     }
 
@@ -346,18 +346,22 @@ public static partial class FreeFlightScene
         Interior interior = go.GetComponent<Interior>();
         AircraftCockpit cockpit = go.GetComponent<AircraftCockpit>();
         PersonInteraction.InteractiveItem door = Prefabs.InteractItem("CABIN_DOOR 0", PersonInteraction.TypeItem.Door, Child(go.transform, "CabinDoorFrame", interior.DoorsOperations[0].Door.localPosition).transform);
+        bool tiltWing = go.GetComponent<TiltWingPhysics>() != null;
+        if (tiltWing)
+        {
+            MainScene.AddCargoHook(go);
+        }
         // The cabin door's panel just outside the cabin's left wall, from its floor up to the wall's top (the
         // transport's is in its bay's wall, Prefabs.AddTransportBay).
         if (go.name != TransportName)
         {
             Prefabs.AddCabinDoorCollider(go, -0.66f, -1.25f, 0.55f);
         }
-        if (go.GetComponent<TiltWingPhysics>() == null)
+        if (!tiltWing)
         {
             Prefabs.AddAircraftInteract(go, interior, cockpit, 2f, 3f, door);
             return;
         }
-        MainScene.AddCargoHook(go);
         Prefabs.AddAircraftInteract(go, interior, cockpit, 2.6f, 3.6f, door,
             Prefabs.InteractItem("WINGS", PersonInteraction.TypeItem.Wings, Child(go.transform, "WingsTilt", new Vector3(-1.5f, 0.6f, -1.3f)).transform),
             Prefabs.InteractItem("CARGO_HOOK", PersonInteraction.TypeItem.CargoHookIn, Child(go.transform, "HookSwitch", new Vector3(-0.4f, 0.3f, -2.3f)).transform));

@@ -63,6 +63,9 @@ public static partial class MainScene
     /// </summary>
     public static UIManager Build()
     {
+        // The project's physics settings: the proxy colliders following an aircraft pass through its own colliders.
+        Physics.IgnoreLayerCollision(Useful.AircraftLayer, Useful.ProxyCollidersLayer);
+        Physics.IgnoreLayerCollision(Useful.AircraftLayer, Useful.ProxyCollPersOnlyLayer);
         GameObject world = Root("WorldContainer");
         Fill(world.AddComponent<WorldContainer>());
 

@@ -18,7 +18,7 @@ public static partial class Prefabs
     /// <summary>
     /// The transport: the aircraft with its cabin, wing and tail raised over a 10 m cargo bay
     /// (5 m either side of its pivot, 2.2 m wide, between the main wheels) open to the back, its
-    /// nose wheel under the cabin; the bay's floor, side walls and roof are proxy colliders (resource
+    /// nose wheel under the cabin; the bay's floor, walls and roof are proxy colliders (resource
     /// "Proxies/" + name) the vehicles and the person stand on and keep within as it flies.
     /// </summary>
     public static GameObject BuildTransport(string name)
@@ -45,7 +45,8 @@ public static partial class Prefabs
         floor.size = new Vector3(2.2f, 0.1f, 2f * TransportBayHalfLength + TransportFlatLength);
         // The bay's side walls and roof (its top under the tail cone) along the bay, open at the flat
         // door; the left wall either side of the cabin door's opening. The walls stand just clear of
-        // the packages at the bay's sides (0.75 m out, 0.8 m wide) and inside the main wheels.
+        // the packages at the bay's sides (0.75 m out, 0.8 m wide) and inside the main wheels, the
+        // front wall between the loads and the cabin.
         float back = TransportFloor.z - TransportBayHalfLength, front = TransportFloor.z + TransportBayHalfLength;
         (string part, float x, float from, float to)[] walls =
         {
@@ -56,6 +57,7 @@ public static partial class Prefabs
             Child(proxy.transform, part, new Vector3(x, 0.5f * (TransportFloor.y + TransportBayTop), 0.5f * (from + to))).AddComponent<BoxCollider>().size =
                 new Vector3(0.03f, TransportBayTop - TransportFloor.y, to - from);
         }
+        Child(proxy.transform, "WallFore", new Vector3(0f, 0.5f * (TransportFloor.y + TransportBayTop), front + 0.05f)).AddComponent<BoxCollider>().size = new Vector3(2.38f, TransportBayTop - TransportFloor.y, 0.03f);
         Child(proxy.transform, "Roof", new Vector3(0f, TransportBayTop + 0.05f, TransportFloor.z)).AddComponent<BoxCollider>().size = new Vector3(2.38f, 0.1f, 2f * TransportBayHalfLength);
         proxy.SetActive(true);
         Resources.Add("Proxies/" + name, proxy);
@@ -99,7 +101,12 @@ public static partial class Prefabs
             new Interior.DoorOperation { TextLabel = "FLAT DOOR", AnimClipName = "FlatOpen", Door = Child(ramp, "FlatDoor", Vector3.zero).transform, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
             new Interior.DoorOperation { TextLabel = "RAMP", AnimClipName = "RampOpen", Door = ramp, AnimLimitCapsules = new Transform[0], IdxTwinOperation = -1, IdxReparenting = -1 },
         }.ToArray();
-        // The cabin door's panel just outside the opening in the bay's left wall, from the floor up to the roof.
+        // The cabin door and its person item in the bay's left wall; its panel just outside the opening there,
+        // from the floor up to the roof.
+        foreach (string part in new[] { "CabinDoor", "CabinDoorFrame" })
+        {
+            root.transform.Find(part).localPosition = new Vector3(-1.2f, 0.3f, TransportCabinDoorZ);
+        }
         AddCabinDoorCollider(root, -1.235f, TransportFloor.y + 0.025f, TransportBayTop - 0.05f);
 
         CargoBay bay = root.AddComponent<CargoBay>();
@@ -125,7 +132,9 @@ public static partial class Prefabs
     /// <summary>
     /// The cabin door's collider among the aircraft's, following the door (Interior.RefreshDoorCollider):
     /// a panel 5 cm thick over the door's 1.4 m opening, its middle at x, from bottom to top, clear of
-    /// the proxy's colliders.
+    /// the proxy's colliders; and its proxy door in line with the cabin's wall just inside it (1.3 m long,
+    /// so that opened it stays clear of the aircraft's colliders ahead), following the door too (a proxy
+    /// link, gone with the door once it is ejected), which keeps a person aboard off the aircraft's own.
     /// </summary>
     public static void AddCabinDoorCollider(GameObject root, float x, float bottom, float top)
     {
@@ -134,6 +143,14 @@ public static partial class Prefabs
         door.center = new Vector3(x - cabin.Door.localPosition.x, 0.5f * (bottom + top) - cabin.Door.localPosition.y, 0f);
         door.size = new Vector3(0.05f, top - bottom, 1.4f);
         cabin.DoorCollider = door;
+        ProxyColliders proxy = Resources.Load<GameObject>(root.GetComponent<AircraftPhysics>().ProxyCollidersName).GetComponent<ProxyColliders>();
+        BoxCollider inner = Child(proxy.transform, cabin.Door.name, cabin.Door.localPosition).AddComponent<BoxCollider>();
+        inner.center = door.center + new Vector3(0.06f, 0f, 0f);
+        inner.size = new Vector3(0.03f, top - bottom, 1.3f);
+        proxy.ProxyLinks = new List<ProxyColliders.ProxyLink>(proxy.ProxyLinks)
+        {
+            new ProxyColliders.ProxyLink { NameLinked = cabin.Door.name, CollTrans = inner.transform, TypeLink = ProxyColliders.TypeProxyLink.LocalRotPos },
+        }.ToArray();
     }
 
     /// <summary>

@@ -285,20 +285,21 @@ public class PersonAircraftTests : EngineTest
         Input.ResetAll();
         Tap(ui, "ModeButton2");
         EngineLoop.Frames(30);
-        Assert.True(Walk("Pitch", 1f, () => Facing(ui) == "CABIN DOOR"), "at " + aboard() + " facing " + Facing(ui));
-        Assert.True(Walk("Pitch", 1f, () => aboard().z > 0f), "at " + aboard());
+        Assert.True(Walk("Pitch", 1f, () => aboard().z > 0.3f), "at " + aboard());
+        Turn(-90f);
         Interior interior = transport.GetComponent<Interior>();
         Assert.Equal(Interior.DoorState.Closed, interior.DoorsOperations[0].CrtDoorState);
         // The shut door keeps the person stepping toward it in.
-        Assert.False(Walk("Roll", -1f, () => aboard().x < -1.1f, 2f), "out through the shut door at " + aboard());
+        Assert.False(Walk("Pitch", 1f, () => aboard().x < -1.1f, 2f), "out through the shut door at " + aboard());
         Assert.NotNull(person.PhysSystem.IsOnProxyCollider);
+        Assert.Equal("CABIN DOOR", Facing(ui));
         Tap(ui, "InteractButton1");
         Assert.Equal(Interior.DoorState.Removed, interior.DoorsOperations[0].CrtDoorState);
 
         // Out through the doorway: off the bay's floor, falling, the parachute offered and opened.
-        Input.SetAxis("Roll", -1f);
+        Input.SetAxis("Pitch", 1f);
         Assert.True(RunUntil(() => Program.FindActive(ui, "ParachuteButton") != null, 5f), "not falling at " + aboard());
-        Input.SetAxis("Roll", 0f);
+        Input.SetAxis("Pitch", 0f);
         Assert.Null(person.PhysSystem.IsOnProxyCollider);
         Assert.True(aboard().x < -1.1f);
         Tap(ui, "ParachuteButton");
@@ -329,15 +330,24 @@ public class PersonAircraftTests : EngineTest
         Interior.DoorOperation door = transport.GetComponent<Interior>().DoorsOperations[0];
         Func<Vector3> aboard = () => transport.transform.InverseTransformPoint(FindNamed<PersonUserInput>("Person").transform.position);
 
-        // Into the bay from behind and up it to the shut cabin door, which slides forward as it opens.
+        // Into the bay from behind and up it to its front wall, then back to the shut cabin door and
+        // turned to it: shut, it keeps the person in, the transport unmoved; opened, it slides forward
+        // and lets the person out through the doorway.
         Tap(ui, "ModeButton2");
         IntoTheTransportsBay(aboard, -0.3f);
-        Assert.True(Walk("Pitch", 1f, () => Facing(ui) == "CABIN DOOR"), "at " + aboard() + " facing " + Facing(ui));
+        Vector3 parked = transport.transform.position;
+        Assert.False(Walk("Pitch", 1f, () => aboard().z > 3.6f, 6f), "past the bay's front at " + aboard());
+        Assert.True(Walk("Pitch", -1f, () => aboard().z < 0.5f), "at " + aboard());
+        Turn(-90f);
+        Assert.Equal("CABIN DOOR", Facing(ui));
         Assert.Equal(Interior.DoorState.Closed, door.CrtDoorState);
+        Assert.False(Walk("Pitch", 1f, () => aboard().x < -1.6f, 3f), "out through the shut door at " + aboard());
+        Assert.True((transport.transform.position - parked).magnitude < 0.05f, "pushed to " + transport.transform.position);
         Tap(ui, "InteractButton0");
         Assert.True(RunUntil(() => door.CrtDoorState == Interior.DoorState.Open, 3f), "not opened");
         Assert.True(door.DoorCollider.transform.localPosition.z > 1.9f);
-        Assert.True(Walk("Roll", -1f, () => aboard().x < -1.6f, 3f), "not out at " + aboard());
+        Assert.True(Walk("Pitch", 1f, () => aboard().x < -1.6f, 3f), "not out at " + aboard());
+        Assert.InRange(aboard().z, -0.2f, 1.2f);
         errors.AssertNone();
     }
 

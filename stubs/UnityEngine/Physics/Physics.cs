@@ -24,6 +24,7 @@ namespace UnityEngine
         static readonly HashSet<ColliderPair> ignoredPairs = new HashSet<ColliderPair>();
         static Dictionary<ColliderPair, Contact> lastCollisions = new Dictionary<ColliderPair, Contact>();
         static HashSet<ColliderPair> lastTriggers = new HashSet<ColliderPair>();
+        static readonly bool[,] ignoredLayers = new bool[32, 32];
 
         internal static void Register(Collider c) { colliders.Add(c); }
         internal static void Unregister(Collider c) { colliders.Remove(c); }
@@ -43,6 +44,12 @@ namespace UnityEngine
             {
                 ignoredPairs.Remove(pair);
             }
+        }
+
+        // The project's layer collision matrix: colliders on these two layers pass through each other.
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            ignoredLayers[layer1, layer2] = ignoredLayers[layer2, layer1] = ignore;
         }
 
         // ---- Queries ----
@@ -453,85 +460,94 @@ namespace UnityEngine
                 }
             }
 
-            for (int i = 0; i < live.Count; i++)
+            // Contacts with what cannot move first: a body pushed back out of a wall no longer reaches what
+            // stands behind it.
+            for (int pass = 0; pass < 2; pass++)
             {
-                if (owners[i] == null)
+                for (int i = 0; i < live.Count; i++)
                 {
-                    continue;
-                }
-                for (int j = 0; j < live.Count; j++)
-                {
-                    Rigidbody other = owners[j];
-                    if (i == j || ReferenceEquals(other, owners[i]) || (other != null && j < i))
+                    if (owners[i] == null)
                     {
                         continue;
                     }
-                    Collider a = live[i];
-                    Collider b = live[j];
-                    ColliderPair pair = new ColliderPair(a, b);
-                    if (ignoredPairs.Contains(pair) || (other != null && jointed.Contains((owners[i], other))))
+                    for (int j = 0; j < live.Count; j++)
                     {
-                        continue;
-                    }
-                    Bounds reach = boxes[i];
-                    reach.Expand(2f * ContactOffset);
-                    if (!reach.Intersects(boxes[j]))
-                    {
-                        continue;
-                    }
-                    Vector3 normal;
-                    float depth;
-                    Vector3 point;
-                    if (!PhysicsShape.Contact(shapes[i], shapes[j], ContactOffset, out normal, out depth, out point))
-                    {
-                        continue;
-                    }
-                    if (a.isTrigger || b.isTrigger)
-                    {
-                        if (depth >= 0f)
+                        Rigidbody other = owners[j];
+                        if (i == j || ReferenceEquals(other, owners[i]) || (other != null && j < i))
                         {
-                            triggers.Add(pair);
+                            continue;
                         }
-                        continue;
-                    }
-                    Rigidbody bodyA = owners[i];
-                    float wA = bodyA.InverseMass;
-                    float wB = other != null ? other.InverseMass : 0f;
-                    if (wA + wB <= 0f)
-                    {
-                        continue;
-                    }
-                    Contact contact = new Contact { A = a, B = b, Point = point, Normal = normal };
-                    if (!collisions.ContainsKey(pair))
-                    {
-                        collisions.Add(pair, contact);
-                    }
+                        if ((owners[i].InverseMass > 0f && other != null && other.InverseMass > 0f) != (pass == 1))
+                        {
+                            continue;
+                        }
+                        Collider a = live[i];
+                        Collider b = live[j];
+                        ColliderPair pair = new ColliderPair(a, b);
+                        if (ignoredPairs.Contains(pair) || ignoredLayers[a.gameObject.layer, b.gameObject.layer] || (other != null && jointed.Contains((owners[i], other))))
+                        {
+                            continue;
+                        }
+                        Bounds reach = boxes[i];
+                        reach.Expand(2f * ContactOffset);
+                        if (!reach.Intersects(boxes[j]))
+                        {
+                            continue;
+                        }
+                        Vector3 normal;
+                        float depth;
+                        Vector3 point;
+                        if (!PhysicsShape.Contact(shapes[i], shapes[j], ContactOffset, out normal, out depth, out point))
+                        {
+                            continue;
+                        }
+                        if (a.isTrigger || b.isTrigger)
+                        {
+                            if (depth >= 0f)
+                            {
+                                triggers.Add(pair);
+                            }
+                            continue;
+                        }
+                        Rigidbody bodyA = owners[i];
+                        float wA = bodyA.InverseMass;
+                        float wB = other != null ? other.InverseMass : 0f;
+                        if (wA + wB <= 0f)
+                        {
+                            continue;
+                        }
+                        Contact contact = new Contact { A = a, B = b, Point = point, Normal = normal };
+                        if (!collisions.ContainsKey(pair))
+                        {
+                            collisions.Add(pair, contact);
+                        }
 
-                    // Push apart by inverse masses.
-                    if (depth > 0f)
-                    {
-                        bodyA.Shift(normal * (depth * wA / (wA + wB)));
-                        RefreshShapes(bodyA, live, owners, shapes, boxes);
-                        if (other != null)
+                        // Push apart by inverse masses.
+                        if (depth > 0f)
                         {
-                            other.Shift(-normal * (depth * wB / (wA + wB)));
-                            RefreshShapes(other, live, owners, shapes, boxes);
+                            bodyA.Shift(normal * (depth * wA / (wA + wB)));
+                            RefreshShapes(bodyA, live, owners, shapes, boxes);
+                            if (other != null)
+                            {
+                                other.Shift(-normal * (depth * wB / (wA + wB)));
+                                RefreshShapes(other, live, owners, shapes, boxes);
+                            }
                         }
-                    }
-                    // At the contact point: the closing velocity along the normal removed, then (Coulomb friction)
-                    // the sliding velocity cut by at most Friction times that impulse.
-                    float closing = Vector3.Dot(PointVelocity(bodyA, other, point), normal);
-                    if (depth > 0f && closing < 0f)
-                    {
-                        float impulse = -closing / InverseMassAt(bodyA, other, point, normal);
-                        ApplyImpulse(bodyA, other, normal * impulse, point);
-                        Vector3 v = PointVelocity(bodyA, other, point);
-                        Vector3 slide = v - normal * Vector3.Dot(v, normal);
-                        float slideSpeed = slide.magnitude;
-                        if (slideSpeed > 0f)
+                        // At the contact point: the closing velocity along the normal removed, then (Coulomb friction)
+                        // the sliding velocity cut by at most Friction times that impulse.
+                        float closing = Vector3.Dot(PointVelocity(bodyA, other, point), normal);
+                        if (depth > 0f && closing < 0f)
                         {
-                            Vector3 along = slide / slideSpeed;
-                            ApplyImpulse(bodyA, other, -along * Mathf.Min(Friction * impulse, slideSpeed / InverseMassAt(bodyA, other, point, along)), point);
+                            float impulse = -closing / InverseMassAt(bodyA, other, point, normal);
+                            ApplyImpulse(bodyA, other, normal * impulse, point);
+                            Vector3 v = PointVelocity(bodyA, other, point);
+                            Vector3 slide = v - normal * Vector3.Dot(v, normal);
+                            float slideSpeed = slide.magnitude;
+                            if (slideSpeed > 0f)
+                            {
+                                Vector3 along = slide / slideSpeed;
+                                ApplyImpulse(bodyA, other, -along * Mathf.Min(Friction * impulse, slideSpeed / InverseMassAt(bodyA, other, point, along)), point);
+                            }
                         }
                     }
                 }
