@@ -168,6 +168,9 @@ public class AdsSystem: MonoBehaviour
 	private void InitAdMob()
 	{
 		string appId = AdMobAndroidAppId;
+#if UNITY_IOS
+		appId = AdMobIOSAppId;
+#endif
 		
 		// Initialize the Google Mobile Ads SDK.
 		MobileAds.Initialize(appId);
@@ -192,6 +195,11 @@ public class AdsSystem: MonoBehaviour
 			AdMobAndroidStaticId = "ca-app-pub-3940256099942544/1033173712";
 			AdMobAndroidVideoId = "ca-app-pub-3940256099942544/8691691433";
 			AdMobAndroidRewardedId = "ca-app-pub-3940256099942544/5224354917";
+#if UNITY_IOS
+			AdMobIOSStaticId = "ca-app-pub-3940256099942544/4411468910";
+			AdMobIOSVideoId = "ca-app-pub-3940256099942544/5135589807";
+			AdMobIOSRewardedId = "ca-app-pub-3940256099942544/1712485313";
+#endif
 		}
 	}
 
@@ -608,6 +616,9 @@ public class AdsSystem: MonoBehaviour
 	private void RequestStaticMob()
 	{
 		string strAdId = AdMobAndroidStaticId;
+#if UNITY_IOS
+		strAdId = AdMobIOSStaticId;
+#endif
 
 		if ( mobStatic != null )
 			mobStatic.Destroy ();
@@ -652,6 +663,9 @@ public class AdsSystem: MonoBehaviour
 	private void RequestVideoMob()
 	{
 		string strAdId = AdMobAndroidVideoId;
+#if UNITY_IOS
+		strAdId = AdMobIOSVideoId;
+#endif
 
 		if ( mobVideo != null )
 			mobVideo.Destroy ();
@@ -698,6 +712,9 @@ public class AdsSystem: MonoBehaviour
 			return;
 
 		string strAdId = AdMobAndroidRewardedId;
+#if UNITY_IOS
+		strAdId = AdMobIOSRewardedId;
+#endif
 		
 		mobRewarded.LoadAd ( IssueAdMobRequest(AdType.Rewarded), strAdId);
 	}
