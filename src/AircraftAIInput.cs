@@ -765,7 +765,13 @@ public class AircraftAIInput : ExplicitInitBehaviour
             }
         }
         
-        SetLandingPath(bestApproach);
+        if (bestApproach != null)
+            SetLandingPath(bestApproach);
+        else
+        {
+            destTransitPath = null; // invalidate transit destination
+            OnResumePath(); // next path by path order
+        }
     }
     protected virtual bool SetAutoReturnLanding(bool checkOnly = false)
     {
