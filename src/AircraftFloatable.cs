@@ -17,7 +17,7 @@ public class AircraftFloatable : MechanicalFloatable {
 		// init aircraft reference
 		aircraft = GetComponent<AircraftPhysics> ();
 		// convert damage limit values from kt speed to ms
-		MinSpeedBreakLandingGear *= 0.2777778f;
+		MinSpeedBreakLandingGear *= 0.5144444f;
 	}
 		
 	/// <summary>
