@@ -523,8 +523,8 @@ public class AmmoTargetsManager : MonoBehaviour
 			int idx, consecutiveEmpty = 0;
 			idx = this.idxFirstEmptyProjTgtAssoc;
 			// Looks for a gap of numPossibleTargets + 1 zeros so that a zero terminator follows
-			// the run. A nonzero entry skips ahead two, because the entry after it can't start a
-			// gap that keeps a separator.
+			// the run. A nonzero entry followed by a zero skips that zero too, because it is the
+			// terminator of that entry's run.
 			for(int i = idx; i < this.projTgtAssoc.Count; ++i)
 			{
 				if(this.projTgtAssoc[i] == 0)
@@ -540,12 +540,12 @@ public class AmmoTargetsManager : MonoBehaviour
 						if(idx == this.idxFirstEmptyProjTgtAssoc)
 						{
 							this.idxFirstEmptyProjTgtAssoc = this.projTgtAssoc.Count;
-							idx += numPossibleTargets + 1;
+							idx += numPossibleTargets;
 							for(; idx < this.projTgtAssoc.Count - 1; ++idx)
 							{
 								if(this.projTgtAssoc[idx] == 0 && this.projTgtAssoc[idx + 1] == 0)
 								{
-									this.idxFirstEmptyProjTgtAssoc = idx;
+									this.idxFirstEmptyProjTgtAssoc = idx + 1;
 									break;
 								}
 							}
@@ -555,7 +555,10 @@ public class AmmoTargetsManager : MonoBehaviour
 				}
 				else
 				{
-					i++;
+					if(i + 1 < this.projTgtAssoc.Count && this.projTgtAssoc[i + 1] == 0)
+					{
+						i++;
+					}
 					idx = i + 1;
 					consecutiveEmpty = 0;
 				}
