@@ -166,8 +166,8 @@ public class AxFloatingJoystick : IgnoreTimeScale
 				}
 				else
 				{
-					v.x = Mathf.Abs( Mathf.Pow( v.x, exponentialCoef ) ) * signX;
-					v.y = Mathf.Abs( Mathf.Pow( v.y, exponentialCoef ) ) * signY;
+					v.x = Mathf.Pow( Mathf.Abs( v.x ), exponentialCoef ) * signX;
+					v.y = Mathf.Pow( Mathf.Abs( v.y ), exponentialCoef ) * signY;
 				} // if-2
 			} // if
 
