@@ -239,8 +239,8 @@ public class AxJoystick : IgnoreTimeScale
 			}
 			else
 			{
-				v.x = Mathf.Abs( Mathf.Pow( v.x, exponentialCoef ) ) * signX;
-				v.y = Mathf.Abs( Mathf.Pow( v.y, exponentialCoef ) ) * signY;
+				v.x = Mathf.Pow( Mathf.Abs( v.x ), exponentialCoef ) * signX;
+				v.y = Mathf.Pow( Mathf.Abs( v.y ), exponentialCoef ) * signY;
 			} // if-2
 		} // if
 
@@ -298,8 +298,18 @@ public class AxJoystick : IgnoreTimeScale
 
 		Useful.ChangeTransformPos( thumb, Useful.ElemName.XY, x, y );
 
-		if( sendMessage )
-			eventReceiver.SendMessage( functionName, new Vector2( valX, valY ), SendMessageOptions.DontRequireReceiver );
+		if( sendMessage && eventReceiver != null )
+		{
+			Vector2 v = ( Vector2 ) ( thumb.position - originalThumbPos );
+			v.x *= factorNormalize.x;
+			v.y *= factorNormalize.y;
+			if( exponentialCoef != 1f )
+			{
+				v.x = Mathf.Pow( Mathf.Abs( v.x ), exponentialCoef ) * Mathf.Sign( v.x );
+				v.y = Mathf.Pow( Mathf.Abs( v.y ), exponentialCoef ) * Mathf.Sign( v.y );
+			}
+			eventReceiver.SendMessage( functionName, v, SendMessageOptions.DontRequireReceiver );
+		}
 	}
 
 	//------------------------------------------------------------------------------------------------------------------	
