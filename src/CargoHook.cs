@@ -179,7 +179,7 @@ public class CargoHook : ExplicitInitBehaviour
                     float angOffset = Vector3.Angle(Vector3.forward, projHookForward) * Mathf.Sign(projHookForward.x);
 
                     // rotate hook to suit the forward, so the hook uses the same angle in eulers
-                    Hook.Rotate(Hook.up, angOffset);
+                    Hook.Rotate(Vector3.up, angOffset);
 
                     // fill the rigid rope mesh
                     FillProceduralRopesInHookMesh();
