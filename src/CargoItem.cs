@@ -207,7 +207,7 @@ public class CargoItem : MonoBehaviour
 
             // Rotate takes degrees; the full TiltingAngDropOut is reached after HalfLength metres
             // past the edge.
-            transform.Rotate(-cargoBay.Pivot.right, TiltingAngDropOut * addDist / HalfLength);
+            transform.Rotate(-cargoBay.Pivot.right, TiltingAngDropOut * addDist / HalfLength, Space.World);
 
             // Once the center has slid HalfLength past the edge, the item leaves the bay and falls
             // on its own rigidbody.
