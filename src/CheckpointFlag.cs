@@ -189,7 +189,7 @@ public class CheckpointFlag : Checkpoint {
         foreach(Transform Sector in Sectors) {
             // Each sector moves outward along its own up direction in local space, and then the
             // shared world drift is added.
-            Sector.localPosition += dist * Sector.up;
+            Sector.localPosition += dist * (Sector.localRotation * Vector3.up);
             Sector.position += vec;
         }
     }
