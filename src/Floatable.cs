@@ -424,6 +424,11 @@ public class Floatable : ExplicitInitBehaviour, IDamageReceiver
                 }
                 if (this.WaterlineMask != null)
                 {
+                    // Leaving the water hid the mask; it is shown again on re-entering.
+                    if (!this.InWater)
+                    {
+                        this.WaterlineMask.gameObject.SetActive(true);
+                    }
                     this.RefreshWaterlineMask(number);
                 }
             }
