@@ -53,7 +53,8 @@ public class FuelStation : FuelSupplier
 
     private void OnDestroy()
     {
-        // Removes the hose if the station is destroyed during a transfer.
+        // Releases the receiver and removes the hose if the station is destroyed during a transfer.
+        StopFuelTransfer(true);
         Useful.UseFuelingManager.DestroyHose(this, false);
     }
 
