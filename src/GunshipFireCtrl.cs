@@ -507,10 +507,9 @@ public sealed class GunshipFireCtrl : AimController
 	{
 		if (crtMode != null && crtMode.Group == CamPivot.Grouping.AirWeapon && !IsGunFwdInTransition)
 		{
-			// Lerp clamps t to 0..1, so input in -1..1 shifted by 1 only spans the lower half of
-			// the range: -1 gives Min, 0 and above give Max.
-			nextTraverseAngle = Mathf.Lerp(crtMode.MinTraverseAngle, crtMode.MaxTraverseAngle, input.x + 1f);
-			nextElevationAngle = Mathf.Lerp(crtMode.MinElevationAngle, crtMode.MaxElevationAngle, input.y + 1f);
+			// Input in -1..1 is remapped to 0..1 so the full stick range spans Min to Max.
+			nextTraverseAngle = Mathf.Lerp(crtMode.MinTraverseAngle, crtMode.MaxTraverseAngle, (input.x + 1f) * 0.5f);
+			nextElevationAngle = Mathf.Lerp(crtMode.MinElevationAngle, crtMode.MaxElevationAngle, (input.y + 1f) * 0.5f);
 		}
 	}
 	
