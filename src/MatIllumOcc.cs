@@ -247,6 +247,8 @@ public class MatIllumOcc : MonoBehaviour
 
 	private void Start()
 	{
+		damageable = this.GetComponent<Damageable>();
+		physSystem = this.GetComponent<PhysSystem>();
 		if (PrefabShadowSurf != null)
 		{
 			GameObject go = UnityEngine.Object.Instantiate(PrefabShadowSurf);
@@ -255,9 +257,6 @@ public class MatIllumOcc : MonoBehaviour
 			shadowMesh = go.GetComponent<MeshFilter>();
 			shadowMesh.mesh = new Mesh();
 			shadowRenderer = go.GetComponent<Renderer>();
-			damageable = this.GetComponent<Damageable>();
-			physSystem = this.GetComponent<PhysSystem>();
-
 			// The static buffers are created only by the first instance that has a shadow prefab.
 			if (verts == null)
 			{
@@ -357,6 +356,7 @@ public class MatIllumOcc : MonoBehaviour
 
 			// Set mesh on surface
 			Mesh ownMesh = shadowMesh.sharedMesh;
+			ownMesh.Clear();
 			ownMesh.vertices = verts.GetDataCopy();
 
 			// Set texture coordinates, color and indices
