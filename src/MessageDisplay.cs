@@ -65,7 +65,7 @@ public class MessageDisplay : MonoBehaviour {
 		// The timer keeps running past display until it goes below zero; alpha stays at full until
 		// the last TimeFadeOutMessage seconds, e.g. 1 s for the default of 1.
 		if (messageTimer >= 0f) {
-			messageTimer -= Time.deltaTime;
+			if (messageTimer < PersistentMessageTime) { messageTimer -= Time.deltaTime; }
 
 			float lerpVal = Mathf.InverseLerp(0f, TimeFadeOutMessage, messageTimer);
 			Title.alpha = lerpVal;
