@@ -243,7 +243,7 @@ public class ModBasicTraining : ModTraining {
         char blue;
         if(idxAnimEvent == 1) { red = '0'; green = 'F'; blue = 'F'; }
         else if(idxAnimEvent == 2) { green = '0'; red = 'F'; blue = 'F'; }
-        else if(idxAnimEvent == 3) { blue = '0'; red = 'F'; green = '0'; }
+        else if(idxAnimEvent == 3) { blue = '0'; red = 'F'; green = 'F'; }
         else { red = 'F'; green = 'F'; blue = 'F'; }
 
         sb[idx1] = sb[idx1 + 1] = sb[idx1 + 4] = sb[idx1 + 5] = red;
