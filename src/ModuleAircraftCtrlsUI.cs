@@ -139,7 +139,7 @@ public class ModuleAircraftCtrlsUI : ModuleGameUI
     {
         if (enable && !inMainMenu)
         {
-            bool showHideButton = true;
+            bool showHideButton = Useful.UseTouchControls;
             if (Useful.UseTouchControls)
             {
                 if (Useful.RollInputType == Useful.MobileControlMethod.Tilt)
@@ -188,7 +188,7 @@ public class ModuleAircraftCtrlsUI : ModuleGameUI
                 showHideButton = false;
             }
 
-            HideShowJoystick(showHideButton);
+            HideShowJoystick(!showHideButton);
         }
     }
 

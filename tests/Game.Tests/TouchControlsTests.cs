@@ -74,7 +74,9 @@ public class TouchControlsTests : EngineTest
         UIManager ui = StartT01(prefsFile, "FullJoystickPreset");
         MissionsManager mng = ui.MissionsMng;
         AircraftPhysics phys = (AircraftPhysics)mng.CrtMission.CrtControllable.PhysSystem;
-        Assert.Contains("RollPitchLabel: TILT OFF  |  JOYSTICK ON", ScreenPrinter.Print(ui));
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("RollPitchLabel: TILT OFF  |  JOYSTICK ON", screen);
+        Assert.Contains("[HideShowJoystickButton] HIDE", screen);
 
         // A press just left of the stick, dragged right across it, is not the stick's.
         Drag(Point(ui, "RollPitchJoystick", -125f), new Vector3(120f, 0f, 0f));
@@ -116,7 +118,9 @@ public class TouchControlsTests : EngineTest
         UIManager ui = StartT01(prefsFile, "FullTiltPreset");
         MissionsManager mng = ui.MissionsMng;
         AircraftPhysics phys = (AircraftPhysics)mng.CrtMission.CrtControllable.PhysSystem;
-        Assert.Contains("RollPitchLabel: TILT ON  |  JOYSTICK OFF", ScreenPrinter.Print(ui));
+        string screen = ScreenPrinter.Print(ui);
+        Assert.Contains("RollPitchLabel: TILT ON  |  JOYSTICK OFF", screen);
+        Assert.DoesNotContain("HideShowJoystickButton", screen);
 
         // Held as it was at the start, the device asks for nothing; tilted right it rolls right,
         // tilted back it raises the nose.
