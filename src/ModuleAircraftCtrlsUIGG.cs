@@ -78,8 +78,8 @@ public class ModuleAircraftCtrlsUIGG : ModuleAircraftCtrlsUI
 
     private void OnSwitchModes()
     {
-        // An active aim mode means gunship mode, which this switch leaves for flight.
-        bool inFlightMode = gamePanel.InAimMode != null;
+        // A lit gunship light means gunship mode, which this switch leaves for flight.
+        bool inFlightMode = GunshipModeLight.enabled;
 
         if (inFlightMode)
         {
