@@ -167,7 +167,7 @@ public class ModuleAutoPilotUI: ModuleGameUI
 				// Passing the stored AP values as reset targets re-quantizes them and rewrites the
 				// labels in the units standard currently selected, with no increment applied.
 				RefreshSpeed(0, aircraftAI.APSpeed);
-				RefreshAltitude(0, aircraftAI.APAltitude, true);
+				RefreshAltitude(0, aircraftAI.APAltitude - aircraftAI.APOffsetAltitude, true);
 			}
 	}
 
@@ -417,9 +417,9 @@ public class ModuleAutoPilotUI: ModuleGameUI
 			altVal = Mathf.Clamp(altFloating*altitudeScale + numIncrements*increment,
 								 MinAltitudeAllowed*altitudeScale,
 								 aircraftPhys.MaxAltitude*altitudeScale);
-			// altFloating holds the offset-added value, yet the next drag scales it back without
-			// removing the offset, so the offset accumulates into later drag results.
-			altFloating = altVal / altitudeScale + aiAltOffset;
+			// altFloating holds the value without the offset, so the offset does not accumulate
+			// into later drag results.
+			altFloating = altVal / altitudeScale;
 			altVal = (int)(altVal/increment) * increment;
 		}
 		else
@@ -428,7 +428,7 @@ public class ModuleAutoPilotUI: ModuleGameUI
 			// are displayed.
 			altVal = Mathf.Clamp(resetToAlt, MinAltitudeAllowed, aircraftPhys.MaxAltitude);
 			altVal = (int)(altVal*altitudeScale/increment) * increment;
-			altFloating = altVal / altitudeScale + aiAltOffset;
+			altFloating = altVal / altitudeScale;
 		}
 
 		// Refresh AP component
