@@ -83,7 +83,7 @@ public class MultiDrawerShelves : MonoBehaviour
             // The shadow centre sits halfway along the chain, its width is the chain length plus a
             // border each side.
             float backShadowPos = SignDeployDirection * (deepestShelfX + DrawerBttnHalfDim + DrawerBttnHalfDim) * 0.5f;
-            float backShadowDim = deepestShelfX + BackShadowBorder * 2f;
+            float backShadowDim = deepestShelfX + DrawerBttnHalfDim + DrawerBttnHalfDim + BackShadowBorder * 2f;
             Useful.ChangeTransformLocalPos(BackShadow, Useful.ElemName.X, backShadowPos);
             Useful.ChangeTransformLocalScale(BackShadow, Useful.ElemName.X, backShadowDim);
         }
