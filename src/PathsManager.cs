@@ -49,6 +49,10 @@ public class PathsManager : MonoBehaviour
 
 	void OnDestroy()
 	{
+		if (Useful.UsePathsManager != this)
+		{
+			return;
+		}
 		// Re-activates the prefabs so that inactivity is not carried on when the manager goes
 		// away, because the prefab objects outlive this instance.
 		PathPrefab.SetActive(true);
