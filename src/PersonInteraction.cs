@@ -425,7 +425,8 @@ public abstract class PersonInteraction : ExplicitInitBehaviour
             foreach (var item in Items)
             {
                 if (isSeated && item.ItemCateg == CategoryItem.Seat) continue;
-                float thisItemDist = (item != selOrig) ? item.CheckRay(camPos, viewDir, areaType, CrtMaxDistInters) : distOrig;
+                float thisItemDist = (item != selOrig) ? item.CheckRay(camPos, viewDir, areaType, CrtMaxDistInters) :
+                    (distOrig <= CrtMaxDistInters + MaxDistInsidePadding ? distOrig : -1f);
                 // Ties go to the later item in Items, since equal distances are not skipped.
                 if (thisItemDist < 0f || thisItemDist > distSelectedItem)
                     continue;
