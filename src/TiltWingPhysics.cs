@@ -160,8 +160,8 @@ public sealed class TiltWingPhysics : VTOLPhysics {
 
 		axisWings = axisThrust;
 
-		// Wing transforms and the wings message are updated only when the base reports no change.
-		if (!changedAngle) {
+		// Wing transforms and the wings message are updated only when the base reports a change.
+		if (changedAngle) {
 			float rotateWithAngle = NormalizedCrtThrustAng * ThrustHoverItemsAngle;
 			for (int i = WingAxles.Length - 1; i >= 0 ; i--) {
 				WingAxles[i].localEulerAngles = new Vector3(rotateWithAngle, 0.0f, 0.0f);

@@ -147,8 +147,8 @@ public class ControlsTests : EngineTest
     // ---------- the tilt-wing's thrust angle ----------
 
     // The tilt-wing in free flight: the thrust-angle lever pressed at its foot asks for the VTOL
-    // angle and pushed back up for forward thrust; the VTOL button asks for it too (and holds the
-    // altitude); its engine bars are drawn with no exception.
+    // angle, the wings turning with it, and pushed back up for forward thrust; the VTOL button
+    // asks for it too (and holds the altitude); its engine bars are drawn with no exception.
     [Fact]
     public void TiltWingThrustAngleFollowsItsLeverAndTheVTOLButton()
     {
@@ -162,6 +162,11 @@ public class ControlsTests : EngineTest
         GameObject lever = Program.FindActive(ui, "ThrustAngleJoystick");
         Click(ScreenOf(ui, lever, new Vector3(0f, -100f, 0f)));
         Assert.InRange(vtol.NormalizedTgtThrustAng, 0.98f, 1f);
+        // The wings turn with the thrust while it tilts.
+        EngineLoop.Frames(30);
+        Transform wing = Assert.IsType<TiltWingPhysics>(vtol).WingAxles[0];
+        Assert.InRange(vtol.NormalizedCrtThrustAng, 0.05f, 0.95f);
+        Assert.Equal(vtol.NormalizedCrtThrustAng * -90f, Useful.ClampAngle180(wing.localEulerAngles.x), 0);
         EngineLoop.Frames(300);
         Assert.InRange(vtol.NormalizedCrtThrustAng, 0.98f, 1f);
         Click(ScreenOf(ui, lever, new Vector3(0f, 100f, 0f)));
