@@ -164,6 +164,7 @@ public class Tutorial : MonoBehaviour
             if (EvaluateConditions(crtBox, true/*enter*/))
             {
                 crtBox.Activate(this);
+                lastButtonPressed = null;
                 crtBoxOn = true;
                 timeWaitExit = 0;
 
@@ -310,7 +311,7 @@ public class Tutorial : MonoBehaviour
                                                       if (box.Interaction == InteractionType.ContinueAndLinger)
                                                       {
                                                           // on first press, hide the pressed button and replay the message box tween
-                                                          if (lastButtonPressed.activeSelf)
+                                                          if (lastButtonPressed != null && lastButtonPressed.activeSelf)
                                                           {
                                                               lastButtonPressed.SetActive(false);
                                                               box.TryMove();
@@ -400,7 +401,7 @@ public class Tutorial : MonoBehaviour
     // Button events
     void OnButtonPress(GameObject buttonPressed)
     {
-        // This stays set until another press replaces it; it is cleared only in Init.
+        // This stays set until another press replaces it; it is cleared in Init and when a box activates.
         lastButtonPressed = buttonPressed;
         Useful.PlayClickButtonSound();
     }
