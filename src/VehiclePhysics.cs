@@ -555,7 +555,7 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver {
 		// restart per half, so the array must list one side's wheels front to back (the half's
 		// steering is its first wheel's angle), then the other side's. An odd wheel count leaves
 		// the last entry unprocessed.
-		for (int j = 0; j < Wheels.Length; ) {
+		for (int j = 0; j < 2 * halfNumWheels; ) {
 			float wheelSteerAngle;
 			if ( tanWheelSteerAngle != 0.0f ) {
 				Vector3 wheelPosLocal = Wheels[j].WCollider.transform.localPosition;
