@@ -58,8 +58,8 @@ public class Floatable : ExplicitInitBehaviour, IDamageReceiver
                                             Mathf.Sqrt(this.Extents.x * this.Extents.x + this.Extents.y * this.Extents.y));
             // Factor that turns a 2D underwater cross-section into a volume, e.g. a 2×1×4 box:
             // volume 8, section 1·√20, about 1.79.
-            float num = this.Extents.y * this.DiagonalsLen.y;
-            this.sectionToVolume = this.volume / num;
+            float section = this.Extents.y * this.DiagonalsLen.y;
+            this.sectionToVolume = this.volume / section;
             // Halved after use above so Extents holds half sizes from here on.
             this.Extents *= 0.5f;
         }
@@ -240,15 +240,15 @@ public class Floatable : ExplicitInitBehaviour, IDamageReceiver
             floater.Init();
             // maxRadius bounds the whole floating volume so the water check can be skipped when
             // the body is clearly above water.
-            float magnitude = (floater.Trans.position - position).magnitude + floater.Extents.magnitude;
-            if (this.maxRadius < magnitude)
+            float floaterRadius = (floater.Trans.position - position).magnitude + floater.Extents.magnitude;
+            if (this.maxRadius < floaterRadius)
             {
-                this.maxRadius = magnitude;
+                this.maxRadius = floaterRadius;
             }
         }
         // Converts km/h to m/s (1/3.6).
-        this.MaxVSpeed *= 0.2777778f;
-        this.MaxHSpeed *= 0.2777778f;
+        this.MaxVSpeed *= Useful.KMHtoMS;
+        this.MaxHSpeed *= Useful.KMHtoMS;
         this.initialized = true;
     }
 
@@ -281,138 +281,137 @@ public class Floatable : ExplicitInitBehaviour, IDamageReceiver
             }
             return;
         }
-        float number = Time.fixedDeltaTime;
-        bool flag = false;
-        float num2 = 0f;
+        float dt = Time.fixedDeltaTime;
+        bool damagingImpact = false;
+        float vSpeed = 0f;
         float hSpeed = 0f;
-        float num3 = 0f;
         // Counts as in water if the origin is submerged, even before any floater corner is.
-        bool flag2 = position.y <= this.crtWaterY;
+        bool nowInWater = position.y <= this.crtWaterY;
         if (this.InWater)
         {
-            float a;
-            float a2;
+            float vDeceleration;
+            float hDeceleration;
             Vector3 velocity = this.ownRigid.velocity;
-            float num4 = Mathf.Sign(velocity.y);
-            num2 = num4 * velocity.y;
+            float vSign = Mathf.Sign(velocity.y);
+            vSpeed = vSign * velocity.y;
             // Vertical drag rises linearly with speed up to MaxVSpeed, then saturates; beyond that
             // the impact is flagged as damaging.
-            float num5 = num2 / this.MaxVSpeed;
-            if (num5 > 1f)
+            float speedRatio = vSpeed / this.MaxVSpeed;
+            if (speedRatio > 1f)
             {
-                a = this.MaxVDeceleration;
-                flag = true;
+                vDeceleration = this.MaxVDeceleration;
+                damagingImpact = true;
             }
             else
             {
-                a = this.MaxVDeceleration * num5;
+                vDeceleration = this.MaxVDeceleration * speedRatio;
             }
             velocity.y = 0f;
             hSpeed = velocity.magnitude;
             // Horizontal drag rises with the square of the speed ratio, e.g. half of MaxHSpeed
             // gives a quarter of MaxHDeceleration.
-            num5 = hSpeed * hSpeed / (this.MaxHSpeed * this.MaxHSpeed);
-            if (num5 > 1f)
+            speedRatio = hSpeed * hSpeed / (this.MaxHSpeed * this.MaxHSpeed);
+            if (speedRatio > 1f)
             {
-                a2 = this.MaxHDeceleration;
-                flag = true;
+                hDeceleration = this.MaxHDeceleration;
+                damagingImpact = true;
             }
             else
             {
-                a2 = this.MaxHDeceleration * num5;
+                hDeceleration = this.MaxHDeceleration * speedRatio;
             }
-            velocity = (hSpeed <= 1E-06f) ? Vector3.zero : (velocity / hSpeed);
-            this.ownRigid.AddForce(-num4 * a * Vector3.up - a2 * velocity, ForceMode.Acceleration);
+            velocity = (hSpeed <= Useful.SmallNumber) ? Vector3.zero : (velocity / hSpeed);
+            this.ownRigid.AddForce(-vSign * vDeceleration * Vector3.up - hDeceleration * velocity, ForceMode.Acceleration);
         }
-        float num6 = 0f;
-        float num7 = this.additionalSinkRate;
-        foreach (Floatable.Floater floater2 in this.Floaters)
+        float deepestDamagedHeight = 0f;
+        float totalSinkRate = this.additionalSinkRate;
+        foreach (Floatable.Floater floater in this.Floaters)
         {
-            if (floater2.Disabled)
+            if (floater.Disabled)
             {
                 continue;
             }
-            Transform trans = floater2.Trans;
-            Vector3 vector2 = trans.position;
-            Vector3 vector3 = trans.right;
-            float num8 = Mathf.Sign(vector3.y);
-            float num9 = num8 * vector3.y;
+            Transform trans = floater.Trans;
+            Vector3 center = trans.position;
+            Vector3 right = trans.right;
+            float axisSign = Mathf.Sign(right.y);
+            float rightSlope = axisSign * right.y;
             // Half extents are scaled by how steeply each axis tilts, reaching full size at the
             // InclinesCos cosine, to find the lowest corner.
-            float num10 = floater2.Extents.x * Mathf.InverseLerp(0f, floater2.InclinesCos.x, num9);
-            vector3 *= num8 * num10;
+            float rightHalfExtent = floater.Extents.x * Mathf.InverseLerp(0f, floater.InclinesCos.x, rightSlope);
+            right *= axisSign * rightHalfExtent;
             Vector3 up = trans.up;
-            num8 = Mathf.Sign(up.y);
-            float num11 = num8 * up.y;
-            float num12 = floater2.Extents.y * Mathf.InverseLerp(0f, floater2.InclinesCos.y, num11);
-            up *= num8 * num12;
+            axisSign = Mathf.Sign(up.y);
+            float upSlope = axisSign * up.y;
+            float upHalfExtent = floater.Extents.y * Mathf.InverseLerp(0f, floater.InclinesCos.y, upSlope);
+            up *= axisSign * upHalfExtent;
             Vector3 forward = trans.forward;
-            num8 = Mathf.Sign(forward.y);
-            float num13 = num8 * forward.y;
-            float num14 = floater2.Extents.z * Mathf.InverseLerp(0f, floater2.InclinesCos.z, num13);
-            forward *= num8 * num14;
-            // vector4 is the estimated lowest corner of the box.
-            Vector3 vector4 = vector2 - vector3 - up - forward;
-            float num15 = vector4.y - this.crtWaterY;
-            if (num15 < 0f)
+            axisSign = Mathf.Sign(forward.y);
+            float forwardSlope = axisSign * forward.y;
+            float forwardHalfExtent = floater.Extents.z * Mathf.InverseLerp(0f, floater.InclinesCos.z, forwardSlope);
+            forward *= axisSign * forwardHalfExtent;
+            // lowestCorner is the estimated lowest corner of the box.
+            Vector3 lowestCorner = center - right - up - forward;
+            float lowestCornerHeight = lowestCorner.y - this.crtWaterY;
+            if (lowestCornerHeight < 0f)
             {
-                flag2 = true;
-                floater2.RefreshSinking(number, this.additionalSinkRate);
-                num7 += floater2.SinkRate;
-                float num16;
-                Vector3 a3;
+                nowInWater = true;
+                floater.RefreshSinking(dt, this.additionalSinkRate);
+                totalSinkRate += floater.SinkRate;
+                float diagonalLen;
+                Vector3 highCorner;
                 // Picks the neighbouring corner along the face diagonal that lies highest, and
                 // that diagonal's length.
-                if (-vector3.y < -up.y)
+                if (-right.y < -up.y)
                 {
-                    a3 = vector2 + up + ((-vector3.y >= -forward.y) ? (vector3 - forward) : (forward - vector3));
-                    num16 = ((-vector3.y >= -forward.y) ? floater2.DiagonalsLen.z : floater2.DiagonalsLen.x);
+                    highCorner = center + up + ((-right.y >= -forward.y) ? (right - forward) : (forward - right));
+                    diagonalLen = ((-right.y >= -forward.y) ? floater.DiagonalsLen.z : floater.DiagonalsLen.x);
                 }
                 else
                 {
-                    a3 = vector2 + vector3 + ((-up.y >= -forward.y) ? (up - forward) : (forward - up));
-                    num16 = ((-up.y >= -forward.y) ? floater2.DiagonalsLen.z : floater2.DiagonalsLen.y);
+                    highCorner = center + right + ((-up.y >= -forward.y) ? (up - forward) : (forward - up));
+                    diagonalLen = ((-up.y >= -forward.y) ? floater.DiagonalsLen.z : floater.DiagonalsLen.y);
                 }
-                float num17 = a3.y - this.crtWaterY;
+                float highCornerHeight = highCorner.y - this.crtWaterY;
                 float underwaterSection;
-                if (num17 > 1E-06f)
+                if (highCornerHeight > Useful.SmallNumber)
                 {
                     // Similar triangles give where the waterline cuts the diagonal; the section is
                     // the submerged triangle, e.g. depth 1 and height 1 over diagonal 2 gives a 1
                     // m leg and area 0.5.
-                    float num18 = -num15 / num17;
-                    float num19 = num18 * num16 / (1f + num18);
-                    underwaterSection = -num15 * num19 * 0.5f;
+                    float depthRatio = -lowestCornerHeight / highCornerHeight;
+                    float submergedLeg = depthRatio * diagonalLen / (1f + depthRatio);
+                    underwaterSection = -lowestCornerHeight * submergedLeg * 0.5f;
                 }
                 else
                 {
                     // With both corners submerged the section is a trapezoid of the two depths
                     // across the diagonal.
-                    underwaterSection = -(num15 + num17) * num16 * 0.5f;
+                    underwaterSection = -(lowestCornerHeight + highCornerHeight) * diagonalLen * 0.5f;
                 }
-                float underwaterVolume = floater2.GetUnderwaterVolume(underwaterSection);
-                float pointVelocity = this.ownRigid.GetPointVelocity(vector4).y;
+                float underwaterVolume = floater.GetUnderwaterVolume(underwaterSection);
+                float pointVelocity = this.ownRigid.GetPointVelocity(lowestCorner).y;
                 // Rising floaters push nearer the higher corner, which dampens bobbing.
-                float num20 = (pointVelocity >= 0f) ? (1f - floater2.Attenuation) : 1f;
-                Vector3 vector5 = Vector3.Lerp(a3, vector4, num20);
+                float lowestCornerWeight = (pointVelocity >= 0f) ? (1f - floater.Attenuation) : 1f;
+                Vector3 liftPoint = Vector3.Lerp(highCorner, lowestCorner, lowestCornerWeight);
                 // Lift is gravity times submerged volume, i.e. a unit water density.
-                this.ownRigid.AddForceAtPosition(new Vector3(0f, Useful.Gravity * underwaterVolume, 0f), vector5);
-                // num6 keeps the deepest corner of any floater that took water damage this step.
-                if (this.TryApplyDamage(floater2, flag, num2, hSpeed) &&
-                    num6 > num15)
+                this.ownRigid.AddForceAtPosition(new Vector3(0f, Useful.Gravity * underwaterVolume, 0f), liftPoint);
+                // deepestDamagedHeight keeps the deepest corner of any floater that took water damage this step.
+                if (this.TryApplyDamage(floater, damagingImpact, vSpeed, hSpeed) &&
+                    deepestDamagedHeight > lowestCornerHeight)
                 {
-                    num6 = num15;
+                    deepestDamagedHeight = lowestCornerHeight;
                 }
             }
             else
             {
-                floater2.RefreshSinking(-1f);
+                floater.RefreshSinking(-1f);
             }
         }
         // Any positive sink rate floods the body; otherwise the water masks are shown.
-        if (flag2 && !this.isFlooded)
+        if (nowInWater && !this.isFlooded)
         {
-            if (num7 > 0f)
+            if (totalSinkRate > 0f)
             {
                 this.IsFlooded = true;
             }
@@ -429,13 +428,13 @@ public class Floatable : ExplicitInitBehaviour, IDamageReceiver
                     {
                         this.WaterlineMask.gameObject.SetActive(true);
                     }
-                    this.RefreshWaterlineMask(number);
+                    this.RefreshWaterlineMask(dt);
                 }
             }
         }
-        if (this.InWater != flag2)
+        if (this.InWater != nowInWater)
         {
-            if (flag2)
+            if (nowInWater)
             {
                 // The splash sound plays at most once per second.
                 if (Time.time - this.timeLastAddedSFX > 1f)
@@ -449,15 +448,15 @@ public class Floatable : ExplicitInitBehaviour, IDamageReceiver
                 this.additionalSinkRate = 0f;
                 this.IsFlooded = false;
             }
-            this.InWater = flag2;
+            this.InWater = nowInWater;
         }
         // A hit collider for wrecks is placed below the deepest damaged corner, at most once per
         // second.
-        if (num6 < 0f && Time.time - this.timeAddedWreckHitCollider > 1f)
+        if (deepestDamagedHeight < 0f && Time.time - this.timeAddedWreckHitCollider > 1f)
         {
-            Vector3 vector6 = position;
-            vector6.y = this.crtWaterY + num6 - this.DepthOffsetHitCollider;
-            Useful.UseDamagedPartsMng.CreateWreckHitCollider(vector6, base.transform.forward);
+            Vector3 wreckColliderPos = position;
+            wreckColliderPos.y = this.crtWaterY + deepestDamagedHeight - this.DepthOffsetHitCollider;
+            Useful.UseDamagedPartsMng.CreateWreckHitCollider(wreckColliderPos, base.transform.forward);
             this.timeAddedWreckHitCollider = Time.time;
         }
     }
