@@ -111,22 +111,21 @@ public class MenuAircraft : MenuBaseMain
 	{
 		this.manager = manager;
 		missionsMng = manager.MissionsMng;
-		Buttons[0].BttnMessage.functionName = "OnLandingGear";
-		Buttons[1].BttnMessage.functionName = "OnDoors";
-		Buttons[2].BttnMessage.functionName = "OnInterior";
-		Buttons[3].BttnMessage.functionName = "OnLivery";
+		Buttons[IdxLndGearBttn].BttnMessage.functionName = "OnLandingGear";
+		Buttons[IdxDoorsBttn].BttnMessage.functionName = "OnDoors";
+		Buttons[IdxInteriorBttn].BttnMessage.functionName = "OnInterior";
+		Buttons[IdxLiveryBttn].BttnMessage.functionName = "OnLivery";
 	}
 
 	private void OnEnable()
 	{
 		atStart = true;
-		int num = 0;
-		AircraftData[] data = Data;
-		foreach (AircraftData aircraftData in data)
+		int aircraftId = 0;
+		foreach (AircraftData aircraftData in Data)
 		{
 			// Fill activates nothing itself; an aircraft already inactive here cancels the
 			// deferred hide so SelectAircraft hides the others immediately.
-			if (!aircraftData.Fill(manager.MissionsMng.CrtMission, num++))
+			if (!aircraftData.Fill(manager.MissionsMng.CrtMission, aircraftId++))
 			{
 				atStart = false;
 			}
@@ -137,8 +136,7 @@ public class MenuAircraft : MenuBaseMain
 
 	private void OnDisable()
 	{
-		AircraftData[] data = Data;
-		foreach (AircraftData aircraftData in data)
+		foreach (AircraftData aircraftData in Data)
 		{
 			aircraftData.Release();
 		}
@@ -153,24 +151,24 @@ public class MenuAircraft : MenuBaseMain
 			int gearStateByAnimation = Data[idxSelectedAircraft].Aircraft.GearStateByAnimation;
 			if (gearStateByAnimation < 0)
 			{
-				Buttons[0].EnableDisableFrontSprites(Useful.FlickerOn);
+				Buttons[IdxLndGearBttn].EnableDisableFrontSprites(Useful.FlickerOn);
 			}
 			else
 			{
-				Buttons[0].EnableDisableFrontSprites(gearStateByAnimation == 1);
+				Buttons[IdxLndGearBttn].EnableDisableFrontSprites(gearStateByAnimation == 1);
 			}
 			Interior.DoorState doorsStates = GetDoorsStates();
 			if (doorsStates == Interior.DoorState.Open)
 			{
-				Buttons[1].EnableDisableFrontSprites(enable: true);
+				Buttons[IdxDoorsBttn].EnableDisableFrontSprites(enable: true);
 			}
 			else if (doorsStates == Interior.DoorState.Closed)
 			{
-				Buttons[1].EnableDisableFrontSprites(enable: false);
+				Buttons[IdxDoorsBttn].EnableDisableFrontSprites(enable: false);
 			}
 			else
 			{
-				Buttons[1].EnableDisableFrontSprites(Useful.FlickerOn);
+				Buttons[IdxDoorsBttn].EnableDisableFrontSprites(Useful.FlickerOn);
 			}
 			// On the first frames every aircraft stays active; the others are hidden only once the
 			// deep fade-out ends, so they are not switched off while the screen is still fading.
@@ -210,10 +208,10 @@ public class MenuAircraft : MenuBaseMain
 	private void OnSelectAircraft(GameObject buttonSender)
 	{
 		// Ignores clicks from unknown buttons and re-clicks on the aircraft already shown.
-		int num = Array.FindIndex(Data, (AircraftData data) => data.Button.gameObject == buttonSender);
-		if (num >= 0 && num != idxSelectedAircraft)
+		int idxClicked = Array.FindIndex(Data, (AircraftData data) => data.Button.gameObject == buttonSender);
+		if (idxClicked >= 0 && idxClicked != idxSelectedAircraft)
 		{
-			SelectAircraft(num);
+			SelectAircraft(idxClicked);
 			Useful.PlayClickButtonSound();
 		}
 	}
@@ -237,19 +235,19 @@ public class MenuAircraft : MenuBaseMain
 				CriticalSpeed.text = GetSpeedString(aircraftData.Aircraft.CriticalSpeed);
 				GLimits.text = $"+{aircraftData.Aircraft.GLimitPositive:F1}  / {aircraftData.Aircraft.GLimitNegative:F1}";
 				SetVariableInfo(aircraftData.Aircraft);
-				ButtonGeneric buttonGeneric = Buttons[3];
+				ButtonGeneric liveryButton = Buttons[IdxLiveryBttn];
 				string[] liveries = missionsMng.FindVehiclePrep(aircraftData.Name).Liveries;
 				if (liveries.Length > 0)
 				{
-					buttonGeneric.EnableDisableButton(enable: true);
+					liveryButton.EnableDisableButton(enable: true);
 					string crtLivery = aircraftData.AircraftMat.GetLiveryMaterial().name;
-					int num = Array.FindIndex(liveries, (string s) => s == crtLivery);
-					buttonGeneric.SetFrontTextValue(CommonMatManager.GetLiveryName(num, liveries.Length));
+					int idxLivery = Array.FindIndex(liveries, (string s) => s == crtLivery);
+					liveryButton.SetFrontTextValue(CommonMatManager.GetLiveryName(idxLivery, liveries.Length));
 				}
 				else
 				{
-					buttonGeneric.EnableDisableButton(enable: false);
-					buttonGeneric.SetFrontTextValue(string.Empty);
+					liveryButton.EnableDisableButton(enable: false);
+					liveryButton.SetFrontTextValue(string.Empty);
 				}
 				FollowCams cams = manager.Cams;
 				cams.ResetCamViews(aircraftData.AircraftCamViews, CamPivot.Flavour.Free_Orbit);
@@ -278,7 +276,7 @@ public class MenuAircraft : MenuBaseMain
 			aircraftData.Button.EnableDisableFrontSprites(enable: false);
 		}
 		// Switching aircraft always leaves the interior view off.
-		Buttons[2].EnableDisableFrontSprites(enable: false);
+		Buttons[IdxInteriorBttn].EnableDisableFrontSprites(enable: false);
 		manager.Cams.EnableDisableNearCamera(enable: false);
 	}
 
@@ -286,8 +284,8 @@ public class MenuAircraft : MenuBaseMain
 	{
 		// A VTOL with gear down or lowering shows zero runway figures and its vertical
 		// thrust-to-weight.
-		VTOLPhysics vTOLPhysics = aircraft as VTOLPhysics;
-		if (vTOLPhysics == null || !vTOLPhysics.GearDownOrLowering)
+		VTOLPhysics vtolPhysics = aircraft as VTOLPhysics;
+		if (vtolPhysics == null || !vtolPhysics.GearDownOrLowering)
 		{
 			StallSpeed.text = GetSpeedString(aircraft.StallSpeed);
 			TakeoffSpeed.text = GetSpeedString(aircraft.TakeOffSpeed);
@@ -305,30 +303,30 @@ public class MenuAircraft : MenuBaseMain
 			TakeoffDist.text = "0  (VTOL)";
 			LandingDist.text = "0  (VTOL)";
 			TiltWingPhysics tiltWingPhysics = aircraft as TiltWingPhysics;
-			float num = ((!(tiltWingPhysics != null)) ? vTOLPhysics.MaxThrustAcc : tiltWingPhysics.MaxThrustAccFull);
-			TWRatio.text = $"{num * 0.1f:F2}  (VTOL)";
+			float maxThrustAcc = ((!(tiltWingPhysics != null)) ? vtolPhysics.MaxThrustAcc : tiltWingPhysics.MaxThrustAccFull);
+			TWRatio.text = $"{maxThrustAcc * 0.1f:F2}  (VTOL)";
 		}
-		LandingGearTitle.text = ((vTOLPhysics == null) ? "LND.GEAR\n& FLAPS" : "LND.GEAR\n& WINGS");
+		LandingGearTitle.text = ((vtolPhysics == null) ? "LND.GEAR\n& FLAPS" : "LND.GEAR\n& WINGS");
 	}
 
 	private string GetDistString(float distM, bool shortDist = true)
 	{
 		// Metres to feet, e.g. 10 m gives 32.8 ft.
-		float num = distM * 3.28084f;
+		float distFt = distM * Useful.MtoFT;
 		if (shortDist)
 		{
-			return $"{distM:F1} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Metric)}   {num:F1} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Aviation)}";
+			return $"{distM:F1} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Metric)}   {distFt:F1} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Aviation)}";
 		}
-		return $"{distM:F0} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Metric)}\n{num:F0} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Aviation)}";
+		return $"{distM:F0} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Metric)}\n{distFt:F0} {Useful.GetDistanceUnitString(close: true, Useful.UnitsStandard.Aviation)}";
 	}
 
 	private string GetSpeedString(float speedMS)
 	{
 		// m/s to km/h, knots and mph, e.g. 100 m/s gives 360 km/h, 194 kt, 224 mph.
-		float num = speedMS * 3.6f;
-		float num2 = speedMS * 1.94384f;
-		float num3 = speedMS * 2.23694f;
-		return $"{num:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Metric)}\n{num2:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Aviation)}   {num3:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Imperial)}";
+		float speedKmh = speedMS * Useful.MStoKMH;
+		float speedKn = speedMS * Useful.MStoKN;
+		float speedMph = speedMS * Useful.MStoMPH;
+		return $"{speedKmh:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Metric)}\n{speedKn:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Aviation)}   {speedMph:F0} {Useful.GetSpeedUnitString(Useful.UnitsStandard.Imperial)}";
 	}
 
 	private void OnLandingGear()
@@ -344,13 +342,13 @@ public class MenuAircraft : MenuBaseMain
 			return;
 		}
 		bool gearDownOrLowering = aircraft.GearDownOrLowering;
-		VTOLPhysics vTOLPhysics = aircraft as VTOLPhysics;
-		if (vTOLPhysics != null)
+		VTOLPhysics vtolPhysics = aircraft as VTOLPhysics;
+		if (vtolPhysics != null)
 		{
 			// For a VTOL, lowering the gear drives the thrust angle input down and the specs
 			// switch to VTOL figures.
-			vTOLPhysics.ReceiveThrustAngleInput(new Vector2(0f, gearDownOrLowering ? (-1) : 0));
-			SetVariableInfo(vTOLPhysics, refreshLndGearLabel: false);
+			vtolPhysics.ReceiveThrustAngleInput(new Vector2(0f, gearDownOrLowering ? (-1) : 0));
+			SetVariableInfo(vtolPhysics, refreshLndGearLabel: false);
 		}
 		else
 		{
@@ -381,12 +379,12 @@ public class MenuAircraft : MenuBaseMain
 
 	private void OnInterior()
 	{
-		ButtonGeneric buttonGeneric = Buttons[2];
+		ButtonGeneric interiorButton = Buttons[IdxInteriorBttn];
 		// The interior view is kept as the button's sprite state rather than a separate field.
-		bool flag2 = !buttonGeneric.AreFrontSpritesEnabled();
-		buttonGeneric.EnableDisableFrontSprites(flag2);
-		Data[idxSelectedAircraft].AircraftCamViews.ChangeNearObjects(flag2);
-		manager.Cams.EnableDisableNearCamera(flag2);
+		bool showInterior = !interiorButton.AreFrontSpritesEnabled();
+		interiorButton.EnableDisableFrontSprites(showInterior);
+		Data[idxSelectedAircraft].AircraftCamViews.ChangeNearObjects(showInterior);
+		manager.Cams.EnableDisableNearCamera(showInterior);
 		Useful.PlayClickButtonSound();
 	}
 
@@ -396,12 +394,12 @@ public class MenuAircraft : MenuBaseMain
 		MatIllumOcc aircraftMat = aircraftData.AircraftMat;
 		string[] liveries = missionsMng.FindVehiclePrep(aircraftData.Name).Liveries;
 		string crtLivery = aircraftMat.GetLiveryMaterial().name;
-		int num = Array.FindIndex(liveries, (string s) => s == crtLivery);
+		int idxLivery = Array.FindIndex(liveries, (string s) => s == crtLivery);
 		// Advances to the next livery and wraps, e.g. index 2 of 3 becomes 0; a current livery not
 		// in the list (index -1) becomes 0.
-		num = ++num % liveries.Length;
-		aircraftMat.SetNewLiveryMaterial(liveries[num]);
-		Buttons[3].SetFrontTextValue(CommonMatManager.GetLiveryName(num, liveries.Length));
+		idxLivery = ++idxLivery % liveries.Length;
+		aircraftMat.SetNewLiveryMaterial(liveries[idxLivery]);
+		Buttons[IdxLiveryBttn].SetFrontTextValue(CommonMatManager.GetLiveryName(idxLivery, liveries.Length));
 		Useful.PlayClickButtonSound();
 	}
 
