@@ -42,12 +42,11 @@ public class MenuBriefing : MenuBaseMain
 
 	public override UICheckbox GetMenuCheckbox()
 	{
-		UICheckbox[] menuCheckboxes = MenuCheckboxes;
-		foreach (UICheckbox uICheckbox in menuCheckboxes)
+		foreach (UICheckbox menuCheckbox in MenuCheckboxes)
 		{
-			if (uICheckbox.gameObject.activeInHierarchy)
+			if (menuCheckbox.gameObject.activeInHierarchy)
 			{
-				return uICheckbox;
+				return menuCheckbox;
 			}
 		}
 		return null;
@@ -118,91 +117,90 @@ public class MenuBriefing : MenuBaseMain
 
 	private void PopulateGeneric(int plan1Req2Rew3)
 	{
-		UIDraggablePanel uIDraggablePanel;
-		GameObject gameObject;
+		UIDraggablePanel draggablePanel;
+		GameObject separatorLine;
 		if (plan1Req2Rew3 == 1)
 		{
-			uIDraggablePanel = PlanPanel;
-			gameObject = LinePlanPanel;
+			draggablePanel = PlanPanel;
+			separatorLine = LinePlanPanel;
 		}
 		else if (plan1Req2Rew3 == 2)
 		{
-			uIDraggablePanel = ReqPanel;
-			gameObject = LineReqPanel;
+			draggablePanel = ReqPanel;
+			separatorLine = LineReqPanel;
 		}
 		else
 		{
-			uIDraggablePanel = RewardsPanel;
-			gameObject = LineRewardsPanel;
+			draggablePanel = RewardsPanel;
+			separatorLine = LineRewardsPanel;
 		}
-		Transform transform = uIDraggablePanel.transform;
+		Transform panelTransform = draggablePanel.transform;
 		// Children are destroyed later in the frame, so they are detached now to keep them out of
 		// the new layout.
-		foreach (Transform item in transform)
+		foreach (Transform item in panelTransform)
 		{
 			Object.Destroy(item.gameObject);
 		}
-		transform.DetachChildren();
+		panelTransform.DetachChildren();
 		// Items stack downward: each Init returns its height, moving the offset by height plus
 		// spacing.
-		float num = 0f - DistBetweenItems;
+		float yPos = 0f - DistBetweenItems;
 		if (plan1Req2Rew3 == 1)
 		{
 			Mission.PlanSteps[] missionPlan = mission.MissionPlan;
-			int num2 = 0;
+			int idxStep = 0;
 			// A positive PlanUpdateFromIdx shows only the steps before it.
-			int num3 = ((mission.PlanUpdateFromIdx > 0) ? mission.PlanUpdateFromIdx : missionPlan.Length);
-			while (num2 < num3)
+			int numStepsShown = ((mission.PlanUpdateFromIdx > 0) ? mission.PlanUpdateFromIdx : missionPlan.Length);
+			while (idxStep < numStepsShown)
 			{
-				GameObject gameObject2 = Object.Instantiate(PrefabItemPlan);
-				ItemPlanStep component = gameObject2.GetComponent<ItemPlanStep>();
-				num -= component.Init(transform, missionPlan[num2], num) + DistBetweenItems;
-				num2++;
+				GameObject itemObject = Object.Instantiate(PrefabItemPlan);
+				ItemPlanStep itemPlanStep = itemObject.GetComponent<ItemPlanStep>();
+				yPos -= itemPlanStep.Init(panelTransform, missionPlan[idxStep], yPos) + DistBetweenItems;
+				idxStep++;
 			}
 		}
 		else if (plan1Req2Rew3 == 2)
 		{
 			int i = 0;
-			int unlocksIds = mission.UnlocksIds.Length;
-			for (; i < unlocksIds; i++)
+			int numUnlocks = mission.UnlocksIds.Length;
+			for (; i < numUnlocks; i++)
 			{
 				UnlockAcquisition unlock = mission.GetUnlock(i);
 				// Unlocks that resolve to null are skipped without a gap.
 				if (unlock != null)
 				{
 					int unlockCost = mission.GetUnlockCost(unlock);
-					GameObject gameObject3 = Object.Instantiate(PrefabItemReq);
-					ItemReqUnlock component2 = gameObject3.GetComponent<ItemReqUnlock>();
-					num -= component2.Init(transform, unlock, unlockCost, num) + DistBetweenItems;
+					GameObject itemObject = Object.Instantiate(PrefabItemReq);
+					ItemReqUnlock itemReqUnlock = itemObject.GetComponent<ItemReqUnlock>();
+					yPos -= itemReqUnlock.Init(panelTransform, unlock, unlockCost, yPos) + DistBetweenItems;
 				}
 			}
 		}
 		else
 		{
-			Mission.Reward[] rewards = mission.Rewards;
-			foreach (Mission.Reward reward in rewards)
+			foreach (Mission.Reward reward in mission.Rewards)
 			{
-				GameObject gameObject4 = Object.Instantiate(PrefabItemRewards);
-				ItemReward component3 = gameObject4.GetComponent<ItemReward>();
-				num -= component3.Init(transform, reward, num) + DistBetweenItems;
+				GameObject itemObject = Object.Instantiate(PrefabItemRewards);
+				ItemReward itemReward = itemObject.GetComponent<ItemReward>();
+				yPos -= itemReward.Init(panelTransform, reward, yPos) + DistBetweenItems;
 			}
 		}
-		bool flag = false;
+		bool activatedForLayout = false;
 		// The panel is briefly activated so scrollbars and bounds can be measured, then restored
 		// to inactive.
 		if (!base.gameObject.activeSelf)
 		{
-			uIDraggablePanel.Awake();
+			draggablePanel.Awake();
 			base.gameObject.SetActive(value: true);
-			flag = true;
+			activatedForLayout = true;
 		}
-		uIDraggablePanel.UpdateScrollbars();
-		uIDraggablePanel.RestrictWithinBounds(instant: true);
-		if (flag)
+		draggablePanel.UpdateScrollbars();
+		draggablePanel.RestrictWithinBounds(instant: true);
+		if (activatedForLayout)
 		{
 			base.gameObject.SetActive(value: false);
 		}
 		// The separator line shows only when the items exceed the panel's clip height.
-		gameObject.SetActive(-num > uIDraggablePanel.panel.clipRange.w);
+		separatorLine.SetActive(-yPos > draggablePanel.panel.clipRange.w);
 	}
 }
