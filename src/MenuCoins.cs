@@ -45,10 +45,8 @@ public class MenuCoins : MenuBase
 	{
 		this.manager = manager;
 		adsSystem = manager.AdsSystem;
-		UILabel uILabel = FundsLabel;
 		int crtNumW = manager.MissionsMng.GetCrtNumW();
-		string text2 = (FundsLabelOnBttn.text = crtNumW.ToString());
-		uILabel.text = text2;
+		FundsLabel.text = (FundsLabelOnBttn.text = crtNumW.ToString());
 		disabledRegularAdsAlpha = RegularAdsLabel.alpha;
 		// A null sender only refreshes the labels from the current setting without toggling.
 		OnShowRegularAds(null);
@@ -81,10 +79,10 @@ public class MenuCoins : MenuBase
 		if (base.gameObject.activeSelf)
 		{
 			// Ad packs and regular ads are hidden while a selected pack still has ads remaining.
-			bool flag2 = adsSystem.SelPackCrtNumAds <= 0;
-			ContainerAdsPacks.SetActive(flag2);
-			ContainerRegulars.SetActive(flag2);
-			SelPackLabel.gameObject.SetActive(!flag2);
+			bool noPackInProgress = adsSystem.SelPackCrtNumAds <= 0;
+			ContainerAdsPacks.SetActive(noPackInProgress);
+			ContainerRegulars.SetActive(noPackInProgress);
+			SelPackLabel.gameObject.SetActive(!noPackInProgress);
 			SelPackLabel.text = string.Format("PACK OF {0} WINGS: {1} / {2} ADS SEEN", adsSystem.SelPackNumWings, adsSystem.SelPackTotalNumAds - adsSystem.SelPackCrtNumAds, adsSystem.SelPackTotalNumAds);
 		}
 	}
@@ -131,18 +129,17 @@ public class MenuCoins : MenuBase
 
 	private void OnShowRegularAds(GameObject sender)
 	{
-		bool flag = adsSystem.CanShowRegularAds;
+		bool showRegularAds = adsSystem.CanShowRegularAds;
 		if (sender != null)
 		{
-			flag = !flag;
-			adsSystem.PrepareForRegularAds(flag);
+			showRegularAds = !showRegularAds;
+			adsSystem.PrepareForRegularAds(showRegularAds);
 			Useful.PlayClickButtonSound();
 		}
-		RegularAdsLabel.text = ((!flag) ? "DISABLED" : "ENABLED");
+		RegularAdsLabel.text = ((!showRegularAds) ? "DISABLED" : "ENABLED");
 		// All three regular-ad widgets share one alpha: full when enabled, the label's initial
 		// alpha when disabled.
-		float num = (RegularRewardLabel.alpha = (RegularWingsSprite.alpha = ((!flag) ? disabledRegularAdsAlpha : 1f)));
-		RegularAdsLabel.alpha = num;
+		RegularAdsLabel.alpha = (RegularRewardLabel.alpha = (RegularWingsSprite.alpha = ((!showRegularAds) ? disabledRegularAdsAlpha : 1f)));
 	}
 
 	private void OnDevUseSampleAdsNextTime()
