@@ -94,13 +94,13 @@ public class CamViews : MonoBehaviour
 
     public int GetNumPivotsFromGroup(CamPivot.Grouping group)
     {
-        int num = 0;
+        int numPivots = 0;
         foreach (CamPivot pivot in Pivots)
         {
             if (group == CamPivot.Grouping.Any || pivot.Group == group)
-                num++;
+                numPivots++;
         }
-        return num;
+        return numPivots;
     }
 
     /// <summary>

@@ -48,17 +48,17 @@ public class ItemReward : MonoBehaviour
 				{
 					LineHorizontal.SetActive(true);
 					OtherRewardsLabel.gameObject.SetActive(true);
-					string text = string.Empty;
+					string rewardLines = string.Empty;
 					// Entry 0 is skipped; lines start from index 1 and each one ends in a newline.
 					for (int i = 1; i < numRewards; i++)
 					{
 						string txt = reward.ParseStringParam(true, i, otherRewards);
-						text = string.Format("{0}+{1}\n", text, txt);
+						rewardLines = string.Format("{0}+{1}\n", rewardLines, txt);
 					}
 					// Always at least one line here, because numRewards is over 1.
-					text = text.Remove(text.Length - 1, 1); //no very last empty line
+					rewardLines = rewardLines.Remove(rewardLines.Length - 1, 1); //no very last empty line
 					// Underscores in reward names are shown as spaces.
-					OtherRewardsLabel.text = text.Replace('_', ' ');
+					OtherRewardsLabel.text = rewardLines.Replace('_', ' ');
 
 					height += AddedHeightForOtherRewards + OtherRewardsLabel.relativeSize.y * OtherRewardsLabel.transform.localScale.y;
 				}

@@ -56,8 +56,8 @@ public abstract class MenuBaseMissions : MenuBaseMain
 			// With all missions unlocked the decode starts from null and the result overwrites
 			// saved stats.
 			missionsMng.DecodeMissionsStats(null);
-			byte[] missionsStats2 = missionsMng.EncodeMissionsStats();
-			SaveMissionsStats(missionsStats2);
+			byte[] missionsStats = missionsMng.EncodeMissionsStats();
+			SaveMissionsStats(missionsStats);
 		}
 		return true;
 	}
@@ -70,13 +70,13 @@ public abstract class MenuBaseMissions : MenuBaseMain
 	{
 		if (atStart)
 		{
-			byte[] byteArray = PlayerPrefsX.GetByteArray(MissionsStatsKey);
+			byte[] savedStats = PlayerPrefsX.GetByteArray(MissionsStatsKey);
 			// Copies only the overlapping bytes, so a shorter or longer saved array keeps default
 			// bytes beyond its end.
-			int num = Mathf.Min(missionsStats.Length, byteArray.Length);
-			for (int i = 0; i < num; i++)
+			int numBytesToCopy = Mathf.Min(missionsStats.Length, savedStats.Length);
+			for (int i = 0; i < numBytesToCopy; i++)
 			{
-				missionsStats[i] = byteArray[i];
+				missionsStats[i] = savedStats[i];
 			}
 		}
 		PlayerPrefsX.SetByteArray(MissionsStatsKey, missionsStats);

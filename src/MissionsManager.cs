@@ -245,9 +245,9 @@ public class MissionsManager : MonoBehaviour
   /// </summary>
   public byte[] EncodeMissionsStats()
   {
-    int num = Missions.Length ;
-    byte[] missionsStats = new byte[num] ;
-    for (int idx = 0 ; idx < num ; idx++) {
+    int numMissions = Missions.Length ;
+    byte[] missionsStats = new byte[numMissions] ;
+    for (int idx = 0 ; idx < numMissions ; idx++) {
       missionsStats[idx] = Missions[idx].EncodeMissionStatus() ;
     }
     return (missionsStats) ;
@@ -261,7 +261,7 @@ public class MissionsManager : MonoBehaviour
     }
     if (null != missionsStats) {
       // A saved array shorter than Missions makes the indexing below throw.
-      for (int idx = 0, num = Missions.Length ; idx < num ; idx++) {
+      for (int idx = 0, numMissions = Missions.Length ; idx < numMissions ; idx++) {
         // A mission whose code equals ResetMissionStats is not decoded and keeps its current
         // state.
         if (Missions[idx].MissionCode != ResetMissionStats) {
@@ -305,7 +305,7 @@ public class MissionsManager : MonoBehaviour
     }
     else {
       // With no saved data at all, every mission gets DecodeMissionStatus(3).
-      for (int idx = 0, num = Missions.Length ; idx < num ; idx++) {
+      for (int idx = 0, numMissions = Missions.Length ; idx < numMissions ; idx++) {
         Missions[idx].DecodeMissionStatus (3) ;
       }
     }
@@ -884,7 +884,7 @@ public class MissionsManager : MonoBehaviour
 
   void OnGUI() {
 
-    Damageable dmgbl2 = CrtMission.CrtControllable.gameObject.GetComponent<Damageable>();
+    Damageable damageable = CrtMission.CrtControllable.gameObject.GetComponent<Damageable>();
 
     AircraftPhysics AP = CrtMission.CrtControllable.gameObject.GetComponent<AircraftPhysics>();
 
@@ -893,9 +893,9 @@ public class MissionsManager : MonoBehaviour
 
     if (currentcontrolledobject == null) { Debug.Log("game object of current ctrl doesnt exist"); }
     else {
-      dmgbl2 = currentcontrolledobject.GetComponent<Damageable>();
+      damageable = currentcontrolledobject.GetComponent<Damageable>();
 
-      if (dmgbl2 == null) { Debug.Log("damageable of current ctrl doesnt exist"); }
+      if (damageable == null) { Debug.Log("damageable of current ctrl doesnt exist"); }
     }
 
 
@@ -913,7 +913,7 @@ public class MissionsManager : MonoBehaviour
 
 
     // The panel is drawn only when a Damageable is found and the current mission is not the menu.
-    if (MenuOpen && dmgbl2 != null && CrtMission != null && CrtMission.TypeOfMission != Mission.TypeGameplay.Menu) {
+    if (MenuOpen && damageable != null && CrtMission != null && CrtMission.TypeOfMission != Mission.TypeGameplay.Menu) {
       // A near-transparent game UI also turns the panel fully transparent. Only the drawing
       // changes; IMGUI input is not affected by GUI.color.
       if (Useful.UseGamePanel.UIAlpha < 0.1f) {
@@ -925,86 +925,86 @@ public class MissionsManager : MonoBehaviour
       GUI.Box(B1, "");
       if (GUI.Button(GetRectForDamageBttn(1), "Back"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.Back, Damageable.DamageMsgParam.the_back_fuselage, false);
+        damageable.ApplyDamage(Damageable.DamageType.Back, Damageable.DamageMsgParam.the_back_fuselage, false);
       }
       if (GUI.Button(GetRectForDamageBttn(2), "Left Wing"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.LeftWing, Damageable.DamageMsgParam.a_wing, false);
+        damageable.ApplyDamage(Damageable.DamageType.LeftWing, Damageable.DamageMsgParam.a_wing, false);
       }
       if (GUI.Button(GetRectForDamageBttn(3), "Left Wingtip"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.LeftWingTip, Damageable.DamageMsgParam.a_wing, false);
+        damageable.ApplyDamage(Damageable.DamageType.LeftWingTip, Damageable.DamageMsgParam.a_wing, false);
       }
       if (GUI.Button(GetRectForDamageBttn(4), "Right Wing"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.RightWing, Damageable.DamageMsgParam.a_wing, false);
+        damageable.ApplyDamage(Damageable.DamageType.RightWing, Damageable.DamageMsgParam.a_wing, false);
       }
       if (GUI.Button(GetRectForDamageBttn(5), "Right Wingtip"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.RightWingTip, Damageable.DamageMsgParam.a_wing, false);
+        damageable.ApplyDamage(Damageable.DamageType.RightWingTip, Damageable.DamageMsgParam.a_wing, false);
       }
       if (GUI.Button(GetRectForDamageBttn(6), "All Gear"))
       {
-        dmgbl2.ApplyDamageCategory(Damageable.DamageType.AllLandingGear, Damageable.DamageMsgParam.______);
+        damageable.ApplyDamageCategory(Damageable.DamageType.AllLandingGear, Damageable.DamageMsgParam.______);
       }
       if (GUI.Button(GetRectForDamageBttn(7), "Nose Gear"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.NoseGear, Damageable.DamageMsgParam.a_wheel, false);
+        damageable.ApplyDamage(Damageable.DamageType.NoseGear, Damageable.DamageMsgParam.a_wheel, false);
       }
       if (GUI.Button(GetRectForDamageBttn(8), "Left Gear"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.LeftGear, Damageable.DamageMsgParam.a_wheel, false);
+        damageable.ApplyDamage(Damageable.DamageType.LeftGear, Damageable.DamageMsgParam.a_wheel, false);
       }
       if (GUI.Button(GetRectForDamageBttn(9), "Right Gear"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.RightGear, Damageable.DamageMsgParam.a_wheel, false);
+        damageable.ApplyDamage(Damageable.DamageType.RightGear, Damageable.DamageMsgParam.a_wheel, false);
       }
 
       if (GUI.Button(GetRectForDamageBttn(10), "Partial Fuselage"))
       {
-        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.PartialButDead, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], dmgbl2), WarningsDisplay.WarnType.SystemsDamaged);
+        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.PartialButDead, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], damageable), WarningsDisplay.WarnType.SystemsDamaged);
       }
       if (GUI.Button(GetRectForDamageBttn(11), "Tail"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.Tail, Damageable.DamageMsgParam.the_tail, false);
+        damageable.ApplyDamage(Damageable.DamageType.Tail, Damageable.DamageMsgParam.the_tail, false);
       }
       if (GUI.Button(GetRectForDamageBttn(12), "Engine 1"))
       {
-        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.Engine1, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], dmgbl2), WarningsDisplay.WarnType.SystemsDamaged);
+        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.Engine1, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], damageable), WarningsDisplay.WarnType.SystemsDamaged);
       }
       if (GUI.Button(GetRectForDamageBttn(13), "Engine 2"))
       {
-        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.Engine2, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], dmgbl2), WarningsDisplay.WarnType.SystemsDamaged);
+        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.Engine2, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], damageable), WarningsDisplay.WarnType.SystemsDamaged);
       }
       if (GUI.Button(GetRectForDamageBttn(14), "Engine 3"))
       {
-        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.Engine3, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], dmgbl2), WarningsDisplay.WarnType.SystemsDamaged);
+        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.Engine3, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], damageable), WarningsDisplay.WarnType.SystemsDamaged);
       }
       if (GUI.Button(GetRectForDamageBttn(15), "Engine 4"))
       {
-        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.Engine4, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], dmgbl2), WarningsDisplay.WarnType.SystemsDamaged);
+        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.Engine4, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], damageable), WarningsDisplay.WarnType.SystemsDamaged);
       }
 
       if (GUI.Button(GetRectForDamageBttn(16), "Full Fuselage"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.Full, Damageable.DamageMsgParam.______, false);
+        damageable.ApplyDamage(Damageable.DamageType.Full, Damageable.DamageMsgParam.______, false);
       }
 
       if (GUI.Button(GetRectForDamageBttn(17), "All Doors"))
       {
-        dmgbl2.ApplyDamageCategory(Damageable.DamageType.AllDoors, Damageable.DamageMsgParam.______);
+        damageable.ApplyDamageCategory(Damageable.DamageType.AllDoors, Damageable.DamageMsgParam.______);
       }
       if (GUI.Button(GetRectForDamageBttn(18), "OutRunway"))
       {
-        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.OutRunway, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], dmgbl2), WarningsDisplay.WarnType.SystemsDamaged);
+        AP.ApplyDamage(new Damageable.DamageData(Damageable.DamageType.OutRunway, 100f, Damageable.DamageMsgParam.______, Damageable.DamageMsgParam._malfunction_, new int[0], damageable), WarningsDisplay.WarnType.SystemsDamaged);
       }
       if (GUI.Button(GetRectForDamageBttn(19), "Misc"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.Misc, Damageable.DamageMsgParam._malfunction_, false);
+        damageable.ApplyDamage(Damageable.DamageType.Misc, Damageable.DamageMsgParam._malfunction_, false);
       }
       if (GUI.Button(GetRectForDamageBttn(20), "Num"))
       {
-        dmgbl2.ApplyDamage(Damageable.DamageType.Num, Damageable.DamageMsgParam._silent_, false);
+        damageable.ApplyDamage(Damageable.DamageType.Num, Damageable.DamageMsgParam._silent_, false);
       }
     }
   }

@@ -591,9 +591,9 @@ public class UIManager : MonoBehaviour
     {
         if (crt != -1)
         {
-            string text = crt.ToString();
-            CoinsMenu.FundsLabel.text = text;
-            CoinsMenu.FundsLabelOnBttn.text = text;
+            string fundsText = crt.ToString();
+            CoinsMenu.FundsLabel.text = fundsText;
+            CoinsMenu.FundsLabelOnBttn.text = fundsText;
         }
         if (!fundsLoaded)
         {
@@ -619,10 +619,10 @@ public class UIManager : MonoBehaviour
     public void ShowMessageUnlock(string kind, string name, int cost)
     {
         messageAction = MessageAction.UnlockItem;
-        string text = string.IsNullOrEmpty(kind) ?
+        string message = string.IsNullOrEmpty(kind) ?
             string.Format("UNLOCK '{0}' FOR {1} WINGS?", name, cost) :
             string.Format("UNLOCK {0} '{1}' FOR {2} WINGS?", kind, name, cost);
-        ShowMessage(text, true);
+        ShowMessage(message, true);
     }
 
     public void ShowMessageCantUnlock(string reason)
