@@ -159,28 +159,28 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 			ObjectLights.BulbLight bulbLight = this.Bulbs[i];
 			// The first NumBulbsLightSource bulbs follow the main light, the rest follow the
 			// signal-light toggle.
-			bool flag;
-			float num;
+			bool isOn;
+			float size;
 			if (bulbLight.IsBroken)
 			{
-				flag = false;
-				num = 0f;
+				isOn = false;
+				size = 0f;
 			}
 			else
 			{
-				flag = ((i < this.NumBulbsLightSource) ? this.LightSource.enabled : this.bulbsOn);
-				num = ((bulbLight.Size <= 0f) ? this.BulbsDefaultSize : bulbLight.Size);
+				isOn = ((i < this.NumBulbsLightSource) ? this.LightSource.enabled : this.bulbsOn);
+				size = ((bulbLight.Size <= 0f) ? this.BulbsDefaultSize : bulbLight.Size);
 			}
 			// A bulb that is off or broken still gets a particle, with zero alpha, so particle
 			// index stays equal to bulb index.
-			Color color = (!flag) ? Useful.ChangeColorElements(bulbLight.Color, Useful.ColorElemName.A, new float[1]) : bulbLight.Color;
+			Color color = (!isOn) ? Useful.ChangeColorElements(bulbLight.Color, Useful.ColorElemName.A, new float[1]) : bulbLight.Color;
 			Vector3 location = bulbLight.GetLocation(base.transform, this.WingParents);
 			// The huge lifetime keeps the particles alive so they can be recoloured and moved in
 			// place later.
-			this.BulbsParticles.Emit(location, Vector3.zero, num, 1E+06f, color);
+			this.BulbsParticles.Emit(location, Vector3.zero, size, 1E+06f, color);
 			if (this.BulbsParticlesBack != null)
 			{
-				this.BulbsParticlesBack.Emit(location, Vector3.zero, 1000f, 1E+06f, color);
+				this.BulbsParticlesBack.Emit(location, Vector3.zero, ObjectLights.SizeParticlesBack, 1E+06f, color);
 			}
 		}
 	}
@@ -203,9 +203,9 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 		if (Mathf.Abs(this.LightSource.intensity - this.desiredIntens) > 0.01f)
 		{
 			this.LightSource.intensity = Mathf.Lerp(this.LightSource.intensity, this.desiredIntens, 2f * deltaTime);
-			Color b = this.LightSource.color;
-			b.a = Mathf.Lerp(this.LightMinAlpha, this.LightMaxAlpha, Mathf.InverseLerp(this.minIntens, this.maxIntens, this.LightSource.intensity));
-			this.LightSource.color = b;
+			Color lightColor = this.LightSource.color;
+			lightColor.a = Mathf.Lerp(this.LightMinAlpha, this.LightMaxAlpha, Mathf.InverseLerp(this.minIntens, this.maxIntens, this.LightSource.intensity));
+			this.LightSource.color = lightColor;
 		}
 		this.timerUpdate -= deltaTime;
 		if (this.timerUpdate > 0f)
@@ -215,16 +215,16 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 		Vector3 forward = this.LightSource.transform.forward;
 		// Forward plus down is near zero only when the light points straight down; the cross
 		// product would then be undefined, so the check is retried after half the interval.
-		Vector3 vector = forward + Vector3.down;
-		if (vector.sqrMagnitude > 0.001f)
+		Vector3 rayDir = forward + Vector3.down;
+		if (rayDir.sqrMagnitude > 0.001f)
 		{
 			this.timerUpdate = this.UpdateIntensityTime;
-			vector = Vector3.Cross(vector.normalized, Vector3.down);
+			rayDir = Vector3.Cross(rayDir.normalized, Vector3.down);
 			// Tilts the ray by half the spot angle towards the ground, so it samples the near edge
 			// of the cone instead of the centre.
-			vector = Quaternion.AngleAxis(this.LightSource.spotAngle * 0.5f, vector) * forward;
+			rayDir = Quaternion.AngleAxis(this.LightSource.spotAngle * 0.5f, rayDir) * forward;
 			RaycastHit raycastHit;
-			if (Physics.Raycast(this.LightSource.transform.position, vector, out raycastHit, this.maxDist, this.CheckDistanceMask.value))
+			if (Physics.Raycast(this.LightSource.transform.position, rayDir, out raycastHit, this.maxDist, this.CheckDistanceMask.value))
 			{
 				this.desiredIntens = Useful.GetOutputFromGraph(raycastHit.distance, this.DistToIntensity);
 			}
@@ -257,10 +257,10 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 		}
 		// Only particles that actually exist are rewritten, in bulb order, relying on Start having
 		// emitted one per bulb.
-		int particles = this.BulbsParticles.GetParticles(ObjectLights.bufferParticles);
+		int particleCount = this.BulbsParticles.GetParticles(ObjectLights.bufferParticles);
 		if (this.bulbsRefreshCol)
 		{
-			for (int j = 0; j < particles; j++)
+			for (int j = 0; j < particleCount; j++)
 			{
 				ObjectLights.bufferParticles[j].color = this.Bulbs[j].CurrentColor((j < this.NumBulbsLightSource) ? this.LightSource.enabled : this.bulbsOn, this.FlashSequences);
 			}
@@ -268,22 +268,22 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 		}
 		if (this.bulbsRefreshPos)
 		{
-			for (int k = 0; k < particles; k++)
+			for (int k = 0; k < particleCount; k++)
 			{
 				ObjectLights.bufferParticles[k].position = this.Bulbs[k].GetLocation(base.transform, this.WingParents);
 			}
 			this.bulbsRefreshPos = false;
 		}
-		this.BulbsParticles.SetParticles(ObjectLights.bufferParticles, particles);
+		this.BulbsParticles.SetParticles(ObjectLights.bufferParticles, particleCount);
 		if (this.BulbsParticlesBack != null)
 		{
-			for (int l = 0; l < particles; l++)
+			for (int l = 0; l < particleCount; l++)
 			{
 				// The back system reuses the same buffer with its fixed large size; this runs
 				// after the front SetParticles so the front keeps its own sizes.
-				ObjectLights.bufferParticles[l].size = 1000f;
+				ObjectLights.bufferParticles[l].size = ObjectLights.SizeParticlesBack;
 			}
-			this.BulbsParticlesBack.SetParticles(ObjectLights.bufferParticles, particles);
+			this.BulbsParticlesBack.SetParticles(ObjectLights.bufferParticles, particleCount);
 		}
 	}
 
@@ -327,12 +327,11 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 
 	public void OnToggleBulbs(GameObject sender)
 	{
-		bool flag = !this.bulbsOn;
-		this.bulbsOn = flag;
-		this.EnableDisableButtonSprites(2, flag);
+		this.bulbsOn = !this.bulbsOn;
+		this.EnableDisableButtonSprites(2, this.bulbsOn);
 		// Toggling also refreshes positions, since wing bulbs may have moved while their positions
 		// were not updated.
-		this.bulbsRefreshCol = (this.bulbsRefreshPos = true);
+		this.bulbsRefreshCol = this.bulbsRefreshPos = true;
 		if (sender != null)
 		{
 			Useful.PlayClickButtonSound();
@@ -341,16 +340,16 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 
 	public void OnApplyDamageEffect(Damageable.DamageData dmgData)
 	{
-		int num = 0;
+		int numBroken = 0;
 		foreach (ObjectLights.BulbLight bulbLight in this.Bulbs)
 		{
 			if (!bulbLight.IsBroken && dmgData.IsAffectingOther(bulbLight.Placement))
 			{
 				bulbLight.IsBroken = true;
-				num++;
+				numBroken++;
 			}
 		}
-		if (num > 0)
+		if (numBroken > 0)
 		{
 			this.bulbsRefreshCol = true;
 			if (this.Bulbs[0].IsBroken && this.LightSource.enabled)
@@ -359,7 +358,7 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 				this.EnableDisableButtonSprites(1, false);
 			}
 			// The signal lights switch off only when this single hit breaks every bulb.
-			if (num == this.Bulbs.Length && this.bulbsOn)
+			if (numBroken == this.Bulbs.Length && this.bulbsOn)
 			{
 				this.bulbsOn = false;
 				this.EnableDisableButtonSprites(2, false);
@@ -432,17 +431,16 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 			{
 				return this.Location;
 			}
-			int num;
+			int wingIdx;
 			if (this.Placement == Damageable.DamageType.LeftWing || this.Placement == Damageable.DamageType.LeftWingTip)
 			{
-				num = 0;
+				wingIdx = 0;
 			}
 			else
 			{
-				num = 1;
+				wingIdx = 1;
 			}
-			int num2 = num;
-			Vector3 position = wingParents[num2].TransformPoint(this.Location);
+			Vector3 position = wingParents[wingIdx].TransformPoint(this.Location);
 			return compTransform.InverseTransformPoint(position);
 		}
 
@@ -467,7 +465,7 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 
 		public bool UpdateChanged(float dt)
 		{
-			bool flag = this.IsOn;
+			bool isOn = this.IsOn;
 			this.crtTime += dt;
 			// Intervals must be non-empty with positive values; all zeros would loop forever.
 			// Several intervals can pass in one long frame, and an even count of flips reports no
@@ -476,11 +474,11 @@ public class ObjectLights : ExplicitInitBehaviour, IDamageReceiver
 			{
 				this.crtTime -= this.Intervals[this.crtIdx];
 				this.crtIdx = (this.crtIdx + 1) % this.Intervals.Length;
-				flag = !flag;
+				isOn = !isOn;
 			}
-			if (flag != this.IsOn)
+			if (isOn != this.IsOn)
 			{
-				this.IsOn = flag;
+				this.IsOn = isOn;
 				return true;
 			}
 			return false;
