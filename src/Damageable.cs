@@ -360,14 +360,14 @@ public class Damageable : MonoBehaviour
 					rigidBody.interpolation = RigidbodyInterpolation.Interpolate;
 
 					Vector3 posCenterOfMass = trPart.TransformPoint(rigidBody.centerOfMass);
-					Vector3 vector = posCenterOfMass - posExplosion;
-					float distMag = vector.magnitude;
-					vector = (distMag > 1e-3f) ? (vector / distMag) : Vector3.up;
+					Vector3 pushDir = posCenterOfMass - posExplosion;
+					float distMag = pushDir.magnitude;
+					pushDir = (distMag > 1e-3f) ? (pushDir / distMag) : Vector3.up;
 					// Explosion force falls off linearly to zero at ExplosionRadius; a radius of 0
 					// means full force at any distance.
 					float coefForceByDist = ExplosionRadius != 0f ? Mathf.Clamp01(1f - distMag / ExplosionRadius) : 1f;
 
-					rigidBody.AddForceAtPosition(vector * coefForceByDist * ExplosionForce + impulseForce,
+					rigidBody.AddForceAtPosition(pushDir * coefForceByDist * ExplosionForce + impulseForce,
 							posCenterOfMass + Vector3.up, ForceMode.Impulse);
 
 					if (trPart == PartParent) {
@@ -489,7 +489,7 @@ public class Damageable : MonoBehaviour
 		ownRigid = GetComponent<Rigidbody>();
 		if (ScrapeClip != null) {
 			scrapeSoundSource = Useful.AddSoundEffect(gameObject, ScrapeClip, true,
-					0f, PitchScrape, false, -99f, 0f, MinDistVolumeScrape, MaxDistVolumeScrape);
+					0f, PitchScrape, false, Useful.Not2DSound, 0f, MinDistVolumeScrape, MaxDistVolumeScrape);
 		}
 	}
 
@@ -658,7 +658,7 @@ public class Damageable : MonoBehaviour
 			DamageMsgParam otherMsgParam = GetMsgParamFromLayer(otherLayer);
 			// A score above 10 means a breaking impact. Otherwise only a message is sent: wheels
 			// on a non-structure layer report leaving the runway.
-			if (maxScore > 10) {	// not safe speed
+			if (maxScore > WreckDetails.ScoreApplyDamage) {	// not safe speed
 				ApplyDamage(wreckApply, otherMsgParam, impactVelo, Vector3.zero);
 			} else {	// on runway?
 				if (ownCollider is WheelCollider) {

@@ -111,21 +111,21 @@ public class DamagedPart : MonoBehaviour
             }
             // Without a Rigidbody on the wreck the part is not given physics but the delayed state
             // is still cleared.
-            Rigidbody componentInParent = ParentWreckLateDetach.GetComponent<Rigidbody>();
-            if (componentInParent != null)
+            Rigidbody wreckRigidbody = ParentWreckLateDetach.GetComponent<Rigidbody>();
+            if (wreckRigidbody != null)
             {
                 base.transform.parent = ParentWreckLateDetach.parent;
-                Rigidbody rigidbody = base.gameObject.AddComponent<Rigidbody>();
-                rigidbody.isKinematic = false;
-                rigidbody.useGravity = true;
-                rigidbody.interpolation = RigidbodyInterpolation.Interpolate;
-                rigidbody.velocity = componentInParent.velocity;
-                rigidbody.mass = partMass;
-                rigidbody.drag = componentInParent.drag;
+                Rigidbody partRigidbody = base.gameObject.AddComponent<Rigidbody>();
+                partRigidbody.isKinematic = false;
+                partRigidbody.useGravity = true;
+                partRigidbody.interpolation = RigidbodyInterpolation.Interpolate;
+                partRigidbody.velocity = wreckRigidbody.velocity;
+                partRigidbody.mass = partMass;
+                partRigidbody.drag = wreckRigidbody.drag;
                 // The impulse is stored in the wreck's local space and converted to world space
                 // only at release time.
                 ImpulseLateDetach = ParentWreckLateDetach.TransformDirection(ImpulseLateDetach);
-                rigidbody.AddForce(ImpulseLateDetach, ForceMode.Impulse);
+                partRigidbody.AddForce(ImpulseLateDetach, ForceMode.Impulse);
             }
             TimeLateDetach = 0f;
             ParentWreckLateDetach = null;
@@ -155,19 +155,19 @@ public class DamagedPart : MonoBehaviour
     {
         if (ParentWreckLateDetach != null && TimeLateDetach <= TimeFlagSpecialDetach)
         {
-            Rigidbody rigidbody = GetComponentInParent<Rigidbody>();
+            Rigidbody parentRigidbody = GetComponentInParent<Rigidbody>();
             base.transform.parent = ParentWreckLateDetach;
             var newRigid = base.gameObject.AddComponent<Rigidbody>();
             newRigid.isKinematic = false;
             newRigid.useGravity = true;
             newRigid.interpolation = RigidbodyInterpolation.Interpolate;
-            newRigid.velocity = rigidbody.velocity;
+            newRigid.velocity = parentRigidbody.velocity;
             newRigid.mass = partMass;
-            newRigid.drag = rigidbody.drag;
+            newRigid.drag = parentRigidbody.drag;
 
             // Recovers the encoded strength, e.g. TimeLateDetach -1029 gives -999 - (-1029) = 30.
             float force = TimeFlagSpecialDetach - TimeLateDetach;
-            Vector3 p1 = rigidbody.transform.TransformPoint(ImpulseLateDetach);
+            Vector3 p1 = parentRigidbody.transform.TransformPoint(ImpulseLateDetach);
             Vector3 p2 = base.transform.TransformPoint(newRigid.centerOfMass);
             Vector3 dir = (p2 - p1).normalized;
             // Pushes away from the stored explosion point, applied one unit above the centre of

@@ -56,8 +56,8 @@ public class DamagedPartsManager : MonoBehaviour
         for (int i = this.parts.Count - 1; i >= 0; i--)
         {
             var crt = this.parts[i];
-            int num = crt.RefreshStatus(this.UpdateInterval, yBelowTheMap);
-            if (num < 0)
+            int status = crt.RefreshStatus(this.UpdateInterval, yBelowTheMap);
+            if (status < 0)
             {
                 // Clears the ammo target before hiding the part so the target list keeps no
                 // inactive objects.
@@ -66,7 +66,7 @@ public class DamagedPartsManager : MonoBehaviour
                 crt.gameObject.SetActive(false);
                 this.parts.RemAt(i);
             }
-            else if (num == 1)
+            else if (status == 1)
             {
                 // 0.1 is passed to the target manager along with the part's object.
                 crt.IdxTarget = Useful.UseAmmoTargetsMng.AddTarget(crt.gameObject, 0.1f);
@@ -118,12 +118,12 @@ public class DamagedPartsManager : MonoBehaviour
     {
         this.CreateWrecksParent();
 
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.PrefabWreckHitCollider);
-        Transform transform = gameObject.transform;
-        transform.position = position;
+        GameObject hitColliderObj = UnityEngine.Object.Instantiate<GameObject>(this.PrefabWreckHitCollider);
+        Transform hitColliderTransform = hitColliderObj.transform;
+        hitColliderTransform.position = position;
         // The planar forward keeps the collider upright regardless of the hull's pitch.
-        transform.rotation = Quaternion.LookRotation(Useful.GetPlanarVector(forward));
-        transform.parent = this.WrecksParent;
+        hitColliderTransform.rotation = Quaternion.LookRotation(Useful.GetPlanarVector(forward));
+        hitColliderTransform.parent = this.WrecksParent;
     }
 
     /// <summary>
@@ -134,8 +134,8 @@ public class DamagedPartsManager : MonoBehaviour
     {
         if (this.WrecksParent == null)
         {
-            GameObject gameObject = new GameObject("WRECKS_TEMP_OBJECT");
-            this.WrecksParent = gameObject.transform;
+            GameObject wrecksParentObj = new GameObject("WRECKS_TEMP_OBJECT");
+            this.WrecksParent = wrecksParentObj.transform;
             this.WrecksParent.transform.parent = base.transform;
             this.WrecksParent.transform.localPosition = Vector3.zero;
         }
