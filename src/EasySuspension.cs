@@ -20,20 +20,20 @@ public class EasySuspension : MonoBehaviour
 
     private void Update()
     {
-        WheelCollider[] componentsInChildren = base.GetComponentsInChildren<WheelCollider>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        WheelCollider[] wheelColliders = base.GetComponentsInChildren<WheelCollider>();
+        for (int i = 0; i < wheelColliders.Length; i++)
         {
-            WheelCollider wheelCollider = componentsInChildren[i];
+            WheelCollider wheelCollider = wheelColliders[i];
             JointSpring suspensionSpring = wheelCollider.suspensionSpring;
             // Spring stiffness k = m·ω², e.g. 400 kg sprung mass at 10 gives 40000.
             suspensionSpring.spring = Mathf.Pow(Mathf.Sqrt(wheelCollider.sprungMass) * this.naturalFrequency, 2f);
             // Damper c = 2·ζ·√(k·m); with k 40000, m 400 and ζ 0.8 this gives 6400.
             suspensionSpring.damper = 2f * this.dampingRatio * Mathf.Sqrt(suspensionSpring.spring * wheelCollider.sprungMass);
             wheelCollider.suspensionSpring = suspensionSpring;
-            Vector3 vector = base.transform.InverseTransformPoint(wheelCollider.transform.position);
+            Vector3 wheelLocalPos = base.transform.InverseTransformPoint(wheelCollider.transform.position);
             // Height of the centre of mass above the wheel bottom, in the body's local space.
-            float num2 = base.GetComponent<Rigidbody>().centerOfMass.y - vector.y + wheelCollider.radius;
-            wheelCollider.forceAppPointDistance = num2 - this.forceShift;
+            float comHeightAboveWheelBottom = base.GetComponent<Rigidbody>().centerOfMass.y - wheelLocalPos.y + wheelCollider.radius;
+            wheelCollider.forceAppPointDistance = comHeightAboveWheelBottom - this.forceShift;
             // A zero target position would divide by zero, so the distance is left unchanged then.
             if (suspensionSpring.targetPosition > 0f && this.setSuspensionDistance)
             {

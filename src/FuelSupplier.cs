@@ -15,7 +15,7 @@ public abstract class FuelSupplier : ExplicitInitBehaviour
         get
         {
             // With no fuel system the supplier acts as a large source of 1000000.
-            return (!(this.FuelSystem != null)) ? 1000000f : this.FuelSystem.CrtQuantityMinusFiveMinReserve;
+            return (this.FuelSystem == null) ? 1000000f : this.FuelSystem.CrtQuantityMinusFiveMinReserve;
         }
     }
 
@@ -40,7 +40,7 @@ public abstract class FuelSupplier : ExplicitInitBehaviour
     {
         get
         {
-            return !(this.FuelSystem != null) || this.FuelSystem.HasTenMinReserveFuel;
+            return this.FuelSystem == null || this.FuelSystem.HasTenMinReserveFuel;
         }
     }
 
@@ -48,7 +48,7 @@ public abstract class FuelSupplier : ExplicitInitBehaviour
     {
         get
         {
-            return !(this.FuelSystem != null) || this.FuelSystem.IsSlowEnoughForFuelOperation;
+            return this.FuelSystem == null || this.FuelSystem.IsSlowEnoughForFuelOperation;
         }
     }
 
@@ -101,31 +101,31 @@ public abstract class FuelSupplier : ExplicitInitBehaviour
     /// </summary>
     protected int UpdateFuelFlowTransfer(float dt, FuelSystem fuelReceiver, float receiverFuelRate)
     {
-        int num = 1;
+        int result = 1;
         float crtFuelQtyCanTransfer = this.CrtFuelQtyCanTransfer;
-        float num2 = fuelReceiver.Capacity - fuelReceiver.CrtQuantity;
+        float receiverSpace = fuelReceiver.Capacity - fuelReceiver.CrtQuantity;
         // Flow is the slower of both rates over dt, e.g. rates 10 and 4 over 0.5 s move 2.
-        float num3 = Mathf.Min(this.TransferRate, receiverFuelRate) * dt;
-        if (num3 > crtFuelQtyCanTransfer)
+        float transferQty = Mathf.Min(this.TransferRate, receiverFuelRate) * dt;
+        if (transferQty > crtFuelQtyCanTransfer)
         {
-            num3 = crtFuelQtyCanTransfer;
-            num = -2;
+            transferQty = crtFuelQtyCanTransfer;
+            result = -2;
         }
-        if (num3 > num2)
+        if (transferQty > receiverSpace)
         {
-            num3 = num2;
-            num = -1;
+            transferQty = receiverSpace;
+            result = -1;
         }
         // Nothing moves when either side has no room or fuel, avoiding negative transfers.
-        if (num3 > 0f)
+        if (transferQty > 0f)
         {
             if (this.FuelSystem != null)
             {
-                this.FuelSystem.ModifyFuelQuantity(-num3);
+                this.FuelSystem.ModifyFuelQuantity(-transferQty);
             }
-            fuelReceiver.ModifyFuelQuantity(num3);
+            fuelReceiver.ModifyFuelQuantity(transferQty);
         }
-        return num;
+        return result;
     }
 
     public abstract void PrepTransferFuelToNearest();

@@ -41,14 +41,14 @@ public class HeightGrid : MonoBehaviour
             // With the normal's y at least 0.1, it is never parallel to forward, so the cross
             // product is non-zero. On flat ground the quad is a square of side 2 × radius aligned
             // with world X and Z.
-            Vector3 vector2 = radius * Vector3.Cross(pDown, Vector3.forward).normalized;
-            Vector3 approxRotSymmetry = radius * Vector3.Cross(vector2, pDown).normalized;
+            Vector3 sideOffset = radius * Vector3.Cross(pDown, Vector3.forward).normalized;
+            Vector3 approxRotSymmetry = radius * Vector3.Cross(sideOffset, pDown).normalized;
 
             vertices.ClearCount();
-            vertices.Add(pos + approxRotSymmetry - vector2);    // current-sonar-pos + PD - y
-            vertices.Add(pos - approxRotSymmetry - vector2);    // current-sonar-pos - PD - y
-            vertices.Add(pos - approxRotSymmetry + vector2);    // current-sonar-pos - PD + y
-            vertices.Add(pos + approxRotSymmetry + vector2);    // current-sonar-pos + PD + y
+            vertices.Add(pos + approxRotSymmetry - sideOffset);    // current-sonar-pos + PD - y
+            vertices.Add(pos - approxRotSymmetry - sideOffset);    // current-sonar-pos - PD - y
+            vertices.Add(pos - approxRotSymmetry + sideOffset);    // current-sonar-pos - PD + y
+            vertices.Add(pos + approxRotSymmetry + sideOffset);    // current-sonar-pos + PD + y
             // Two triangles sharing the 0–2 diagonal. On a miss the arrays are left untouched and
             // false is returned.
             indices.ClearCount();
