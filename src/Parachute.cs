@@ -75,9 +75,9 @@ public class Parachute : ExplicitInitBehaviour
 		}
 		// Converts km/h to m/s (1/3.6); the initialized guard keeps the conversion from running
 		// twice.
-		this.TerminalVelocity *= 0.2777778f;
-		this.VelocityMaxDecel *= 0.2777778f;
-		this.MinFallSpeedForDeploy *= 0.2777778f;
+		this.TerminalVelocity *= Useful.KMHtoMS;
+		this.VelocityMaxDecel *= Useful.KMHtoMS;
+		this.MinFallSpeedForDeploy *= Useful.KMHtoMS;
 		this.defaultLocalPosParaContainer = this.ParaContainer.localPosition;
 		this.initialized = true;
 	}
@@ -256,7 +256,7 @@ public class Parachute : ExplicitInitBehaviour
 			this.ownRigid.AddTorque(desiredAngVel - this.ownRigid.angularVelocity, ForceMode.VelocityChange);
 			this.ownRigid.AddRelativeTorque(0f, 0f, -rollInput * 200f, ForceMode.Acceleration);
 		}
-		this.DebugSpeed = this.ownRigid.velocity * 3.6f;
+		this.DebugSpeed = this.ownRigid.velocity * Useful.MStoKMH;
 		return true;
 	}
 
@@ -331,10 +331,10 @@ public abstract class PhysSystem : ExplicitInitBehaviour
 		get
 		{
 			Vector3 planarVector = Useful.GetPlanarVector(base.transform.forward, true);
-			float num = Vector3.Angle(Vector3.forward, planarVector);
+			float angle = Vector3.Angle(Vector3.forward, planarVector);
 			// The heading runs clockwise from +Z from 0 to 360; a leftward x gives angles above
 			// 180.
-			return (planarVector.x < 0f) ? (360f - num) : num;
+			return (planarVector.x < 0f) ? (360f - angle) : angle;
 		}
 		protected set
 		{
@@ -410,7 +410,7 @@ public abstract class PhysSystem : ExplicitInitBehaviour
 		}
 		set
 		{
-			this.IsBodyDestroyed = (this.IsMostlyDestroyed = true);
+			this.IsBodyDestroyed = this.IsMostlyDestroyed = true;
 		}
 	}
 
@@ -436,10 +436,10 @@ public abstract class PhysSystem : ExplicitInitBehaviour
 		RaycastHit raycastHit;
 		if (Physics.Raycast(base.transform.position + Vector3.up, -Vector3.up, out raycastHit, 10f, 1 << Useful.ProxyCollidersLayer, QueryTriggerInteraction.Collide))
 		{
-			Rigidbody rigidbody = raycastHit.rigidbody;
-			if (rigidbody != null)
+			Rigidbody hitRigidbody = raycastHit.rigidbody;
+			if (hitRigidbody != null)
 			{
-				return rigidbody.GetComponent<ProxyColliders>();
+				return hitRigidbody.GetComponent<ProxyColliders>();
 			}
 		}
 		return null;
@@ -457,21 +457,21 @@ public abstract class PhysSystem : ExplicitInitBehaviour
 			{
 				return true;
 			}
-			ProxyColliders proxyColliders = null;
-			Collider[] array = Physics.OverlapSphere(base.transform.position, 20f, 1 << Useful.ProxyCollidersLayer);
+			ProxyColliders prevProxy = null;
+			Collider[] nearbyColliders = Physics.OverlapSphere(base.transform.position, 20f, 1 << Useful.ProxyCollidersLayer);
 			// Skips a collider whose proxy matches the one just checked, so several colliders of
 			// one proxy in a row are tested only once.
-			for (int i = array.Length - 1; i >= 0; i--)
+			for (int i = nearbyColliders.Length - 1; i >= 0; i--)
 			{
-				ProxyColliders componentInParent = array[i].GetComponentInParent<ProxyColliders>();
-				if (!(componentInParent == null) && !(componentInParent == proxyColliders))
+				ProxyColliders proxy = nearbyColliders[i].GetComponentInParent<ProxyColliders>();
+				if (proxy != null && proxy != prevProxy)
 				{
-					CargoBay linkedCargoBay = componentInParent.LinkedCargoBay;
+					CargoBay linkedCargoBay = proxy.LinkedCargoBay;
 					if (linkedCargoBay != null && linkedCargoBay.CheckObstructingEntrance(this))
 					{
 						// An object blocking a cargo bay entrance cannot be left if it stands on
 						// that proxy, or if the ramp or door is not open.
-						if (this.CheckOnProxy() == componentInParent)
+						if (this.CheckOnProxy() == proxy)
 						{
 							return false;
 						}
@@ -480,7 +480,7 @@ public abstract class PhysSystem : ExplicitInitBehaviour
 							return false;
 						}
 					}
-					proxyColliders = componentInParent;
+					prevProxy = proxy;
 				}
 			}
 			return true;
