@@ -285,7 +285,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
     }
     public float MaxSpeedKmph
     {
-        get { return this.MaxSpeed * 3.6f; }
+        get { return this.MaxSpeed * Useful.MStoKMH; }
     }
     public bool AutoFlaps { get; private set; }
     public bool AutoLevel { get; set; }
@@ -451,16 +451,16 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         get
         {
             float t;
-            float num = Mathf.Abs(this.RollAngle);
+            float absRollAngle = Mathf.Abs(this.RollAngle);
             // Offset is zero at 90° bank and -AngleOfAttackInFlight when level; inverted it
             // becomes positive.
-            if (num < 1.57079637f)
+            if (absRollAngle < Useful.PIp2)
             {
-                t = -Mathf.InverseLerp(1.57079637f, 0f, num);
+                t = -Mathf.InverseLerp(Useful.PIp2, 0f, absRollAngle);
             }
             else
             {
-                t = Mathf.InverseLerp(1.57079637f, 3.14159274f, num);
+                t = Mathf.InverseLerp(Useful.PIp2, Mathf.PI, absRollAngle);
             }
             return this.AngleOfAttackInFlight * t;
         }
@@ -488,32 +488,32 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         this.axisMaxAoA = Quaternion.Euler(this.AngleOfAttackMax, 0f, 0f) * Vector3.forward;
 
         //convert to m/s
-        this.MaxSpeed *= 0.2777778f;
-        this.TakeOffSpeed *= 0.2777778f;
-        this.LandingSpeed *= 0.2777778f;
-        this.StallSpeed *= 0.2777778f;
-        this.StallRecoveryFallSpeed *= 0.2777778f;
-        this.FullLiftSpeed *= 0.2777778f;
-        this.ApproachSpeed *= 0.2777778f;
-        this.FlapsWarningSpeed *= 0.2777778f;
-        this.GearUpWarningSpeed *= 0.2777778f;
-        this.GearDownLimitSpeed *= 0.2777778f;
+        this.MaxSpeed *= Useful.KMHtoMS;
+        this.TakeOffSpeed *= Useful.KMHtoMS;
+        this.LandingSpeed *= Useful.KMHtoMS;
+        this.StallSpeed *= Useful.KMHtoMS;
+        this.StallRecoveryFallSpeed *= Useful.KMHtoMS;
+        this.FullLiftSpeed *= Useful.KMHtoMS;
+        this.ApproachSpeed *= Useful.KMHtoMS;
+        this.FlapsWarningSpeed *= Useful.KMHtoMS;
+        this.GearUpWarningSpeed *= Useful.KMHtoMS;
+        this.GearDownLimitSpeed *= Useful.KMHtoMS;
         // A VibrationsSpeed of zero or less means vibrations begin at MaxSpeed.
-        this.VibrationsSpeed = (this.VibrationsSpeed <= 0f) ? this.MaxSpeed : (this.VibrationsSpeed * 0.2777778f);
-        this.CriticalSpeed *= 0.2777778f;
-        this.GroundShakeSpeed *= 0.2777778f;
-        this.MinTurnAutoSpeed *= 0.2777778f;
+        this.VibrationsSpeed = (this.VibrationsSpeed <= 0f) ? this.MaxSpeed : (this.VibrationsSpeed * Useful.KMHtoMS);
+        this.CriticalSpeed *= Useful.KMHtoMS;
+        this.GroundShakeSpeed *= Useful.KMHtoMS;
+        this.MinTurnAutoSpeed *= Useful.KMHtoMS;
         for (int i = 0; i < this.GearSpeedBrakesEffect.Length; i++)
         {
-            Vector2 vector = this.GearSpeedBrakesEffect[i];
-            this.GearSpeedBrakesEffect[i] = Useful.ChangeVector2(vector, Useful.ElemName.X, new float[]
+            Vector2 speedBrakesEffect = this.GearSpeedBrakesEffect[i];
+            this.GearSpeedBrakesEffect[i] = Useful.ChangeVector2(speedBrakesEffect, Useful.ElemName.X, new float[]
             {
-                vector.x * 0.2777778f
+                speedBrakesEffect.x * Useful.KMHtoMS
             });
         }
         // z holds a km/h speed and becomes 1 / that speed in m/s, so absForwardSpeed * z reaches 1
         // at that speed.
-        this.SideStiffnessSteerWheel.z = 3.6f / this.SideStiffnessSteerWheel.z;
+        this.SideStiffnessSteerWheel.z = Useful.MStoKMH / this.SideStiffnessSteerWheel.z;
 
         this.beforeCriticalSpeed = Mathf.Lerp(this.VibrationsSpeed, this.CriticalSpeed, 0.9f);
 
@@ -1830,10 +1830,10 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
 
                 if (distTyreSuspension > 0f)
                 {
-                    // A wheel touching the ground spins with forward speed; 57.29578 converts the
+                    // A wheel touching the ground spins with forward speed; Rad2Deg converts the
                     // speed to degrees per second for a unit radius, later divided by the model
                     // radius.
-                    rpmToStop = FwdAndBackSpeed * 57.29578f;
+                    rpmToStop = FwdAndBackSpeed * Mathf.Rad2Deg;
                 }
                 else
                 {
@@ -1843,7 +1843,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                     rpmToStop = wheelCollider.radius * wheelCollider.rpm * 6f;
                     if (rpmToStop > 0f)
                     {
-                        rpmToStop = Mathf.Lerp(0f, FwdAndBackSpeed * 57.29578f, rpmToStop);          //stop the wheel if the airplane stops
+                        rpmToStop = Mathf.Lerp(0f, FwdAndBackSpeed * Mathf.Rad2Deg, rpmToStop);          //stop the wheel if the airplane stops
                     }
                 }
 
@@ -1857,7 +1857,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                         // CentrifugalAccLimit (3 m/s²) for the given wheelbase. Example: at 10 m/s
                         // with a 15 m wheelbase, atan2(100/3, 15) is about 65.8°, so the limit is
                         // about 24.2° even if MaxSteerAngle is 55°.
-                        maxSteerAngle = Mathf.Min(this.MaxSteerAngle, 90f - 57.29578f * Mathf.Atan2(absForwardSpeed * absForwardSpeed * CentrifugalAccLimitInv, this.WheelBase));
+                        maxSteerAngle = Mathf.Min(this.MaxSteerAngle, 90f - Mathf.Rad2Deg * Mathf.Atan2(absForwardSpeed * absForwardSpeed * CentrifugalAccLimitInv, this.WheelBase));
                     }
                     else
                     {
@@ -1975,8 +1975,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                     float coef2 = (compression - offset) / (this.backWheelCollidersLocalZ - fwdDistNoseToFoot);
                     // Converts a vertical displacement into degrees of swing arm rotation, using
                     // the wheel's distance from its pivot as the arm length (small angle
-                    // approximation, 57.29578 = degrees per radian).
-                    float coef = 57.29578f / absWheelY;
+                    // approximation, Rad2Deg = degrees per radian).
+                    float coef = Mathf.Rad2Deg / absWheelY;
                     wheelLinkTrans = null;
                     for (int j = 0; j < wheelsModel.Trans.Length; j++)
                     {
@@ -2306,7 +2306,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             if (this.ownRigid.velocity.y < 0f && Mathf.Abs(RollAngle * Mathf.Rad2Deg) < 30f && !GearDamagedShortcut)
             {
                 // Converts metres to feet.
-                float myVal = this.GroundDist * 3.28084f;
+                float myVal = this.GroundDist * Useful.MtoFT;
                 // Call-outs run only at or below 550 ft. Two windows of six entries are searched:
                 // indices 5..10 above 50 ft and 0..5 at or below 50 ft. Example: 45 ft (13.7 m)
                 // matches index 4, the 50 ft entry.
@@ -2354,7 +2354,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
     public float SetInFlight(float speedKmph, float throttle = -1f)
     {
         IsGrounded = false;
-        this.setInFlightSpeed = speedKmph * 0.2777778f;
+        this.setInFlightSpeed = speedKmph * Useful.KMHtoMS;
         if (throttle < 0f)
         {
             throttle = ComputeThrottleForSpeed(setInFlightSpeed);
@@ -2397,7 +2397,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
     {
         // Before ExplicitInit MaxSpeed is still km/h, so the m/s argument is scaled by 3.6 to
         // match, and static drag is read from the rigidbody directly.
-        float spdCoef = (!initialized) ? 3.6f : 1f;
+        float spdCoef = (!initialized) ? Useful.MStoKMH : 1f;
         if (DragVersion == 0)
         {
             return Mathf.Clamp01(Mathf.Pow(spdCoef * speedMps / MaxSpeed, 3f));
@@ -2415,8 +2415,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
 
     public void SetWantedSpeed(float wantedSpeed, float speedThreshold = 0.02f, bool kmph = true)
     {
-        this.wantedSpeed = ((!kmph) ? wantedSpeed : (wantedSpeed * 0.2777778f));
-        this.wantedSpeedThreshold = ((!kmph) ? speedThreshold : (speedThreshold * 0.2777778f));
+        this.wantedSpeed = ((!kmph) ? wantedSpeed : (wantedSpeed * Useful.KMHtoMS));
+        this.wantedSpeedThreshold = ((!kmph) ? speedThreshold : (speedThreshold * Useful.KMHtoMS));
         this.wantedSpeedRateSign = (wantedSpeed < 0f) ? 0f : 1f;
     }
 
@@ -2880,7 +2880,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
     public void ApplyDamage(Damageable.DamageData dmgData, WarningsDisplay.WarnType warnType = WarningsDisplay.WarnType.SystemsDamaged)
     {
         Damageable.DamageType damageType = dmgData.DamageType;
-        bool flag = this.IsMostlyDestroyed;
+        bool wasMostlyDestroyed = this.IsMostlyDestroyed;
         EnginePropFan.Location location = EnginePropFan.Location.None;
         if (damageType == Damageable.DamageType.Full)
         {
@@ -2891,7 +2891,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             this.PropsInterlinked = false;      //stop interlinking of props rotation
             location = EnginePropFan.Location.All;
             this.DisableProxyColliders();
-            if (!flag && warnType != WarningsDisplay.WarnType.None)
+            if (!wasMostlyDestroyed && warnType != WarningsDisplay.WarnType.None)
             {
                 SendWarningEventMessage(warnType);
             }
@@ -2981,7 +2981,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             {
                 location = EnginePropFan.Location.All;
             }
-            if (!flag && warnType != WarningsDisplay.WarnType.None)
+            if (!wasMostlyDestroyed && warnType != WarningsDisplay.WarnType.None)
             {
                 SendWarningEventMessage(warnType);
             }
