@@ -1682,7 +1682,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
             }
         }
 
-        float speed = aircraftPhys.ForwardSpeed * 3.6f; // go for km/h, feel more comfortable
+        float speed = aircraftPhys.ForwardSpeed * Useful.MStoKMH; // go for km/h, feel more comfortable
         float acc = Vector3.Dot(aircraftPhys.Acceleration, aircraftPhys.Forward);
 
         // insert into slots

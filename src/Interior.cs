@@ -532,7 +532,7 @@ public class Interior : ExplicitInitBehaviour, IDamageReceiver
 
             // Converts km/h to m/s, for example 36 km/h becomes 10 m/s. The initialized guard in
             // ExplicitInit keeps this from running twice on the same value.
-            SpeedLimit *= 0.2777778f; // km/h to m/s
+            SpeedLimit *= Useful.KMHtoMS; // km/h to m/s
         } // end Init method
 
         public void Clear()

@@ -303,7 +303,7 @@ public class MapDisplay : MonoBehaviour
                 if (ps.TypeSystem == PhysTypeSystem.Aircraft)
                 {
                     // Faster aircraft => less zoom.
-                    float kmh = ps.ForwardSpeed * 3.6f;
+                    float kmh = ps.ForwardSpeed * Useful.MStoKMH;
                     autoZoom = Mathf.Lerp(4f, 1f, kmh / 400f);
                 }
                 else

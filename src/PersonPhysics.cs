@@ -81,16 +81,16 @@ public class PersonPhysics : PhysSystem
 
     public override void ExplicitInit()
 	{
-		// Runs once; a second call would scale the speeds by 0.2777778 again.
+		// Runs once; a second call would scale the speeds by KMHtoMS again.
 		if (initialized) return;
 		ownRigid = GetComponent<Rigidbody>();
 		
         // Inspector speeds are in km/h; multiplying by 1/3.6 turns them into m/s, so 20 becomes
         // about 5.56 m/s.
-        MoveFwdSpeed *= 0.2777778f;
-		MoveBackSpeed *= 0.2777778f;
-        StrafeSpeed *= 0.2777778f;
-        TerminalVelocity *= 0.2777778f;
+        MoveFwdSpeed *= Useful.KMHtoMS;
+		MoveBackSpeed *= Useful.KMHtoMS;
+        StrafeSpeed *= Useful.KMHtoMS;
+        TerminalVelocity *= Useful.KMHtoMS;
 
 		// Drag is later set to originalDrag times speed squared, so drag times speed equals
 		// gravity exactly at TerminalVelocity; 290 km/h is about 80.6 m/s.

@@ -282,7 +282,7 @@ public class ScreenNAV : ScreenCockpit {
         float heading = aircraft.Heading;
 
 		// modify zoom and display based on the aircraft speed
-		float crtSpeedKmh = aircraft.ForwardSpeed * 3.6f;
+		float crtSpeedKmh = aircraft.ForwardSpeed * Useful.MStoKMH;
 		float newZoom;
 		// Zoom steps with speed: below 100 km/h 4x, below 200 km/h 2x, below 300 km/h 1.33x,
 		// otherwise 1x.

@@ -188,7 +188,7 @@ public class VehicleCockpit : Cockpit
         #region SPEED INDICATOR
 
         // Speed is in m/s and times 3.6 gives km/h; 80 km/h of 160 puts the needle at 0 degrees.
-        crtAngle = Mathf.Lerp(SpeedNeedleZeroAng, SpeedNeedleFullAng, absSpeedM * 3.6f * speedFullValInv);
+        crtAngle = Mathf.Lerp(SpeedNeedleZeroAng, SpeedNeedleFullAng, absSpeedM * Useful.MStoKMH * speedFullValInv);
         SpeedNeedle.localEulerAngles = new Vector3(0, crtAngle, 0);
 
         #endregion

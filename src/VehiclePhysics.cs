@@ -386,7 +386,7 @@ public class VehiclePhysics : PhysSystem, IDamageReceiver {
 
 	void Update () {
 		if ( crtEngineState == EngineState.ON ) {
-			float tmpAbsForwardSpeed = CrtAbsSpeedFromWheels * 3.6f;  // m/s to km/h.
+			float tmpAbsForwardSpeed = CrtAbsSpeedFromWheels * Useful.MStoKMH;  // m/s to km/h.
 			float coeffSpeed = Mathf.InverseLerp(0.0f, MaxSpeed, tmpAbsForwardSpeed);
 			float absThrottle = Mathf.Abs(ThrottleInput);
 			// Half of the value comes from throttle alone and the other half from throttle scaled
