@@ -184,8 +184,8 @@ public class ModuleAircraftCtrlsUI : ModuleGameUI
                 RollPitchJoystick.SetAlpha(1);
                 RollPitchJoystick.SetAxis(false, true);
                 // The mobile overlay without touch controls uses a fixed roll-tilt/pitch-joystick
-                // layout with no hide button, so HideShowJoystick always shows it.
-                showHideButton = false;
+                // layout with no hide button (showHideButton is false off touch), so
+                // HideShowJoystick always shows it.
             }
 
             HideShowJoystick(!showHideButton);
