@@ -1056,6 +1056,8 @@ public static partial class MainScene
         warn.AlarmsClips = new[] { AudioClip.Create("AlarmStall", 4410, 1, 44100, false), AudioClip.Create("AlarmOverspeed", 4410, 1, 44100, false) };
         warn.AlarmsVolumes = new[] { 1f, 1f };
         warn.AlarmsPitches = new[] { 1f, 1f };
+        // The height call-outs, in the order of their warnings (Minimums10 ... Minimums500).
+        warn.Minimums = Array.ConvertAll(new[] { 10, 20, 30, 40, 50, 100, 200, 300, 400, 500 }, ft => AudioClip.Create("Minimums" + ft, 4410, 1, 44100, false));
         AddAircraftControls(ctrls);
         AddVehicleControls((ModuleVehicleUI)panel.Modules[6]);
         AddPanelControls(panel);

@@ -2312,7 +2312,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 // matches index 4, the 50 ft entry.
                 if (myVal <= Minimums[AircraftPhysics.Minimums.Length - 1])
                 {
-                    int decMinIdx = (myVal <= Minimums[4]) ? 10 : 5;
+                    int decMinIdx = (myVal <= Minimums[4]) ? 5 : 10;
                     for (int j = decMinIdx - 5; j <= decMinIdx; j++)
                     {
                         if (myVal <= Minimums[j])

@@ -236,11 +236,19 @@ public class TrainingJobsTests : EngineTest
         Assert.Contains(string.Format("{0:F0} m", mng.Param01Mission), screen);
         Tap(ui, "PauseMenuResume");
 
-        // Glided down to the runway and braked to a stop (at once, or only 600 m past the site):
-        // passed, rewarded only when stopped within 500 m of the site.
+        // Glided down to the runway, its heights called down to 10 ft, and braked to a stop (at
+        // once, or only 600 m past the site): passed, rewarded only when stopped within 500 m of
+        // the site.
+        var calls = new System.Collections.Generic.List<string>();
         Assert.True(RunUntil(() =>
         {
             Glide(phys, Runway(-300f));
+            foreach (Transform sfx in ui.GamePanel.WarnDisplay.transform)
+            {
+                string call = sfx.GetComponent<AudioSource>()?.clip.name;
+                if (sfx.name == "TempSFX" && !calls.Contains(call))
+                    calls.Add(call);
+            }
             if (phys.IsGrounded)
             {
                 Input.ResetAll();
@@ -248,6 +256,7 @@ public class TrainingJobsTests : EngineTest
             }
             return mng.MissionOver != 0;
         }, 180f), "not landed at " + phys.Position);
+        Assert.EndsWith("Minimums50 Minimums40 Minimums30 Minimums20 Minimums10", string.Join(" ", calls));
         Assert.Equal(1, mng.MissionOver);
         Assert.Equal(won, mng.Param01Mission < 500f);
         Assert.Equal(won, mission.Rewards[0].IsWon);
